@@ -1,5 +1,3 @@
-using C1.Win.C1SuperTooltip;
-using PRIRONOR.HelpProvider;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using System;
@@ -8,14 +6,19 @@ using System.CodeDom.Compiler;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using C1.Win.C1InputPanel;
-using DevComponents.DotNetBar;
 
 namespace PRIRONOR.Charting
 {
     public delegate void PBExecuteHotkeyDelegate(object ParentWindow, string HotkeyID, HotkeyPassedVars PassedVars);
     public delegate bool PBAlertTriggerDelegate(PaintbarBase paintbar, int alertIndex, ref string alertXML, string alertMessage,
                                                MTColor ChartShowColor = null, string ChartShowText = null);
+
+	/// <summary>
+	/// The base of every paintbar; the delegates above hand a paintbar on as this type.
+	/// </summary>
+	public abstract class PaintbarBase
+	{
+	}
 
 	#region Custom Enum Types
 

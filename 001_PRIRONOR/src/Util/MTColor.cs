@@ -1,0 +1,9 @@
+namespace PRIRONOR.Util
+{
+	/// <summary>
+	/// A chart colour as a paintbar alert hands it on (PBAlertTriggerDelegate); null means none.
+	/// </summary>
+	public class MTColor
+	{
+	}
+}

@@ -1,0 +1,111 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using PRIRONOR.Util;
+
+namespace PRIRONOR
+{
+	/// <summary>
+	/// Extension methods on strings, numbers, exceptions and tasks that every part uses.
+	/// </summary>
+	public static class MiscUtil
+	{
+		/// <summary>
+		/// The text before the first separator, or the whole text when there is none.
+		/// </summary>
+		public static string SubstringBefore(this string source, string separator, StringComparison comparison = StringComparison.Ordinal)
+		{
+			int index = source.IndexOf(separator, comparison);
+			return index < 0 ? source : source.Substring(0, index);
+		}
+
+		/// <summary>
+		/// The first count characters, or the whole text when it is shorter.
+		/// </summary>
+		public static string SubstringBefore(this string source, int count)
+		{
+			return source.Length <= count ? source : source.Substring(0, count);
+		}
+
+		/// <summary>
+		/// The text after the first separator, or null when there is none.
+		/// </summary>
+		public static string SubstringAfter(this string source, string separator, StringComparison comparison = StringComparison.Ordinal)
+		{
+			int index = source.IndexOf(separator, comparison);
+			return index < 0 ? null : source.Substring(index + separator.Length);
+		}
+
+		public static bool StartsWithInvariantIgnoreCase(this string source, string value)
+		{
+			return source.StartsWith(value, StringComparison.InvariantCultureIgnoreCase);
+		}
+
+		public static int TryParse(this string source, int defaultValue)
+		{
+			return int.TryParse(source, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : defaultValue;
+		}
+
+		public static T GetStringEnum<T>(this string source, T defaultValue, bool ignoreCase) where T : struct
+		{
+			return Enum.TryParse(source, ignoreCase, out T value) && Enum.IsDefined(typeof(T), value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// Hides a secret for the log, keeping only its length.
+		/// </summary>
+		public static string CryptUserInfo(this string source)
+		{
+			return source == null ? null : new string('*', source.Length);
+		}
+
+		public static string ToStringInvariant(this double value)
+		{
+			return value.ToString(CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The double with the float's shortest decimal text, so 1.1f gives 1.1 and not 1.100000023841858.
+		/// </summary>
+		public static double ToDouble(this float value)
+		{
+			return double.Parse(value.ToString("R", CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+		}
+
+		/// <summary>
+		/// The exception's type, message and stack, without source paths, followed by the inner
+		/// exceptions.
+		/// </summary>
+		public static string CleanStackTrace(this Exception ex)
+		{
+			if (ex == null) return null;
+			string text = ex.GetType().Name + ": " + ex.Message;
+			if (ex.StackTrace != null) text += "\r\n" + Regex.Replace(ex.StackTrace, @" in [^\r\n]*:line \d+", "");
+			if (ex.InnerException != null) text += "\r\n--- " + ex.InnerException.CleanStackTrace();
+			return text;
+		}
+
+		public static Exception Unwrap(this AggregateException ex)
+		{
+			return ex.Flatten().InnerExceptions.FirstOrDefault() ?? ex;
+		}
+
+		/// <summary>
+		/// Reports the task's exception when it faults (or only traces it when report is false), and
+		/// returns the task.
+		/// </summary>
+		public static Task LogExceptions(this Task task, string source = null, bool report = true)
+		{
+			task.ContinueWith(t =>
+			{
+				Exception ex = t.Exception.Unwrap();
+				if (report) MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, ex, source);
+				else Trace.WriteLine($"{source}: {ex.CleanStackTrace()}", "~ERR~");
+			}, TaskContinuationOptions.OnlyOnFaulted);
+			return task;
+		}
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+
+namespace PRIRONOR.Util
+{
+	/// <summary>
+	/// Collects the errors of this run (the last 1000) and writes each one to the log.
+	/// </summary>
+	public static class MTError
+	{
+		private static readonly List<MTErrorObj> _errors = new List<MTErrorObj>();
+
+		public static void AddError(MTErrorObj error)
+		{
+			lock (_errors)
+			{
+				_errors.Add(error);
+				if (_errors.Count > 1000) _errors.RemoveAt(0);
+			}
+			Trace.WriteLine(error.ToString(), "~ERR~");
+		}
+
+		public static void AddError(MTErrorObj.ErrorTypes type, MTErrorObj.Severities severity, MTErrorObj.Actions action, string message = null, string details = null, Exception ex = null, string source = null)
+		{
+			AddError(new MTErrorObj(type, severity, action, message, details, ex, source));
+		}
+
+		public static MTErrorObj[] GetErrors()
+		{
+			lock (_errors) return _errors.ToArray();
+		}
+	}
+}
