@@ -10,6 +10,7 @@ using System.Diagnostics;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using ServerShared = PRIRONOR.Util.ServerShared;
 
 namespace PRIRONOR
 {

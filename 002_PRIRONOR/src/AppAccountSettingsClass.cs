@@ -1,6 +1,6 @@
 using PRIRONOR;
-using MT.Config;
-using MT.RScriptBase;
+using PRIRONOR.Config;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.Streamer;
 using PRIRONOR.Trading;
@@ -357,7 +357,7 @@ namespace PRIRONOR {
 			bool useAlt = false;
 			while (true) {
 				try {
-					string mainUrl = useAlt ? "http://203.0.113.25/plesk-site-preview/vendor-site.example/Trader/AuthAPI/" : "https://www.vendor-site.example/Trader/AuthAPI/";
+					string mainUrl = useAlt ? "http://203.0.113.25/plesk-site-preview/vendor-site.example/Trader/AuthAPI/" : MTSettings.AuthAPIURL;
 
 					mtAuthResultPage = httpInst.GET(UrlHelper.BuildURL(mainUrl, "?" + param));
 
@@ -551,7 +551,7 @@ namespace PRIRONOR {
 			string param = $"cmd=GETREDIRTOKEN&AppID={MTSettings.ExeID}&AppVer={MTSettings.AppVersion}&MID={MTSettings.MachineID}&ExeID={Hash.ComputeFileHash(System.Reflection.Assembly.GetExecutingAssembly().Location).UrlEncode()}";
 			string ret = null;
 			try {
-				string mainUrl = "https://www.vendor-site.example/Trader/AuthAPI/";
+				string mainUrl = MTSettings.AuthAPIURL;
 				ret = httpInst.POST(mainUrl, param);
 				if (string.IsNullOrWhiteSpace(ret)) return null;
 				string croppedKey = null;
@@ -609,7 +609,7 @@ namespace PRIRONOR {
 
 			string response = null;
 			try {
-				response = httpInst.GET($"https://www.vendor-site.example/Trader/AuthAPI/?{param}");
+				response = httpInst.GET($"{MTSettings.AuthAPIURL}?{param}");
 			} catch (AggregateException ex) {
 				Exception realEx = ex.Unwrap();
 
@@ -676,7 +676,7 @@ namespace PRIRONOR {
 
 			string response = null;
 			try {
-				response = httpInst.GET($"https://www.vendor-site.example/Trader/AuthAPI//?{param}");
+				response = httpInst.GET($"{MTSettings.AuthAPIURL}/?{param}");
 			} catch (AggregateException ex) {
 				Exception realEx = ex.Unwrap();
 
@@ -834,7 +834,7 @@ namespace PRIRONOR {
 
 			LastLoginErrorMessage = showError;
 			do {
-				Monitor.Enter(MTRegWin.MTManagedWindow.WinStartupLock);
+				Monitor.Enter(RegWin.MTManagedWindow.WinStartupLock);
 
 				IAppLogin loginWindow = null;
 				if (Initial) loginWindow = new AppStartupLogin();
@@ -1189,7 +1189,7 @@ namespace PRIRONOR {
 		}
 		#region MTServerAPICalls
 		public Task<string> MTServerAPICallAsync(string command, string urlParams) {
-			string mainUrl = "https://www.vendor-site.example/Trader/AuthAPI/";
+			string mainUrl = MTSettings.AuthAPIURL;
 			string param = null;
 			HTTPHandler.HTTPInstance httpInst = streamerBase.CommonHTTPHost.GetInstance(null);
 			httpInst.UserAgent = MTSettings.AppUserAgent;
@@ -1204,7 +1204,7 @@ namespace PRIRONOR {
 		}
 
 		public Task<string> MTServerAPICallAsync(string command, string urlParams, IEnumerable<HTTPHandler.MultipartContent> contentList) {
-			string mainUrl = "https://www.vendor-site.example/Trader/AuthAPI/";
+			string mainUrl = MTSettings.AuthAPIURL;
 			if (command == "SHARE") mainUrl = MTSettings.ShareURL;
 			string param = null;
 			HTTPHandler.HTTPInstance httpInst = streamerBase.CommonHTTPHost.GetInstance(null);

@@ -1,7 +1,3 @@
-using C1.Win.C1Command;
-using C1.Win.C1Tile;
-using DevDefined.OAuth.Consumer;
-using DevDefined.OAuth.Framework;
 using PRIRONOR.Config;
 using System.Windows.Forms;
 

@@ -1,6 +1,5 @@
-using PRIRONOR.MDC;
 using PRIRONOR.Util;
-using RegWin;
+using PRIRONOR.RegWin;
 
 namespace PRIRONOR
 {

@@ -195,12 +195,10 @@ namespace PRIRONOR.Shared
 					//    • Combine the “most restrictive” MaxSize:
 					//      If either existing.MaxSize == 0 or incoming.MaxSize == 0, block all (set to 0)
 					//      Otherwise, choose the minimum (stricter) of the two.
-					if (incoming.MaxSize != 0)
-						existing.MaxSize = existing.MaxSize == 0 ? 0 : Math.Min(existing.MaxSize, incoming.MaxSize);
+					existing.MaxSize = (existing.MaxSize == 0 || incoming.MaxSize == 0) ? 0 : Math.Min(existing.MaxSize, incoming.MaxSize);
 
 					//    • Same logic for MaxValue:
-					if (incoming.MaxValue != 0)
-						existing.MaxValue = existing.MaxValue == 0 ? 0 : Math.Min(existing.MaxValue, incoming.MaxValue);
+					existing.MaxValue = (existing.MaxValue == 0 || incoming.MaxValue == 0) ? 0 : Math.Min(existing.MaxValue, incoming.MaxValue);
 				}
 			}
 		}

@@ -1,0 +1,33 @@
+using System;
+using System.Reflection;
+
+namespace PRIRONOR.Config
+{
+	/// <summary>
+	/// The saved layout of a window; each kind of window derives its own layout from it.
+	/// </summary>
+	[Serializable]
+	public class MTLayoutBase
+	{
+		/// <summary>
+		/// Copies the fields every layout has into another layout.
+		/// </summary>
+		public void CopyTo(MTLayoutBase target)
+		{
+			foreach (FieldInfo field in typeof(MTLayoutBase).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+				field.SetValue(target, field.GetValue(this));
+		}
+
+		/// <summary>
+		/// Brings a layout saved by an older version up to date.
+		/// </summary>
+		public virtual void VersionUpdateLayout()
+		{
+		}
+
+		public virtual string CustToString()
+		{
+			return GetType().Name;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace PRIRONOR
+{
+	/// <summary>
+	/// The login window shown when the user logs in again while the program runs; the start-up
+	/// window under another title.
+	/// </summary>
+	public partial class AppLogin : AppStartupLogin
+	{
+		public AppLogin()
+		{
+			InitializeComponent();
+		}
+	}
+}

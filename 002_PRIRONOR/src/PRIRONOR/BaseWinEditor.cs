@@ -1,0 +1,15 @@
+using System.Windows.Forms;
+
+namespace PRIRONOR
+{
+	/// <summary>
+	/// The base of the program's editor panels that a window hosts.
+	/// </summary>
+	public partial class BaseWinEditor : UserControl
+	{
+		public BaseWinEditor()
+		{
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,173 @@
+using PRIRONOR.RScriptBase;
+using PRIRONOR.Util;
+using PRIRONOR.Util.ServerShared;
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
+
+namespace PRIRONOR
+{
+	/// <summary>
+	/// The program's settings and state that every part reads: the running app, the account,
+	/// the paths, the addresses of the vendor's servers and the feature switches.
+	/// </summary>
+	public static class MTSettings
+	{
+		#region App and account
+		public static App CurrentApp;
+		public static AppAccountSettingsClass AppAccount;
+		public static bool IsAppLoggedIn => AppAccount != null && AppAccount.IsLoggedIn;
+		/// <summary>
+		/// The crypto object that is keyed with the account's encryption key (AEK) after a login.
+		/// </summary>
+		public static ICrypto AccountCryptObj = new CryptoAES(null, null);
+		public static readonly DateTime APP_StartTime = DateTime.UtcNow;
+		public static string AppVersion => Assembly.GetEntryAssembly()?.GetName().Version.ToString() ?? "1.0.0.0";
+		public static string ExeID = "CYVAVEX";
+		public static string AppUserAgent => "CYVAVEX/" + AppVersion;
+		public static string AppUserEmail;
+		public static string ExternalIP;
+		public static bool ForceAppUpdate;
+		public static bool IsAEKBypass;
+
+		/// <summary>
+		/// A hash of this machine and user, the same on every run.
+		/// </summary>
+		public static readonly string MachineID = string.Concat(MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(Environment.MachineName + "|" + Environment.UserName)).Select(b => b.ToString("X2")));
+		#endregion
+
+		#region Servers
+		public static string AppURL = "https://www.vendor-site.example/";
+		/// <summary>
+		/// The vendor's sign-in service. Runs and tests point it at the local stand-in with the
+		/// command-line switch /AUTHAPI=url.
+		/// </summary>
+		public static string AuthAPIURL = "https://www.vendor-site.example/Trader/AuthAPI/";
+		/// <summary>
+		/// Where shared files and log bundles are uploaded (cmd SHARE); /SHAREURL=url overrides it.
+		/// </summary>
+		public static string ShareURL = "https://www.vendor-site.example/Trader/Share/";
+		public static string WS_ServURL { get; private set; }
+		public static void WS_SetServURL(string url) { WS_ServURL = url; }
+		/// <summary>
+		/// Raised with (window, messageId, message) to answer a command from the vendor's WS server.
+		/// </summary>
+		public static event Action<string, string, string> WS_AppCommandResponse;
+		public static void WS_AppCommandRespond(string window, string messageId, string message)
+		{
+			if (MTLogging.Level(10)) Trace.WriteLine($"WS RESPOND: {window}~{messageId}: {message}", LOGTags.INFO);
+			WS_AppCommandResponse?.Invoke(window, messageId, message);
+		}
+		#endregion
+
+		#region Paths
+		public static string AppDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "PRIRONOR");
+		public static string UserLocalDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PRIRONOR");
+		public static string UserRoamingDataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "PRIRONOR");
+		public static string DocumentsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "PRIRONOR");
+		public static string LogPath => Path.Combine(UserLocalDataPath, "Logs");
+		public static string SessionTempBrowserCachePath => Path.Combine(Path.GetTempPath(), "PRIRONOR_Browser_" + Process.GetCurrentProcess().Id);
+		public static string GetBinFileName(string fileName) => Path.Combine(UserLocalDataPath, fileName);
+		public static string FileNameFromUserName(string username) => string.Concat((username ?? "").ToLowerInvariant().Select(c => Path.GetInvalidFileNameChars().Contains(c) || c == ':' ? '_' : c));
+		#endregion
+
+		#region Developer
+		/// <summary>
+		/// The vendor's own development environment, in which AEK passwords log in without the
+		/// server. Never on in this build.
+		/// </summary>
+		public static bool IsDevEnvironment { get; } = false;
+		/// <summary>
+		/// Skips the server login at start in the vendor's development environment. Never on.
+		/// </summary>
+		public static bool IsDevRapidStart { get; } = false;
+		public static bool IsCoreDeveloperBASE;
+		public static bool IsCoreDeveloper => IsCoreDeveloperBASE;
+		private static bool _isDeveloper;
+		public static bool IsDeveloper { get => _isDeveloper || AppAccount?.IsDeveloper == true; set => _isDeveloper = value; }
+		public static bool DEBUGLayoutLoad;
+		public static bool HotkeyCustomLog;
+		#endregion
+
+		#region Account restrictions
+		public static int ACCOUNT_RestrictNumDaysOnCharts => AppAccount?.RESTRICT_DaysOnCharts ?? 0;
+		public static bool ACCOUNT_TrialSub => AppAccount != null && (AppAccount.Flags & LoginFlags.TRIALSUB) != 0;
+		public static bool ACCOUNT_FullSub => AppAccount != null && (AppAccount.Flags & LoginFlags.FULLSUB) != 0;
+		public static bool ACCOUNT_AllowUnofficialSites => AppAccount != null && (AppAccount.Flags & LoginFlags.AllowCustomSite) != 0;
+		#endregion
+
+		#region Features
+		public static bool ShowSorterScans;
+		public static bool ShowSorters;
+		public static bool ShowAllPrints;
+		public static bool ShowHLScrollers;
+		public static bool ShowImbalances;
+		public static bool ShowFloatColumn;
+		public static bool AllowPaintbarHotkeys;
+		public static bool AllowScans;
+		public static bool RestrictScansToBuiltIn;
+		public static bool AllowMultiScan = true;
+		public static bool AllowMultiScanResult;
+		public static bool AllowHeadlineSearch;
+		public static bool CHART_Preload;
+		public static int CHART_PreloadDays = 1;
+		public static bool CHARTS_ShowHistChange;
+		public static int MaxStoredDays = 100;
+		public static bool LEVELII_SaveBidAskSize;
+		public static double LEVELII_SaveBidAskSizeDecimal = 1.0;
+		public static bool SETTIINGS_AllowGeneralTradingDev;
+		public static bool DASHBOARD_ShowStats;
+		public static bool UseColorSchemeForSelectionTables;
+		public static bool OmitChartImageMarks;
+		public static ExportContent CUST_EXPORT_CONTENT;
+		public static LOGSEND_Type LogBackupsAutoUpload = LOGSEND_Type.NO;
+		public static DateTime TRADE_LimitToCloseExpireTime;
+		#endregion
+
+		#region Sites
+		/// <summary>
+		/// The user's login per site, created on first use.
+		/// </summary>
+		public static readonly SiteSettingsUserList Sites = new SiteSettingsUserList();
+		public static void SiteLogin(string siteID) { CurrentApp.LaunchLink(AppURL); }
+		#endregion
+
+		#region Chart settings
+		/// <summary>
+		/// Raised when one of the chart settings below changes.
+		/// </summary>
+		public static event PropertyChangedEventHandler ChartSettingsChanged;
+		private static bool _chartIndSelectHighlight = true;
+		private static Color _chartIndSelectColor = Color.Yellow;
+		private static int _chartIndSelectThickness = 2;
+		public static bool CHART_IndSelectHighlight { get => _chartIndSelectHighlight; set { _chartIndSelectHighlight = value; OnChartSettingsChanged(nameof(CHART_IndSelectHighlight)); } }
+		public static Color CHART_IndSelectColor { get => _chartIndSelectColor; set { _chartIndSelectColor = value; OnChartSettingsChanged(nameof(CHART_IndSelectColor)); } }
+		public static int CHART_IndSelectThickness { get => _chartIndSelectThickness; set { _chartIndSelectThickness = value; OnChartSettingsChanged(nameof(CHART_IndSelectThickness)); } }
+		private static void OnChartSettingsChanged(string name) { ChartSettingsChanged?.Invoke(null, new PropertyChangedEventArgs(name)); }
+		#endregion
+
+		public static string GetSystemInfo()
+		{
+			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";
+		}
+
+		/// <summary>
+		/// Moves the per-user files kept under the old name to the new one.
+		/// </summary>
+		public static void AppUpdateUsername(string oldName, string newName)
+		{
+			if (string.IsNullOrWhiteSpace(oldName) || string.IsNullOrWhiteSpace(newName) || FileNameFromUserName(oldName) == FileNameFromUserName(newName)) return;
+			foreach (string file in Directory.Exists(UserRoamingDataPath) ? Directory.GetFiles(UserRoamingDataPath, FileNameFromUserName(oldName) + "_*") : new string[0])
+			{
+				string target = Path.Combine(UserRoamingDataPath, FileNameFromUserName(newName) + Path.GetFileName(file).Substring(FileNameFromUserName(oldName).Length));
+				if (!File.Exists(target)) File.Move(file, target);
+			}
+		}
+	}
+}

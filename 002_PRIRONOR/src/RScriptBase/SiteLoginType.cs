@@ -1,0 +1,8 @@
+namespace PRIRONOR.RScriptBase
+{
+	public enum SiteLoginType
+	{
+		None,
+		Successful,
+	}
+}

@@ -1,0 +1,18 @@
+namespace PRIRONOR.RScriptBase
+{
+	/// <summary>
+	/// A data or trading site the program knows: its name, the subscriptions it supports (a
+	/// '|'-delimited list ending in '|') and how its last logins went.
+	/// </summary>
+	public class SiteSettingsGeneric : MTFileInfoHeader
+	{
+		public string Name { get; set; }
+		public string SupportedSubs { get; set; }
+		public SiteLoginType QuoteLogin { get; set; }
+		public SiteLoginType TradeLogin { get; set; }
+		/// <summary>
+		/// The site whose login this one shares, or null.
+		/// </summary>
+		public string LinkedSiteID { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace PRIRONOR.RScriptBase
+{
+	/// <summary>
+	/// The kind of data a site streams; None asks for every site.
+	/// </summary>
+	public enum StreamerSymbolSubType
+	{
+		None,
+	}
+}

@@ -1,0 +1,11 @@
+namespace PRIRONOR.StoredData
+{
+	/// <summary>
+	/// A symbol's quote data; the switches below change how it is checked when merged.
+	/// </summary>
+	public class SymbolData
+	{
+		public static bool CHECK_PremarketGap;
+		public static bool ValidateMergeData;
+	}
+}

@@ -1,0 +1,9 @@
+namespace PRIRONOR.Trading
+{
+	/// <summary>
+	/// A trading account at a broker.
+	/// </summary>
+	public class TradeAccount
+	{
+	}
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace PRIRONOR.Shared
+{
+	/// <summary>
+	/// Small helpers for the clock, password hashes, user names and the vendor servers' reply pages.
+	/// </summary>
+	public static class MTUtil
+	{
+		/// <summary>
+		/// How far the server's clock is ahead of this machine's.
+		/// </summary>
+		public static TimeSpan ServerTimeOffset = TimeSpan.Zero;
+
+		/// <summary>
+		/// The current UTC time on the server's clock.
+		/// </summary>
+		public static DateTime UtcNowSynced
+		{
+			get { return DateTime.UtcNow + ServerTimeOffset; }
+		}
+
+		/// <summary>
+		/// The lowercase hex SHA-256 of the password's UTF-8 text, as the servers expect it; null for null.
+		/// </summary>
+		public static string GetPasswordHash(string password)
+		{
+			if (password == null) return null;
+			using (SHA256 sha = SHA256.Create())
+				return string.Concat(sha.ComputeHash(Encoding.UTF8.GetBytes(password)).Select(b => b.ToString("x2")));
+		}
+
+		/// <summary>
+		/// The texts of the &lt;tag time="..."&gt;text&lt;/tag&gt; events of a page ("Event" when tag is null)
+		/// that happened after since; events without a readable time are included when includeUndated is true.
+		/// </summary>
+		public static List<string> GetHistEvents(string source, string tag, DateTime since, bool includeUndated)
+		{
+			List<string> events = new List<string>();
+			if (string.IsNullOrEmpty(source)) return events;
+			string name = Regex.Escape(tag ?? "Event");
+			foreach (Match match in Regex.Matches(source, "<" + name + @"(\s[^>]*)?>(.*?)</" + name + @"\s*>", RegexOptions.Singleline))
+			{
+				Match time = Regex.Match(match.Groups[1].Value, "time\\s*=\\s*\"([^\"]*)\"");
+				if (time.Success && DateTime.TryParse(time.Groups[1].Value, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out DateTime when))
+				{
+					if (when > since) events.Add(match.Groups[2].Value);
+				}
+				else if (includeUndated) events.Add(match.Groups[2].Value);
+			}
+			return events;
+		}
+
+		/// <summary>
+		/// The environment prefix of a user name ("DEMO" for "DEMO:joe"), upper-cased when asked; null when there is none.
+		/// </summary>
+		public static string GetUsernamePrefixEnv(string username, bool upperCase)
+		{
+			int index = username?.IndexOf(':') ?? -1;
+			if (index < 0) return null;
+			string prefix = username.Substring(0, index);
+			return upperCase ? prefix.ToUpperInvariant() : prefix;
+		}
+	}
+}
