@@ -256,8 +256,8 @@ namespace PRIRONOR
 		#endregion
 
 		/// <summary>
-		/// Asks the vendor in the background whether a newer version is offered; with prompt the
-		/// user is told.
+		/// Asks the vendor in the background whether a newer version is offered (UpdateVersion). The
+		/// program only checks quietly (prompt false).
 		/// </summary>
 		public void DoQuietUpdate(bool prompt)
 		{
@@ -267,10 +267,7 @@ namespace PRIRONOR
 				if (page == null || !page.Contains("<AppVersion>")) return;
 				string version = page.SubstringAfter("<AppVersion>").SubstringBefore("</AppVersion>");
 				if (Version.TryParse(version, out Version offered) && offered > new Version(MTSettings.AppVersion))
-				{
 					UpdateVersion = version;
-					if (prompt) AddAction(() => MessageBox.Show(Dashboard, "Version " + version + " is available.", "CYVAVEX"), null, "Update available");
-				}
 			}, TaskContinuationOptions.OnlyOnRanToCompletion).LogExceptions("CHECKFORUPDATES");
 		}
 

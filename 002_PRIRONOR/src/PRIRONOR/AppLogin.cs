@@ -4,11 +4,11 @@ namespace PRIRONOR
 	/// The login window shown when the user logs in again while the program runs; the start-up
 	/// window under another title.
 	/// </summary>
-	public partial class AppLogin : AppStartupLogin
+	public class AppLogin : AppStartupLogin
 	{
 		public AppLogin()
 		{
-			InitializeComponent();
+			Text = "CYVAVEX Login Again";
 		}
 	}
 }

@@ -5,11 +5,7 @@ namespace PRIRONOR
 	/// <summary>
 	/// The base of the program's editor panels that a window hosts.
 	/// </summary>
-	public partial class BaseWinEditor : UserControl
+	public class BaseWinEditor : UserControl
 	{
-		public BaseWinEditor()
-		{
-			InitializeComponent();
-		}
 	}
 }

@@ -18,8 +18,8 @@ namespace PRIRONOR
 	{
 		/// <summary>
 		/// Packs and uploads the content. The task faults when the upload fails or is refused, and
-		/// is cancelled through the token between steps. Unless quiet, the result is shown over
-		/// the owner while the status display is hidden.
+		/// is cancelled through the token between steps. The program's sends are all unattended
+		/// (quiet, with a dummy status), so no result is shown.
 		/// </summary>
 		public static Task SendAsyncHTTP(Form owner, IStatusUpdate status, string reqID, string description, string tag, string streamerID, ExportContent content, CancellationToken token, bool quiet)
 		{
@@ -41,13 +41,6 @@ namespace PRIRONOR
 						throw new HttpRequestException("The log upload was refused: " + (response ?? "no response"));
 
 					if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: sent {0} ({1})", Path.GetFileName(zipFile), content), "~INF~");
-					if (!quiet)
-						ShowResult(owner, status, "The files were sent.");
-				}
-				catch (Exception ex) when (!quiet && !(ex is OperationCanceledException))
-				{
-					ShowResult(owner, status, "Sending the files failed: " + ex.Message);
-					throw;
 				}
 				finally
 				{
@@ -109,20 +102,6 @@ namespace PRIRONOR
 			using (source)
 			using (Stream target = zip.CreateEntry(entryName).Open())
 				source.CopyTo(target);
-		}
-
-		private static void ShowResult(Form owner, IStatusUpdate status, string message)
-		{
-			Action show = () =>
-			{
-				status?.HideDisplay();
-				MessageBox.Show(owner, message, "Send Logs");
-				status?.ShowDisplay();
-			};
-			if (owner != null && owner.InvokeRequired)
-				owner.Invoke(show);
-			else
-				show();
 		}
 	}
 }

@@ -6,7 +6,7 @@ namespace PRIRONOR.RegWin
 	/// The base of the program's windows. It holds the copies of the developer flags that the
 	/// app pushes to the windows, and the lock that start-up work holds while a window is built.
 	/// </summary>
-	public partial class MTManagedWindow : Form
+	public class MTManagedWindow : Form
 	{
 		/// <summary>
 		/// Copy of MTSettings.IsCoreDeveloper, set by the app whenever that flag changes.
@@ -25,7 +25,6 @@ namespace PRIRONOR.RegWin
 
 		public MTManagedWindow()
 		{
-			InitializeComponent();
 			RegWinManager.RegisterWindow(this);
 		}
 	}

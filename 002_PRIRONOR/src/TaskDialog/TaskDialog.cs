@@ -38,8 +38,6 @@ namespace PRIRONOR.TaskDialog
 		/// </summary>
 		public static DialogResult ShowTaskDialogBox(TaskDialogParams p)
 		{
-			if (p == null)
-				throw new ArgumentNullException(nameof(p));
 			bool hasID = !string.IsNullOrEmpty(p.EventID);
 			lock (_openLock)
 			{
@@ -49,40 +47,15 @@ namespace PRIRONOR.TaskDialog
 				if (hasID)
 					_openEventIDs.Add(p.EventID);
 			}
-			TaskDialog dlg;
-			try
+			var dlg = new TaskDialog(p);
+			// Closing the dialog, modal or not, frees its EventID (OnFormClosed).
+			if (p.IsModal)
 			{
-				dlg = new TaskDialog(p);
+				using (dlg)
+					return dlg.ShowDialog(p.Owner);
 			}
-			catch
-			{
-				lock (_openLock)
-					_openEventIDs.Remove(p.EventID);
-				throw;
-			}
-			try
-			{
-				if (p.IsModal)
-				{
-					using (dlg)
-						return dlg.ShowDialog(p.Owner);
-				}
-				if (p.Owner != null)
-					dlg.Show(p.Owner);
-				else
-					dlg.Show();
-				return DialogResult.None;
-			}
-			catch
-			{
-				dlg.Unregister();
-				throw;
-			}
-			finally
-			{
-				if (p.IsModal)
-					dlg.Unregister();
-			}
+			dlg.Show(p.Owner);
+			return DialogResult.None;
 		}
 
 		private readonly string _eventID;

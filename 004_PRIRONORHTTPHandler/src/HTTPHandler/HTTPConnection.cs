@@ -2,7 +2,7 @@ namespace PRIRONOR.HTTPHandler {
     /// <summary>
     /// Settings shared by all HTTP connections.
     /// </summary>
-    public static class HTTPConnection {
+    public class HTTPConnection {
         /// <summary>
         /// Set by the program for developer accounts.
         /// </summary>
