@@ -113,6 +113,7 @@ namespace PRIRONOR.Tests
 			string stats = App.APPCommand("GETSTATS", "1", null);
 			Assert.StartsWith("RESPOND:", stats);
 			Assert.Contains("UserLocalDataPath=" + MTSettings.UserLocalDataPath, stats);
+			Assert.Contains("Environment.SpecialFolder.MyDocuments=" + Environment.GetFolderPath(Environment.SpecialFolder.Personal) + Environment.NewLine, stats);
 			Assert.Contains($"ThreadCount={App.ProcessThreadCount}, HandleCount={App.ProcessHandleCount}", stats);
 			Assert.True(App.ProcessThreadCount > 0);
 			Assert.Contains("BANDWIDTH LIST\r\nCommonHTTPHost: ", stats);

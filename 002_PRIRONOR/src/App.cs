@@ -110,7 +110,7 @@ namespace PRIRONOR
 						outLines.AppendLine("UserLocalDataPath=" + MTSettings.UserLocalDataPath);
 						outLines.AppendLine("UserRoamingDataPath=" + MTSettings.UserRoamingDataPath);
 						outLines.AppendLine("DocumentsPath=" + MTSettings.DocumentsPath);
-						outLines.AppendLine($"Environment.SpecialFolder.MyDocuments={Environment.SpecialFolder.Personal}");
+						outLines.AppendLine($"Environment.SpecialFolder.MyDocuments={Environment.GetFolderPath(Environment.SpecialFolder.Personal)}");
 
 						outLines.AppendLine($"CURRENT TIME: UTC={DateTime.UtcNow}  LOCAL={DateTime.Now}, Synced={MTUtil.UtcNowSynced}");
 						outLines.AppendLine($"LAST APP ACTIVITY: {LastAppActivity}");
