@@ -4,7 +4,6 @@ using System.IO;
 using System.Runtime.InteropServices;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Drawing;
 using static PRIRONOR.Shared.MTUtil;
 using Newtonsoft.Json;
 using System.Threading;

@@ -9,7 +9,8 @@ using System.Text.RegularExpressions;
 namespace PRIRONOR.Shared
 {
 	/// <summary>
-	/// Small helpers for the clock, password hashes, user names and the vendor servers' reply pages.
+	/// Small helpers for the clock, password hashes, user names, the vendor servers' reply pages and
+	/// exchange codes.
 	/// </summary>
 	public static class MTUtil
 	{
@@ -66,6 +67,22 @@ namespace PRIRONOR.Shared
 			if (index < 0) return null;
 			string prefix = username.Substring(0, index);
 			return upperCase ? prefix.ToUpperInvariant() : prefix;
+		}
+
+		private static readonly Dictionary<char, string> ExchangeCodes = new Dictionary<char, string>
+		{
+			{ 'A', "AMEX" }, { 'B', "BX" }, { 'C', "NSX" }, { 'D', "ADF" }, { 'I', "ISE" }, { 'J', "EDGA" }, { 'K', "EDGX" },
+			{ 'M', "CHX" }, { 'N', "NYSE" }, { 'P', "ARCA" }, { 'Q', "NSDQ" }, { 'V', "IEX" }, { 'X', "PSX" }, { 'Y', "BYX" }, { 'Z', "BZX" }
+		};
+
+		/// <summary>
+		/// The short name of a quote's exchange from its one-letter code ("NSDQ" for 'Q'): empty for
+		/// no code, the letter itself for one not in the list.
+		/// </summary>
+		public static string ExchangeGetCode(char exchange)
+		{
+			if (exchange == '\0') return "";
+			return ExchangeCodes.TryGetValue(exchange, out string code) ? code : exchange.ToString();
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 
@@ -6,15 +7,27 @@ namespace PRIRONOR.StoredData
 {
 	/// <summary>
 	/// The quote store, kept in a memory-mapped file (SDATA.BIN). The file starts with a small
-	/// header: the file version and the number of records.
+	/// header: the file version and the number of records. The symbols' records follow it, one
+	/// per fixed-size slot in the order they were added, each as SymbolData.ToStream writes it.
 	/// </summary>
 	public class SData
 	{
 		#region Vars
 		private const int CurrentFileVersion = 1;
 		private const int HeaderSize = sizeof(int) * 2;
+		/// <summary>
+		/// Room for one record: the symbol, the packed quote record and the name buffers.
+		/// </summary>
+		private const int RecordSize = 1024;
+		/// <summary>
+		/// The number of slots the file grows by when it is full.
+		/// </summary>
+		private const int GrowBy = 1000;
 		private MemoryMappedFile MMF;
+		private long _capacity;
 		private string _mmfFileName;
+		private readonly List<SymbolData> _records = new List<SymbolData>();
+		private readonly Dictionary<string, SymbolData> _symbols = new Dictionary<string, SymbolData>();
 		#endregion
 
 		#region Properties
@@ -56,7 +69,7 @@ namespace PRIRONOR.StoredData
 
 		/// <summary>
 		/// Maps the file, creating it with an empty header when it is missing or of another
-		/// version. Does nothing when the store is already open.
+		/// version, and reads its records. Does nothing when the store is already open.
 		/// </summary>
 		public void Open()
 		{
@@ -77,8 +90,65 @@ namespace PRIRONOR.StoredData
 				}
 			}
 
-			MMF = MemoryMappedFile.CreateFromFile(MMFFileName, FileMode.Open, MMF_NAME, 0);
+			MapFile(0);
+			int count;
+			using (MemoryMappedViewAccessor header = MMF.CreateViewAccessor(0, HeaderSize))
+				count = header.ReadInt32(sizeof(int));
+			for (int slot = 0; slot < count; slot++)
+			{
+				SymbolData item = new SymbolData(null);
+				using (BinaryReader reader = new BinaryReader(MMF.CreateViewStream(HeaderSize + (long)slot * RecordSize, RecordSize)))
+					item.FromStream(reader);
+				_records.Add(item);
+				_symbols[item.Symbol] = item;
+			}
 			Current = this;
+		}
+
+		/// <summary>
+		/// Maps the file at the given size in bytes (0 keeps the file's size).
+		/// </summary>
+		private void MapFile(long capacity)
+		{
+			MMF?.Dispose();
+			MMF = MemoryMappedFile.CreateFromFile(MMFFileName, FileMode.Open, MMF_NAME, capacity);
+			_capacity = Math.Max(capacity, new FileInfo(MMFFileName).Length);
+		}
+
+		private void WriteRecord(int slot)
+		{
+			using (BinaryWriter writer = new BinaryWriter(MMF.CreateViewStream(HeaderSize + (long)slot * RecordSize, RecordSize)))
+				_records[slot].ToStream(writer);
+		}
+
+		/// <summary>
+		/// The stored record of the symbol, or null when the store holds none.
+		/// </summary>
+		public SymbolData FindSymbolItem(string symbol)
+		{
+			lock (_symbols)
+				return _symbols.TryGetValue(symbol, out SymbolData item) ? item : null;
+		}
+
+		/// <summary>
+		/// The symbol's record, added to the store (and the file) when it holds none yet.
+		/// </summary>
+		public SymbolData AddSymbolItem(string symbol)
+		{
+			lock (_symbols)
+			{
+				if (_symbols.TryGetValue(symbol, out SymbolData item))
+					return item;
+				if (HeaderSize + (_records.Count + 1L) * RecordSize > _capacity)
+					MapFile(HeaderSize + (_records.Count + (long)GrowBy) * RecordSize);
+				item = new SymbolData(symbol);
+				_records.Add(item);
+				_symbols[symbol] = item;
+				WriteRecord(_records.Count - 1);
+				using (MemoryMappedViewAccessor header = MMF.CreateViewAccessor(0, HeaderSize))
+					header.Write(sizeof(int), _records.Count);
+				return item;
+			}
 		}
 
 		private int ReadFileVersion()
@@ -89,10 +159,20 @@ namespace PRIRONOR.StoredData
 				return reader.ReadInt32();
 		}
 
+		/// <summary>
+		/// Writes every record back to its slot and unmaps the file.
+		/// </summary>
 		public void Close()
 		{
 			if (MMF == null)
 				return;
+			lock (_symbols)
+			{
+				for (int slot = 0; slot < _records.Count; slot++)
+					WriteRecord(slot);
+				_records.Clear();
+				_symbols.Clear();
+			}
 			MMF.Dispose();
 			MMF = null;
 		}
