@@ -107,6 +107,7 @@ namespace PRIRONOR
 		public void Run()
 		{
 			Dashboard = new MTDashboard();
+			LoadLayout();
 			var actionTimer = new Timer { Interval = 100 };
 			actionTimer.Tick += (s, e) => DoActions();
 			actionTimer.Start();
@@ -289,10 +290,83 @@ namespace PRIRONOR
 			InShutdown = true;
 			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
+			if (save) SaveLayout();
 			SDATA.Close();
 			SNEWS.Close();
 			if (restart) Application.Restart();
 			else Application.Exit();
 		}
+
+		#region Layout
+		/// <summary>
+		/// Raised when the windows of the user's saved layout have been opened after the login.
+		/// </summary>
+		public event EventHandler LayoutLoadCompleted;
+
+		/// <summary>
+		/// The current layout: the records of the open content windows, each naming its window's type.
+		/// </summary>
+		public List<Config.MTLayoutBase> CurrentLayout { get; } = new List<Config.MTLayoutBase>();
+
+		/// <summary>
+		/// The user's layout file, in the user's roaming data.
+		/// </summary>
+		public static string LayoutFileName => Path.Combine(MTSettings.UserRoamingDataPath, MTSettings.FileNameFromUserName(MTSettings.AppAccount?.Username) + "_Layout.xml");
+
+		private static System.Xml.Serialization.XmlSerializer LayoutSerializer => new System.Xml.Serialization.XmlSerializer(typeof(List<Config.MTLayoutBase>),
+			typeof(Config.MTLayoutBase).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Config.MTLayoutBase))).ToArray());
+
+		/// <summary>
+		/// Opens the content window a layout record names, through its MTContentWindow(MTLayoutBase)
+		/// constructor; the record stays in the current layout while the window is open.
+		/// </summary>
+		public MTContentWindow OpenContentWindow(Config.MTLayoutBase layout)
+		{
+			Type type = typeof(MTContentWindow).Assembly.GetType(layout.WindowType, true);
+			var window = (MTContentWindow)Activator.CreateInstance(type, layout);
+			CurrentLayout.Add(layout);
+			window.FormClosed += (s, e) => CurrentLayout.Remove(layout);
+			window.Show();
+			return window;
+		}
+
+		/// <summary>
+		/// Opens the windows of the user's saved layout, then raises LayoutLoadCompleted. With no
+		/// layout (a missing, empty or unreadable file) none opens, only the dashboard is there.
+		/// </summary>
+		private void LoadLayout()
+		{
+			List<Config.MTLayoutBase> layout = null;
+			if (File.Exists(LayoutFileName))
+			{
+				try
+				{
+					using (FileStream stream = File.OpenRead(LayoutFileName))
+						layout = (List<Config.MTLayoutBase>)LayoutSerializer.Deserialize(stream);
+				}
+				catch (InvalidOperationException)
+				{
+					// An unreadable file is a lost layout: start from none.
+				}
+			}
+			foreach (Config.MTLayoutBase record in layout ?? new List<Config.MTLayoutBase>())
+			{
+				record.VersionUpdateLayout();
+				if (MTSettings.DEBUGLayoutLoad) Trace.WriteLine("LAYOUT LOAD: " + record.CustToString(), LOGTags.INFO);
+				OpenContentWindow(record);
+			}
+			LayoutLoadCompleted?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// Writes the current layout to the user's layout file.
+		/// </summary>
+		private void SaveLayout()
+		{
+			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
+			using (FileStream stream = File.Create(LayoutFileName))
+				LayoutSerializer.Serialize(stream, CurrentLayout);
+		}
+		#endregion
 	}
 }

@@ -18,9 +18,7 @@ using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;
-using C1.Win.C1Input;
 using Newtonsoft.Json.Linq;
-using System.Speech.Synthesis;
 using System.Text;
 using Newtonsoft.Json;
 

@@ -10,6 +10,11 @@ namespace PRIRONOR.Config
 	public class MTLayoutBase
 	{
 		/// <summary>
+		/// The full name of the window's type; the layout opens that window from this record.
+		/// </summary>
+		public string WindowType { get; set; }
+
+		/// <summary>
 		/// Copies the fields every layout has into another layout.
 		/// </summary>
 		public void CopyTo(MTLayoutBase target)

@@ -79,7 +79,9 @@ namespace PRIRONOR
 					foreach (string file in Directory.GetFiles(MTSettings.UserRoamingDataPath))
 						AddFile(zip, file, "UserSettings/" + Path.GetFileName(file));
 				}
-				// The other kinds (portfolios, layouts, alerts, hotkeys, templates, ...) have no
+				if (content.HasFlag(ExportContent.CurrentLayout) && File.Exists(App.LayoutFileName))
+					AddFile(zip, App.LayoutFileName, "Layout/" + Path.GetFileName(App.LayoutFileName));
+				// The other kinds (portfolios, saved layouts, alerts, hotkeys, templates, ...) have no
 				// data in this build yet, so they add nothing.
 			}
 		}

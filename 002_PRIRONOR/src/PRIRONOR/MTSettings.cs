@@ -152,6 +152,36 @@ namespace PRIRONOR
 		private static void OnChartSettingsChanged(string name) { ChartSettingsChanged?.Invoke(null, new PropertyChangedEventArgs(name)); }
 		#endregion
 
+		#region Content windows
+		public static string AppCultureName;
+		public static bool DEBUG_UseCC;
+		public static bool DEBUG_UseNewSTARTUP;
+		public static bool RibbonAllowKeyTips = true;
+		/// <summary>
+		/// How long a window's error toast stays, in seconds.
+		/// </summary>
+		public static int TRADE_ErrorTooltipDuration = 5;
+		public static Shared.HotkeysSet Hotkeys = new Shared.HotkeysSet();
+		/// <summary>
+		/// Raised when KeyboardShortcuts is set.
+		/// </summary>
+		public static event EventHandler KeyboardShortcutsChanged;
+		private static MTShortcuts _keyboardShortcuts = new MTShortcuts();
+		public static MTShortcuts KeyboardShortcuts
+		{
+			get => _keyboardShortcuts;
+			set
+			{
+				_keyboardShortcuts = value;
+				KeyboardShortcutsChanged?.Invoke(null, EventArgs.Empty);
+			}
+		}
+		/// <summary>
+		/// Whether a keyboard shortcut is bound to the key.
+		/// </summary>
+		public static bool IsKeyUsed(System.Windows.Forms.Keys key) => KeyboardShortcuts.ActionKeys.ContainsValue(key);
+		#endregion
+
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";

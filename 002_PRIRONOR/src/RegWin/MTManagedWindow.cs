@@ -1,4 +1,10 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Runtime.InteropServices;
+using System.Threading;
 using System.Windows.Forms;
+using PRIRONOR.Util;
 
 namespace PRIRONOR.RegWin
 {
@@ -23,9 +29,106 @@ namespace PRIRONOR.RegWin
 		/// </summary>
 		public static readonly object WinStartupLock = new object();
 
+		/// <summary>
+		/// Whether windows build their ComponentOne controls one at a time, under C1Lock.
+		/// </summary>
+		public static bool UseC1Lock { get; set; } = true;
+
+		public static readonly object C1Lock = new object();
+
+		/// <summary>
+		/// The WM_COPYDATA message, which carries a COPYDATASTRUCT to another window.
+		/// </summary>
+		protected const uint WM_COPYDATA = 0x004A;
+
+		private static readonly Dictionary<IntPtr, Type> _ptrTypes = new Dictionary<IntPtr, Type>();
+		private readonly SynchronizationContext _syncContext;
+
 		public MTManagedWindow()
 		{
+			_syncContext = SynchronizationContext.Current as WindowsFormsSynchronizationContext ?? new WindowsFormsSynchronizationContext();
 			RegWinManager.RegisterWindow(this);
+		}
+
+		/// <summary>
+		/// With applyCulture, the thread that builds the window takes the culture named (none when
+		/// the name is empty) for its formats and texts.
+		/// </summary>
+		public MTManagedWindow(string cultureName, bool applyCulture) : this()
+		{
+			if (!applyCulture || string.IsNullOrEmpty(cultureName)) return;
+			CultureInfo culture = CultureInfo.GetCultureInfo(cultureName);
+			Thread.CurrentThread.CurrentCulture = culture;
+			Thread.CurrentThread.CurrentUICulture = culture;
+		}
+
+		/// <summary>
+		/// False for the windows that are more than a managed window (the content windows).
+		/// </summary>
+		public bool IsJustMTManagedWindow { get; protected set; } = true;
+
+		/// <summary>
+		/// Set once the window has closed.
+		/// </summary>
+		public bool IsClosed { get; private set; }
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			IsClosed = true;
+			base.OnFormClosed(e);
+		}
+
+		/// <summary>
+		/// The context of the thread the window was built on, its UI thread.
+		/// </summary>
+		public SynchronizationContext GetSyncContext()
+		{
+			return _syncContext;
+		}
+
+		/// <summary>
+		/// Runs work later on the window's UI thread; it may be called from any thread. An error of
+		/// the work is reported under name.
+		/// </summary>
+		public void UIPost(SendOrPostCallback work, string name = null)
+		{
+			_syncContext.Post(state =>
+			{
+				try
+				{
+					work(state);
+				}
+				catch (Exception ex)
+				{
+					MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged, null, null, ex, name ?? "UIPost");
+				}
+			}, null);
+		}
+
+		/// <summary>
+		/// An unmanaged copy of the struct, to hand to another window; FreePtr releases it.
+		/// </summary>
+		protected static IntPtr GetPtr<T>(T value) where T : struct
+		{
+			IntPtr ptr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(T)));
+			Marshal.StructureToPtr(value, ptr, false);
+			lock (_ptrTypes) _ptrTypes[ptr] = typeof(T);
+			return ptr;
+		}
+
+		/// <summary>
+		/// Releases a copy made by GetPtr, with the memory its fields point to (strings).
+		/// </summary>
+		protected static void FreePtr(IntPtr ptr)
+		{
+			Type type;
+			lock (_ptrTypes)
+			{
+				if (!_ptrTypes.TryGetValue(ptr, out type)) return;
+				_ptrTypes.Remove(ptr);
+			}
+			Marshal.DestroyStructure(ptr, type);
+			Marshal.FreeHGlobal(ptr);
 		}
 	}
 }

@@ -1,4 +1,7 @@
 using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace PRIRONOR.Util
 {
@@ -10,6 +13,38 @@ namespace PRIRONOR.Util
 		public static TimeSpan GetUpTime()
 		{
 			return TimeSpan.FromMilliseconds(Environment.TickCount & int.MaxValue);
+		}
+
+		/// <summary>
+		/// A window's new place, as WM_WINDOWPOSCHANGING/CHANGED carry it.
+		/// </summary>
+		[StructLayout(LayoutKind.Sequential)]
+		public struct WINDOWPOS
+		{
+			public IntPtr hwnd;
+			public IntPtr hwndInsertAfter;
+			public int x;
+			public int y;
+			public int cx;
+			public int cy;
+			public uint flags;
+		}
+
+		[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Unicode)]
+		private static extern IntPtr SendMessageUser32(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
+
+		/// <summary>
+		/// Sends a message to a window and waits until it is handled. Where there is no user32
+		/// (Mono on Linux), Mono's own window system delivers it to the program's windows.
+		/// </summary>
+		public static IntPtr SendMessage(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam)
+		{
+			if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+				return SendMessageUser32(hWnd, msg, wParam, lParam);
+			Type xplatUI = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI");
+			Type msgType = typeof(Control).Assembly.GetType("System.Windows.Forms.Msg");
+			MethodInfo send = xplatUI.GetMethod("SendMessage", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(IntPtr), msgType, typeof(IntPtr), typeof(IntPtr) }, null);
+			return (IntPtr)send.Invoke(null, new object[] { hWnd, Enum.ToObject(msgType, msg), wParam, lParam });
 		}
 	}
 }

@@ -39,6 +39,33 @@ namespace PRIRONOR
 			return index < 0 ? null : source.Substring(index + separator.Length);
 		}
 
+		/// <summary>
+		/// The text with every occurrence of oldValue replaced, in one pass (ordinal); null stays null.
+		/// </summary>
+		public static string ReplaceAll(this string source, string oldValue, string newValue)
+		{
+			return source?.Replace(oldValue, newValue);
+		}
+
+		/// <summary>
+		/// How many times value occurs in the text, without overlaps.
+		/// </summary>
+		public static int Count(this string source, string value)
+		{
+			int count = 0;
+			for (int index = source.IndexOf(value, StringComparison.Ordinal); index >= 0; index = source.IndexOf(value, index + value.Length, StringComparison.Ordinal))
+				count++;
+			return count;
+		}
+
+		/// <summary>
+		/// The caller's stack, at most depth frames, one per line.
+		/// </summary>
+		public static string GetStackTrace(int depth)
+		{
+			return string.Join("\r\n", new StackTrace(1, false).GetFrames().Take(depth).Select(f => f.GetMethod()?.DeclaringType?.Name + "." + f.GetMethod()?.Name));
+		}
+
 		public static bool StartsWithInvariantIgnoreCase(this string source, string value)
 		{
 			return source.StartsWith(value, StringComparison.InvariantCultureIgnoreCase);

@@ -131,6 +131,15 @@ namespace PRIRONOR.StoredData
 		}
 
 		/// <summary>
+		/// The stored record of the symbol, or null; with upperCase the name is upper-cased first,
+		/// as the store keeps it.
+		/// </summary>
+		public SymbolData FindSymbolItem(string symbol, bool upperCase)
+		{
+			return FindSymbolItem(upperCase ? symbol.ToUpperInvariant() : symbol);
+		}
+
+		/// <summary>
 		/// The symbol's record, added to the store (and the file) when it holds none yet.
 		/// </summary>
 		public SymbolData AddSymbolItem(string symbol)

@@ -1,3 +1,6 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
 namespace PRIRONOR.StoredData
 {
 	/// <summary>
@@ -11,6 +14,15 @@ namespace PRIRONOR.StoredData
 		public SymbolData(string sym)
 			: base(sym)
 		{
+		}
+
+		/// <summary>
+		/// The record as JSON: its public values by name, written by the serializer given (the
+		/// default one for null).
+		/// </summary>
+		public JObject GetJSON(JsonSerializer serializer)
+		{
+			return JObject.FromObject(this, serializer ?? JsonSerializer.CreateDefault());
 		}
 	}
 }
