@@ -1,0 +1,23 @@
+// Stand-in for the ComponentOne FlexGrid library (C1.Win.C1FlexGrid), a paid WinForms library that
+// no package registry serves: the data of a selection change.
+using System;
+
+namespace C1.Win.C1FlexGrid
+{
+	/// <summary>
+	/// A selection change: the selection before and after it. Setting Cancel in BeforeSelChange
+	/// keeps the old selection.
+	/// </summary>
+	public class RangeEventArgs : EventArgs
+	{
+		public RangeEventArgs(CellRange oldRange, CellRange newRange)
+		{
+			OldRange = oldRange;
+			NewRange = newRange;
+		}
+
+		public CellRange OldRange { get; }
+		public CellRange NewRange { get; }
+		public bool Cancel { get; set; }
+	}
+}
