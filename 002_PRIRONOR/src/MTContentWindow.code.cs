@@ -18,6 +18,7 @@ using PRIRONOR.RegWin;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util;
+using C1.Win.C1Input;
 using Newtonsoft.Json.Linq;
 using System.Text;
 using Newtonsoft.Json;
