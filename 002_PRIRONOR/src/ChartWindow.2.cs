@@ -7,19 +7,16 @@ using System.Text;
 using System.Threading;
 using System.Diagnostics;
 using System.Drawing;
-using System.Speech;
 using System.Windows.Forms;
 using C1.Win.C1Command;
 using C1.Win.C1SuperTooltip;
 using Steema.TeeChart;
-using MT.Config;
+using PRIRONOR.Config;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Trading;
 using PRIRONOR.Charting;
-using NRefactory.Autocomplete;
 using PRIRONOR.Util;
-using AeroWizard;
 using System.Security.AccessControl;
 
 // There are several sections to ChartWindow:

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using Steema.TeeChart;
 using Steema.TeeChart.Styles;
-using Steema.TeeChart.Tools;
 
 using PRIRONOR.Util;
 using PRIRONOR.StoredData;

@@ -182,6 +182,26 @@ namespace PRIRONOR
 		public static bool IsKeyUsed(System.Windows.Forms.Keys key) => KeyboardShortcuts.ActionKeys.ContainsValue(key);
 		#endregion
 
+		#region Chart window
+		/// <summary>
+		/// The culture of the program's dates and numbers: AppCultureName, else the thread's.
+		/// </summary>
+		public static System.Globalization.CultureInfo AppCulture => string.IsNullOrEmpty(AppCultureName) ? System.Globalization.CultureInfo.CurrentCulture : System.Globalization.CultureInfo.GetCultureInfo(AppCultureName);
+		/// <summary>
+		/// Whether the trace shows its date/time box on the bottom axis.
+		/// </summary>
+		public static bool CHART_TraceShowXYValues = true;
+		public static bool CHART_HoverPriceTooltip = true;
+		public static bool CHART_IndHandCursor = true;
+		public static bool CHART_IndSelectValue;
+		public static string QuantityFormat = "#,##0";
+		public static string PriceFormat = "#,##0.00##";
+		/// <summary>
+		/// The groups of charts whose traces are linked, by link colour.
+		/// </summary>
+		public static TraceLinkManager TraceLinkMgr = new TraceLinkManager();
+		#endregion
+
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";

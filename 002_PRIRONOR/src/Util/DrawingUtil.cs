@@ -4,7 +4,7 @@ using System.Windows.Forms;
 namespace PRIRONOR.Util
 {
 	/// <summary>
-	/// Extension methods for measuring text and picking colours.
+	/// Extension methods for measuring text, picking colours and rectangles.
 	/// </summary>
 	public static class DrawingUtil
 	{
@@ -23,6 +23,14 @@ namespace PRIRONOR.Util
 		{
 			double luminance = (0.299 * color.R + 0.587 * color.G + 0.114 * color.B) / 255;
 			return luminance > 0.5 ? Color.Black : Color.White;
+		}
+
+		/// <summary>
+		/// The rectangle's centre point.
+		/// </summary>
+		public static Point Center(this Rectangle rect)
+		{
+			return new Point(rect.Left + rect.Width / 2, rect.Top + rect.Height / 2);
 		}
 	}
 }

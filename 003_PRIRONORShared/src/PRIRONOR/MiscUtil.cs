@@ -103,6 +103,15 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
+		/// A price's text with two to four decimals (two to six below 1), so 12.5 gives "12.50"
+		/// and 0.000123 gives "0.000123".
+		/// </summary>
+		public static string NiceFormat(this double value)
+		{
+			return value.ToString(Math.Abs(value) < 1 ? "0.00####" : "0.00##", CultureInfo.CurrentCulture);
+		}
+
+		/// <summary>
 		/// The exception's type, message and stack, without source paths, followed by the inner
 		/// exceptions.
 		/// </summary>

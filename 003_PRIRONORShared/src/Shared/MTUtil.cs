@@ -28,6 +28,16 @@ namespace PRIRONOR.Shared
 		}
 
 		/// <summary>
+		/// The price step of a crypto currency quoted around price: five significant digits, so
+		/// 50000 gives 1 and 2000 gives 0.1.
+		/// </summary>
+		public static double CryptoTradeIncrement(double price)
+		{
+			if (price <= 0) return 0.00000001;
+			return Math.Pow(10, Math.Floor(Math.Log10(price)) - 4);
+		}
+
+		/// <summary>
 		/// The lowercase hex SHA-256 of the password's UTF-8 text, as the servers expect it; null for null.
 		/// </summary>
 		public static string GetPasswordHash(string password)

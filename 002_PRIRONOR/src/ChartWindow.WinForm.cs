@@ -1,0 +1,122 @@
+using System;
+using System.Windows.Forms;
+using PRIRONOR.Charting;
+using PRIRONOR.Config;
+using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
+using Steema.TeeChart;
+
+namespace PRIRONOR
+{
+	// 2. Basic WinForm methods
+	public partial class ChartWindow
+	{
+		public ChartWindow() : this(new MTLayoutChart())
+		{
+		}
+
+		/// <summary>
+		/// The chart window of a layout record: its symbol and its bars.
+		/// </summary>
+		public ChartWindow(MTLayoutBase layout) : base(layout)
+		{
+			InitializeComponent();
+			_layout = layout as MTLayoutChart ?? new MTLayoutChart(layout);
+			if (!string.IsNullOrEmpty(_layout.Symbol)) Symbol = new MTSymbol(_layout.Symbol.ToUpperInvariant());
+			TraceShowAlways = _layout.TraceShowAlways;
+			string bars = _layout.CandleTicks > 0 ? _layout.CandleTicks + "T" : _layout.CandleSize >= TimeSpan.TicksPerDay ? _layout.CandleSize / TimeSpan.TicksPerDay + "D" : _layout.CandleSize / TimeSpan.TicksPerMinute + "m";
+			tabChart.Text = StrSymbol + " " + bars;
+			Text = "Chart " + tabChart.Text;
+		}
+
+		protected override void OnLoad(EventArgs e)
+		{
+			base.OnLoad(e);
+			LoadChart();
+		}
+
+		/// <summary>
+		/// Builds the chart's data from the symbol's ticks in SData, its panes (the main pane and,
+		/// when the layout has it, the volume pane) and shows the latest bars; then the window
+		/// takes the mouse and follows the symbol's new ticks.
+		/// </summary>
+		private void LoadChart()
+		{
+			var symbolData = string.IsNullOrEmpty(StrSymbol) ? null : MTSettings.CurrentApp.SDATA.FindSymbolItem(StrSymbol, true);
+			if (symbolData != null)
+			{
+				ChartData = new ChartDataObject("CHART", symbolData, false)
+				{
+					TimeframeID = symbolData.TimeFrameID,
+					CandleSize = _layout.CandleSize,
+					CandleTicks = _layout.CandleTicks,
+					NumDays = _layout.NumDays,
+				};
+				ChartData.FullRecalc();
+				Charts = new ChartPaneList { new ChartPane(0, mainChart, ChartData) };
+				if (_layout.VolumePane) AddPane(new TChart { Name = "volumeChart", Dock = DockStyle.Bottom, Height = chartPanel.Height / 4 });
+				foreach (var pane in Charts) pane.RefreshChart(true);
+				ShowLatestBars();
+				ChartData.DataChanged += ChartData_DataChanged;
+			}
+			IsLoaded = true;
+		}
+
+		/// <summary>
+		/// Adds an indicator pane below the others, its chart wired as the main chart is.
+		/// </summary>
+		private void AddPane(TChart chart)
+		{
+			chart.Axes.Left.Visible = false;
+			chart.MouseDown += mainChart_MouseDown;
+			chart.MouseMove += mainChart_MouseMove;
+			chart.MouseLeave += mainChart_MouseLeave;
+			chart.Paint += Overlay_Paint;
+			chartPanel.Controls.Add(chart);
+			mainChart.BringToFront();
+			Charts.Add(new ChartPane(Charts.Count, chart, ChartData));
+		}
+
+		/// <summary>
+		/// New ticks of the symbol: they go into the chart on the window's thread.
+		/// </summary>
+		private void ChartData_DataChanged(object sender, EventArgs e)
+		{
+			if (IsClosed || IsDisposed) return;
+			UIPost(state =>
+			{
+				if (IsClosed || ChartData == null || ChartData.Killed) return;
+				bool newBar = ChartData.Update();
+				foreach (var pane in Charts) pane.RefreshChart(false);
+				// A new bar scrolls the view on when the last bar was in view.
+				if (newBar && MainScrollBar.Position + MainScrollBar.Span >= ChartData.IndexToX(ChartData.ChartCandles.Count - 2)) ShowLatestBars();
+				else ShowRange(MainScrollBar.Position);
+			}, "ChartWindow.DataChanged");
+		}
+
+		private void MainScrollBar_PositionChanged(object sender, EventArgs e)
+		{
+			ShowRange(MainScrollBar.Position);
+		}
+
+		private void mainChart_MouseLeave(object sender, EventArgs e)
+		{
+			MouseOnChart = false;
+			if (!_tracing) return;
+			_tracing = false;
+			TraceIndex = -1;
+			Charts?.RefreshOverlays();
+		}
+
+		protected override void OnFormClosed(FormClosedEventArgs e)
+		{
+			if (ChartData != null)
+			{
+				ChartData.DataChanged -= ChartData_DataChanged;
+				ChartData.Kill();
+				ChartData.Dispose();
+			}
+			base.OnFormClosed(e);
+		}
+	}
+}

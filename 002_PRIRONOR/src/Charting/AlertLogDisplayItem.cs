@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace PRIRONOR.Charting
+{
+	/// <summary>
+	/// An alert log entry drawn on a chart: its marks on the bar and on the axis.
+	/// </summary>
+	public class AlertLogDisplayItem
+	{
+		public RectangleF Detect1, Detect2;
+		public AlertLogEntry Alert;
+	}
+}

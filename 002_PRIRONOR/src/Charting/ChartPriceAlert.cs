@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+
+namespace PRIRONOR.Charting
+{
+	/// <summary>
+	/// A price alert as a chart shows it: its price, the price's text and the label's rectangle.
+	/// </summary>
+	public class ChartPriceAlert
+	{
+		public double Price;
+		public string sPrice;
+		public RectangleF Rect;
+	}
+}

@@ -1,0 +1,30 @@
+using System;
+using PRIRONOR.Config;
+using PRIRONOR.Trading;
+
+namespace PRIRONOR.Charting
+{
+	/// <summary>
+	/// The saved layout of a chart window: its symbol and its bars, CandleSize long each (DateTime
+	/// ticks) or of CandleTicks ticks each, the days it shows, its volume pane and its trace.
+	/// </summary>
+	[Serializable]
+	public class MTLayoutChart : MTLayoutTradeBase
+	{
+		public MTLayoutChart()
+		{
+			WindowType = typeof(ChartWindow).FullName;
+		}
+
+		public MTLayoutChart(MTLayoutBase baseParams) : base(baseParams)
+		{
+		}
+
+		public string Symbol { get; set; }
+		public long CandleSize { get; set; } = TimeSpan.TicksPerMinute;
+		public int CandleTicks { get; set; }
+		public int NumDays { get; set; } = 5;
+		public bool VolumePane { get; set; } = true;
+		public bool TraceShowAlways { get; set; } = true;
+	}
+}
