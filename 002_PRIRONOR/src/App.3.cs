@@ -96,6 +96,7 @@ namespace PRIRONOR
 			InStartup = false;
 			if (!loggedIn) return false;
 			SetUserSettings();
+			MTSettings.Hotkeys.Load(HotkeysSet.UserFileName);
 			MTSettings.AppAccount.Save();
 			nextRelogin = DateTime.UtcNow.AddTicks(ReloginInterval);
 			return true;

@@ -81,7 +81,9 @@ namespace PRIRONOR
 				}
 				if (content.HasFlag(ExportContent.CurrentLayout) && File.Exists(App.LayoutFileName))
 					AddFile(zip, App.LayoutFileName, "Layout/" + Path.GetFileName(App.LayoutFileName));
-				// The other kinds (portfolios, saved layouts, alerts, hotkeys, templates, ...) have no
+				if (content.HasFlag(ExportContent.Hotkeys) && File.Exists(Shared.HotkeysSet.UserFileName))
+					AddFile(zip, Shared.HotkeysSet.UserFileName, "Hotkeys/" + Path.GetFileName(Shared.HotkeysSet.UserFileName));
+				// The other kinds (portfolios, saved layouts, alerts, templates, ...) have no
 				// data in this build yet, so they add nothing.
 			}
 		}

@@ -182,6 +182,23 @@ namespace PRIRONOR
 		public static bool IsKeyUsed(System.Windows.Forms.Keys key) => KeyboardShortcuts.ActionKeys.ContainsValue(key);
 		#endregion
 
+		#region Settings window
+		private static SettingsUI.SettingsWindow _settingsWindow;
+		public static bool IsSettingsWindowOpen => _settingsWindow != null && !_settingsWindow.IsClosed;
+		public static bool IsSettingsWindowOpenWithNoMenu => IsSettingsWindowOpen && !_settingsWindow.MenuShown;
+		/// <summary>
+		/// Opens the settings window (or brings the open one forward) on the page.
+		/// </summary>
+		public static SettingsUI.SettingsWindow ShowSettingsWindow(Type page)
+		{
+			if (!IsSettingsWindowOpen) _settingsWindow = new SettingsUI.SettingsWindow();
+			_settingsWindow.ShowPage(page);
+			_settingsWindow.Show();
+			_settingsWindow.Activate();
+			return _settingsWindow;
+		}
+		#endregion
+
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";

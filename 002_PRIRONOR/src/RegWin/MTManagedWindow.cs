@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
+using C1.Win.C1Ribbon;
 using PRIRONOR.Util;
 
 namespace PRIRONOR.RegWin
@@ -129,6 +131,34 @@ namespace PRIRONOR.RegWin
 			}
 			Marshal.DestroyStructure(ptr, type);
 			Marshal.FreeHGlobal(ptr);
+		}
+
+		/// <summary>
+		/// The visual style the window is drawn in.
+		/// </summary>
+		protected VisualStyle WindowVisualStyle { get; private set; } = VisualStyle.Office2016White;
+
+		/// <summary>
+		/// Gives the control (with children, its child controls too) the colours of the window's
+		/// visual style.
+		/// </summary>
+		public void SetTheme(Control control, bool children)
+		{
+			bool dark = WindowVisualStyle == VisualStyle.Office2016Black;
+			control.BackColor = dark ? Color.FromArgb(45, 45, 48) : control is TreeView || control is TextBoxBase ? SystemColors.Window : SystemColors.Control;
+			control.ForeColor = dark ? Color.Gainsboro : SystemColors.ControlText;
+			if (children)
+				foreach (Control child in control.Controls)
+					SetTheme(child, true);
+		}
+
+		/// <summary>
+		/// Draws the whole window in the visual style again, also the controls added since.
+		/// </summary>
+		public void ForceReapplyVisualStyleOrTheme(VisualStyle style)
+		{
+			WindowVisualStyle = style;
+			SetTheme(this, true);
 		}
 	}
 }

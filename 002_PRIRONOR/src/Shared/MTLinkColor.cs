@@ -6,6 +6,7 @@ namespace PRIRONOR.Shared
 	public enum MTLinkColor
 	{
 		NONE,
-		ACTIVE
+		ACTIVE,
+		RED
 	}
 }

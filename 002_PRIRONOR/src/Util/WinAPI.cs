@@ -30,6 +30,17 @@ namespace PRIRONOR.Util
 			public uint flags;
 		}
 
+		/// <summary>
+		/// Window messages.
+		/// </summary>
+		public enum WM_ : uint
+		{
+			LBUTTONDOWN = 0x0201,
+			MOUSEWHEEL = 0x020A,
+			MOUSEHWHEEL = 0x020E,
+			PARENTNOTIFY = 0x0210
+		}
+
 		[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Unicode)]
 		private static extern IntPtr SendMessageUser32(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 

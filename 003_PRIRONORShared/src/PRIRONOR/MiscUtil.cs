@@ -76,6 +76,25 @@ namespace PRIRONOR
 			return int.TryParse(source, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : defaultValue;
 		}
 
+		public static bool EqualsInvariantIgnoreCase(this string source, string value)
+		{
+			return string.Equals(source, value, StringComparison.InvariantCultureIgnoreCase);
+		}
+
+		public static decimal TryParse(this string source, decimal defaultValue)
+		{
+			return decimal.TryParse(source, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// The date in the given format, or defaultValue; with trim, spaces around the text are allowed.
+		/// </summary>
+		public static DateTime TryParse(this string source, DateTime defaultValue, string format, IFormatProvider provider, DateTimeStyles styles, bool trim)
+		{
+			if (trim) source = source?.Trim();
+			return DateTime.TryParseExact(source, format, provider, styles, out DateTime value) ? value : defaultValue;
+		}
+
 		public static T GetStringEnum<T>(this string source, T defaultValue, bool ignoreCase) where T : struct
 		{
 			return Enum.TryParse(source, ignoreCase, out T value) && Enum.IsDefined(typeof(T), value) ? value : defaultValue;

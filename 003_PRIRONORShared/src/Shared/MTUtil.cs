@@ -84,5 +84,15 @@ namespace PRIRONOR.Shared
 			if (exchange == '\0') return "";
 			return ExchangeCodes.TryGetValue(exchange, out string code) ? code : exchange.ToString();
 		}
+
+		/// <summary>
+		/// The symbols of a list separated by commas, semicolons, spaces or lines, upper-cased; empty
+		/// for an empty list, null when one of them is not a symbol.
+		/// </summary>
+		public static string[] ParseSymbolsToArray(string symbols)
+		{
+			string[] list = (symbols ?? "").ToUpperInvariant().Split(new[] { ',', ';', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			return list.All(symbol => Regex.IsMatch(symbol, @"^[A-Z0-9.\-/^$=:]+$")) ? list : null;
+		}
 	}
 }

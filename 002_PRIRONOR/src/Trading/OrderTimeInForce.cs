@@ -1,0 +1,10 @@
+namespace PRIRONOR.Trading
+{
+	/// <summary>
+	/// How long an order stays in force.
+	/// </summary>
+	public enum OrderTimeInForce
+	{
+		Day
+	}
+}
