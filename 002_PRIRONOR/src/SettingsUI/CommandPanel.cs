@@ -10,7 +10,7 @@ namespace PRIRONOR.SettingsUI
 	/// </summary>
 	public class CommandPanel : HotkeySection
 	{
-		public readonly TreeView Tree = new TreeView { LabelEdit = true, ShowNodeToolTips = true, Top = 22 };
+		public readonly TreeView Tree = new TreeView { BorderStyle = BorderStyle.None, LabelEdit = true, ShowNodeToolTips = true, Top = 22 };
 		public readonly CheckBox cbDisable = new CheckBox { Dock = DockStyle.Right, Width = 70, Text = "Disable" };
 
 		public CommandPanel()

@@ -76,35 +76,34 @@ namespace PRIRONOR.SettingsUI
 
 		/// <summary>
 		/// Opens an editor for the hotkey on a UI thread of its own, placed over the owner, and
-		/// returns it once it is created.
+		/// returns it once it is shown with the hotkey loaded.
 		/// </summary>
 		public static HotkeyEditor CreateInThread(HotkeysSet hotkeys, MTHotkeyRec key, JObject globalVars, SaveHotkeyMethod saveMethod, bool isGlobal, Control owner)
 		{
 			HotkeyEditor editor = null;
 			Rectangle? ownerBounds = owner?.Bounds;
-			using (var created = new ManualResetEventSlim())
+			var shown = new ManualResetEventSlim();
+			var thread = new Thread(() =>
 			{
-				var thread = new Thread(() =>
+				try
 				{
-					try
+					editor = new HotkeyEditor(hotkeys, key, globalVars, saveMethod, isGlobal);
+					if (ownerBounds != null)
 					{
-						editor = new HotkeyEditor(hotkeys, key, globalVars, saveMethod, isGlobal);
-						if (ownerBounds != null)
-						{
-							editor.StartPosition = FormStartPosition.Manual;
-							editor.Location = new Point(ownerBounds.Value.X + (ownerBounds.Value.Width - editor.Width) / 2, ownerBounds.Value.Y + (ownerBounds.Value.Height - editor.Height) / 2);
-						}
+						editor.StartPosition = FormStartPosition.Manual;
+						editor.Location = new Point(ownerBounds.Value.X + (ownerBounds.Value.Width - editor.Width) / 2, ownerBounds.Value.Y + (ownerBounds.Value.Height - editor.Height) / 2);
 					}
-					finally
-					{
-						created.Set();
-					}
+					editor.Shown += (s, e) => shown.Set();
 					Application.Run(editor);
-				}) { IsBackground = true, Name = "HotkeyEditor" };
-				thread.SetApartmentState(ApartmentState.STA);
-				thread.Start();
-				created.Wait();
-			}
+				}
+				finally
+				{
+					shown.Set();
+				}
+			}) { IsBackground = true, Name = "HotkeyEditor" };
+			thread.SetApartmentState(ApartmentState.STA);
+			thread.Start();
+			shown.Wait();
 			return editor;
 		}
 

@@ -79,6 +79,7 @@ namespace PRIRONOR.SettingsUI
 			// 
 			// Tree
 			// 
+			this.Tree.BorderStyle = System.Windows.Forms.BorderStyle.None;
 			this.Tree.LabelEdit = true;
 			this.Tree.Location = new System.Drawing.Point(0, 22);
 			this.Tree.Name = "Tree";
@@ -95,7 +96,7 @@ namespace PRIRONOR.SettingsUI
 			this.panBottom.Controls.Add(this.btSave);
 			this.panBottom.Controls.Add(this.btCancel);
 			this.panBottom.Dock = System.Windows.Forms.DockStyle.Bottom;
-			this.panBottom.Height = 64;
+			this.panBottom.Size = new System.Drawing.Size(524, 64);
 			this.panBottom.Name = "panBottom";
 			// 
 			// lbStatus

@@ -13,7 +13,7 @@ namespace PRIRONOR.SettingsUI
 	public static class HotkeyEditorTrees
 	{
 		/// <summary>
-		/// Shows the JSON in the tree, which is named caption.
+		/// Shows the JSON in the tree, which is named caption; THEN and ELSE are left untagged.
 		/// </summary>
 		public static void FillFromJSON_Vars(TreeView tree, JObject vars, string caption)
 		{
@@ -29,8 +29,8 @@ namespace PRIRONOR.SettingsUI
 				if (p.Value is JObject o && p.Name.StartsWith("IF "))
 				{
 					TreeNode ifNode = nodes.Add("IF");
-					ifNode.Tag = "IF";
-					ifNode.Nodes.Add(new TreeNode(p.Name.Substring(3)) { Tag = "COND" });
+					ifNode.Tag = new HotkeyNodeTag("IF");
+					ifNode.Nodes.Add(new TreeNode(p.Name.Substring(3)) { Tag = new HotkeyNodeTag("COND") });
 					foreach (string branch in new[] { "THEN", "ELSE" })
 						if (o[branch] is JObject b)
 							AddNodes(ifNode.Nodes.Add(branch).Nodes, b);
@@ -40,18 +40,18 @@ namespace PRIRONOR.SettingsUI
 					for (int i = 0; i < legs.Count; i++)
 					{
 						TreeNode leg = nodes.Add("Leg " + (i + 1));
-						leg.Tag = "LEG" + i;
+						leg.Tag = new HotkeyNodeTag("LEG" + i);
 						if (legs[i] is JObject l) AddNodes(leg.Nodes, l);
 					}
 				}
 				else if (p.Value is JObject child)
 				{
 					TreeNode node = nodes.Add(p.Name);
-					node.Tag = p.Name.ToUpperInvariant();
+					node.Tag = new HotkeyNodeTag(p.Name.ToUpperInvariant());
 					AddNodes(node.Nodes, child);
 				}
 				else
-					nodes.Add(new TreeNode(p.Name + " = " + p.Value) { Tag = "VAR" });
+					nodes.Add(new TreeNode(p.Name + " = " + p.Value) { Tag = new HotkeyNodeTag("VAR") });
 			}
 		}
 
@@ -60,7 +60,7 @@ namespace PRIRONOR.SettingsUI
 		/// </summary>
 		public static void MakeTree_Vars(TreeNode node, JObject json)
 		{
-			string tag = (node.Tag as HotkeyNodeTag)?.Tag ?? node.Tag as string;
+			string tag = (node.Tag as HotkeyNodeTag)?.Tag;
 			if (tag == "VAR")
 				json[HotkeyRun.GetVarName(node.Text, true)] = HotkeyRun.GetExpression(node.Text);
 			else if (tag == "IF")
