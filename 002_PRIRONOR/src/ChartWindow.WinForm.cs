@@ -2,6 +2,7 @@ using System;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using Steema.TeeChart;
@@ -11,6 +12,8 @@ namespace PRIRONOR
 	// 2. Basic WinForm methods
 	public partial class ChartWindow
 	{
+		private Streamer.Streamer _streamer;
+
 		public ChartWindow() : this(new MTLayoutChart())
 		{
 		}
@@ -36,13 +39,14 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Builds the chart's data from the symbol's ticks in SData, its panes (the main pane and,
-		/// when the layout has it, the volume pane) and shows the latest bars; then the window
-		/// takes the mouse and follows the symbol's new ticks.
+		/// Builds the chart's data from the symbol's ticks in SData (adding the symbol there when
+		/// it is new), its panes (the main pane and, when the layout has it, the volume pane) and
+		/// shows the latest bars; then the window takes the mouse and follows the symbol's new
+		/// ticks, which the layout's streamer (when it names one) sends for the symbol.
 		/// </summary>
 		private void LoadChart()
 		{
-			var symbolData = string.IsNullOrEmpty(StrSymbol) ? null : MTSettings.CurrentApp.SDATA.FindSymbolItem(StrSymbol, true);
+			var symbolData = string.IsNullOrEmpty(StrSymbol) ? null : MTSettings.CurrentApp.SDATA.AddSymbolItem(StrSymbol);
 			if (symbolData != null)
 			{
 				ChartData = new ChartDataObject("CHART", symbolData, false)
@@ -58,6 +62,12 @@ namespace PRIRONOR
 				foreach (var pane in Charts) pane.RefreshChart(true);
 				ShowLatestBars();
 				ChartData.DataChanged += ChartData_DataChanged;
+				if (!string.IsNullOrEmpty(_layout.StreamerID))
+				{
+					_streamer = MTSettings.CurrentApp.StreamSys.GetStreamer(_layout.StreamerID, null, this, false, "Chart");
+					_streamer?.AddSymbol(StrSymbol, StreamerSymbolSubType.L1);
+					_streamer?.RequestBackfill(StrSymbol);
+				}
 			}
 			IsLoaded = true;
 		}
@@ -78,16 +88,19 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// New ticks of the symbol: they go into the chart on the window's thread.
+		/// New ticks of the symbol: they go into the chart on the window's thread (after a backfill
+		/// the chart is built again).
 		/// </summary>
-		private void ChartData_DataChanged(object sender, EventArgs e)
+		private void ChartData_DataChanged(object sender, SymbolDataEventArgs e)
 		{
 			if (IsClosed || IsDisposed) return;
 			UIPost(state =>
 			{
 				if (IsClosed || ChartData == null || ChartData.Killed) return;
-				bool newBar = ChartData.Update();
-				foreach (var pane in Charts) pane.RefreshChart(false);
+				bool backfill = e.ChangeType == SymbolDataChangeType.Backfill;
+				if (backfill) ChartData.FullRecalc();
+				bool newBar = backfill || ChartData.Update();
+				foreach (var pane in Charts) pane.RefreshChart(backfill);
 				// A new bar scrolls the view on when the last bar was in view.
 				if (newBar && MainScrollBar.Position + MainScrollBar.Span >= ChartData.IndexToX(ChartData.ChartCandles.Count - 2)) ShowLatestBars();
 				else ShowRange(MainScrollBar.Position);
@@ -110,6 +123,7 @@ namespace PRIRONOR
 
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
+			_streamer?.RemoveSymbol(StrSymbol, StreamerSymbolSubType.L1);
 			if (ChartData != null)
 			{
 				ChartData.DataChanged -= ChartData_DataChanged;

@@ -23,7 +23,7 @@ namespace PRIRONOR.Charting
 		/// </summary>
 		public List<Tuple<string, string>> Lines { get; } = new List<Tuple<string, string>>();
 		public Font Font { get; set; } = new Font("Arial", 8f);
-		public Brush BackBrush { get; set; } = new SolidBrush(Color.FromArgb(230, Color.LightYellow));
+		public Brush BackBrush { get; set; } = Brushes.LightYellow;
 		public Brush TextBrush { get; set; } = Brushes.Black;
 		public Pen BorderPen { get; set; } = Pens.Gray;
 		/// <summary>

@@ -5,7 +5,7 @@ using PRIRONOR.Trading;
 namespace PRIRONOR.Charting
 {
 	/// <summary>
-	/// The saved layout of a chart window: its symbol and its bars, CandleSize long each (DateTime
+	/// The saved layout of a chart window: its symbol, the streamer that sends it and its bars, CandleSize long each (DateTime
 	/// ticks) or of CandleTicks ticks each, the days it shows, its volume pane and its trace.
 	/// </summary>
 	[Serializable]
@@ -21,6 +21,10 @@ namespace PRIRONOR.Charting
 		}
 
 		public string Symbol { get; set; }
+		/// <summary>
+		/// The site whose streamer sends the symbol's ticks; none when empty.
+		/// </summary>
+		public string StreamerID { get; set; }
 		public long CandleSize { get; set; } = TimeSpan.TicksPerMinute;
 		public int CandleTicks { get; set; }
 		public int NumDays { get; set; } = 5;

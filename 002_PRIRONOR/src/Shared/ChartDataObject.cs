@@ -32,6 +32,7 @@ namespace PRIRONOR.Shared
 			ID = id;
 			Symbol = symbol;
 			_noLiveUpdates = noLiveUpdates;
+			if (!noLiveUpdates) Symbol.Changed += Symbol_Changed;
 		}
 
 		public string ID { get; }
@@ -60,6 +61,9 @@ namespace PRIRONOR.Shared
 
 		public TimeOffset[] Offsets { get; private set; } = new TimeOffset[0];
 		public List<ChartCandle> ChartCandles { get; } = new List<ChartCandle>();
+		/// <summary>
+		/// The chart's ticks, their times moved onto the chart's time axis (milliseconds).
+		/// </summary>
 		public List<TickQuote> ChartTicks { get; } = new List<TickQuote>();
 		/// <summary>
 		/// When the data must be built again: the end of its newest day (DateTime ticks, UTC).
@@ -91,9 +95,10 @@ namespace PRIRONOR.Shared
 		public bool HasLastBar => ChartCandles.Count > 0;
 
 		/// <summary>
-		/// Raised (on the streamer's thread) when the symbol has new ticks for Update.
+		/// Raised (on the streamer's thread) when the symbol has new ticks: for Update after a
+		/// quote, for FullRecalc after a backfill.
 		/// </summary>
-		public event EventHandler DataChanged;
+		public event EventHandler<SymbolDataEventArgs> DataChanged;
 
 		/// <summary>
 		/// Builds the chart again from the symbol's ticks, keeping its latest NumDays days (no more
@@ -108,10 +113,10 @@ namespace PRIRONOR.Shared
 			_lastCandleDay = -1;
 			var ticks = ReadTicks(0);
 			int numDays = NumDaysRestricted > 0 ? Math.Min(NumDays, NumDaysRestricted) : NumDays;
-			var days = ticks.Select(t => EasternDayStart(t.Item1)).Distinct().OrderBy(d => d).ToList();
+			var days = ticks.Select(t => EasternDayStart(t.QuoteTimeTicks * TimeSpan.TicksPerMillisecond)).Distinct().OrderBy(d => d).ToList();
 			long firstDay = days.Count > numDays ? days[days.Count - numDays] : long.MinValue;
 			foreach (var tick in ticks)
-				if (tick.Item1 >= firstDay) AddTick(tick.Item1, tick.Item2, tick.Item3);
+				if (tick.QuoteTimeTicks * TimeSpan.TicksPerMillisecond >= firstDay) AddTick(tick);
 		}
 
 		/// <summary>
@@ -123,7 +128,7 @@ namespace PRIRONOR.Shared
 			if (Killed) return false;
 			int count = ChartCandles.Count;
 			foreach (var tick in ReadTicks(_ticksRead))
-				AddTick(tick.Item1, tick.Item2, tick.Item3);
+				AddTick(tick);
 			return ChartCandles.Count != count;
 		}
 
@@ -165,7 +170,13 @@ namespace PRIRONOR.Shared
 		/// </summary>
 		public void Kill()
 		{
+			if (!Killed && !_noLiveUpdates) Symbol.Changed -= Symbol_Changed;
 			Killed = true;
+		}
+
+		private void Symbol_Changed(object sender, SymbolDataEventArgs e)
+		{
+			if (e.ChangeType != SymbolDataChangeType.Depth) DataChanged?.Invoke(this, e);
 		}
 
 		public void Dispose()
@@ -176,12 +187,14 @@ namespace PRIRONOR.Shared
 		}
 
 		/// <summary>
-		/// Adds a tick (time in UTC DateTime ticks) to its day, its bar and the chart's ticks. A
-		/// tick older than the newest day is left out.
+		/// Adds a tick to its day, its bar and the chart's ticks. A filtered tick, one without a
+		/// price and one older than the newest day are left out.
 		/// </summary>
-		private void AddTick(long utc, double price, double size)
+		private void AddTick(TickQuote tick)
 		{
-			if (price <= 0) return;
+			if (tick.IsFilteredOrDeleted || tick.Price <= 0) return;
+			long utc = tick.QuoteTimeTicks * TimeSpan.TicksPerMillisecond;
+			double price = tick.Price.ToDouble(), size = tick.Size.ToDouble();
 			int d = Offsets.Length - 1;
 			if (d < 0 || utc > Offsets[d].OrigTo)
 				d = StartDay(utc);
@@ -190,7 +203,8 @@ namespace PRIRONOR.Shared
 			long chartTicks = utc + Offsets[d].Offset;
 			if (Offsets[d].FirstTick < 0) Offsets[d].FirstTick = ChartTicks.Count;
 			Offsets[d].LastTick = ChartTicks.Count;
-			ChartTicks.Add(new TickQuote { QuoteTimeTicks = chartTicks / 10000, Price = price, Size = size });
+			tick.QuoteTimeTicks = chartTicks / TimeSpan.TicksPerMillisecond;
+			ChartTicks.Add(tick);
 			TimeOffset.UpdateHighLow(Offsets, d, (float)price, chartTicks, true);
 
 			var last = ChartCandles.Count > 0 ? ChartCandles[ChartCandles.Count - 1] : null;
@@ -251,13 +265,21 @@ namespace PRIRONOR.Shared
 		}
 
 		/// <summary>
-		/// The symbol's ticks from index on, as (UTC time, price, size), read under its lock.
+		/// The symbol's ticks from index on, read under its lock.
 		/// </summary>
-		private List<Tuple<long, double, double>> ReadTicks(int from)
+		private List<TickQuote> ReadTicks(int from)
 		{
-			var ticks = new List<Tuple<long, double, double>>();
-			// TICKS: read from the symbol's tick store (the streamer's issue)
-			_ticksRead = from + ticks.Count;
+			var ticks = new List<TickQuote>();
+			Symbol.SymbolLock.EnterReadLock();
+			try
+			{
+				for (int i = from; i < Symbol.NumTicks; i++) ticks.Add(Symbol.GetTick(i));
+				_ticksRead = Symbol.NumTicks;
+			}
+			finally
+			{
+				Symbol.SymbolLock.ExitReadLock();
+			}
 			return ticks;
 		}
 	}
