@@ -26,8 +26,8 @@ namespace PRIRONOR
 		private readonly List<SiteSettingsGeneric> _sites = new List<SiteSettingsGeneric>
 		{
 			new SiteSettingsGeneric { ID = "TORREREN", Name = "Torreren", SupportedSubs = "|L1|L2|TRADE|" },
-			new SiteSettingsGeneric { ID = "ALARICL", Name = "Alaric", SupportedSubs = "|TRADE|" },
-			new SiteSettingsGeneric { ID = "QUOTEMEDIA", Name = "QuoteMedia", SupportedSubs = "|L1|" },
+			new SiteSettingsGeneric { ID = "ALARICL", Name = "Alaric", SupportedSubs = "|TRADE|", IsOAUTH = true },
+			new SiteSettingsGeneric { ID = "QUOTEMEDIA", Name = "QuoteMedia", SupportedSubs = "|L1|SnapshotL1Change|" },
 		};
 		private readonly object sendLogsLock = new object();
 		private Task sendLogsTask;
@@ -52,6 +52,10 @@ namespace PRIRONOR
 		public MTDashboard Dashboard { get; private set; }
 		public bool InStartup { get; private set; }
 		public bool InShutdown { get; private set; }
+		/// <summary>
+		/// Set while the login of quote streamers waits for a layout that is loading.
+		/// </summary>
+		public bool InLayoutReloadDelayed { get; set; }
 		public DateTime LastAppActivity { get; private set; } = DateTime.UtcNow;
 		/// <summary>
 		/// Raised on the main thread when the streamers that may trade have changed.
@@ -71,6 +75,7 @@ namespace PRIRONOR
 		{
 			MTSettings.AuthAPIURL = CommandLineGetValue("/AUTHAPI") ?? MTSettings.AuthAPIURL;
 			MTSettings.ShareURL = CommandLineGetValue("/SHAREURL") ?? MTSettings.ShareURL;
+			MTSettings.FeedURL = CommandLineGetValue("/FEEDURL") ?? MTSettings.FeedURL;
 			if (MTLogging.LogFileName == null) MTLogging.Start(MTSettings.LogPath);
 			MTLogging.LogRollover += LOGGING_LogRollover;
 			SDATA.BeforeOpenMMF += SDATA_BeforeOpenMMF;
@@ -289,6 +294,7 @@ namespace PRIRONOR
 			InShutdown = true;
 			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
+			StreamSys.KillAll();
 			SDATA.Close();
 			SNEWS.Close();
 			if (restart) Application.Restart();

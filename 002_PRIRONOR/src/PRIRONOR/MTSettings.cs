@@ -10,6 +10,7 @@ using System.Linq;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
+using System.Windows.Forms;
 
 namespace PRIRONOR
 {
@@ -150,6 +151,53 @@ namespace PRIRONOR
 		public static Color CHART_IndSelectColor { get => _chartIndSelectColor; set { _chartIndSelectColor = value; OnChartSettingsChanged(nameof(CHART_IndSelectColor)); } }
 		public static int CHART_IndSelectThickness { get => _chartIndSelectThickness; set { _chartIndSelectThickness = value; OnChartSettingsChanged(nameof(CHART_IndSelectThickness)); } }
 		private static void OnChartSettingsChanged(string name) { ChartSettingsChanged?.Invoke(null, new PropertyChangedEventArgs(name)); }
+		#endregion
+
+		#region Streamer
+		/// <summary>
+		/// The market-data server the streamers connect to; /FEEDURL=tcp://host:port/ points runs
+		/// and tests at the local stand-in.
+		/// </summary>
+		public static string FeedURL = "tcp://feed.vendor-site.example:9100/";
+
+		/// <summary>
+		/// True when the account lacks one of the permissions the site needs.
+		/// </summary>
+		public static bool ACCOUNT_RestrictSites(LoginFlags needed, string siteID)
+		{
+			return needed != LoginFlags.NONE && (AppAccount == null || (AppAccount.Flags & needed) != needed);
+		}
+
+		/// <summary>
+		/// Tells the user that the account does not include what the site needs, and offers the
+		/// vendor's site; true when the user chose to open it.
+		/// </summary>
+		public static bool ACCOUNT_AccessPrompt(IWin32Window owner, LoginFlags needed, int used, int allowed, bool isLimit, bool showSites, bool showUpgrade, bool modal, string restrictingSite = null)
+		{
+			var tdp = new TaskDialog.TaskDialogParams
+			{
+				EventID = "ACCESS_" + restrictingSite,
+				Owner = owner,
+				Title = "Account access",
+				MainInstruction = $"Your account does not include {restrictingSite ?? needed.ToString()}.",
+				Content = showUpgrade ? "Open the vendor's site to change your subscription?" : null,
+				Buttons = TaskDialog.eTaskDialogButtons.OKCancel,
+				IsModal = modal,
+			};
+			if (TaskDialog.TaskDialog.ShowTaskDialogBox(tdp) != DialogResult.OK) return false;
+			if (showSites) SiteLogin(restrictingSite);
+			return true;
+		}
+
+		/// <summary>
+		/// The user's login for a site as text for the log: encrypted with the account's key, or
+		/// masked before the account has one.
+		/// </summary>
+		public static string CryptUserInfo(SiteSettingsUser info)
+		{
+			string text = $"{info?.NodeID}|{info?.Username}|{info?.Password}|{info?.ExtraField}";
+			return AccountCryptObj.CryptKey == null ? text.CryptUserInfo() : AccountCryptObj.EncryptStr2Str(text);
+		}
 		#endregion
 
 		public static string GetSystemInfo()

@@ -14,5 +14,14 @@ namespace PRIRONOR.RScriptBase
 		/// The site whose login this one shares, or null.
 		/// </summary>
 		public string LinkedSiteID { get; set; }
+		/// <summary>
+		/// The site logs in with OAuth keys (the user's CK, CS, AT and AS).
+		/// </summary>
+		public bool IsOAUTH { get; set; }
+
+		public bool Supports(StreamerSymbolSubType subType)
+		{
+			return (SupportedSubs ?? "").Contains("|" + subType + "|");
+		}
 	}
 }

@@ -1,10 +1,22 @@
 namespace PRIRONOR.RScriptBase
 {
 	/// <summary>
-	/// The kind of data a site streams; None asks for every site.
+	/// The kind of data a site streams; None asks for every site. L2_L1only is a Level II
+	/// subscription made for its Level I data; SFrame and the Snapshot kinds are the snapshot
+	/// requests of sites that send snapshots instead of a stream.
 	/// </summary>
 	public enum StreamerSymbolSubType
 	{
 		None,
+		L1,
+		L2,
+		TRADE,
+		FundData,
+		L2_L1only,
+		Unknown,
+		SFrame,
+		SnapshotL1Change,
+		SnapshotSLbl,
+		SnapshotLUpd,
 	}
 }

@@ -1,17 +1,11 @@
 using PRIRONOR.RScriptBase;
-using PRIRONOR.Shared;
-using PRIRONOR.Util;
-using System;
-using System.Diagnostics;
-using System.IO;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace PRIRONOR.Streamer
 {
 	/// <summary>
-	/// A streamer's identity, login and state: Start logs in to the streamer's site, and the
-	/// state tells how the login went.
+	/// A streamer's identity, login and state: Start runs the streamer's loop, which logs in to
+	/// the streamer's site through its script, and the state tells how the login went.
 	/// </summary>
 	public partial class Streamer
 	{
@@ -22,6 +16,11 @@ namespace PRIRONOR.Streamer
 		{
 			StreamerID = streamerID;
 			InstanceID = Interlocked.Increment(ref _lastInstanceID);
+			SiteSettingsGeneric site = MTSettings.CurrentApp?.GetSite(streamerID);
+			supportsFundData = site?.Supports(StreamerSymbolSubType.FundData) == true;
+			StreamerScript = new StreamerScript(this, site);
+			_symlist = new StreamerSymbolList(this);
+			_symlist.ListChanged += _symlist_ListChanged;
 		}
 
 		public string StreamerID { get; private set; }
@@ -34,8 +33,18 @@ namespace PRIRONOR.Streamer
 		/// </summary>
 		public bool InAppLogin { get; set; }
 		public TradeSettingsUser TradeSiteInfo { get; private set; }
-		public string LastErrorMessage { get; private set; }
-		public StreamerStates State { get => _state; set => _state = value; }
+		public string LastErrorMessage { get; internal set; }
+		public StreamerStates State
+		{
+			get => _state;
+			set
+			{
+				StreamerStates oldState = _state;
+				if (oldState == value) return;
+				_state = value;
+				OnStateChanged(new StateChangedEventArgs(oldState, value));
+			}
+		}
 
 		public void UpdateTradeSiteInfo(TradeSettingsUser trade)
 		{
@@ -43,12 +52,13 @@ namespace PRIRONOR.Streamer
 		}
 
 		/// <summary>
-		/// Starts the login unless the streamer has already started.
+		/// Starts the streamer's loop, which logs in unless paused.
 		/// </summary>
 		public void Start(bool paused)
 		{
-			if (State != StreamerStates.NotStarted || paused) return;
-			ForceRelogin();
+			if (paused) Pause();
+			else Resume();
+			StartThread();
 		}
 
 		/// <summary>
@@ -56,51 +66,10 @@ namespace PRIRONOR.Streamer
 		/// </summary>
 		public void ForceRelogin()
 		{
-			State = StreamerStates.StartingLogin;
 			LastErrorMessage = null;
-			Task.Factory.StartNew(Login, CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).LogExceptions("Streamer.Login " + StreamerID);
-		}
-
-		/// <summary>
-		/// Sends the credentials to the site's sign-in service and sets the state from its reply:
-		/// Connected when accepted, INITIALIZED when refused, ErrorState when there is no usable reply.
-		/// </summary>
-		private void Login()
-		{
-			State = StreamerStates.LoggingIn;
-			var httpInst = streamerBase.CommonHTTPHost.GetInstance(this);
-			httpInst.UserAgent = MTSettings.AppUserAgent;
-			httpInst.LogURLFilter = (source) => source.Replace(MTUtil.GetPasswordHash(Password ?? ""), "<**********>");
-			string reply = httpInst.POST(MTSettings.AuthAPIURL, $"cmd=STREAMLOGIN&site={StreamerID.UrlEncode()}&uid={(Username ?? "").UrlEncode()}&pwd={MTUtil.GetPasswordHash(Password ?? "")}&AppVer={MTSettings.AppVersion}&MID={MTSettings.MachineID}");
-			if (string.IsNullOrWhiteSpace(reply))
-			{
-				LastErrorMessage = $"Login server not reachable ({httpInst.StatusCode})";
-				State = StreamerStates.ErrorState;
-				return;
-			}
-			var pageReader = new MTPageReader(reply);
-			try
-			{
-				pageReader.SkipToTag("ResponseStatus", true);
-				if (pageReader.ReadToTag("/ResponseStatus") == "OK")
-				{
-					pageReader.Rewind();
-					if (pageReader.Exists("<Email>"))
-					{
-						pageReader.SkipToTag("Email", true);
-						TORREREN_SharedData.AppUserEmail = pageReader.ReadToTag("/Email");
-					}
-					State = StreamerStates.Connected;
-					return;
-				}
-				pageReader.Rewind();
-				pageReader.SkipToTag("ErrorDetail", true);
-				LastErrorMessage = pageReader.ReadToTag("/ErrorDetail");
-			}
-			catch (EndOfStreamException) { /*a reply without the tag*/ }
-			if (string.IsNullOrWhiteSpace(LastErrorMessage)) LastErrorMessage = "Login refused";
-			if (MTLogging.Level(10)) Trace.WriteLine($"STREAMER LOGIN REFUSED: StreamerID={StreamerID}, {LastErrorMessage}", LOGTags.INFO);
-			State = StreamerStates.INITIALIZED;
+			State = StreamerStates.NotStarted;
+			Resume();
+			StartThread();
 		}
 	}
 }

@@ -6,7 +6,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using PRIRONOR.Shared;
 using PRIRONOR.Util;
-using MT.RScriptBase;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.StoredData;
 using PRIRONOR.Util.ServerShared;
 using System.IO;
@@ -180,7 +180,7 @@ namespace PRIRONOR.Streamer
                                 if (MTSettings.ACCOUNT_RestrictSites(permsNeeded, StreamerID))
                                 {
                                     if (!restrictedPromptedSites.Contains(StreamerID))
-                                        if (!MTSettings.ACCOUNT_AccessPrompt(MTSettings.CurrentApp.Logo.Dashboard, LoginFlags.AllowCustomSite, 0, 0, false, true, true, true, restrictingSite: StreamerID))
+                                        if (!MTSettings.ACCOUNT_AccessPrompt(MTSettings.CurrentApp.Dashboard, LoginFlags.AllowCustomSite, 0, 0, false, true, true, true, restrictingSite: StreamerID))
                                             restrictedPromptedSites.AddIfNotExist(StreamerID);
                                     Pause();
                                     break;
@@ -477,7 +477,7 @@ namespace PRIRONOR.Streamer
                         MTErrorObj.Actions actFlags = MTErrorObj.Actions.Report;
                         // The Rethrow and Ignore actions are added only when no layout reload is
                         // delayed and there is no dashboard.
-                        if (!MTSettings.CurrentApp.InLayoutReloadDelayed && MTSettings.CurrentApp.Logo?.Dashboard == null) actFlags |= MTErrorObj.Actions.Ignore | MTErrorObj.Actions.Rethrow;
+                        if (!MTSettings.CurrentApp.InLayoutReloadDelayed && MTSettings.CurrentApp.Dashboard == null) actFlags |= MTErrorObj.Actions.Ignore | MTErrorObj.Actions.Rethrow;
                         MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.TooMany, actFlags, exc: E);
                     }
                 }

@@ -1,19 +1,48 @@
 using PRIRONOR.RScriptBase;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace PRIRONOR.Streamer
 {
 	/// <summary>
-	/// The program's streamers, one per site login.
+	/// The program's streamers: one data streamer per site, and one trading streamer per site login.
 	/// </summary>
 	public class StreamerSystem
 	{
+		private readonly Dictionary<string, Streamer> _streamers = new Dictionary<string, Streamer>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<string, Streamer> _tradeStreamers = new Dictionary<string, Streamer>(StringComparer.OrdinalIgnoreCase);
+		private readonly List<long> _skippedLogins = new List<long>();
 
 		/// <summary>
-		/// The trading streamer of the trade login's site, created when there is none yet. The
-		/// other arguments are not used by the login.
+		/// Set when the program ends its streamers; every streamer's loop then ends.
+		/// </summary>
+		public static bool KillAllDone { get; private set; }
+
+		/// <summary>
+		/// The data streamer of a site with the user's login for it, created and started (paused
+		/// when asked) when there is none or the last one was killed; a paused streamer is
+		/// resumed when asked unpaused. The window and the consumer's name do not change it.
+		/// </summary>
+		public Streamer GetStreamer(string siteID, SiteSettingsUser userInfo, object window, bool paused, string consumer)
+		{
+			lock (_streamers)
+			{
+				bool created = !_streamers.TryGetValue(siteID, out Streamer streamer) || streamer.IsKilled;
+				if (created)
+				{
+					SiteSettingsUser user = userInfo ?? MTSettings.Sites[siteID];
+					streamer = new Streamer(siteID) { ForQuotes = true, Username = user.Username, Password = user.Password, ExtraField = user.ExtraField };
+					_streamers[siteID] = streamer;
+				}
+				if (created || !paused) streamer.Start(paused);
+				return streamer;
+			}
+		}
+
+		/// <summary>
+		/// The trading streamer of the trade login's site, created when there is none yet; the
+		/// window is not used.
 		/// </summary>
 		public Streamer GetTradeStreamer(TradeSettingsUser trade, object window, bool start, bool forQuotes)
 		{
@@ -21,12 +50,32 @@ namespace PRIRONOR.Streamer
 			{
 				if (!_tradeStreamers.TryGetValue(trade.SiteID, out Streamer streamer))
 				{
-					streamer = new Streamer(trade.SiteID);
+					streamer = new Streamer(trade.SiteID) { ForTrading = true, ForQuotes = forQuotes };
 					_tradeStreamers.Add(trade.SiteID, streamer);
 				}
 				if (start) streamer.Start(false);
 				return streamer;
 			}
+		}
+
+		/// <summary>
+		/// Notes a streamer that was paused instead of logging in while a layout loaded.
+		/// </summary>
+		public void StreamerSkippedLogin(long instanceID)
+		{
+			_skippedLogins.AddIfNotExist(instanceID);
+		}
+
+		/// <summary>
+		/// Ends every streamer's loop, as the program ends.
+		/// </summary>
+		public void KillAll()
+		{
+			KillAllDone = true;
+			lock (_streamers)
+				lock (_tradeStreamers)
+					foreach (Streamer streamer in _streamers.Values.Concat(_tradeStreamers.Values).ToList())
+						streamer.Dispose();
 		}
 	}
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
@@ -106,6 +107,15 @@ namespace PRIRONOR
 				else Trace.WriteLine($"{source}: {ex.CleanStackTrace()}", "~ERR~");
 			}, TaskContinuationOptions.OnlyOnFaulted);
 			return task;
+		}
+
+		/// <summary>
+		/// Adds the item unless the collection already holds it.
+		/// </summary>
+		public static void AddIfNotExist<T>(this ICollection<T> list, T item)
+		{
+			lock (list)
+				if (!list.Contains(item)) list.Add(item);
 		}
 	}
 }

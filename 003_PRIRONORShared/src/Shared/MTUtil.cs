@@ -20,6 +20,11 @@ namespace PRIRONOR.Shared
 		public static TimeSpan ServerTimeOffset = TimeSpan.Zero;
 
 		/// <summary>
+		/// The IDs of the streamers the program runs without showing them to the user.
+		/// </summary>
+		public static readonly HashSet<string> HiddenStreamers = new HashSet<string>();
+
+		/// <summary>
 		/// The current UTC time on the server's clock.
 		/// </summary>
 		public static DateTime UtcNowSynced

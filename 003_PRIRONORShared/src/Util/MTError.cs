@@ -26,6 +26,19 @@ namespace PRIRONOR.Util
 			AddError(new MTErrorObj(type, severity, action, message, details, ex, source));
 		}
 
+		public static void AddError(MTErrorObj.ErrorTypes type, MTErrorObj.Severities severity, MTErrorObj.Actions action, Exception exc, string rName = null)
+		{
+			AddError(new MTErrorObj(type, severity, action, null, null, exc, rName));
+		}
+
+		/// <summary>
+		/// Writes a status line to the log without recording an error.
+		/// </summary>
+		public static void WriteLine(MTErrorObj.ErrorTypes type, string message, string rName = null)
+		{
+			Trace.WriteLine($"{type} {rName}: {message}", "~INF~");
+		}
+
 		public static MTErrorObj[] GetErrors()
 		{
 			lock (_errors) return _errors.ToArray();

@@ -7,12 +7,12 @@ namespace PRIRONOR.Util
 	/// </summary>
 	public class MTErrorObj
 	{
-		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software }
-		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium }
+		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Status, DataError }
+		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Prompt, Error, TooMany }
 		[Flags]
-		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128 }
+		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Report = 256, Ignore = 512, Rethrow = 1024 }
 
-		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string source = null)
+		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string rName = null)
 		{
 			Time = DateTime.UtcNow;
 			ErrorType = type;
@@ -21,7 +21,7 @@ namespace PRIRONOR.Util
 			Message = message ?? ex?.Message;
 			Details = details;
 			Exception = ex;
-			Source = source;
+			Source = rName;
 		}
 
 		public DateTime Time { get; private set; }

@@ -68,6 +68,22 @@ namespace PRIRONOR.StoredData
 		public event EventHandler BeforeOpenMMF;
 
 		/// <summary>
+		/// Raised on every change of any symbol, after the symbol's own Changed event; the sender
+		/// is the SymbolData.
+		/// </summary>
+		public event EventHandler<SymbolDataEventArgs> SymbolChanged;
+
+		/// <summary>
+		/// Tells the symbol's and the store's subscribers that the symbol's data changed.
+		/// </summary>
+		public void OnSymbolChanged(SymbolData item, SymbolDataChangeType changeType)
+		{
+			SymbolDataEventArgs e = new SymbolDataEventArgs(changeType);
+			item.OnChanged(e);
+			SymbolChanged?.Invoke(item, e);
+		}
+
+		/// <summary>
 		/// Maps the file, creating it with an empty header when it is missing or of another
 		/// version, and reads its records. Does nothing when the store is already open.
 		/// </summary>

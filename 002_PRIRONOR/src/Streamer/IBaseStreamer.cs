@@ -1,0 +1,10 @@
+namespace PRIRONOR.Streamer
+{
+	/// <summary>
+	/// A streamer of a site, known by its ID.
+	/// </summary>
+	public interface IBaseStreamer
+	{
+		string StreamerID { get; }
+	}
+}

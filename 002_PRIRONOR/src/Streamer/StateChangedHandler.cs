@@ -1,0 +1,4 @@
+namespace PRIRONOR.Streamer
+{
+	public delegate void StateChangedHandler(object sender, StateChangedEventArgs e);
+}

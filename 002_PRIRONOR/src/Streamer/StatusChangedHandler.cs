@@ -1,0 +1,4 @@
+namespace PRIRONOR.Streamer
+{
+	public delegate void StatusChangedHandler(object sender, StatusChangedEventArgs e);
+}

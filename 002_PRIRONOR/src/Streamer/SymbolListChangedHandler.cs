@@ -1,0 +1,6 @@
+using System;
+
+namespace PRIRONOR.Streamer
+{
+	public delegate void SymbolListChangedHandler(object sender, EventArgs e);
+}
