@@ -22,6 +22,10 @@ namespace PRIRONOR.Tests
 		public readonly App App;
 		public readonly string AuthURL = $"http://127.0.0.1:{FreePort()}/";
 		public readonly string ReceiverURL = $"http://127.0.0.1:{FreePort()}/";
+		/// <summary>
+		/// Where the streamers look for the market-data server; tests start a MarketServerStub there.
+		/// </summary>
+		public readonly string FeedURL = $"tcp://127.0.0.1:{FreePort()}/";
 
 		public AppFixture()
 		{
@@ -33,7 +37,7 @@ namespace PRIRONOR.Tests
 			Auth.Start();
 			Receiver = new LogReceiverStub(ReceiverURL, Path.Combine(Root, "received"));
 			Receiver.Start();
-			App = new App(new[] { "/AUTHAPI=" + AuthURL, "/SHAREURL=" + ReceiverURL });
+			App = new App(new[] { "/AUTHAPI=" + AuthURL, "/SHAREURL=" + ReceiverURL, "/FEEDURL=" + FeedURL });
 			MTSettings.CurrentApp = App;
 			App.Start();
 			LogIn();
