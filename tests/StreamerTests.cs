@@ -272,7 +272,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			WaitFor(() => streamer.State == StreamerStates.Running);
 			_market.Stop();
 			WaitFor(() => streamer.State == StreamerStates.LoggedIn);
-			Assert.Contains(MTError.GetErrors(), e => e.ErrorType == MTErrorObj.ErrorTypes.DataError && e.Source == "TORREREN" && e.Exception is IOException);
+			WaitFor(() => MTError.GetErrors().Any(e => e.ErrorType == MTErrorObj.ErrorTypes.DataError && e.Source == "TORREREN" && e.Exception is IOException));
 			Thread.Sleep(1500);
 			Assert.Equal(StreamerStates.LoggedIn, streamer.State);	// SetUpConnection false: tried again
 			StartMarket();
