@@ -113,8 +113,8 @@ namespace PRIRONOR.Tests
 				g.DrawRectangle(window.OverBackPen, x, y, width, lineHeight * lines.Length);
 				for (int i = 0; i < lines.Length; i++)
 					g.DrawString(lines[i], window.OverFontNormal, window.OverFontBrush, x + (width - Convert.ToInt32(lines[i].Measure(window.OverFontNormal).Width)) / 2, y + lineHeight * i);
-				for (int px = x; px <= x + width; px++)
-					for (int py = y; py <= y + lineHeight * lines.Length; py++)
+				for (int px = x; px <= Math.Min(x + width, painted.Width - 1); px++)
+					for (int py = y; py <= Math.Min(y + lineHeight * lines.Length, painted.Height - 1); py++)
 						if (expected.GetPixel(px, py) != painted.GetPixel(px, py)) return false;
 			}
 			return true;

@@ -15,10 +15,14 @@ namespace PRIRONOR
 		private Point _axisDragStart;
 		private bool _axisDragVertical;
 		private double _axisDragMin, _axisDragMax;
+		/// <summary>
+		/// The bottom axis value the view starts at.
+		/// </summary>
+		private double _shownFrom;
 
 		#region Showing bars
 		/// <summary>
-		/// Scrolls to the last bars, VisibleBars of them.
+		/// Scrolls to the last bars, VisibleBars of them (fewer bars end at the right edge too).
 		/// </summary>
 		private void ShowLatestBars()
 		{
@@ -26,7 +30,7 @@ namespace PRIRONOR
 			Charts.GetWholeRange(ref min, ref max, AxisParams);
 			double span = VisibleBars * ChartData.XPerBar;
 			MainScrollBar.SetRange(min, max, max - span, span, true, true, false, false);
-			ShowRange(MainScrollBar.Position);
+			ShowRange(max - span);
 		}
 
 		/// <summary>
@@ -35,6 +39,7 @@ namespace PRIRONOR
 		private void ShowRange(double pos)
 		{
 			if (Charts == null) return;
+			_shownFrom = pos;
 			double span = VisibleBars * ChartData.XPerBar;
 			double half = ChartData.XPerBar / 2;
 			foreach (var pane in Charts)
@@ -50,7 +55,7 @@ namespace PRIRONOR
 		{
 			if (Charts == null) return;
 			foreach (var pane in Charts) pane.RefreshChart(true);
-			ShowRange(MainScrollBar.Position);
+			ShowRange(_shownFrom);
 			var axis = Charts[0].ValueAxis;
 			if (positionPrice > 0 && positionPrice < axis.Minimum) axis.Minimum = positionPrice;
 			if (positionPrice > axis.Maximum) axis.Maximum = positionPrice;
@@ -67,7 +72,7 @@ namespace PRIRONOR
 			var rect = mainChart.Chart.AdjustedChartRect;
 			int bars = p.X >= rect.Right - 5 ? 1 : p.X <= rect.Left + 5 ? -1 : 0;
 			if (bars != 0)
-				MainScrollBar.SetRange(MainScrollBar.RangeMin, MainScrollBar.RangeMax, MainScrollBar.Position + bars * ChartData.XPerBar, MainScrollBar.Span, false, false, true, false);
+				MainScrollBar.SetRange(MainScrollBar.RangeMin, MainScrollBar.RangeMax, _shownFrom + bars * ChartData.XPerBar, MainScrollBar.Span, false, false, true, false);
 		}
 
 		/// <summary>

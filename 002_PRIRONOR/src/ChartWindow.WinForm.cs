@@ -102,8 +102,8 @@ namespace PRIRONOR
 				bool newBar = backfill || ChartData.Update();
 				foreach (var pane in Charts) pane.RefreshChart(backfill);
 				// A new bar scrolls the view on when the last bar was in view.
-				if (newBar && MainScrollBar.Position + MainScrollBar.Span >= ChartData.IndexToX(ChartData.ChartCandles.Count - 2)) ShowLatestBars();
-				else ShowRange(MainScrollBar.Position);
+				if (newBar && _shownFrom + VisibleBars * ChartData.XPerBar >= ChartData.IndexToX(ChartData.ChartCandles.Count - 2)) ShowLatestBars();
+				else ShowRange(_shownFrom);
 			}, "ChartWindow.DataChanged");
 		}
 
