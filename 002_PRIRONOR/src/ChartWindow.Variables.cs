@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
@@ -277,7 +278,12 @@ namespace PRIRONOR
 		public Cursor DrawCursor = Cursors.Cross;
 		public Cursor BuyCursor = Cursors.PanNorth;
 		public Cursor SellCursor = Cursors.PanSouth;
-		public Cursor EmptyCursor = Cursors.Default;
+		/// <summary>
+		/// An invisible cursor: a cursor file of one 32x32 image (its header, then 1 bit a pixel)
+		/// whose mask is all transparent.
+		/// </summary>
+		public Cursor EmptyCursor = new Cursor(new System.IO.MemoryStream(new byte[] { 0, 0, 2, 0, 1, 0, 32, 32, 0, 0, 0, 0, 0, 0, 48, 1, 0, 0, 22, 0, 0, 0, 40, 0, 0, 0, 32, 0, 0, 0, 64, 0, 0, 0, 1, 0, 1, 0 }
+			.Concat(new byte[24 + 8 + 128]).Concat(Enumerable.Repeat((byte)255, 128)).ToArray()));
 		private Cursor _chartCursor = Cursors.Default;
 		/// <summary>
 		/// The cursor of the chart of pane CursorChart.
