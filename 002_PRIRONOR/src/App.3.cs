@@ -359,10 +359,12 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Writes the current layout to the user's layout file.
+		/// Writes the current layout, as the open windows last updated it, to the user's layout file.
 		/// </summary>
 		private void SaveLayout()
 		{
+			foreach (MTContentWindow window in Application.OpenForms.OfType<MTContentWindow>().ToArray())
+				window.UpdateLayoutParams();
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			using (FileStream stream = File.Create(LayoutFileName))
 				LayoutSerializer.Serialize(stream, CurrentLayout);

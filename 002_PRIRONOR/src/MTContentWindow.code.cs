@@ -699,6 +699,7 @@ namespace PRIRONOR
         #region Constructor
         public MTContentWindow(MTLayoutBase _layout) : this()
         {
+            _layoutParams = _layout;
         }
         #endregion Constructor
 

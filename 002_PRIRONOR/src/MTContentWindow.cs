@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using PRIRONOR.Config;
 
 namespace PRIRONOR
@@ -39,6 +40,36 @@ namespace PRIRONOR
 		private void ribBtShowHideRibbon_Click(object sender, EventArgs e)
 		{
 			mainRibbon.Minimized = !ribBtShowHideRibbon.Pressed;
+		}
+
+		private static int _lastInstanceID;
+
+		/// <summary>
+		/// The window's number, unique among the windows of this run; given on first use.
+		/// </summary>
+		public int InstanceID
+		{
+			get
+			{
+				if (_instanceID == 0) _instanceID = Interlocked.Increment(ref _lastInstanceID);
+				return _instanceID;
+			}
+		}
+
+		/// <summary>
+		/// Whether the window stays above the other windows.
+		/// </summary>
+		public bool OnTop
+		{
+			get { return TopMost; }
+			set { TopMost = value; }
+		}
+
+		/// <summary>
+		/// Writes the window's state into its layout record (_layoutParams) before the layout is saved.
+		/// </summary>
+		public virtual void UpdateLayoutParams()
+		{
 		}
 	}
 }

@@ -182,6 +182,13 @@ namespace PRIRONOR
 		public static bool IsKeyUsed(System.Windows.Forms.Keys key) => KeyboardShortcuts.ActionKeys.ContainsValue(key);
 		#endregion
 
+		#region Headline search
+		/// <summary>
+		/// The look of the windows; the headline search's browser takes its background from it.
+		/// </summary>
+		public static C1.Win.C1Ribbon.VisualStyle VisualStyle = C1.Win.C1Ribbon.VisualStyle.Office2016White;
+		#endregion
+
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";

@@ -21,9 +21,9 @@ namespace PRIRONOR.Util
 			Trace.WriteLine(error.ToString(), "~ERR~");
 		}
 
-		public static void AddError(MTErrorObj.ErrorTypes type, MTErrorObj.Severities severity, MTErrorObj.Actions action, string message = null, string details = null, Exception ex = null, string source = null)
+		public static void AddError(MTErrorObj.ErrorTypes type, MTErrorObj.Severities severity, MTErrorObj.Actions action, string message = null, string details = null, Exception exception = null, string source = null)
 		{
-			AddError(new MTErrorObj(type, severity, action, message, details, ex, source));
+			AddError(new MTErrorObj(type, severity, action, message, details, exception, source));
 		}
 
 		public static MTErrorObj[] GetErrors()

@@ -7,10 +7,10 @@ namespace PRIRONOR.Util
 	/// </summary>
 	public class MTErrorObj
 	{
-		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Program }
-		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Error = ERROR }
+		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Program, WebView }
+		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Error = ERROR, High }
 		[Flags]
-		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256 }
+		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256, Retry = 2048 }
 
 		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string source = null)
 		{

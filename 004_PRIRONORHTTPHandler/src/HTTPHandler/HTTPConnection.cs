@@ -1,8 +1,9 @@
 namespace PRIRONOR.HTTPHandler {
     /// <summary>
-    /// Settings shared by all HTTP connections.
+    /// An HTTP host of its own (its own cookies, e.g. for a site login), and the settings shared
+    /// by all HTTP connections.
     /// </summary>
-    public class HTTPConnection {
+    public class HTTPConnection : HTTPConnection2 {
         /// <summary>
         /// Set by the program for developer accounts.
         /// </summary>
