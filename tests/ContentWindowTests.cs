@@ -179,19 +179,23 @@ namespace PRIRONOR.Tests
 
 			Assert.Null(APIServer.APIServer.CurrentServer);
 			window.SendInfoToAPI(new JObject { ["id"] = 1 });
-			var server = new APIServer.APIServer();
-			typeof(APIServer.APIServer).GetProperty("CurrentServer").SetValue(null, server);
+			var server = APIServer.APIServer.StartServer(0);
 			try
 			{
-				window.SendInfoToAPI(new JObject { ["id"] = 2 });
+				using (var client = new APIClient(server.Port))
+				{
+					client.Ask(new { cmd = "EnumDataStreamers" });
+					window.SendInfoToAPI(new JObject { ["id"] = 2 });
+					var sent = JObject.Parse(client.ReadLine());
+					Assert.Equal("WindowInfo", (string)sent["cmd"]);
+					Assert.Equal(2, (int)sent["message"]["clientMsg"]["id"]);
+					Assert.Equal("NOSUCH", (string)sent["message"]["symbol"]);
+				}
 			}
 			finally
 			{
-				typeof(APIServer.APIServer).GetProperty("CurrentServer").SetValue(null, null);
+				APIServer.APIServer.StopServer();
 			}
-			var sent = AppFixture.Field<System.Collections.Concurrent.ConcurrentQueue<JObject>>(server, "InfoToSend").Single();
-			Assert.Equal(2, (int)sent["clientMsg"]["id"]);
-			Assert.Equal("NOSUCH", (string)sent["symbol"]);
 		}
 
 		private class CopyDataReceiver : Form

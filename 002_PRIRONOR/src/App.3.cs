@@ -98,6 +98,8 @@ namespace PRIRONOR
 			SetUserSettings();
 			MTSettings.AppAccount.Save();
 			nextRelogin = DateTime.UtcNow.AddTicks(ReloginInterval);
+			MTSettings.Portfolios.Load();
+			StartAPIServer();
 			return true;
 		}
 
@@ -182,7 +184,8 @@ namespace PRIRONOR
 
 		public List<SiteSettingsGeneric> GetSiteList(StreamerSymbolSubType subType)
 		{
-			lock (_sites) return _sites.Where(site => subType == StreamerSymbolSubType.None || (site.SupportedSubs ?? "").Contains("|" + subType + "|")).ToList();
+			lock (_sites) return _sites.Where(site => subType == StreamerSymbolSubType.None || (site.SupportedSubs ?? "").Contains("|" + subType + "|")
+				|| subType == StreamerSymbolSubType.DataStreamer && ((site.SupportedSubs ?? "").Contains("|L1|") || (site.SupportedSubs ?? "").Contains("|L2|"))).ToList();
 		}
 
 		public void RemoveSite(string siteID)
@@ -291,6 +294,7 @@ namespace PRIRONOR
 			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
 			if (save) SaveLayout();
+			APIServer.APIServer.StopServer();
 			SDATA.Close();
 			SNEWS.Close();
 			if (restart) Application.Restart();
@@ -368,5 +372,20 @@ namespace PRIRONOR
 				LayoutSerializer.Serialize(stream, CurrentLayout);
 		}
 		#endregion
+
+		/// <summary>
+		/// Starts the local API server at MTSettings.API_ServerPort; with the port taken it stays off.
+		/// </summary>
+		public void StartAPIServer()
+		{
+			try
+			{
+				APIServer.APIServer.StartServer(MTSettings.API_ServerPort);
+			}
+			catch (System.Net.Sockets.SocketException ex)
+			{
+				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, ex, "API SERVER PORT " + MTSettings.API_ServerPort);
+			}
+		}
 	}
 }

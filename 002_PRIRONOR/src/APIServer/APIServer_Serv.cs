@@ -6,9 +6,9 @@ using System.Net;
 using System.IO;
 using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
-using MT.RScriptBase;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
-using MT.Threaded;
+using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
 using Newtonsoft.Json;
 

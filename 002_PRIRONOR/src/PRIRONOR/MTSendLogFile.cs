@@ -81,8 +81,10 @@ namespace PRIRONOR
 				}
 				if (content.HasFlag(ExportContent.CurrentLayout) && File.Exists(App.LayoutFileName))
 					AddFile(zip, App.LayoutFileName, "Layout/" + Path.GetFileName(App.LayoutFileName));
-				// The other kinds (portfolios, saved layouts, alerts, hotkeys, templates, ...) have no
-				// data in this build yet, so they add nothing.
+				if (content.HasFlag(ExportContent.Portfolios) && File.Exists(PortfolioList.FileName))
+					AddFile(zip, PortfolioList.FileName, "Portfolios/" + Path.GetFileName(PortfolioList.FileName));
+				// The other kinds (saved layouts, alerts, hotkeys, templates, ...) have no data in
+				// this build yet, so they add nothing.
 			}
 		}
 

@@ -182,6 +182,29 @@ namespace PRIRONOR
 		public static bool IsKeyUsed(System.Windows.Forms.Keys key) => KeyboardShortcuts.ActionKeys.ContainsValue(key);
 		#endregion
 
+		#region API server
+		/// <summary>
+		/// The local port the API server listens on (127.0.0.1).
+		/// </summary>
+		public static int API_ServerPort = 8789;
+		public static readonly PortfolioList Portfolios = new PortfolioList();
+		public static readonly SymbolLinkManager SymbolLinkMgr = new SymbolLinkManager();
+
+		/// <summary>
+		/// TRADE_LimitToCloseExpireTime, first taken from the account's saved settings when this run
+		/// has none.
+		/// </summary>
+		public static System.Threading.Tasks.Task<DateTime> TRADE_GetLimitToCloseExpireTime()
+		{
+			return System.Threading.Tasks.Task.Run(() =>
+			{
+				if (TRADE_LimitToCloseExpireTime == DateTime.MinValue && AppAccount != null)
+					TRADE_LimitToCloseExpireTime = AppAccount.TRADE_GetLimitToCloseExpireTime();
+				return TRADE_LimitToCloseExpireTime;
+			});
+		}
+		#endregion
+
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";

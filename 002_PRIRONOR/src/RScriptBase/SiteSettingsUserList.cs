@@ -14,5 +14,10 @@ namespace PRIRONOR.RScriptBase
 		public SiteSettingsUser this[string siteID] => _sites.GetOrAdd(siteID, id => new SiteSettingsUser { NodeID = id });
 
 		public ICollection<SiteSettingsUser> Values => _sites.Values;
+
+		/// <summary>
+		/// Whether the user has settings for the site.
+		/// </summary>
+		public bool ContainsKey(string siteID) => _sites.ContainsKey(siteID);
 	}
 }

@@ -6,5 +6,7 @@ namespace PRIRONOR.RScriptBase
 	public enum StreamerSymbolSubType
 	{
 		None,
+		/// <summary>Sites that stream quotes (L1 or L2).</summary>
+		DataStreamer,
 	}
 }

@@ -6,6 +6,12 @@ namespace PRIRONOR.Shared
 	public enum MTLinkColor
 	{
 		NONE,
-		ACTIVE
+		ACTIVE,
+		RED,
+		GREEN,
+		BLUE,
+		YELLOW,
+		ORANGE,
+		PURPLE
 	}
 }

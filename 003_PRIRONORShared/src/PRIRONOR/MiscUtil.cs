@@ -134,5 +134,34 @@ namespace PRIRONOR
 			}, TaskContinuationOptions.OnlyOnFaulted);
 			return task;
 		}
+
+		/// <summary>
+		/// The date the text gives (invariant culture), or defaultValue when it gives none.
+		/// </summary>
+		public static DateTime TryParse(this string source, DateTime defaultValue)
+		{
+			return DateTime.TryParse(source, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// Compares ignoring case (invariant culture); a null text equals only null.
+		/// </summary>
+		public static bool EqualsInvariantIgnoreCase(this string source, string value)
+		{
+			return string.Equals(source, value, StringComparison.InvariantCultureIgnoreCase);
+		}
+
+		public static string RemoveWhiteSpace(this string source)
+		{
+			return source == null ? null : Regex.Replace(source, @"\s+", "");
+		}
+
+		/// <summary>
+		/// The comma-separated values of the text, without empty ones.
+		/// </summary>
+		public static string[] SplitCSV(this string source)
+		{
+			return (source ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+		}
 	}
 }

@@ -84,5 +84,25 @@ namespace PRIRONOR.Shared
 			if (exchange == '\0') return "";
 			return ExchangeCodes.TryGetValue(exchange, out string code) ? code : exchange.ToString();
 		}
+
+		/// <summary>
+		/// A new random ID of eight letters and digits; it may repeat one given before.
+		/// </summary>
+		public static string GenerateShortID()
+		{
+			const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+			byte[] bytes = Guid.NewGuid().ToByteArray();
+			return new string(bytes.Take(8).Select(b => chars[b % chars.Length]).ToArray());
+		}
+
+		/// <summary>
+		/// The upper-cased symbols of a list separated by commas, semicolons or spaces; null when it
+		/// holds none.
+		/// </summary>
+		public static string[] ParseSymbolsToArray(string symbols)
+		{
+			string[] list = (symbols ?? "").ToUpperInvariant().Split(new[] { ',', ';', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
+			return list.Length == 0 ? null : list;
+		}
 	}
 }

@@ -1,0 +1,32 @@
+using System;
+
+namespace PRIRONOR.Trading
+{
+	/// <summary>
+	/// An order of an account as the broker reports it: what was asked and how much is filled.
+	/// </summary>
+	public class TradeTransaction
+	{
+		public string OrderID { get; set; }
+		public string Symbol { get; set; }
+		public TradeAction Action { get; set; }
+		public TradeOrderType OrderType { get; set; }
+		public double Quantity { get; set; }
+		public double FilledQTY { get; set; }
+		public double RemainingQTY { get; set; }
+		public double FillPrice { get; set; }
+		public double LimitPrice { get; set; }
+		public string LimitPriceType { get; set; }
+		public double StopPrice { get; set; }
+		public string StopBasis { get; set; }
+		public string Routing { get; set; }
+		public double DisplaySize { get; set; }
+		public string TIF { get; set; }
+		public DateTime TIFDT { get; set; }
+		public string SpInstructions { get; set; }
+		/// <summary>
+		/// "Open", "Filled" or "Rejected".
+		/// </summary>
+		public string Status { get; set; }
+	}
+}
