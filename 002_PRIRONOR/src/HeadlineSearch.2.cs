@@ -35,6 +35,7 @@ namespace PRIRONOR
 
 		readonly object _searchLock = new object();
 		DataTable shownTable = null;
+		int shownTab = -1;
 
 		#region Window
 		private void HeadlineSearch_Load(object sender, EventArgs e)
@@ -84,12 +85,12 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// The news and filings tabs each keep the results they showed, to show them again when
-		/// they are chosen again.
+		/// The news and filings tabs each keep the last results of their searches, to show them
+		/// again when they are chosen again.
 		/// </summary>
 		private void Tabs_SelectedIndexChanging(object sender, SelectedIndexChangingEventArgs e)
 		{
-			switch (Tabs.SelectedIndex)
+			switch (shownTab)
 			{
 				case 1:
 					backupNewsTable = shownTable;
@@ -105,9 +106,9 @@ namespace PRIRONOR
 		private void Tabs_SelectedTabChanged(object sender, EventArgs e)
 		{
 			if (Tabs.SelectedIndex == 1 && backupNewsTable != null)
-				ShowResults(backupNewsTable, backupNewsText);
+				ShowResults(backupNewsTable, backupNewsText, 1);
 			else if (Tabs.SelectedIndex == 2 && backupFilingsTable != null)
-				ShowResults(backupFilingsTable, backupFilingsText);
+				ShowResults(backupFilingsTable, backupFilingsText, 2);
 		}
 
 		private void Browser_CoreWebView2InitializationCompleted(object sender, CoreWebView2InitializationCompletedEventArgs e)
@@ -171,7 +172,7 @@ namespace PRIRONOR
 			DateTime? minDate = dateMinDate1.Checked ? dateMinDate1.Value.Date : (DateTime?)null;
 			string search = txtSearch1.Text;
 			cancelSource1 = new CancellationTokenSource();
-			searchTask1 = StartSearch(btRun1, null, null, 0, (double)numMaxPrice1.Value, cancelSource1.Token, (http, table, raw, token) =>
+			searchTask1 = StartSearch(0, btRun1, null, null, 0, (double)numMaxPrice1.Value, cancelSource1.Token, (http, table, raw, token) =>
 				ReadPages(http, (page, read) => UrlHelper.BuildURL(url, "r=" + (read + 1)), maxPages, int.MaxValue, minDate, search, table, raw, token));
 		}
 
@@ -183,7 +184,7 @@ namespace PRIRONOR
 			if (CancelRun(searchTask2, cancelSource2) || !TakeURL(cmbURL2, SearchURLHistory2))
 				return;
 			cancelSource2 = new CancellationTokenSource();
-			searchTask2 = RunPagedSearch(btRun2, cmbURL2.Text.Trim(), numMaxPages2, dateMinDate2, txtSearch2, txtLoginID2, txtLoginPassword2, numMinPrice2, numMaxPrice2, cancelSource2.Token);
+			searchTask2 = RunPagedSearch(2, btRun2, cmbURL2.Text.Trim(), numMaxPages2, dateMinDate2, txtSearch2, txtLoginID2, txtLoginPassword2, numMinPrice2, numMaxPrice2, cancelSource2.Token);
 		}
 
 		/// <summary>
@@ -204,7 +205,7 @@ namespace PRIRONOR
 			CurrentLoginID = txtLoginID3.Text;
 			CurrentLoginPass = txtLoginPassword3.Text;
 			cancelSource3 = new CancellationTokenSource();
-			searchTask3 = StartSearch(btRun3, CurrentLoginID, CurrentLoginPass, (double)numMinPrice3.Value, (double)numMaxPrice3.Value, cancelSource3.Token, (http, table, raw, token) =>
+			searchTask3 = StartSearch(3, btRun3, CurrentLoginID, CurrentLoginPass, (double)numMinPrice3.Value, (double)numMaxPrice3.Value, cancelSource3.Token, (http, table, raw, token) =>
 				ReadPages(http, (page, read) => url + "&page=" + page, int.MaxValue, maxSymbols, null, null, table, raw, token));
 		}
 
@@ -216,21 +217,21 @@ namespace PRIRONOR
 			if (CancelRun(searchTask4, cancelSource4) || !TakeURL(cmbURL4, SearchURLHistory4))
 				return;
 			cancelSource4 = new CancellationTokenSource();
-			searchTask4 = RunPagedSearch(btRun4, cmbURL4.Text.Trim(), numMaxPages4, dateMinDate4, txtSearch4, txtLoginID4, txtLoginPassword4, numMinPrice4, numMaxPrice4, cancelSource4.Token);
+			searchTask4 = RunPagedSearch(1, btRun4, cmbURL4.Text.Trim(), numMaxPages4, dateMinDate4, txtSearch4, txtLoginID4, txtLoginPassword4, numMinPrice4, numMaxPrice4, cancelSource4.Token);
 		}
 
 		/// <summary>
 		/// A search of a site's list (news or filings) read with page=1, 2, ... from the URL, logged
 		/// in with the tab's login when one is given.
 		/// </summary>
-		private Task RunPagedSearch(Button btRun, string url, MTNumericEdit maxPages, C1.Win.Calendar.C1DateEdit minDate, TextBox search, TextBox loginID, TextBox loginPass, MTNumericEdit minPrice, MTNumericEdit maxPrice, CancellationToken token)
+		private Task RunPagedSearch(int tab, Button btRun, string url, MTNumericEdit maxPages, C1.Win.Calendar.C1DateEdit minDate, TextBox search, TextBox loginID, TextBox loginPass, MTNumericEdit minPrice, MTNumericEdit maxPrice, CancellationToken token)
 		{
 			int pages = (int)maxPages.Value;
 			DateTime? since = minDate.Checked ? minDate.Value.Date : (DateTime?)null;
 			string text = search.Text;
 			CurrentLoginID = loginID.Text;
 			CurrentLoginPass = loginPass.Text;
-			return StartSearch(btRun, CurrentLoginID, CurrentLoginPass, (double)minPrice.Value, (double)maxPrice.Value, token, (http, table, raw, tok) =>
+			return StartSearch(tab, btRun, CurrentLoginID, CurrentLoginPass, (double)minPrice.Value, (double)maxPrice.Value, token, (http, table, raw, tok) =>
 				ReadPages(http, (page, read) => UrlHelper.BuildURL(url, "page=" + page), pages, int.MaxValue, since, text, table, raw, tok));
 		}
 
@@ -289,13 +290,13 @@ namespace PRIRONOR
 
 		#region Search
 		/// <summary>
-		/// Runs a search on a pool task while Run shows Cancel: read fills the table and the raw
+		/// Runs a search of the tab (its index) on a pool task while Run shows Cancel: read fills the table and the raw
 		/// text through the HTTP instance (logged in when a login is given). Then, when the tab
 		/// gives a price range (0 = none; the side not given is ParamMinPrice/ParamMaxPrice), only
 		/// the symbols in it stay; SPACs go; the symbols go to the portfolio of Send To; and the
 		/// window shows the table and the raw text. A cancelled or failed search shows what it read.
 		/// </summary>
-		private Task StartSearch(Button btRun, string loginID, string loginPass, double minPrice, double maxPrice, CancellationToken token, Action<HTTPInstance, DataTable, StringBuilder, CancellationToken> read)
+		private Task StartSearch(int tab, Button btRun, string loginID, string loginPass, double minPrice, double maxPrice, CancellationToken token, Action<HTTPInstance, DataTable, StringBuilder, CancellationToken> read)
 		{
 			btRun.Text = "Cancel";
 			PortfolioBase target = cmbTargetPort.SelectedIndex > 0 ? cmbTargetPortData[cmbTargetPort.SelectedIndex - 1] : null;
@@ -334,7 +335,7 @@ namespace PRIRONOR
 				raw.AppendLine($"--- {end ?? "Done"}: {symbols.Count} symbols{(target != null ? " sent to " + target.Name : "")}");
 				UIPost(a =>
 				{
-					ShowResults(table, raw.ToString());
+					ShowResults(table, raw.ToString(), tab);
 					btRun.Text = "Run";
 				}, "HeadlineSearch results");
 			});
@@ -462,11 +463,13 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Shows a search's table in the symbol grid (the symbol in column 0) and its raw text.
+		/// Shows the table of a search of the tab (its index) in the symbol grid, the symbol in
+		/// column 0, and its raw text.
 		/// </summary>
-		private void ShowResults(DataTable table, string raw)
+		private void ShowResults(DataTable table, string raw, int tab)
 		{
 			shownTable = table;
+			shownTab = tab;
 			GridSymbols.Rows.Count = GridSymbols.Rows.Fixed;
 			GridSymbols.Cols.Count = table.Columns.Count;
 			for (int c = 0; c < table.Columns.Count; c++)
