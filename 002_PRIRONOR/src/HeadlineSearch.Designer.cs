@@ -97,23 +97,15 @@ namespace PRIRONOR
 			// 
 			// Tabs
 			// 
-			this.Tabs.Controls.Add(this.tabPageFinViz);
-			this.Tabs.Controls.Add(this.tabPageDocohNEWS);
-			this.Tabs.Controls.Add(this.tabPageDocohFILINGS);
-			this.Tabs.Controls.Add(this.tabPageSymbolDL);
 			this.Tabs.Dock = System.Windows.Forms.DockStyle.Top;
-			this.Tabs.Height = 152;
+			this.Tabs.Size = new System.Drawing.Size(1000, 152);
 			this.Tabs.Name = "Tabs";
-			this.tabPageFinViz.Controls.Add(this.panel1);
 			this.tabPageFinViz.Name = "tabPageFinViz";
 			this.tabPageFinViz.Text = "FinViz";
-			this.tabPageDocohNEWS.Controls.Add(this.panel4);
 			this.tabPageDocohNEWS.Name = "tabPageDocohNEWS";
 			this.tabPageDocohNEWS.Text = "News";
-			this.tabPageDocohFILINGS.Controls.Add(this.panel2);
 			this.tabPageDocohFILINGS.Name = "tabPageDocohFILINGS";
 			this.tabPageDocohFILINGS.Text = "Filings";
-			this.tabPageSymbolDL.Controls.Add(this.panel3);
 			this.tabPageSymbolDL.Name = "tabPageSymbolDL";
 			this.tabPageSymbolDL.Text = "Symbol Download";
 			// 
@@ -475,10 +467,19 @@ namespace PRIRONOR
 			this.textBox3.ReadOnly = true;
 			this.textBox3.Name = "textBox3";
 			this.textBox3.Text = "Downloads the symbols of the exchanges checked, up to Max Symbols; the symbols found on any tab go to the portfolio of Send To.";
+			this.tabPageFinViz.Controls.Add(this.panel1);
+			this.tabPageDocohNEWS.Controls.Add(this.panel4);
+			this.tabPageDocohFILINGS.Controls.Add(this.panel2);
+			this.tabPageSymbolDL.Controls.Add(this.panel3);
+			this.Tabs.Controls.Add(this.tabPageFinViz);
+			this.Tabs.Controls.Add(this.tabPageDocohNEWS);
+			this.Tabs.Controls.Add(this.tabPageDocohFILINGS);
+			this.Tabs.Controls.Add(this.tabPageSymbolDL);
 			// 
 			// splitResults: the symbols, the browser and the raw results
 			// 
 			this.splitResults.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.splitResults.Size = new System.Drawing.Size(1000, 522);
 			this.splitResults.Name = "splitResults";
 			this.splitResultsSymbols.Dock = System.Windows.Forms.DockStyle.Left;
 			this.splitResultsSymbols.Width = 300;
@@ -493,9 +494,6 @@ namespace PRIRONOR
 			this.splitResultsBrowser.Size = new System.Drawing.Size(700, 398);
 			this.splitResultsBrowser.Controls.Add(this.numScrollUnits);
 			this.splitResultsBrowser.Controls.Add(this.btBrowserResultsOnRight);
-			this.splitResults.Panels.Add(this.splitResultsSymbols);
-			this.splitResults.Panels.Add(this.splitResultsRaw);
-			this.splitResults.Panels.Add(this.splitResultsBrowser);
 			this.GridSymbols.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.GridSymbols.Cols.Count = 1;
 			this.GridSymbols.Cols.Fixed = 0;
@@ -521,6 +519,9 @@ namespace PRIRONOR
 			this.btBrowserResultsOnRight.Name = "btBrowserResultsOnRight";
 			this.btBrowserResultsOnRight.Text = "Browser on Right";
 			this.btBrowserResultsOnRight.CheckedChanged += new System.EventHandler(this.btBrowserResultsOnRight_CheckedChanged);
+			this.splitResults.Panels.Add(this.splitResultsSymbols);
+			this.splitResults.Panels.Add(this.splitResultsRaw);
+			this.splitResults.Panels.Add(this.splitResultsBrowser);
 			// 
 			// HeadlineSearch
 			// 
