@@ -83,8 +83,10 @@ namespace PRIRONOR
 					AddFile(zip, App.LayoutFileName, "Layout/" + Path.GetFileName(App.LayoutFileName));
 				if (content.HasFlag(ExportContent.Hotkeys) && File.Exists(Shared.HotkeysSet.UserFileName))
 					AddFile(zip, Shared.HotkeysSet.UserFileName, "Hotkeys/" + Path.GetFileName(Shared.HotkeysSet.UserFileName));
-				// The other kinds (portfolios, saved layouts, alerts, templates, ...) have no
-				// data in this build yet, so they add nothing.
+				if (content.HasFlag(ExportContent.Portfolios) && File.Exists(PortfolioList.FileName))
+					AddFile(zip, PortfolioList.FileName, "Portfolios/" + Path.GetFileName(PortfolioList.FileName));
+				// The other kinds (saved layouts, alerts, templates, ...) have no data in
+				// this build yet, so they add nothing.
 			}
 		}
 
