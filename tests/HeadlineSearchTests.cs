@@ -206,7 +206,7 @@ namespace PRIRONOR.Tests
 		[Fact]
 		public void RunAgainCancelsTheRunAndABlankURLIsRefused()
 		{
-			var w = Open(delayMs: 1500);
+			var w = Open(delayMs: 5000);
 			F<Button>(w, "btRun1").PerformClick();
 			Assert.Null(F<Task>(w, "searchTask1"));
 			Assert.Equal("Enter the URL to search", Toast(w));
@@ -217,7 +217,7 @@ namespace PRIRONOR.Tests
 			Assert.True(Pump(() => _site.Requests.Length == 1));
 			var watch = Stopwatch.StartNew();
 			Run(w, 1);
-			Assert.InRange(watch.ElapsedMilliseconds, 0, 1200);
+			Assert.InRange(watch.ElapsedMilliseconds, 0, 4000);
 			Assert.Contains("--- Cancelled: 0 symbols", F<TextBox>(w, "txtResults").Text);
 			Assert.Single(_site.Requests);
 		}

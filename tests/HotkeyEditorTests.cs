@@ -116,7 +116,7 @@ namespace PRIRONOR.Tests
 				{""Order"": {""Symbol"": ""'AAPL,MSFT'"", ""Legs"": [{""TIF"": ""'GTC'"", ""Action"": ""'Hold'"", ""LimitPrice"": ""101.5""}, {""TIF"": ""Day_During""}]}},
 				{""Flatten"": {""Symbol"": ""'AAPL,MSFT'""}},
 				{""Order"": {""Symbol"": ""group: Red"", ""Legs"": [{""TIF"": ""default"", ""LimitPrice"": ""peg(bid, 0.05)""}]}},
-				{""Order"": {""Symbol"": ""group: Purple""}},
+				{""Order"": {""Symbol"": ""group: Magenta""}},
 				{""ChartParameter"": {""Period"": ""5x"", ""Frequency"": ""5q""}},
 				{""ChartParameter"": {""Period"": ""NoChange"", ""Frequency"": ""x""}}]}".Replace("'", "\\\""));
 			Assert.Equal("Invalid expression: Symbol is invalid", Tag(editor, "Symbol = \"AAPL,MSFT\"", 0).sError2);
@@ -127,7 +127,7 @@ namespace PRIRONOR.Tests
 			Assert.Null(Tag(editor, "Symbol = \"AAPL,MSFT\"", 1).sError2);
 			Assert.True(Nodes(editor, 2).All(n => ((HotkeyNodeTag)n.Tag).sError2 == null));
 			Assert.True(AppFixture.Field<bool>(editor, "<HasColorSymbol>k__BackingField"));
-			Assert.Equal("Invalid expression: Invalid group color purple", Tag(editor, "Symbol = group: Purple", 3).sError2);
+			Assert.Equal("Invalid expression: Invalid group color magenta", Tag(editor, "Symbol = group: Magenta", 3).sError2);
 			Assert.Equal("Invalid Chart Period", Tag(editor, "Period = 5x", 4).sError2);
 			Assert.Equal("Unknown chart frequency unit 'q'", Tag(editor, "Frequency = 5q", 4).sError2);
 			Assert.Null(Tag(editor, "Period = NoChange", 5).sError2);

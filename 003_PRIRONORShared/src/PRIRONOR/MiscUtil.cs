@@ -162,14 +162,6 @@ namespace PRIRONOR
 			return DateTime.TryParse(source, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value) ? value : defaultValue;
 		}
 
-		/// <summary>
-		/// Compares ignoring case (invariant culture); a null text equals only null.
-		/// </summary>
-		public static bool EqualsInvariantIgnoreCase(this string source, string value)
-		{
-			return string.Equals(source, value, StringComparison.InvariantCultureIgnoreCase);
-		}
-
 		public static string RemoveWhiteSpace(this string source)
 		{
 			return source == null ? null : Regex.Replace(source, @"\s+", "");
