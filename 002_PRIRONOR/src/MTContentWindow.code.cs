@@ -20,7 +20,6 @@ using PRIRONOR.StoredData;
 using PRIRONOR.Util;
 using C1.Win.C1Input;
 using Newtonsoft.Json.Linq;
-using System.Speech.Synthesis;
 using System.Text;
 using Newtonsoft.Json;
 
@@ -700,6 +699,7 @@ namespace PRIRONOR
         #region Constructor
         public MTContentWindow(MTLayoutBase _layout) : this()
         {
+            _layoutParams = _layout;
         }
         #endregion Constructor
 

@@ -153,6 +153,83 @@ namespace PRIRONOR
 		private static void OnChartSettingsChanged(string name) { ChartSettingsChanged?.Invoke(null, new PropertyChangedEventArgs(name)); }
 		#endregion
 
+		#region Content windows
+		public static string AppCultureName;
+		public static bool DEBUG_UseCC;
+		public static bool DEBUG_UseNewSTARTUP;
+		public static bool RibbonAllowKeyTips = true;
+		/// <summary>
+		/// How long a window's error toast stays, in seconds.
+		/// </summary>
+		public static int TRADE_ErrorTooltipDuration = 5;
+		public static Shared.HotkeysSet Hotkeys = new Shared.HotkeysSet();
+		/// <summary>
+		/// Raised when KeyboardShortcuts is set.
+		/// </summary>
+		public static event EventHandler KeyboardShortcutsChanged;
+		private static MTShortcuts _keyboardShortcuts = new MTShortcuts();
+		public static MTShortcuts KeyboardShortcuts
+		{
+			get => _keyboardShortcuts;
+			set
+			{
+				_keyboardShortcuts = value;
+				KeyboardShortcutsChanged?.Invoke(null, EventArgs.Empty);
+			}
+		}
+		/// <summary>
+		/// Whether a keyboard shortcut is bound to the key.
+		/// </summary>
+		public static bool IsKeyUsed(System.Windows.Forms.Keys key) => KeyboardShortcuts.ActionKeys.ContainsValue(key);
+		#endregion
+
+		#region Settings window
+		private static SettingsUI.SettingsWindow _settingsWindow;
+		public static bool IsSettingsWindowOpen => _settingsWindow != null && !_settingsWindow.IsClosed;
+		public static bool IsSettingsWindowOpenWithNoMenu => IsSettingsWindowOpen && !_settingsWindow.MenuShown;
+		/// <summary>
+		/// Opens the settings window (or brings the open one forward) on the page.
+		/// </summary>
+		public static SettingsUI.SettingsWindow ShowSettingsWindow(Type page)
+		{
+			if (!IsSettingsWindowOpen) _settingsWindow = new SettingsUI.SettingsWindow();
+			_settingsWindow.ShowPage(page);
+			_settingsWindow.Show();
+			_settingsWindow.Activate();
+			return _settingsWindow;
+		}
+		#endregion
+
+		#region API server
+		/// <summary>
+		/// The local port the API server listens on (127.0.0.1).
+		/// </summary>
+		public static int API_ServerPort = 8789;
+		public static readonly PortfolioList Portfolios = new PortfolioList();
+		public static readonly SymbolLinkManager SymbolLinkMgr = new SymbolLinkManager();
+
+		/// <summary>
+		/// TRADE_LimitToCloseExpireTime, first taken from the account's saved settings when this run
+		/// has none.
+		/// </summary>
+		public static System.Threading.Tasks.Task<DateTime> TRADE_GetLimitToCloseExpireTime()
+		{
+			return System.Threading.Tasks.Task.Run(() =>
+			{
+				if (TRADE_LimitToCloseExpireTime == DateTime.MinValue && AppAccount != null)
+					TRADE_LimitToCloseExpireTime = AppAccount.TRADE_GetLimitToCloseExpireTime();
+				return TRADE_LimitToCloseExpireTime;
+			});
+		}
+		#endregion
+
+		#region Headline search
+		/// <summary>
+		/// The look of the windows; the headline search's browser takes its background from it.
+		/// </summary>
+		public static C1.Win.C1Ribbon.VisualStyle VisualStyle = C1.Win.C1Ribbon.VisualStyle.Office2016White;
+		#endregion
+
 		#region Streamer
 		/// <summary>
 		/// The market-data server the streamers connect to; /FEEDURL=tcp://host:port/ points runs

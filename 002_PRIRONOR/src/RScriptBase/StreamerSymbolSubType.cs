@@ -8,6 +8,8 @@ namespace PRIRONOR.RScriptBase
 	public enum StreamerSymbolSubType
 	{
 		None,
+		/// <summary>Sites that stream quotes (L1 or L2).</summary>
+		DataStreamer,
 		L1,
 		L2,
 		TRADE,

@@ -13,11 +13,13 @@ namespace PRIRONOR.Streamer
 		private readonly Dictionary<string, Streamer> _streamers = new Dictionary<string, Streamer>(StringComparer.OrdinalIgnoreCase);
 		private readonly Dictionary<string, Streamer> _tradeStreamers = new Dictionary<string, Streamer>(StringComparer.OrdinalIgnoreCase);
 		private readonly List<long> _skippedLogins = new List<long>();
+		private bool _killAllDone;
 
 		/// <summary>
-		/// Set when the program ends its streamers; every streamer's loop then ends.
+		/// Set when the program's streamer system has ended its streamers; every streamer's loop
+		/// then ends.
 		/// </summary>
-		public static bool KillAllDone { get; private set; }
+		public static bool KillAllDone => MTSettings.CurrentApp?.StreamSys._killAllDone == true;
 
 		/// <summary>
 		/// The data streamer of a site with the user's login for it, created and started (paused
@@ -71,7 +73,7 @@ namespace PRIRONOR.Streamer
 		/// </summary>
 		public void KillAll()
 		{
-			KillAllDone = true;
+			_killAllDone = true;
 			lock (_streamers)
 				lock (_tradeStreamers)
 					foreach (Streamer streamer in _streamers.Values.Concat(_tradeStreamers.Values).ToList())

@@ -40,6 +40,33 @@ namespace PRIRONOR
 			return index < 0 ? null : source.Substring(index + separator.Length);
 		}
 
+		/// <summary>
+		/// The text with every occurrence of oldValue replaced, in one pass (ordinal); null stays null.
+		/// </summary>
+		public static string ReplaceAll(this string source, string oldValue, string newValue)
+		{
+			return source?.Replace(oldValue, newValue);
+		}
+
+		/// <summary>
+		/// How many times value occurs in the text, without overlaps.
+		/// </summary>
+		public static int Count(this string source, string value)
+		{
+			int count = 0;
+			for (int index = source.IndexOf(value, StringComparison.Ordinal); index >= 0; index = source.IndexOf(value, index + value.Length, StringComparison.Ordinal))
+				count++;
+			return count;
+		}
+
+		/// <summary>
+		/// The caller's stack, at most depth frames, one per line.
+		/// </summary>
+		public static string GetStackTrace(int depth)
+		{
+			return string.Join("\r\n", new StackTrace(1, false).GetFrames().Take(depth).Select(f => f.GetMethod()?.DeclaringType?.Name + "." + f.GetMethod()?.Name));
+		}
+
 		public static bool StartsWithInvariantIgnoreCase(this string source, string value)
 		{
 			return source.StartsWith(value, StringComparison.InvariantCultureIgnoreCase);
@@ -48,6 +75,25 @@ namespace PRIRONOR
 		public static int TryParse(this string source, int defaultValue)
 		{
 			return int.TryParse(source, NumberStyles.Integer, CultureInfo.InvariantCulture, out int value) ? value : defaultValue;
+		}
+
+		public static bool EqualsInvariantIgnoreCase(this string source, string value)
+		{
+			return string.Equals(source, value, StringComparison.InvariantCultureIgnoreCase);
+		}
+
+		public static decimal TryParse(this string source, decimal defaultValue)
+		{
+			return decimal.TryParse(source, NumberStyles.Number, CultureInfo.InvariantCulture, out decimal value) ? value : defaultValue;
+		}
+
+		/// <summary>
+		/// The date in the given format, or defaultValue; with trim, spaces around the text are allowed.
+		/// </summary>
+		public static DateTime TryParse(this string source, DateTime defaultValue, string format, IFormatProvider provider, DateTimeStyles styles, bool trim)
+		{
+			if (trim) source = source?.Trim();
+			return DateTime.TryParseExact(source, format, provider, styles, out DateTime value) ? value : defaultValue;
 		}
 
 		public static T GetStringEnum<T>(this string source, T defaultValue, bool ignoreCase) where T : struct
@@ -116,6 +162,27 @@ namespace PRIRONOR
 		{
 			lock (list)
 				if (!list.Contains(item)) list.Add(item);
+		}
+
+		/// <summary>
+		/// The date the text gives (invariant culture), or defaultValue when it gives none.
+		/// </summary>
+		public static DateTime TryParse(this string source, DateTime defaultValue)
+		{
+			return DateTime.TryParse(source, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value) ? value : defaultValue;
+		}
+
+		public static string RemoveWhiteSpace(this string source)
+		{
+			return source == null ? null : Regex.Replace(source, @"\s+", "");
+		}
+
+		/// <summary>
+		/// The comma-separated values of the text, without empty ones.
+		/// </summary>
+		public static string[] SplitCSV(this string source)
+		{
+			return (source ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 	}
 }
