@@ -46,6 +46,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		public StreamerTests(AppFixture fixture)
 		{
 			_f = fixture;
+			MTSettings.CurrentApp = _f.App;
 			Directory.CreateDirectory(_f.Root);
 			File.WriteAllText(_quotesFile = Path.Combine(_f.Root, "quotes.csv"), Quotes);
 			File.WriteAllText(_depthFile = Path.Combine(_f.Root, "depth.csv"), Depth);

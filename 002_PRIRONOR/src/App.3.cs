@@ -104,6 +104,8 @@ namespace PRIRONOR
 			MTSettings.Hotkeys.Load(HotkeysSet.UserFileName);
 			MTSettings.AppAccount.Save();
 			nextRelogin = DateTime.UtcNow.AddTicks(ReloginInterval);
+			MTSettings.Portfolios.Load();
+			StartAPIServer();
 			return true;
 		}
 
@@ -188,7 +190,8 @@ namespace PRIRONOR
 
 		public List<SiteSettingsGeneric> GetSiteList(StreamerSymbolSubType subType)
 		{
-			lock (_sites) return _sites.Where(site => subType == StreamerSymbolSubType.None || (site.SupportedSubs ?? "").Contains("|" + subType + "|")).ToList();
+			lock (_sites) return _sites.Where(site => subType == StreamerSymbolSubType.None || (site.SupportedSubs ?? "").Contains("|" + subType + "|")
+				|| subType == StreamerSymbolSubType.DataStreamer && ((site.SupportedSubs ?? "").Contains("|L1|") || (site.SupportedSubs ?? "").Contains("|L2|"))).ToList();
 		}
 
 		public void RemoveSite(string siteID)
@@ -296,8 +299,9 @@ namespace PRIRONOR
 			InShutdown = true;
 			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
-			if (save) SaveLayout();
 			StreamSys.KillAll();
+			if (save) SaveLayout();
+			APIServer.APIServer.StopServer();
 			SDATA.Close();
 			SNEWS.Close();
 			if (restart) Application.Restart();
@@ -366,14 +370,31 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Writes the current layout to the user's layout file.
+		/// Writes the current layout, as the open windows last updated it, to the user's layout file.
 		/// </summary>
 		private void SaveLayout()
 		{
+			foreach (MTContentWindow window in Application.OpenForms.OfType<MTContentWindow>().ToArray())
+				window.UpdateLayoutParams();
 			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			using (FileStream stream = File.Create(LayoutFileName))
 				LayoutSerializer.Serialize(stream, CurrentLayout);
 		}
 		#endregion
+
+		/// <summary>
+		/// Starts the local API server at MTSettings.API_ServerPort; with the port taken it stays off.
+		/// </summary>
+		public void StartAPIServer()
+		{
+			try
+			{
+				APIServer.APIServer.StartServer(MTSettings.API_ServerPort);
+			}
+			catch (System.Net.Sockets.SocketException ex)
+			{
+				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, ex, "API SERVER PORT " + MTSettings.API_ServerPort);
+			}
+		}
 	}
 }

@@ -200,24 +200,34 @@ namespace PRIRONOR
 		}
 		#endregion
 
-		#region Chart window
+		#region API server
 		/// <summary>
-		/// The culture of the program's dates and numbers: AppCultureName, else the thread's.
+		/// The local port the API server listens on (127.0.0.1).
 		/// </summary>
-		public static System.Globalization.CultureInfo AppCulture => string.IsNullOrEmpty(AppCultureName) ? System.Globalization.CultureInfo.CurrentCulture : System.Globalization.CultureInfo.GetCultureInfo(AppCultureName);
+		public static int API_ServerPort = 8789;
+		public static readonly PortfolioList Portfolios = new PortfolioList();
+		public static readonly SymbolLinkManager SymbolLinkMgr = new SymbolLinkManager();
+
 		/// <summary>
-		/// Whether the trace shows its date/time box on the bottom axis.
+		/// TRADE_LimitToCloseExpireTime, first taken from the account's saved settings when this run
+		/// has none.
 		/// </summary>
-		public static bool CHART_TraceShowXYValues = true;
-		public static bool CHART_HoverPriceTooltip = true;
-		public static bool CHART_IndHandCursor = true;
-		public static bool CHART_IndSelectValue;
-		public static string QuantityFormat = "#,##0";
-		public static string PriceFormat = "#,##0.00##";
+		public static System.Threading.Tasks.Task<DateTime> TRADE_GetLimitToCloseExpireTime()
+		{
+			return System.Threading.Tasks.Task.Run(() =>
+			{
+				if (TRADE_LimitToCloseExpireTime == DateTime.MinValue && AppAccount != null)
+					TRADE_LimitToCloseExpireTime = AppAccount.TRADE_GetLimitToCloseExpireTime();
+				return TRADE_LimitToCloseExpireTime;
+			});
+		}
+		#endregion
+
+		#region Headline search
 		/// <summary>
-		/// The groups of charts whose traces are linked, by link colour.
+		/// The look of the windows; the headline search's browser takes its background from it.
 		/// </summary>
-		public static TraceLinkManager TraceLinkMgr = new TraceLinkManager();
+		public static C1.Win.C1Ribbon.VisualStyle VisualStyle = C1.Win.C1Ribbon.VisualStyle.Office2016White;
 		#endregion
 
 		#region Streamer
@@ -265,6 +275,26 @@ namespace PRIRONOR
 			string text = $"{info?.NodeID}|{info?.Username}|{info?.Password}|{info?.ExtraField}";
 			return AccountCryptObj.CryptKey == null ? text.CryptUserInfo() : AccountCryptObj.EncryptStr2Str(text);
 		}
+		#endregion
+
+		#region Chart window
+		/// <summary>
+		/// The culture of the program's dates and numbers: AppCultureName, else the thread's.
+		/// </summary>
+		public static System.Globalization.CultureInfo AppCulture => string.IsNullOrEmpty(AppCultureName) ? System.Globalization.CultureInfo.CurrentCulture : System.Globalization.CultureInfo.GetCultureInfo(AppCultureName);
+		/// <summary>
+		/// Whether the trace shows its date/time box on the bottom axis.
+		/// </summary>
+		public static bool CHART_TraceShowXYValues = true;
+		public static bool CHART_HoverPriceTooltip = true;
+		public static bool CHART_IndHandCursor = true;
+		public static bool CHART_IndSelectValue;
+		public static string QuantityFormat = "#,##0";
+		public static string PriceFormat = "#,##0.00##";
+		/// <summary>
+		/// The groups of charts whose traces are linked, by link colour.
+		/// </summary>
+		public static TraceLinkManager TraceLinkMgr = new TraceLinkManager();
 		#endregion
 
 		public static string GetSystemInfo()

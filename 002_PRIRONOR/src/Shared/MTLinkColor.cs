@@ -7,6 +7,11 @@ namespace PRIRONOR.Shared
 	{
 		NONE,
 		ACTIVE,
-		RED
+		RED,
+		GREEN,
+		BLUE,
+		YELLOW,
+		ORANGE,
+		PURPLE
 	}
 }

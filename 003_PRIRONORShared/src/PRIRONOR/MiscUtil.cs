@@ -172,5 +172,26 @@ namespace PRIRONOR
 			lock (list)
 				if (!list.Contains(item)) list.Add(item);
 		}
+
+		/// <summary>
+		/// The date the text gives (invariant culture), or defaultValue when it gives none.
+		/// </summary>
+		public static DateTime TryParse(this string source, DateTime defaultValue)
+		{
+			return DateTime.TryParse(source, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime value) ? value : defaultValue;
+		}
+
+		public static string RemoveWhiteSpace(this string source)
+		{
+			return source == null ? null : Regex.Replace(source, @"\s+", "");
+		}
+
+		/// <summary>
+		/// The comma-separated values of the text, without empty ones.
+		/// </summary>
+		public static string[] SplitCSV(this string source)
+		{
+			return (source ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+		}
 	}
 }

@@ -101,6 +101,16 @@ namespace PRIRONOR.Shared
 		}
 
 		/// <summary>
+		/// A new random ID of eight letters and digits; it may repeat one given before.
+		/// </summary>
+		public static string GenerateShortID()
+		{
+			const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
+			byte[] bytes = Guid.NewGuid().ToByteArray();
+			return new string(bytes.Take(8).Select(b => chars[b % chars.Length]).ToArray());
+		}
+
+		/// <summary>
 		/// The symbols of a list separated by commas, semicolons, spaces or lines, upper-cased; empty
 		/// for an empty list, null when one of them is not a symbol.
 		/// </summary>

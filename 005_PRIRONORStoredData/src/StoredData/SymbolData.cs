@@ -24,18 +24,10 @@ namespace PRIRONOR.StoredData
 		}
 
 		/// <summary>
-		/// The record as JSON: its public values by name, written by the serializer given (the
-		/// default one for null).
-		/// </summary>
-		public JObject GetJSON(JsonSerializer serializer)
-		{
-			return JObject.FromObject(this, serializer ?? JsonSerializer.CreateDefault());
-		}
-
-		/// <summary>
 		/// Guards the quote fields, the ticks and the depth. Readers hold the read lock around
 		/// NumTicks and GetTick, so that the ticks do not change between the two.
 		/// </summary>
+		[JsonIgnore]
 		public ReaderWriterLockSlim SymbolLock { get; } = new ReaderWriterLockSlim(LockRecursionPolicy.SupportsRecursion);
 
 		/// <summary>
@@ -172,6 +164,15 @@ namespace PRIRONOR.StoredData
 		internal void OnChanged(SymbolDataEventArgs e)
 		{
 			Changed?.Invoke(this, e);
+		}
+
+		/// <summary>
+		/// The record as JSON: its public values by name, written by the serializer given (the
+		/// default one for null).
+		/// </summary>
+		public JObject GetJSON(JsonSerializer serializer)
+		{
+			return JObject.FromObject(this, serializer ?? JsonSerializer.CreateDefault());
 		}
 	}
 }
