@@ -14,10 +14,6 @@ namespace PRIRONOR
 	{
 		private Streamer.Streamer _streamer;
 
-		public ChartWindow() : this(new MTLayoutChart())
-		{
-		}
-
 		/// <summary>
 		/// The chart window of a layout record: its symbol and its bars.
 		/// </summary>

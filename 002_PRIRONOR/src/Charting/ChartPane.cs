@@ -27,7 +27,6 @@ namespace PRIRONOR.Charting
 		}
 
 		public TChart TheChart { get; }
-		public int Index => (int)TheChart.Tag;
 		public ChartDataObject Data { get; }
 		/// <summary>
 		/// The pane's series: candles in the main pane, volume bars in the volume pane.
