@@ -17,7 +17,7 @@ namespace PRIRONOR.Tests
 	/// overlay, UnOverlap and its axes.
 	/// </summary>
 	[Collection("App")]
-	public class ChartWindowTests : IDisposable
+	public partial class ChartWindowTests : IDisposable
 	{
 		private static readonly DateTime Friday = new DateTime(2024, 3, 1, 15, 0, 0, DateTimeKind.Utc);
 		private static readonly DateTime Monday = new DateTime(2024, 3, 4, 14, 30, 0, DateTimeKind.Utc);

@@ -4,6 +4,7 @@ using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
+using PRIRONOR.Shared;
 using PRIRONOR.Util;
 using Steema.TeeChart;
 
@@ -142,7 +143,7 @@ namespace PRIRONOR
 		#region Overlay
 		/// <summary>
 		/// Paints a pane's overlay after its chart: the last price's label on the main pane's price
-		/// axis; with the trace on, its lines, the label of the price under it (moved off the last
+		/// axis; its indicators, drawings, status boxes and the zoom rectangle; with the trace on, its lines, the label of the price under it (moved off the last
 		/// price's label) and the trace box's values; then the trace's date/time box.
 		/// </summary>
 		private void Overlay_Paint(object sender, PaintEventArgs e)
@@ -159,6 +160,10 @@ namespace PRIRONOR
 				double last = candles[candles.Count - 1].Close;
 				lastBox = PaintAxisLabel(g, chart, last.NiceFormat(), Charts[0].ValueAxis.CalcYPosValue(last), Brushes.LightGreen, Rectangle.Empty);
 			}
+			PaintIndicators(g, which, rect);
+			PaintDrawings(g, which);
+			if (which == 0) PaintStatusBoxes(g, rect);
+			PaintZoomRectangle(g, chart, which, rect);
 			OverlayVertLineX = -1;
 			OverlayHorizLineY = -1;
 			if (_tracing && TraceIndex >= 0 && TraceIndex < candles.Count)
@@ -185,6 +190,111 @@ namespace PRIRONOR
 			{
 				_overlayPane = -1;
 			}
+		}
+
+		/// <summary>
+		/// Paints the pane's indicators and their legends, one under the other at the top, right of
+		/// the trace box's room; a paintbar colours the bars in view its script holds for, outlined
+		/// when highlighted. Keeps each one's legend rectangle and what it drew.
+		/// </summary>
+		private void PaintIndicators(Graphics g, int which, Rectangle rect)
+		{
+			var pane = Charts[which];
+			var bottom = pane.TheChart.Axes.Bottom;
+			float half = (float)Math.Max(2, (bottom.GetXPixelValue(ChartData.XPerBar) - bottom.GetXPixelValue(0)) / 2);
+			int y = rect.Top + 4;
+			foreach (var ind in pane.Indicators)
+			{
+				var drawn = new Region();
+				drawn.MakeEmpty();
+				var highlight = new Pen(Indicator.Chart_IndSelectColor, Indicator.Chart_IndSelectThickness);
+				if (ind.Indicator is Ind_Paintbar paintbar)
+					using (var brush = new SolidBrush(paintbar.Color))
+						for (int i = 0; i < ChartData.ChartCandles.Count; i++)
+						{
+							var candle = ChartData.ChartCandles[i];
+							float x = bottom.CalcXPosValue(ChartData.IndexToX(i));
+							if (x < rect.Left || x > rect.Right || !paintbar.Paints(candle)) continue;
+							float top = pane.ValueAxis.CalcYPosValue(candle.High) - 2;
+							var bar = new RectangleF(x - half, top, half * 2, pane.ValueAxis.CalcYPosValue(candle.Low) + 2 - top);
+							g.FillRectangle(brush, bar);
+							if (ind.Indicator.Highlighted) g.DrawRectangle(highlight, bar.X, bar.Y, bar.Width, bar.Height);
+							drawn.Union(bar);
+						}
+				ind.Drawn.TryGetValue(Indicator.Layer.FirstIndLayer, out Region old);
+				old?.Dispose();
+				ind.Drawn[Indicator.Layer.FirstIndLayer] = drawn;
+				string legend = ind.Indicator.ToString();
+				var size = legend.Measure(OverFontNormal);
+				ind.LegendRect = new Rectangle(rect.Left + MinBoxWidth + 10, y, (int)size.Width + 4, (int)size.Height);
+				if (ind.Indicator.Highlighted) g.FillRectangle(highlight.Brush, ind.LegendRect);
+				g.DrawString(legend, OverFontNormal, OverFontBrush, ind.LegendRect.Left + 2, y);
+				highlight.Dispose();
+				y = ind.LegendRect.Bottom + 2;
+			}
+		}
+
+		/// <summary>
+		/// Paints the pane's drawings at their chart values; the selected one (DrawingItem, a copy
+		/// in place of its pane's item) as it is being edited.
+		/// </summary>
+		private void PaintDrawings(Graphics g, int which)
+		{
+			var pane = Charts[which];
+			using (var pen = new Pen(Color.RoyalBlue, 2))
+			using (var selected = new Pen(Color.OrangeRed, 2))
+				pane.ChartDrawItems.CallLocked(() =>
+				{
+					for (int i = 0; i < pane.ChartDrawItems.Count; i++)
+					{
+						var item = pane.ChartDrawItems[i];
+						pane.PlaceDrawingItem(item);
+						bool isSelected = DrawingItem != null && DrawingItemNum == i && DrawingItemSelectedChartNum == which;
+						if (isSelected)
+						{
+							item = DrawingItem;
+							if (!IsDrawingItem) pane.PlaceDrawingItem(item);
+						}
+						item.Paint(g, isSelected ? selected : pen);
+					}
+				}, false);
+		}
+
+		/// <summary>
+		/// Paints the halt box (the symbol is halted) and the borrow box (its borrow state is
+		/// known) at the main pane's top right; their rectangles are where they show their hints.
+		/// </summary>
+		private void PaintStatusBoxes(Graphics g, Rectangle rect)
+		{
+			int right = rect.Right - 4;
+			Charts[0].HaltRect = Halts.GetHint(StrSymbol) != null ? PaintStatusBox(g, "HALT", ref right, rect.Top + 4) : Rectangle.Empty;
+			Charts[0].BorrowRect = !string.IsNullOrEmpty(Borrow.Hint) ? PaintStatusBox(g, "B", ref right, rect.Top + 4) : Rectangle.Empty;
+		}
+
+		private Rectangle PaintStatusBox(Graphics g, string text, ref int right, int top)
+		{
+			var size = text.Measure(OverFontBold);
+			var box = new Rectangle(right - (int)size.Width - 4, top, (int)size.Width + 4, (int)size.Height);
+			g.FillRectangle(OverBackBrush, box);
+			g.DrawRectangle(OverBackPen, box);
+			g.DrawString(text, OverFontBold, OverFontBrush, box.Left + 2, box.Top);
+			right = box.Left - 4;
+			return box;
+		}
+
+		/// <summary>
+		/// Paints the zoom rectangle being dragged on its pane: from its start to its end, on the
+		/// main pane from the lowest to the highest price of its bars.
+		/// </summary>
+		private void PaintZoomRectangle(Graphics g, TChart chart, int which, Rectangle rect)
+		{
+			if (!DragZooming || MouseActionChart != chart || ZoomStart.X == ZoomEnd.X) return;
+			int left = chart.Axes.Bottom.CalcXPosValue(Math.Min(ZoomStart.X, ZoomEnd.X));
+			int right = chart.Axes.Bottom.CalcXPosValue(Math.Max(ZoomStart.X, ZoomEnd.X));
+			int top = which == 0 ? (int)Math.Max(rect.Top, Math.Min(rect.Bottom, Charts[0].ValueAxis.GetXPixelValue(ZoomEnd.Y))) : rect.Top;
+			int bottom = which == 0 ? (int)Math.Max(rect.Top, Math.Min(rect.Bottom, Charts[0].ValueAxis.GetXPixelValue(ZoomStart.Y))) : rect.Bottom;
+			using (var pen = new Pen(Color.Black) { DashStyle = DashStyle.Dot })
+				g.DrawRectangle(pen, left, top, right - left, bottom - top);
 		}
 
 		/// <summary>
@@ -354,8 +464,9 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Starts dragging the axis at (x, y): the bottom axis there, else the price axis, from its
-		/// present range; with continueDrag a drag under way goes on from where it started.
+		/// Starts dragging the axis pressed (the bottom axis when the press was on it, else the
+		/// price axis) at (x, y), from its present range; with continueDrag a drag under way goes on
+		/// from where it started.
 		/// </summary>
 		public void StartAxisDrag(int x, int y, bool continueDrag)
 		{
@@ -363,7 +474,7 @@ namespace PRIRONOR
 			IsAxisDragging = true;
 			if (continueDrag) return;
 			_axisDragStart = new Point(x, y);
-			_axisDragVertical = !BottomAxisRectangle.Contains(x, y);
+			_axisDragVertical = !BottomAxisRectangle.Contains(LastMouseDown[0], LastMouseDown[1]);
 			var axis = _axisDragVertical ? Charts[0].ValueAxis : mainChart.Axes.Bottom;
 			_axisDragMin = axis.Minimum;
 			_axisDragMax = axis.Maximum;
@@ -409,9 +520,10 @@ namespace PRIRONOR
 
 		#region Mouse
 		/// <summary>
-		/// A mouse press on a pane: it becomes the pane of the mouse's action, and the trace starts
-		/// when it is off and Shift differs from TraceShowAlways (a trace started with Shift is a
-		/// manual one).
+		/// A mouse press on a pane: it becomes the pane of the mouse's action, a press of a button
+		/// (not one replayed from a move) starts what the mouse drags (StartMouseAction), and the
+		/// trace starts when it is off and Shift differs from TraceShowAlways (a trace started with
+		/// Shift is a manual one).
 		/// </summary>
 		private void mainChart_MouseDown(object sender, MouseEventArgs e)
 		{
@@ -419,6 +531,8 @@ namespace PRIRONOR
 			LastMouseDown[1] = e.Y;
 			MouseActionChart = sender as TChart;
 			DrawingItemSelectedChartNum = MouseActionChart?.Tag is int pane ? pane : 0;
+			if (e.Clicks > 0 && IsLoaded && Charts != null && DrawingItemSelectedChartNum < Charts.Count)
+				StartMouseAction(DrawingItemSelectedChartNum, e);
 			if (_tracing || TraceShowAlways == ShiftPressed) return;
 			_tracing = true;
 			TraceShowManual = ShiftPressed;
@@ -426,6 +540,156 @@ namespace PRIRONOR
 			TraceX = e.X;
 			TraceY = e.Y;
 			TraceIndex = GetCandleFromX(e.X, true);
+		}
+
+		/// <summary>
+		/// Starts what the pressed button drags: the right button a zoom rectangle on the chart;
+		/// the left button the trace box when on it, a drawing when on one (it becomes the selected
+		/// drawing; a press elsewhere leaves none selected), an axis of the main pane, else the
+		/// chart, to scroll it. A drawing or an axis starts once the mouse leaves a small box
+		/// around the press (DragRect).
+		/// </summary>
+		private void StartMouseAction(int which, MouseEventArgs e)
+		{
+			var chart = Charts[which].TheChart;
+			var rect = chart.Chart.AdjustedChartRect;
+			DragRect = new Rectangle(e.X - 3, e.Y - 3, 7, 7);
+			if (e.Button == MouseButtons.Right)
+			{
+				DragZooming = rect.Contains(e.Location);
+				ZoomStart.X = ZoomEnd.X = Charts.GetChartXFromPixel(e.X);
+				return;
+			}
+			if (e.Button != MouseButtons.Left) return;
+			if (which == TraceChartIndex)
+				foreach (var box in DragBoxes)
+					if (box.Visible && box.Bounds.Contains(e.Location) && !box.GearRect.Contains(e.Location))
+					{
+						Dragging = box.BoxType;
+						DraggingRectangle = box.Bounds;
+						DraggingStart = e.Location;
+						return;
+					}
+			PendingDrawingItem = SelectDrawingItem(which, e.Location);
+			Charts.RefreshOverlays();
+			if (PendingDrawingItem) return;
+			if (which == 0 && (BottomAxisRectangle.Contains(e.Location) || VertAxisRectangle.Contains(e.Location)))
+				PendingAxisDragging = true;
+			else if (rect.Contains(e.Location))
+			{
+				DragScrolling = true;
+				DragScrollChart = chart;
+				DragScrollStartPixX = e.X;
+				DragScrollStartPos = MainScrollBar.Position;
+				DragScrollSpan = MainScrollBar.Span;
+			}
+		}
+
+		/// <summary>
+		/// Selects the top drawing of the pane under p as a copy to edit (DrawingItem), with the
+		/// handle pressed (DrawingItemPoint), its angle and options at the start; false, and none
+		/// selected, when there is none there.
+		/// </summary>
+		private bool SelectDrawingItem(int which, Point p)
+		{
+			var pane = Charts[which];
+			var area = pane.TheChart.Chart.AdjustedChartRect;
+			area.Inflate(100, 100);
+			DrawingItem = null;
+			pane.ChartDrawItems.CallLocked(() =>
+			{
+				for (int i = pane.ChartDrawItems.Count - 1; i >= 0 && DrawingItem == null; i--)
+				{
+					var item = pane.ChartDrawItems[i];
+					pane.PlaceDrawingItem(item);
+					int point = item.Detect(area, p.X, p.Y, out Cursor cursor);
+					if (point < 0) continue;
+					DrawingItem = item.Copy();
+					DrawingItemNum = i;
+					DrawingItemPoint = point;
+				}
+			}, false);
+			if (DrawingItem == null) return false;
+			DrawingItemStartPoint = p;
+			DrawingItemStartAngle = DrawingItem.RotateAngle;
+			DrawingItemOrigFlags = DrawingItem.Flags;
+			DrawingItem.WasDragged = false;
+			return true;
+		}
+
+		/// <summary>
+		/// A mouse release finishes what the mouse dragged: an edited drawing goes into its pane and
+		/// the chart's layout; a bottom axis drag or a zoom rectangle shows its bars from then on
+		/// (the view's bars and the scroll bar follow); a drag-scroll or a box drag ends.
+		/// </summary>
+		private void mainChart_MouseUp(object sender, MouseEventArgs e)
+		{
+			if (!IsLoaded || Charts == null) return;
+			if (IsDrawingItem) CommitDrawingItem();
+			IsDrawingItem = PendingDrawingItem = false;
+			if (IsAxisDragging && !_axisDragVertical)
+				ShowBars(mainChart.Axes.Bottom.Minimum + ChartData.XPerBar / 2, mainChart.Axes.Bottom.Maximum + ChartData.XPerBar / 2);
+			IsAxisDragging = PendingAxisDragging = false;
+			if (DragZooming && ZoomStart.X != ZoomEnd.X)
+				ShowBars(Math.Min(ZoomStart.X, ZoomEnd.X), Math.Max(ZoomStart.X, ZoomEnd.X) + ChartData.XPerBar);
+			DragZooming = false;
+			MouseActionChart = null;
+			if (DragScrolling) DragScrollChart.Cursor = ChartCursor;
+			DragScrolling = false;
+			Dragging = ChartDragItemType.None;
+			Charts.RefreshOverlays();
+		}
+
+		/// <summary>
+		/// Puts the edited drawing in place of its pane's item (it stays selected, as a new copy)
+		/// and keeps the panes' drawings in the chart's layout.
+		/// </summary>
+		private void CommitDrawingItem()
+		{
+			var pane = Charts[DrawingItemSelectedChartNum];
+			var item = DrawingItem;
+			pane.ChartDrawItems.CallLocked(() => pane.ChartDrawItems[DrawingItemNum] = item, false);
+			DrawingItem = item.Copy();
+			_layout.Drawings = Charts.SelectMany(p => p.ChartDrawItems).ToList();
+		}
+
+		/// <summary>
+		/// Shows the bottom axis from the bar value from to to (the bars' ends) from now on: as
+		/// many bars as fit become the view's bars and the scroll bar moves there.
+		/// </summary>
+		private void ShowBars(double from, double to)
+		{
+			VisibleBars = Math.Max(1, (int)Math.Round((to - from) / ChartData.XPerBar));
+			double min = 0, max = 0;
+			Charts.GetWholeRange(ref min, ref max, AxisParams);
+			MainScrollBar.SetRange(min, max, from, VisibleBars * ChartData.XPerBar, false, true, true, false);
+		}
+
+		/// <summary>
+		/// Ends the hover, as when the mouse leaves the panes: no capsule shows its buttons, no
+		/// legend, indicator or interest tree entry is highlighted, the axes are not hovered and
+		/// no hint or price tooltip shows.
+		/// </summary>
+		private void ClearHover()
+		{
+			CapUnderMouse = null;
+			lock (VTR.TradeCapsuleList)
+			{
+				foreach (var cap in VTR.TradeCapsuleList)
+					cap.ButtonShowing = cap.HoverInfo = cap.HoverPeg = cap.HoverCancel = cap.HoverEnter = cap.HoverMove = cap.HoverTransmit = false;
+				foreach (var cap in VTR.PosCapsuleList) cap.HoverClose = false;
+			}
+			if (MouseOverLegend >= 0 && MouseOverLegendChartNum >= 0 && Charts != null)
+				Charts[MouseOverLegendChartNum].Indicators[MouseOverLegend].Indicator.Highlighted = false;
+			MouseOverLegend = -1;
+			MouseOverLegendChartNum = -100;
+			MouseInLegend = false;
+			MouseOverAxis = false;
+			InterestTreeHighlighted = new Tuple<double, bool>(0, false);
+			HintToShow = "";
+			ChartTooltipHide();
+			PriceTooltipHide();
+			Charts?.RefreshOverlays();
 		}
 		#endregion
 	}

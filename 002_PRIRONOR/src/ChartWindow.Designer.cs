@@ -61,6 +61,7 @@ namespace PRIRONOR
 			this.mainChart.Axes.Left.Visible = false;
 			this.mainChart.MouseDown += new System.Windows.Forms.MouseEventHandler(this.mainChart_MouseDown);
 			this.mainChart.MouseMove += new System.Windows.Forms.MouseEventHandler(this.mainChart_MouseMove);
+			this.mainChart.MouseUp += new System.Windows.Forms.MouseEventHandler(this.mainChart_MouseUp);
 			this.mainChart.MouseLeave += new System.EventHandler(this.mainChart_MouseLeave);
 			this.mainChart.Paint += new System.Windows.Forms.PaintEventHandler(this.Overlay_Paint);
 			// 

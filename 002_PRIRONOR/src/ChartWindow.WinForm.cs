@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
@@ -36,9 +37,10 @@ namespace PRIRONOR
 
 		/// <summary>
 		/// Builds the chart's data from the symbol's ticks in SData (adding the symbol there when
-		/// it is new), its panes (the main pane and, when the layout has it, the volume pane) and
-		/// shows the latest bars; then the window takes the mouse and follows the symbol's new
-		/// ticks, which the layout's streamer (when it names one) sends for the symbol.
+		/// it is new), its panes (the main pane and, when the layout has it, the volume pane) with
+		/// the layout's drawings and paintbars, and shows the latest bars; then the window takes the
+		/// mouse and follows the symbol's new ticks, which the layout's streamer (when it names one)
+		/// sends for the symbol.
 		/// </summary>
 		private void LoadChart()
 		{
@@ -55,6 +57,12 @@ namespace PRIRONOR
 				ChartData.FullRecalc();
 				Charts = new ChartPaneList { new ChartPane(0, mainChart, ChartData) };
 				if (_layout.VolumePane) AddPane(new TChart { Name = "volumeChart", Dock = DockStyle.Bottom, Height = chartPanel.Height / 4 });
+				foreach (var item in _layout.Drawings.Where(d => d.Pane < Charts.Count)) Charts[item.Pane].ChartDrawItems.Add(item);
+				foreach (var script in _layout.Paintbars)
+				{
+					var paintbar = new Ind_Paintbar(script);
+					Charts[0].Indicators.Add(new ChartIndicator(paintbar) { HasCompileErrors = paintbar.CompileErrors });
+				}
 				foreach (var pane in Charts) pane.RefreshChart(true);
 				ShowLatestBars();
 				ChartData.DataChanged += ChartData_DataChanged;
@@ -76,6 +84,7 @@ namespace PRIRONOR
 			chart.Axes.Left.Visible = false;
 			chart.MouseDown += mainChart_MouseDown;
 			chart.MouseMove += mainChart_MouseMove;
+			chart.MouseUp += mainChart_MouseUp;
 			chart.MouseLeave += mainChart_MouseLeave;
 			chart.Paint += Overlay_Paint;
 			chartPanel.Controls.Add(chart);
@@ -108,9 +117,15 @@ namespace PRIRONOR
 			ShowRange(MainScrollBar.Position);
 		}
 
+		/// <summary>
+		/// The mouse left a pane (not for a hint over it): the hover ends, and the trace.
+		/// </summary>
 		private void mainChart_MouseLeave(object sender, EventArgs e)
 		{
+			var chart = (Control)sender;
+			if (chart.ClientRectangle.Contains(chart.PointToClient(Cursor.Position))) return;
 			MouseOnChart = false;
+			ClearHover();
 			if (!_tracing) return;
 			_tracing = false;
 			TraceIndex = -1;

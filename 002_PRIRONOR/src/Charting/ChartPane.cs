@@ -68,6 +68,23 @@ namespace PRIRONOR.Charting
 		}
 
 		/// <summary>
+		/// Puts the item's pixels where its chart values are on the pane's axes, with its rotation.
+		/// </summary>
+		public void PlaceDrawingItem(ChartDrawItem item)
+		{
+			if (item.PixelCoord?.Length != item.RelevantCoords)
+			{
+				item.PixelCoord = new PointF[item.RelevantCoords];
+				item.RotatedPixelCoord = new PointF[item.RelevantCoords];
+			}
+			for (int i = 0; i < item.RelevantCoords; i++)
+				item.PixelCoord[i] = new PointF((float)TheChart.Axes.Bottom.GetXPixelValue(item.Coords[i].X), (float)ValueAxis.GetXPixelValue(item.Coords[i].Y));
+			item.CalcRotation();
+			for (int i = 0; i < item.RelevantCoords; i++)
+				item.ResetPixelCoords(i);
+		}
+
+		/// <summary>
 		/// Fills the series from the chart's bars (full) or updates its last bar, then repaints.
 		/// </summary>
 		public void RefreshChart(bool full)

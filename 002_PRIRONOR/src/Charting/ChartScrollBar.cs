@@ -37,8 +37,14 @@ namespace PRIRONOR.Charting
 			Span = span;
 			double room = Math.Max(0, max - min - span);
 			if (toEnd) pos = max - span;
+			if (largeStepIsSpan && max > min)
+			{
+				// The thumb's last place (Maximum - LargeChange + 1) stays the range's end.
+				int largeChange = Math.Max(1, (int)(span / (max - min) * Steps));
+				Maximum = Steps + largeChange - 1;
+				LargeChange = largeChange;
+			}
 			Value = room == 0 ? 0 : (int)Math.Round(Math.Max(0, Math.Min(room, pos - min)) / room * Steps);
-			if (largeStepIsSpan && max > min) LargeChange = Math.Max(1, (int)(span / (max - min) * Steps));
 			if (hideWhenAllShown) Visible = room > 0;
 			if (notify) PositionChanged?.Invoke(this, EventArgs.Empty);
 		}

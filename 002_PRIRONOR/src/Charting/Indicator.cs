@@ -12,9 +12,9 @@ namespace PRIRONOR.Charting
 	public class Indicator
 	{
 		public static readonly IndicatorList Available = new IndicatorList();
-		public static bool Chart_IndSelectHighlight;
-		public static Color Chart_IndSelectColor;
-		public static int Chart_IndSelectThickness;
+		public static bool Chart_IndSelectHighlight = MTSettings.CHART_IndSelectHighlight;
+		public static Color Chart_IndSelectColor = MTSettings.CHART_IndSelectColor;
+		public static int Chart_IndSelectThickness = MTSettings.CHART_IndSelectThickness;
 
 		/// <summary>
 		/// The layers a chart pane draws, from the first indicator layer up to the main chart's.

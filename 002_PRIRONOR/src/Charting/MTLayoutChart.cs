@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PRIRONOR.Config;
 using PRIRONOR.Trading;
 
@@ -6,7 +7,8 @@ namespace PRIRONOR.Charting
 {
 	/// <summary>
 	/// The saved layout of a chart window: its symbol, the streamer that sends it and its bars, CandleSize long each (DateTime
-	/// ticks) or of CandleTicks ticks each, the days it shows, its volume pane and its trace.
+	/// ticks) or of CandleTicks ticks each, the days it shows, its volume pane, its trace, its drawings and the scripts of its
+	/// paintbars.
 	/// </summary>
 	[Serializable]
 	public class MTLayoutChart : MTLayoutTradeBase
@@ -30,5 +32,7 @@ namespace PRIRONOR.Charting
 		public int NumDays { get; set; } = 5;
 		public bool VolumePane { get; set; } = true;
 		public bool TraceShowAlways { get; set; } = true;
+		public List<ChartDrawItem> Drawings { get; set; } = new List<ChartDrawItem>();
+		public List<string> Paintbars { get; set; } = new List<string>();
 	}
 }
