@@ -299,8 +299,8 @@ namespace PRIRONOR
 			InShutdown = true;
 			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
-			StreamSys.KillAll();
 			if (save) SaveLayout();
+			StreamSys.KillAll();
 			APIServer.APIServer.StopServer();
 			SDATA.Close();
 			SNEWS.Close();
