@@ -86,6 +86,7 @@ namespace PRIRONOR
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
 			SDATA.Open();
 			SNEWS.Open();
+			AlertMgr = new MTAlertManager(SDATA);
 		}
 
 		/// <summary>
@@ -105,6 +106,7 @@ namespace PRIRONOR
 			MTSettings.AppAccount.Save();
 			nextRelogin = DateTime.UtcNow.AddTicks(ReloginInterval);
 			MTSettings.Portfolios.Load();
+			AlertMgr.Load();
 			StartAPIServer();
 			return true;
 		}
@@ -396,5 +398,10 @@ namespace PRIRONOR
 				MTError.AddError(MTErrorObj.ErrorTypes.Exception, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, ex, "API SERVER PORT " + MTSettings.API_ServerPort);
 			}
 		}
+
+		/// <summary>
+		/// The user's alerts and their handlers, created at the start; the alerts load after the login.
+		/// </summary>
+		public MTAlertManager AlertMgr { get; private set; }
 	}
 }

@@ -207,7 +207,7 @@ namespace PRIRONOR
                             for (var ix = tsh.Count - 2; ix >= 0; ix--)
                             {
                                 if (tsh[ix].IsFilteredOrDeleted) continue;
-                                var ixts = tsh[ix].QuoteTimeTicks;
+                                var ixts = tsh[ix].QuoteTimeTicks * TimeSpan.TicksPerMillisecond;
                                 while (os > 0 && ixts < dayOffsets[os].OrigFrom) os--;
                                 if (os == dayOffsets.Length - 1)
                                 {
@@ -233,7 +233,7 @@ namespace PRIRONOR
                                             cacheV.PrevPrice = tsh[ix].Price;
                                             break;
                                     }
-                                    cacheV.PrevDT = tsh[ix].QuoteTimeTicks;
+                                    cacheV.PrevDT = ixts;
                                 }
                                 break;
                             }

@@ -85,7 +85,9 @@ namespace PRIRONOR
 					AddFile(zip, Shared.HotkeysSet.UserFileName, "Hotkeys/" + Path.GetFileName(Shared.HotkeysSet.UserFileName));
 				if (content.HasFlag(ExportContent.Portfolios) && File.Exists(PortfolioList.FileName))
 					AddFile(zip, PortfolioList.FileName, "Portfolios/" + Path.GetFileName(PortfolioList.FileName));
-				// The other kinds (saved layouts, alerts, templates, ...) have no data in
+				if (content.HasFlag(ExportContent.Alerts) && File.Exists(MTAlertManager.FileName))
+					AddFile(zip, MTAlertManager.FileName, "Alerts/" + Path.GetFileName(MTAlertManager.FileName));
+				// The other kinds (saved layouts, templates, ...) have no data in
 				// this build yet, so they add nothing.
 			}
 		}

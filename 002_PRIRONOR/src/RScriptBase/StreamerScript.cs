@@ -407,6 +407,7 @@ namespace PRIRONOR.RScriptBase
 			{
 				if (_streamer.L1SymbolsAndData.TryGetValue(symbol, out SymbolData sd) || _streamer.L1OtherSymbolsAndData.TryGetValue(symbol, out sd)) return sd;
 				sd = MTSettings.CurrentApp.SDATA.AddSymbolItem(symbol);
+				if (sd.TimeFrameID == "") sd.TimeFrameID = StreamerTimeframe.ID;
 				(levelI ? _streamer.L1SymbolsAndData : _streamer.L1OtherSymbolsAndData)[symbol] = sd;
 				return sd;
 			}

@@ -13,6 +13,11 @@ namespace PRIRONOR
 			Symbol = sym;
 		}
 
+		public MTSymbol(MTSymbol symbol)
+			: this(symbol.Symbol)
+		{
+		}
+
 		public string Symbol { get; private set; }
 
 		/// <summary>

@@ -201,5 +201,10 @@ namespace PRIRONOR.StoredData
 			MMF.Dispose();
 			MMF = null;
 		}
+
+		/// <summary>
+		/// How many ticks a reader of a symbol's ticks (VirtualTicks) takes from the store at once.
+		/// </summary>
+		public int TicksPerPage { get; set; } = 1000;
 	}
 }
