@@ -177,10 +177,12 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Calls the handler; a recalc it hands back is queued, to be done with the alert check.
+		/// Calls the handler, unless its alert was removed meanwhile; a recalc it hands back is
+		/// queued, to be done with the alert check.
 		/// </summary>
 		private void Update(MTAlertHandler handler, SymbolData sdata, SymbolDataEventArgs e, AlertUpdateResponse callType)
 		{
+			if (!IsCurrent(handler)) return;
 			try
 			{
 				if (handler.QuoteChanged(sdata, e, callType) == AlertUpdateResponse.QueueFullRecalcWAlerts)
@@ -199,9 +201,14 @@ namespace PRIRONOR
 		{
 			lock (_handlers)
 			{
-				if (!_handlers.TryGetValue(handler.AlertID, out var entry) || entry.Item1 != handler) return;
-				_handlers[handler.AlertID] = Tuple.Create(handler, entry.Item2.ContinueWith(t => Update(handler, sdata, e, callType)));
+				if (!IsCurrent(handler)) return;
+				_handlers[handler.AlertID] = Tuple.Create(handler, _handlers[handler.AlertID].Item2.ContinueWith(t => Update(handler, sdata, e, callType)));
 			}
+		}
+
+		private bool IsCurrent(MTAlertHandler handler)
+		{
+			lock (_handlers) return _handlers.TryGetValue(handler.AlertID, out var entry) && entry.Item1 == handler;
 		}
 	}
 }
