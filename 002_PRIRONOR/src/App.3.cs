@@ -301,8 +301,8 @@ namespace PRIRONOR
 			InShutdown = true;
 			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
-			if (save) SaveLayout();
 			StreamSys.KillAll();
+			if (save) SaveLayout();
 			APIServer.APIServer.StopServer();
 			SDATA.Close();
 			SNEWS.Close();
