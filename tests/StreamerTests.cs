@@ -117,7 +117,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		{
 			int requests = _f.Auth.Requests.Length;
 			var streamer = Get("ALARICL", false);
-			WaitFor(() => _notes.Any(n => n.StreamerID == "ALARICL" && n.EventID == "Configure"));
+			WaitFor(() => { lock (_notes) return _notes.Any(n => n.StreamerID == "ALARICL" && n.EventID == "Configure"); });
 			Assert.Equal(StreamerStates.StartingLogin, streamer.State);
 			Assert.Equal(requests, _f.Auth.Requests.Length);
 		}
