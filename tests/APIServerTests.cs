@@ -138,7 +138,7 @@ namespace PRIRONOR.Tests
 			}
 			Assert.Equal("MSFT", (string)_client.Ask(new { cmd = "GetLinkedSymbol", color = "ACTIVE" })["message"]["sym"]);
 			Assert.Equal("IBM", (string)_client.Ask(new { cmd = "GetLinkedSymbol", color = "Red" })["message"]["sym"]);
-			Assert.Equal(JTokenType.Null, _client.Ask(new { cmd = "GetLinkedSymbol", color = "purple" })["message"]["sym"].Type);
+			Assert.Equal(JTokenType.Null, _client.Ask(new { cmd = "GetLinkedSymbol", color = "yellow" })["message"]["sym"].Type);
 			AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "ibm", color = "pink" }), "fail", HttpStatusCode.BadRequest, "bad color");
 			AssertReply(_client.Ask(new { cmd = "GetLinkedSymbol", color = "pink" }), "fail", HttpStatusCode.BadRequest, "bad color");
 			AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "ibm" }), "fail", HttpStatusCode.BadRequest, "Missing parameters: color");

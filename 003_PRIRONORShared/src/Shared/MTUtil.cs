@@ -96,13 +96,13 @@ namespace PRIRONOR.Shared
 		}
 
 		/// <summary>
-		/// The upper-cased symbols of a list separated by commas, semicolons or spaces; null when it
-		/// holds none.
+		/// The symbols of a list separated by commas, semicolons, spaces or lines, upper-cased; empty
+		/// for an empty list, null when one of them is not a symbol.
 		/// </summary>
 		public static string[] ParseSymbolsToArray(string symbols)
 		{
 			string[] list = (symbols ?? "").ToUpperInvariant().Split(new[] { ',', ';', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
-			return list.Length == 0 ? null : list;
+			return list.All(symbol => Regex.IsMatch(symbol, @"^[A-Z0-9.\-/^$=:]+$")) ? list : null;
 		}
 	}
 }
