@@ -34,16 +34,11 @@ namespace PRIRONOR.Trading
 		}
 
 		/// <summary>
-		/// Records an account the streamer trades in; it has no orders until the broker reports some.
+		/// Records an account the streamer trades in.
 		/// </summary>
 		public void AddAccount(PRIRONOR.Streamer.Streamer streamer, string accountID)
 		{
-			string key = GetAccountKey(streamer.StreamerID, accountID);
-			lock (_accounts) _accounts[key] = streamer;
-			lock (_transactions)
-			{
-				if (!_transactions.ContainsKey(key)) _transactions[key] = new MTTradeTransactions { AccountKey = key };
-			}
+			lock (_accounts) _accounts[GetAccountKey(streamer.StreamerID, accountID)] = streamer;
 		}
 
 		/// <summary>
