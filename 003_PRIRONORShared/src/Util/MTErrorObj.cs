@@ -7,12 +7,12 @@ namespace PRIRONOR.Util
 	/// </summary>
 	public class MTErrorObj
 	{
-		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Program, WebView }
-		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Error = ERROR, High }
+		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Program, WebView, Status, DataError }
+		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Error = ERROR, High, Prompt, TooMany }
 		[Flags]
-		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256, Retry = 2048 }
+		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256, Report = 512, Ignore = 1024, Retry = 2048, Rethrow = 4096 }
 
-		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string source = null)
+		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string rName = null)
 		{
 			Time = DateTime.UtcNow;
 			ErrorType = type;
@@ -21,7 +21,7 @@ namespace PRIRONOR.Util
 			Message = message ?? ex?.Message;
 			Details = details;
 			Exception = ex;
-			Source = source;
+			Source = rName;
 		}
 
 		public DateTime Time { get; private set; }
