@@ -8,6 +8,9 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PRIRONOR.RScriptBase;
+using PRIRONOR.Stubs;
+using PRIRONOR.Trading;
 using Xunit;
 
 namespace PRIRONOR.Tests
@@ -32,10 +35,25 @@ namespace PRIRONOR.Tests
 
 		public string ReadLine() => _reader.ReadLine();
 
+		/// <summary>
+		/// Sends the request and reads its answer (the next reply of its command).
+		/// </summary>
 		public JObject Ask(object request)
 		{
 			Send(JsonConvert.SerializeObject(request));
-			return JObject.Parse(ReadLine());
+			return Next((string)JObject.FromObject(request)["cmd"] ?? "");
+		}
+
+		/// <summary>
+		/// The next reply of the command (a report or an answer) that matches, skipping the others.
+		/// </summary>
+		public JObject Next(string cmd, Func<JObject, bool> match = null)
+		{
+			while (true)
+			{
+				var reply = JObject.Parse(ReadLine());
+				if ((string)reply["cmd"] == cmd && (match == null || match(reply))) return reply;
+			}
 		}
 
 		public void Dispose() => _client.Close();
@@ -138,7 +156,7 @@ namespace PRIRONOR.Tests
 			}
 			Assert.Equal("MSFT", (string)_client.Ask(new { cmd = "GetLinkedSymbol", color = "ACTIVE" })["message"]["sym"]);
 			Assert.Equal("IBM", (string)_client.Ask(new { cmd = "GetLinkedSymbol", color = "Red" })["message"]["sym"]);
-			Assert.Equal(JTokenType.Null, _client.Ask(new { cmd = "GetLinkedSymbol", color = "purple" })["message"]["sym"].Type);
+			Assert.Equal(JTokenType.Null, _client.Ask(new { cmd = "GetLinkedSymbol", color = "yellow" })["message"]["sym"].Type);
 			AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "ibm", color = "pink" }), "fail", HttpStatusCode.BadRequest, "bad color");
 			AssertReply(_client.Ask(new { cmd = "GetLinkedSymbol", color = "pink" }), "fail", HttpStatusCode.BadRequest, "bad color");
 			AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "ibm" }), "fail", HttpStatusCode.BadRequest, "Missing parameters: color");
@@ -237,6 +255,68 @@ namespace PRIRONOR.Tests
 			AssertReply(_client.Ask(new { Command = new { Flatten = new { Symbol = "MSFT" } } }), "fail", HttpStatusCode.BadRequest, "Flatten must have Account");
 			AssertReply(_client.Ask(new { Command = new object[] { new { Order = new { Account = "A", Symbol = "B" } }, "x" } }), "fail", HttpStatusCode.BadRequest, "Invalid Command sub-item");
 			AssertReply(_client.Ask(new { Command = new { Buy = 1 } }), "fail", HttpStatusCode.BadRequest, "Command has to contain Order, Cancel or Flatten");
+		}
+
+		[Fact]
+		public void BehindTheLoginAStartedAccountReportsAndTrades()
+		{
+			string quotes = Path.Combine(_fx.Root, "trade.csv");
+			File.WriteAllText(quotes, "symbol,time,price,size\nMSFT,2026-01-05T14:30:00Z,100,100\n");
+			var market = new MarketServerStub(new Uri(_fx.FeedURL).Port, quotes);
+			market.AddAccount("ACC1", 100000);
+			market.Start();
+			// A trading streamer as a successful login leaves it (the account's login keeps TORREREN's).
+			var trade = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
+			var streamer = _fx.App.StreamSys.GetTradeStreamer(trade, null, false, false);
+			try
+			{
+				streamer.UpdateTradeSiteInfo(trade);
+				AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
+				streamer.Start(false);
+				const string key = "ALARICL:ACC1";
+				for (int i = 0; i < 500 && MTTradeManager.Current.GetTradeStreamer(key, false, false) == null; i++) Thread.Sleep(20);
+
+				AssertReply(_client.Ask(new { cmd = "GetBalances", accountKey = "ALARICL:NOPE" }), "fail", HttpStatusCode.NotFound, "invalid accountKey ALARICL:NOPE");
+				AssertReply(_client.Ask(new { cmd = "GetPositions", accountKey = key }), "fail", HttpStatusCode.Unauthorized, $"Trading account {key} has not been started");
+				AssertReply(_client.Ask(new { cmd = "NewOrder", accountKey = key, order = new { } }), "fail", HttpStatusCode.Unauthorized);
+				AssertReply(_client.Ask(new { cmd = "StartTradingAccount", accountKey = key }), "OK", HttpStatusCode.OK, $"Trading account {key} started");
+				_client.Send(JsonConvert.SerializeObject(new { cmd = "GetBalances", reqID = "B1", accountKey = key }));
+				Assert.Equal(100000, (double)_client.Next("Balances", r => (string)r["reqID"] == "B1")["message"]["Equity"]);
+
+				var buy = new { Symbol = "MSFT", Action = "BUY", Quantity = 10, OrderType = "MKT" };
+				AssertReply(_client.Ask(new { cmd = "NewOrder", accountKey = key, order = new { Legs = new object[0] } }), "fail", HttpStatusCode.BadRequest, "order must have Legs, at least one");
+				AssertReply(_client.Ask(new { cmd = "NewOrder", accountKey = key, order = new { Legs = new[] { new { Action = "HOLD" } } } }), "fail", HttpStatusCode.BadRequest, "order invalid value \"HOLD\" in Legs[0].Action");
+				AssertReply(_client.Ask(new { cmd = "NewOrder", reqID = "N1", accountKey = key, order = new { Legs = new[] { buy } } }), "OK", HttpStatusCode.OK, "new order sent");
+				var balances = _client.Next("Balances", r => (double)r["message"]["Cash"] == 99000)["message"];
+				Assert.Equal(1000, (double)balances["MarketValue"]);
+				_client.Send(JsonConvert.SerializeObject(new { cmd = "GetPositions", reqID = "P1", accountKey = key }));
+				var position = _client.Next("Positions", r => (string)r["reqID"] == "P1")["message"]["Items"].Single();
+				Assert.Equal(10, (double)position["Quantity"]);
+				Assert.Equal(100, (double)position["AvgPrice"]);
+
+				// A limit below the last price stays open until it is modified to reach it.
+				_client.Ask(new { cmd = "NewOrder", accountKey = key, order = new { Legs = new[] { new { Symbol = "MSFT", Action = "BUY", Quantity = 5, OrderType = "LMT", LimitPrice = 90 } } } });
+				string orderID = (string)_client.Next("Transactions", r => r["message"]["transactions"].Any(t => (string)t["Status"] == "Open"))["message"]["transactions"].Last()["OrderID"];
+				AssertReply(_client.Ask(new { cmd = "ModifyOrder", accountKey = key, order = new { Legs = new[] { buy } } }), "fail", HttpStatusCode.BadRequest, "Have to specify OrderID to modify");
+				AssertReply(_client.Ask(new { cmd = "ModifyOrder", accountKey = key, order = new { OrderID = orderID, Legs = new[] { new { LimitPrice = 101 } } } }), "OK", HttpStatusCode.OK, "modify order sent");
+				var filled = _client.Next("Transactions", r => r["message"]["transactions"].Any(t => (string)t["OrderID"] == orderID && (string)t["Status"] == "Filled"))["message"]["transactions"].Single(t => (string)t["OrderID"] == orderID);
+				Assert.Equal(5, (double)filled["FilledQTY"]);
+				Assert.Equal("BUY", (string)filled["Action"]);
+
+				// Only what changed since it was last sent, or all of them; a refetch sends all.
+				_client.Send(JsonConvert.SerializeObject(new { cmd = "GetTransactions", reqID = "T1", accountKey = key, changesOnly = true }));
+				Assert.Empty(_client.Next("Transactions", r => (string)r["reqID"] == "T1")["message"]["transactions"]);
+				_client.Send(JsonConvert.SerializeObject(new { cmd = "GetTransactions", reqID = "T2", accountKey = key }));
+				Assert.Equal(2, _client.Next("Transactions", r => (string)r["reqID"] == "T2")["message"]["transactions"].Count());
+				_client.Send(JsonConvert.SerializeObject(new { cmd = "GetTransactions", reqID = "T3", accountKey = key, changesOnly = true, forceRefresh = true }));
+				Assert.EndsWith("ignored because of the forceRefresh", (string)_client.Next("GetTransactions")["message"]);
+				Assert.Equal(2, _client.Next("Transactions")["message"]["transactions"].Count());
+			}
+			finally
+			{
+				streamer.Dispose();
+				market.Stop();
+			}
 		}
 	}
 }

@@ -1,7 +1,9 @@
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
+using PRIRONOR.Trading;
 using PRIRONOR.Util;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -22,7 +24,10 @@ namespace PRIRONOR.RScriptBase
 	/// "Q symbol time last lastSize bid ask bidSize askSize volume open high low" (Level I),
 	/// "T symbol time price size bid ask" (a backfilled tick), "DCLR symbol" (depth cleared) and
 	/// "D symbol B|A price size mmid" (a depth level). Sites listing snapshot kinds in their
-	/// SupportedSubs get snapshots instead of a stream.
+	/// SupportedSubs get snapshots instead of a stream. The broker behind the same server answers
+	/// the TRADE requests (ACCOUNTS, ORDER, MODIFY, TXS, POSITIONS) with "ACCT accountID" (each
+	/// account is then subscribed to as "accountID TRADE"), and reports an account's orders, positions
+	/// and balances as "TXS|POS|BAL accountID json".
 	/// </summary>
 	public class StreamerScript : IL1StreamerScript, IL2StreamerScript, IOAuthStreamerScript, ISnapshotStreamerScript
 	{
@@ -344,6 +349,21 @@ namespace PRIRONOR.RScriptBase
 					sd.SetDepthLevel(f[2] == "B", new DepthLevel { Price = ParseDouble(f[3]), Size = ParseFloat(f[4]), MMID = f[5] });
 					_depthChanged.Add(sd);
 					break;
+				case "ACCT":
+					_streamer.AddSymbol(f[1], StreamerSymbolSubType.TRADE);
+					break;
+				case "TXS":
+					MTTradeManager.Current.UpdateTransactions(new MTTradeTransactions { AccountKey = MTTradeManager.GetAccountKey(_streamer.StreamerID, f[1]), Items = TradeJSON<List<TradeTransaction>>(line, f) });
+					MTTradeManager.Current.AddAccount(_streamer, f[1]);
+					break;
+				case "POS":
+					MTTradeManager.Current.UpdatePositions(new MTTradePositions { AccountKey = MTTradeManager.GetAccountKey(_streamer.StreamerID, f[1]), Items = TradeJSON<List<TradePosition>>(line, f) });
+					break;
+				case "BAL":
+					MTTradeBalances balances = TradeJSON<MTTradeBalances>(line, f);
+					balances.AccountKey = MTTradeManager.GetAccountKey(_streamer.StreamerID, f[1]);
+					MTTradeManager.Current.UpdateBalances(balances);
+					break;
 				case "END":
 				case "ERR":
 					EndRequest(long.Parse(f[1], CultureInfo.InvariantCulture), f[0] == "ERR" ? line : null);
@@ -411,6 +431,14 @@ namespace PRIRONOR.RScriptBase
 				(levelI ? _streamer.L1SymbolsAndData : _streamer.L1OtherSymbolsAndData)[symbol] = sd;
 				return sd;
 			}
+		}
+
+		/// <summary>
+		/// The JSON after a broker report's kind and account.
+		/// </summary>
+		private static T TradeJSON<T>(string line, string[] f)
+		{
+			return JsonConvert.DeserializeObject<T>(line.Substring(f[0].Length + f[1].Length + 2));
 		}
 
 		private static DateTime ParseTime(string text)
