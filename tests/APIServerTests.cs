@@ -289,6 +289,8 @@ namespace PRIRONOR.Tests
 				AssertReply(_client.Ask(new { cmd = "NewOrder", reqID = "N1", accountKey = key, order = new { Legs = new[] { buy } } }), "OK", HttpStatusCode.OK, "new order sent");
 				var balances = _client.Next("Balances", r => (double)r["message"]["Cash"] == 99000)["message"];
 				Assert.Equal(1000, (double)balances["MarketValue"]);
+				// The broker reports the fill's positions before its transactions.
+				_client.Next("Transactions", r => r["message"]["transactions"].Any(t => (string)t["Status"] == "Filled"));
 				_client.Send(JsonConvert.SerializeObject(new { cmd = "GetPositions", reqID = "P1", accountKey = key }));
 				var position = _client.Next("Positions", r => (string)r["reqID"] == "P1")["message"]["Items"].Single();
 				Assert.Equal(10, (double)position["Quantity"]);
