@@ -116,14 +116,31 @@ namespace PRIRONOR.Tests
 			Assert.Equal(new[] { "NOK", "F", "T" }, port.SymbolList.Select(i => i.Symbol));
 			Assert.Equal(new[] { _url + "screener.ashx?v=111&f=exch_nyse,sh_price_o1" }, w.SearchURLHistory1);
 
-			// The last prices (the streamer's full quotes in the store): at most $10 keeps NOK only.
-			foreach (var (sym, last) in new[] { ("NOK", 4.4), ("F", 11.2), ("T", 22.6) }) _fx.App.SDATA.AddSymbolItem(sym).Last = last;
-			F<NumericUpDown>(w, "numMaxPrice1").Value = 10;
-			Run(w, 1);
-			Assert.Equal(new[] { "NOK" }, Symbols(w));
-			w.ParamMinPrice = 5;
-			Run(w, 1);
-			Assert.Empty(Symbols(w));
+			// The last prices are full quotes the filter asks the streamer for (once), from the market-data
+			// server's file, into the started App's store: at most $10 keeps NOK only.
+			string quotes = Path.Combine(_fx.Root, "search-quotes.csv");
+			File.WriteAllLines(quotes, new[] { "NOK,2026-12-10T14:30:00Z,4.4,100", "F,2026-12-10T14:30:00Z,11.2,100", "T,2026-12-10T14:30:00Z,22.6,100" });
+			var market = new MarketServerStub(new Uri(_fx.FeedURL).Port, quotes);
+			MTSettings.CurrentApp = _fx.App;
+			var streamer = _fx.App.StreamSys.GetStreamer("TORREREN", null, null, true, "test");
+			try
+			{
+				market.Start();
+				AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
+				streamer.Resume();
+				F<NumericUpDown>(w, "numMaxPrice1").Value = 10;
+				Run(w, 1);
+				Assert.Equal(new[] { "NOK" }, Symbols(w));
+				w.ParamMinPrice = 5;
+				Run(w, 1);
+				Assert.Empty(Symbols(w));
+				Assert.Equal(new[] { "NOK", "F", "T" }, market.Requests.Where(r => r.StartsWith("QUOTE ")).Select(r => r.Split(' ')[2]));
+			}
+			finally
+			{
+				streamer.Dispose();
+				market.Stop();
+			}
 		}
 
 		[Fact]

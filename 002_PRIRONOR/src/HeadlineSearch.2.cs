@@ -14,6 +14,7 @@ using C1.Win.C1Command;
 using Microsoft.Web.WebView2.Core;
 using PRIRONOR.Config;
 using PRIRONOR.HTTPHandler;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.StoredData;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;
@@ -322,7 +323,7 @@ namespace PRIRONOR
 					table.Columns.Add("SYMBOL");
 
 				if (minPrice > 0 || maxPrice > 0)
-					FilterByPrice(table, minPrice > 0 ? minPrice : (double)ParamMinPrice, maxPrice > 0 ? maxPrice : (double)ParamMaxPrice);
+					FilterByPrice(table, minPrice > 0 ? minPrice : (double)ParamMinPrice, maxPrice > 0 ? maxPrice : (double)ParamMaxPrice, token);
 				foreach (DataRow row in table.Select().Where(r => SPACS.Contains("|" + r[0] + "|")))
 					table.Rows.Remove(row);
 
@@ -439,12 +440,17 @@ namespace PRIRONOR
 				.ToList();
 		}
 
+		const int FullQuoteTTLMinutes = 5;
+		const int FullQuoteWaitMs = 5000;
+
 		/// <summary>
 		/// Keeps the rows whose symbol's last price is between min and max. The prices are the
-		/// symbols' full quotes, which the streamer keeps in the symbol store; a symbol without a
-		/// quote goes.
+		/// symbols' full quotes, which the streamer brings into the symbol store: the symbols not
+		/// asked for since the list was restarted (every FullQuoteTTLMinutes) are asked of the
+		/// first Level I site's streamer and waited for, up to FullQuoteWaitMs or the search's
+		/// cancel. A symbol without a quote goes.
 		/// </summary>
-		private void FilterByPrice(DataTable table, double min, double max)
+		private void FilterByPrice(DataTable table, double min, double max, CancellationToken token)
 		{
 			lock (_searchLock)
 			{
@@ -453,6 +459,32 @@ namespace PRIRONOR
 				filterPriceSymbolList = new TList<string>();
 				foreach (DataRow row in table.Rows)
 					filterPriceSymbolList.Add((string)row[0]);
+				if (DateTime.UtcNow > fullQuoteTTL)
+				{
+					fullQuoteSymList = new TList<MTSymbol>();
+					fullQuoteTTL = DateTime.UtcNow.AddMinutes(FullQuoteTTLMinutes);
+				}
+				List<string> ask = filterPriceSymbolList.Distinct().Where(sym => !fullQuoteSymList.Any(s => s.Symbol == sym)).ToList();
+				if (ask.Count > 0)
+				{
+					fullQuoteStreamer = MTSettings.CurrentApp.StreamSys.GetStreamer(MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.L1)[0].ID, null, this, false, "HeadlineSearch");
+					HashSet<string> waiting = new HashSet<string>(ask);
+					ManualResetEventSlim quoted = new ManualResetEventSlim();
+					EventHandler<SymbolDataEventArgs> onQuote = (sender, e) =>
+					{
+						lock (waiting)
+							if (e.ChangeType == SymbolDataChangeType.QuoteUpdate && waiting.Remove(((SymbolData)sender).Symbol) && waiting.Count == 0)
+								quoted.Set();
+					};
+					SData.Current.SymbolChanged += onQuote;
+					foreach (string sym in ask)
+					{
+						fullQuoteSymList.Add(new MTSymbol(sym));
+						fullQuoteStreamer.QueueRequest("QUOTE", sym);
+					}
+					WaitHandle.WaitAny(new[] { quoted.WaitHandle, token.WaitHandle }, FullQuoteWaitMs);
+					SData.Current.SymbolChanged -= onQuote;
+				}
 				foreach (DataRow row in table.Select())
 				{
 					SymbolData data = SData.Current?.FindSymbolItem((string)row[0], true);
