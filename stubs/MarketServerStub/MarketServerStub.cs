@@ -13,7 +13,7 @@
 // symbols", "SNAP reqID L1|L2 symbols", "BACKFILL reqID symbol". The server greets with HELLO and
 // sends "Q symbol time last lastSize bid ask bidSize askSize volume open high low", "T symbol
 // time price size bid ask" (backfill), "DCLR symbol" and "D symbol B|A price size mmid" (depth).
-// More commands are added to the dispatcher (Commands).
+// More commands are added to the dispatcher (Commands); the broker's are in MarketServerStub.2.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -26,7 +26,7 @@ using System.Threading;
 
 namespace PRIRONOR.Stubs
 {
-	public class MarketServerStub
+	public partial class MarketServerStub
 	{
 		/// <summary>
 		/// A connection and its subscriptions ("SYMBOL L1", "SYMBOL L2").
@@ -84,6 +84,7 @@ namespace PRIRONOR.Stubs
 			Commands["QUOTE"] = (client, f) => Answer(client, f[1], f[2].Split(',').SelectMany(QuoteLines));
 			Commands["SNAP"] = (client, f) => Answer(client, f[1], f[3].Split(',').SelectMany(s => f[2] == "L2" ? BookLines(s) : QuoteLines(s)));
 			Commands["BACKFILL"] = (client, f) => Answer(client, f[1], TradeLines(f[2]));
+			AddBrokerCommands();
 		}
 
 		/// <summary>
@@ -184,6 +185,7 @@ namespace PRIRONOR.Stubs
 					if (r.Length > 7 && r[7] != "") s.AskSize = Number(r[7]);
 					if (Number(r[2]) > 0) s.Trades.Add($"T {symbol} {Text(s.Time)} {Text(s.Last)} {Text(s.LastSize)} {Text(s.Bid)} {Text(s.Ask)}");
 					Broadcast(symbol + " L1", QuoteLines(symbol).First());
+					FillOpenOrders(symbol);
 				}
 			}
 		}
@@ -292,17 +294,21 @@ namespace PRIRONOR.Stubs
 		}
 
 		/// <summary>
-		/// Serves on the port args[0] the quotes of args[1] and the depth of
-		/// args[2] until Enter is pressed or the process is killed.
+		/// Serves on the port args[0] the quotes of args[1] and the depth of args[2], with the broker's
+		/// accounts of /ACCOUNTS=ID:cash,..., until Enter is pressed or the process is killed.
 		/// </summary>
 		public static void Main(string[] args)
 		{
+			string accounts = args.FirstOrDefault(a => a.StartsWith("/ACCOUNTS=", StringComparison.OrdinalIgnoreCase));
+			args = args.Where(a => a != accounts).ToArray();
 			if (args.Length < 2)
 			{
-				Console.Error.WriteLine("usage: MarketServerStub port quotes.csv [depth.csv]");
+				Console.Error.WriteLine("usage: MarketServerStub port quotes.csv [depth.csv] [/ACCOUNTS=ID:cash,...]");
 				return;
 			}
 			MarketServerStub server = new MarketServerStub(int.Parse(args[0]), args[1], args.Length > 2 ? args[2] : null);
+			foreach (string account in (accounts?.Substring(10) ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+				server.AddAccount(account.Split(':')[0], Number(account.Split(':')[1]));
 			server.Start();
 			Console.WriteLine($"MarketServerStub: replaying {args[1]} on tcp://127.0.0.1:{args[0]}/");
 			// Without a console (input closed) it runs until killed.

@@ -10,8 +10,6 @@ namespace PRIRONOR.Shared
 		RED,
 		GREEN,
 		BLUE,
-		YELLOW,
-		ORANGE,
-		PURPLE
+		YELLOW
 	}
 }
