@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
@@ -35,7 +36,8 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Shows VisibleBars bars' worth of the bottom axis from pos in every pane.
+		/// Shows VisibleBars bars' worth of the bottom axis from pos in every pane; the main pane's
+		/// price axis, fitted to the bars (PreCapsuleMin/Max), takes in the capsules' prices too.
 		/// </summary>
 		private void ShowRange(double pos)
 		{
@@ -45,6 +47,11 @@ namespace PRIRONOR
 			double half = ChartData.XPerBar / 2;
 			foreach (var pane in Charts)
 				pane.SetVisibleRange(pos - half, pos + span - half);
+			var main = Charts[0];
+			double min = main.PreCapsuleMin = main.ValueAxis.Minimum, max = main.PreCapsuleMax = main.ValueAxis.Maximum;
+			TradeCapAdjustScaleMinMax(TradeAdjustScaleTrans, TradeAdjustScalePos, mainChart.Chart.AdjustedChartRect, mainChart.Chart.AdjustedChartRect, ref min, ref max);
+			main.ValueAxis.Minimum = min;
+			main.ValueAxis.Maximum = max;
 			ChartData.StartIndex = Math.Max(0, GetCandleFromX(mainChart.Chart.AdjustedChartRect.Left, true));
 		}
 
@@ -143,7 +150,8 @@ namespace PRIRONOR
 		#region Overlay
 		/// <summary>
 		/// Paints a pane's overlay after its chart: the last price's label on the main pane's price
-		/// axis; its indicators, drawings, status boxes and the zoom rectangle; with the trace on, its lines, the label of the price under it (moved off the last
+		/// axis; its indicators, drawings, status boxes, alert log, capsules and the zoom rectangle;
+		/// with the trace on, its lines, the label of the price under it (moved off the last
 		/// price's label) and the trace box's values; then the trace's date/time box.
 		/// </summary>
 		private void Overlay_Paint(object sender, PaintEventArgs e)
@@ -162,7 +170,12 @@ namespace PRIRONOR
 			}
 			PaintIndicators(g, which, rect);
 			PaintDrawings(g, which);
-			if (which == 0) PaintStatusBoxes(g, rect);
+			if (which == 0)
+			{
+				PaintStatusBoxes(g, rect);
+				PaintAlertLog(g);
+				PaintCapsules(g, rect);
+			}
 			PaintZoomRectangle(g, chart, which, rect);
 			OverlayVertLineX = -1;
 			OverlayHorizLineY = -1;
@@ -195,7 +208,8 @@ namespace PRIRONOR
 		/// <summary>
 		/// Paints the pane's indicators and their legends, one under the other at the top, right of
 		/// the trace box's room; a paintbar colours the bars in view its script holds for, outlined
-		/// when highlighted. Keeps each one's legend rectangle and what it drew.
+		/// when highlighted; the price alerts draw their lines (no legend without alerts). Keeps
+		/// each one's legend rectangle and what it drew.
 		/// </summary>
 		private void PaintIndicators(Graphics g, int which, Rectangle rect)
 		{
@@ -221,9 +235,16 @@ namespace PRIRONOR
 							if (ind.Indicator.Highlighted) g.DrawRectangle(highlight, bar.X, bar.Y, bar.Width, bar.Height);
 							drawn.Union(bar);
 						}
+				if (ind.Indicator is Ind_PriceAlerts) PaintPriceAlerts(g, rect, ind.Indicator.Highlighted ? highlight : null);
 				ind.Drawn.TryGetValue(Indicator.Layer.FirstIndLayer, out Region old);
 				old?.Dispose();
 				ind.Drawn[Indicator.Layer.FirstIndLayer] = drawn;
+				if (ind.Indicator is Ind_PriceAlerts && DisplayedAlerts.Count == 0)
+				{
+					ind.LegendRect = Rectangle.Empty;
+					highlight.Dispose();
+					continue;
+				}
 				string legend = ind.Indicator.ToString();
 				var size = legend.Measure(OverFontNormal);
 				ind.LegendRect = new Rectangle(rect.Left + MinBoxWidth + 10, y, (int)size.Width + 4, (int)size.Height);
@@ -232,6 +253,72 @@ namespace PRIRONOR
 				highlight.Dispose();
 				y = ind.LegendRect.Bottom + 2;
 			}
+		}
+
+		/// <summary>
+		/// Paints the user's range alerts on the symbol at their prices (a range alert's level
+		/// lies its percent of the way from the day's low to its high; the one dragged at its
+		/// dragged price): a dashed line with a label at the left, whose rectangle finds it, and
+		/// keeps them as the chart's displayed alerts.
+		/// </summary>
+		private void PaintPriceAlerts(Graphics g, Rectangle rect, Pen highlight)
+		{
+			var sdata = ChartData.Symbol;
+			var shown = new List<ChartPriceAlert>();
+			foreach (var alert in MTSettings.CurrentApp.AlertMgr.Alerts)
+			{
+				if ((alert.AlertType & (MTAlertType.CrossingUpRangePercent | MTAlertType.CrossingDownRangePercent)) == 0 || !(alert.GetSymbols() ?? "").Split(',').Any(s => s.Trim() == StrSymbol)) continue;
+				var line = DraggingAlert?.Alert == alert ? DraggingAlert : new ChartPriceAlert { Alert = alert, Price = sdata.Low + (sdata.High - sdata.Low) * alert.MainPrice / 100 };
+				line.sPrice = line.sPrice ?? line.Price.NiceFormat();
+				int y = Charts[0].ValueAxis.CalcYPosValue(line.Price);
+				string text = alert.Desc + " " + line.sPrice;
+				var size = text.Measure(OverFontNormal);
+				line.Rect = new RectangleF(rect.Left + 4, y - size.Height / 2, size.Width + 4, size.Height);
+				using (var pen = new Pen(Color.DarkOrange) { DashStyle = DashStyle.Dash })
+					g.DrawLine(highlight ?? pen, rect.Left, y, rect.Right, y);
+				g.FillRectangle(Brushes.Moccasin, line.Rect);
+				g.DrawString(text, OverFontNormal, OverFontBrush, line.Rect.Left + 2, line.Rect.Top);
+				shown.Add(line);
+			}
+			lock (DisplayedAlerts)
+			{
+				DisplayedAlerts.Clear();
+				DisplayedAlerts.AddRange(shown);
+			}
+		}
+
+		/// <summary>
+		/// Moves a range alert to the price it was dragged to, through the alert manager: it then
+		/// holds the percent of the day's range that price is at.
+		/// </summary>
+		private void MoveAlert(ChartPriceAlert line)
+		{
+			var sdata = ChartData.Symbol;
+			if (sdata.High <= sdata.Low) return;
+			var manager = MTSettings.CurrentApp.AlertMgr;
+			manager.RemoveAlert(line.Alert.ID);
+			line.Alert.MainPrice = (line.Price - sdata.Low) * 100 / (sdata.High - sdata.Low);
+			manager.AddAlert(line.Alert);
+		}
+
+		/// <summary>
+		/// Paints the alerts the symbol triggered (the alert manager's log) as marks over their bars,
+		/// kept as the main pane's displayed alert log.
+		/// </summary>
+		private void PaintAlertLog(Graphics g)
+		{
+			var display = new AlertLogDisplay();
+			foreach (var entry in MTSettings.CurrentApp.AlertMgr.Log.Where(a => a.Symbol == StrSymbol))
+			{
+				int bar = BarOfTime(entry.LogDT);
+				if (bar < 0) continue;
+				float x = mainChart.Axes.Bottom.CalcXPosValue(ChartData.IndexToX(bar)) - 5;
+				var mark = new RectangleF(x, Charts[0].ValueAxis.CalcYPosValue(ChartData.ChartCandles[bar].High) - 24, 10, 10);
+				g.FillEllipse(Brushes.DarkOrange, mark);
+				display.DispList.Add(new AlertLogDisplayItem { Detect1 = mark, Alert = entry });
+			}
+			Charts[0].DisplayedAlertLog.Clear();
+			Charts[0].DisplayedAlertLog.Add(display);
 		}
 
 		/// <summary>
@@ -544,7 +631,8 @@ namespace PRIRONOR
 
 		/// <summary>
 		/// Starts what the pressed button drags: the right button a zoom rectangle on the chart;
-		/// the left button the trace box when on it, a drawing when on one (it becomes the selected
+		/// the left button the trace box when on it, a capsule or a price alert of the main pane
+		/// when on one (StartCapsuleDrag), a drawing when on one (it becomes the selected
 		/// drawing; a press elsewhere leaves none selected), an axis of the main pane, else the
 		/// chart, to scroll it. A drawing or an axis starts once the mouse leaves a small box
 		/// around the press (DragRect).
@@ -570,6 +658,14 @@ namespace PRIRONOR
 						DraggingStart = e.Location;
 						return;
 					}
+			if (which == 0 && StartCapsuleDrag(e.Location)) return;
+			DraggingAlert = which == 0 ? DisplayedAlerts.Detect(e.X, e.Y) : null;
+			if (DraggingAlert != null)
+			{
+				DraggingAlertStartPrice = DraggingAlert.Price;
+				DraggingAlertStartY = e.Y;
+				return;
+			}
 			PendingDrawingItem = SelectDrawingItem(which, e.Location);
 			Charts.RefreshOverlays();
 			if (PendingDrawingItem) return;
@@ -619,13 +715,18 @@ namespace PRIRONOR
 
 		/// <summary>
 		/// A mouse release finishes what the mouse dragged: an edited drawing goes into its pane and
-		/// the chart's layout; a bottom axis drag or a zoom rectangle shows its bars from then on
+		/// the chart's layout; a price alert moves to its new price; an order whose price was
+		/// dragged is modified at the broker; a bottom axis drag or a zoom rectangle shows its bars from then on
 		/// (the view's bars and the scroll bar follow); a drag-scroll or a box drag ends.
 		/// </summary>
 		private void mainChart_MouseUp(object sender, MouseEventArgs e)
 		{
 			if (!IsLoaded || Charts == null) return;
 			if (IsDrawingItem) CommitDrawingItem();
+			if (DraggingAlert != null) MoveAlert(DraggingAlert);
+			DraggingAlert = null;
+			var cap = Dragging == ChartDragItemType.TradeCapsulePrice ? GetPlacingOrderCapsule() : null;
+			if (cap != null && cap.IsModify) SendModifiedOrder(cap);
 			IsDrawingItem = PendingDrawingItem = false;
 			if (IsAxisDragging && !_axisDragVertical)
 				ShowBars(mainChart.Axes.Bottom.Minimum + ChartData.XPerBar / 2, mainChart.Axes.Bottom.Maximum + ChartData.XPerBar / 2);

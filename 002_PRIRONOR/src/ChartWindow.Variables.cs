@@ -245,7 +245,10 @@ namespace PRIRONOR
 		/// </summary>
 		public bool TradeAdjustScaleTrans = true;
 		public bool TradeAdjustScalePos = true;
-		public int TradeJustPlaced { get; set; }
+		/// <summary>
+		/// The moves since an order capsule was placed (5 and more: none was just placed).
+		/// </summary>
+		public int TradeJustPlaced { get; set; } = 5;
 		/// <summary>
 		/// A price that the next mouse move takes instead of the pointer's; 0 for none.
 		/// </summary>

@@ -6,6 +6,7 @@ using PRIRONOR.Config;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
+using PRIRONOR.Trading;
 using Steema.TeeChart;
 
 namespace PRIRONOR
@@ -38,9 +39,10 @@ namespace PRIRONOR
 		/// <summary>
 		/// Builds the chart's data from the symbol's ticks in SData (adding the symbol there when
 		/// it is new), its panes (the main pane and, when the layout has it, the volume pane) with
-		/// the layout's drawings and paintbars, and shows the latest bars; then the window takes the
-		/// mouse and follows the symbol's new ticks, which the layout's streamer (when it names one)
-		/// sends for the symbol.
+		/// the layout's drawings and paintbars, the price alerts, the orders and positions of the
+		/// layout's account, and shows the latest bars; then the window takes the mouse and follows
+		/// the symbol's new ticks, which the layout's streamer (when it names one) sends for the
+		/// symbol, and the account's reports.
 		/// </summary>
 		private void LoadChart()
 		{
@@ -63,6 +65,10 @@ namespace PRIRONOR
 					var paintbar = new Ind_Paintbar(script);
 					Charts[0].Indicators.Add(new ChartIndicator(paintbar) { HasCompileErrors = paintbar.CompileErrors });
 				}
+				Charts[0].Indicators.Add(new ChartIndicator(new Ind_PriceAlerts(DisplayedAlerts)));
+				MTTradeManager.Current.TransactionsChanged += TradeManager_TransactionsChanged;
+				MTTradeManager.Current.PositionsChanged += TradeManager_PositionsChanged;
+				UpdateCapsules();
 				foreach (var pane in Charts) pane.RefreshChart(true);
 				ShowLatestBars();
 				ChartData.DataChanged += ChartData_DataChanged;
@@ -135,6 +141,8 @@ namespace PRIRONOR
 		protected override void OnFormClosed(FormClosedEventArgs e)
 		{
 			_streamer?.RemoveSymbol(StrSymbol, StreamerSymbolSubType.L1);
+			MTTradeManager.Current.TransactionsChanged -= TradeManager_TransactionsChanged;
+			MTTradeManager.Current.PositionsChanged -= TradeManager_PositionsChanged;
 			if (ChartData != null)
 			{
 				ChartData.DataChanged -= ChartData_DataChanged;

@@ -125,6 +125,7 @@ namespace PRIRONOR.Stubs
 			if (!market && (buy ? last > (double)tx["LimitPrice"] : last < (double)tx["LimitPrice"])) return;
 			double qty = (double)tx["RemainingQTY"];
 			tx["FillPrice"] = last;
+			tx["FillTime"] = s.Time;
 			tx["FilledQTY"] = (double)tx["FilledQTY"] + qty;
 			tx["RemainingQTY"] = 0.0;
 			tx["Status"] = "Filled";

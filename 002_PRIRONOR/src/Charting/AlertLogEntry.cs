@@ -5,11 +5,12 @@ using System.Drawing;
 namespace PRIRONOR.Charting
 {
 	/// <summary>
-	/// A triggered alert in the log: when (UTC) and what.
+	/// A triggered alert in the log: when (UTC), on which symbol and what.
 	/// </summary>
 	public class AlertLogEntry
 	{
 		public DateTime LogDT;
+		public string Symbol;
 		public string Desc;
 	}
 }

@@ -15,7 +15,12 @@ namespace PRIRONOR.Charting
 		public ChartPriceAlert Detect(int x, int y)
 		{
 			lock (this)
-				return this.LastOrDefault(a => a.Rect.Contains(x, y));
+				return LastDetected = this.LastOrDefault(a => a.Rect.Contains(x, y));
 		}
+
+		/// <summary>
+		/// What the last Detect found.
+		/// </summary>
+		public ChartPriceAlert LastDetected { get; private set; }
 	}
 }

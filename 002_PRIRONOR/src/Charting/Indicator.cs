@@ -29,7 +29,7 @@ namespace PRIRONOR.Charting
 		/// The hint the indicator shows for the point under the mouse ("" for none), with its
 		/// images, candle patterns and the rectangle it belongs to (empty: the pointer).
 		/// </summary>
-		public string HintToShow = "";
+		public virtual string HintToShow { get; set; } = "";
 		public List<Image> HintImages;
 		public List<string> HintCandlePatterns;
 		public Rectangle HintRect;

@@ -125,11 +125,26 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Logs the trigger and shows it in a taskbar notification, from the main thread.
+		/// The alerts triggered since the start, oldest first (a chart shows its symbol's).
+		/// </summary>
+		public List<Charting.AlertLogEntry> Log
+		{
+			get
+			{
+				lock (_log) return _log.ToList();
+			}
+		}
+		private readonly List<Charting.AlertLogEntry> _log = new List<Charting.AlertLogEntry>();
+
+		/// <summary>
+		/// Logs the trigger (in Log, at its quote's time) and shows it in a taskbar notification,
+		/// from the main thread.
 		/// </summary>
 		public void AlertTrigged(MTAlertHandler handler, AlertTriggerPayload payload)
 		{
 			string text = string.Format("{0} {1}{2} at {3}", payload.Key, payload.AlertType, payload.Tag == null ? "" : " " + payload.Tag + " " + payload.RefValue, payload.TriggerValue);
+			DateTime time = payload.TriggerQuote.QuoteTimeTicks == 0 ? DateTime.UtcNow : new DateTime(payload.TriggerQuote.QuoteTimeTicks * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
+			lock (_log) _log.Add(new Charting.AlertLogEntry { LogDT = time, Symbol = payload.Key, Desc = handler.AlertDef.Desc + ": " + text });
 			Trace.WriteLine(string.Format("ALERT TRIGGERED: ID={0}, Alert={1}: {2}", handler.AlertID, handler.AlertDef.Desc, text), LOGTags.INFO);
 			var tbne = new TBNotifyEventGeneral
 			{

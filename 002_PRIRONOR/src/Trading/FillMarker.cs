@@ -1,10 +1,11 @@
+using System;
 using System.Drawing;
 
 namespace PRIRONOR.Trading
 {
 	/// <summary>
 	/// A fill drawn on a chart: its marks above and below the bar, side, open/close ('O' opens),
-	/// quantity and price.
+	/// quantity, price and time (UTC).
 	/// </summary>
 	public class FillMarker
 	{
@@ -12,5 +13,6 @@ namespace PRIRONOR.Trading
 		public bool Buy;
 		public char OpenClose;
 		public double Qty, Price;
+		public DateTime Time;
 	}
 }

@@ -3,7 +3,7 @@ namespace PRIRONOR.Trading
 	/// <summary>
 	/// An order that is only on the chart so far, not sent to the broker.
 	/// </summary>
-	public class MTFakeTradeTransaction : MTTradeTransaction
+	public class MTFakeTradeTransaction : TradeTransaction
 	{
 	}
 }

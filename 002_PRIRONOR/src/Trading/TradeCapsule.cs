@@ -22,7 +22,7 @@ namespace PRIRONOR.Trading
 		/// The best price a trailing order has followed since it was placed (0: none).
 		/// </summary>
 		public double TrailReferencePrice;
-		public MTTradeTransaction TheTransaction;
+		public TradeTransaction TheTransaction;
 		public PricePegMode Peg;
 		public PricePegMode OffsetPeg;
 		public double PegOffsetAmount;

@@ -1,9 +1,11 @@
 using System;
+using Newtonsoft.Json;
 
 namespace PRIRONOR.Trading
 {
 	/// <summary>
-	/// An order of an account as the broker reports it: what was asked and how much is filled.
+	/// An order of an account as the broker reports it: what was asked, how much is filled and
+	/// when, and how it depends on another order (its parent). A chart's order capsule shows it.
 	/// </summary>
 	public class TradeTransaction
 	{
@@ -28,5 +30,12 @@ namespace PRIRONOR.Trading
 		/// "Open", "Filled" or "Rejected".
 		/// </summary>
 		public string Status { get; set; }
+		/// <summary>
+		/// When the order was filled (UTC).
+		/// </summary>
+		public DateTime FillTime { get; set; }
+		public OrderConditionalType ConditionalType { get; set; }
+		[JsonIgnore]
+		public TradeTransaction ParentOrder { get; set; }
 	}
 }
