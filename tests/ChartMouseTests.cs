@@ -1,10 +1,15 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
+using PRIRONOR.StoredData;
+using PRIRONOR.Stubs;
+using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Xunit;
 
@@ -272,6 +277,164 @@ namespace PRIRONOR.Tests
 			Assert.Equal(Point.Empty, window.MouseXY);
 			Assert.False(window.WindowIsTraceActivated);
 			window.Dispose();
+		}
+
+		/// <summary>
+		/// A quote as the streamer takes it in: its time, the last price with the day's high and
+		/// low, its tick, then the change event.
+		/// </summary>
+		private void Quote(SymbolData data, DateTime time, double last, double high, double low)
+		{
+			data.TimeStamp = time;
+			data.Last = last;
+			data.High = high;
+			data.Low = low;
+			AddTick(data, time, last, 1);
+		}
+
+		[Fact]
+		public void APriceAlertShowsItsHintAndDraggedHoldsItsNewLevelAndItsTriggerShowsInTheLog()
+		{
+			var data = Store("PALR");
+			Quote(data, Monday.AddSeconds(170), 101, 102, 98);
+			var alert = new MTAlertBase { ID = "PALR1", Desc = "Mid-range", AlertType = MTAlertType.CrossingUpRangePercent | MTAlertType.CrossingDownRangePercent, MainPrice = 50, internalSymbols = "PALR" };
+			_fx.App.AlertMgr.AddAlert(alert);
+			try
+			{
+				var window = Open("PALR");
+				Draw(Pane(window, 0));
+				// Half way from the day's low to its high, 100; its label shows the alert's hint.
+				var label = Rectangle.Round(window.DisplayedAlerts.Single().Rect);
+				Assert.InRange(label.Top + label.Height / 2 - window.Charts[0].ValueAxis.CalcYPosValue(100), -1, 1);
+				Mouse(window, 0, "MouseMove", new Point(label.Left + 5, label.Top + label.Height / 2));
+				Assert.True(Pump(() => window.tipshown == "Alert: Mid-range<BR>at " + 100.0.NiceFormat()));
+				Assert.True(window.Charts[0].Indicators.Last().Indicator.Highlighted);
+
+				// Dragged up to 100.80 (on the tick grid), the alert is at 70% of the day's range.
+				var from = new Point(label.Left + 5, window.Charts[0].ValueAxis.CalcYPosValue(100));
+				Drag(window, 0, from, new Point(from.X, window.Charts[0].ValueAxis.CalcYPosValue(100.8)));
+				Assert.Equal(70, _fx.App.AlertMgr.Alerts.Single(a => a.ID == "PALR1").MainPrice, 3);
+				// A fall from 101 to 100.50 crosses the new level, not the old one.
+				Quote(data, Monday.AddSeconds(190), 100.5, 102, 98);
+				var logged = _fx.App.AlertMgr.Log.Last();
+				Assert.StartsWith("Mid-range: PALR CrossingDown", logged.Desc);
+				Assert.True(Pump(() => window.ChartData.ChartCandles.Count == 5));
+				Draw(Pane(window, 0));
+				var mark = Rectangle.Round(window.Charts[0].DisplayedAlertLog.Single().DispList.Single().Detect1);
+				Mouse(window, 0, "MouseMove", new Point(mark.Left + 5, mark.Top + 5));
+				var shown = TimeZoneInfo.ConvertTimeFromUtc(Monday.AddSeconds(190), TimeZoneInfo.Local);
+				Assert.True(Pump(() => window.tipshown == $"Alert {shown:MMM d, HH:mm:ss}<BR><BR>{logged.Desc}"));
+			}
+			finally
+			{
+				_fx.App.AlertMgr.RemoveAlert("PALR1");
+			}
+		}
+
+		/// <summary>
+		/// The broker (MarketServerStub: the symbol at 100 on Monday at 9:31 Eastern, account ACC1)
+		/// and a trading streamer as a login leaves it; the orders are placed, then the test runs on
+		/// a chart window of the symbol in the account.
+		/// </summary>
+		private void Trading(string symbol, Action<ChartWindow> test, params TradeLeg[] orders)
+		{
+			string quotes = Path.Combine(_fx.Root, symbol + ".csv");
+			File.WriteAllText(quotes, $"symbol,time,price,size\n{symbol},{Monday.AddSeconds(70):s}Z,100,100\n");
+			var market = new MarketServerStub(new Uri(_fx.FeedURL).Port, quotes);
+			market.AddAccount("ACC1", 100000);
+			market.Start();
+			var trade = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
+			// The program keeps its trading streamer to the end; one that an earlier test ended goes.
+			var streamers = AppFixture.Field<System.Collections.Generic.Dictionary<string, Streamer.Streamer>>(_fx.App.StreamSys, "_tradeStreamers");
+			lock (streamers) streamers.Remove("ALARICL");
+			var streamer = _fx.App.StreamSys.GetTradeStreamer(trade, null, false, false);
+			try
+			{
+				streamer.UpdateTradeSiteInfo(trade);
+				AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
+				streamer.Start(false);
+				Assert.True(Pump(() => MTTradeManager.Current.GetTradeStreamer("ALARICL:ACC1", false, false) == streamer, 10000));
+				foreach (var leg in orders)
+				{
+					leg.Symbol = symbol;
+					streamer.TradeSendCommand(new Order { TargetAccountID = "ACC1", Legs = { leg } });
+				}
+				Assert.True(Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1")?.Items.Count(t => t.Symbol == symbol) == orders.Length));
+				Store(symbol);
+				test(Open(new MTLayoutChart { Symbol = symbol, AccountKey = "ALARICL:ACC1" }));
+			}
+			finally
+			{
+				streamer.Dispose();
+				lock (streamers) streamers.Remove("ALARICL");
+				market.Stop();
+			}
+		}
+
+		private static TradeLeg Buy(double qty, double limit = 0) =>
+			new TradeLeg { Action = TradeAction.BUY, Quantity = (decimal)qty, OrderType = limit == 0 ? TradeOrderType.MKT : TradeOrderType.LMT, LimitPrice = (decimal)limit };
+
+		private static Point Centre(Rectangle r) => new Point(r.Left + r.Width / 2, r.Top + r.Height / 2);
+
+		[Fact]
+		public void CapsulesShowTheirButtonsAndHintsAndAFillItsHint()
+		{
+			Trading("CAPH", window =>
+			{
+				Draw(Pane(window, 0));
+				var order = window.VTR.TradeCapsuleList.Single();
+				var position = window.VTR.PosCapsuleList.Single();
+				Assert.Equal(new[] { 99, 100.0 }, new[] { order.PositionPrice, position.Price });
+				Mouse(window, 0, "MouseMove", Centre(order.RMove));
+				Assert.True(order.ButtonShowing);
+				Assert.True(Pump(() => window.tipshown == "Move Order Horizontally"));
+				Mouse(window, 0, "MouseMove", Centre(position.RClose));
+				Assert.False(order.ButtonShowing);
+				Assert.True(Pump(() => window.tipshown == "Close Position"));
+				// The market order's fill, on Monday's second bar.
+				Draw(Pane(window, 0));
+				var fill = Rectangle.Round(window.ShowFills.Single().Bot);
+				Assert.Equal(Pane(window, 0).Axes.Bottom.CalcXPosValue(Bar(window, 2)), fill.Left + 4);
+				Mouse(window, 0, "MouseMove", Centre(fill));
+				Assert.True(Pump(() => window.tipshown == "Bought 10 @ 100.00"));
+			}, Buy(10), Buy(5, 99));
+		}
+
+		[Fact]
+		public void CapsulesAreMovedAlongTheChart()
+		{
+			Trading("CAPM", window =>
+			{
+				Draw(Pane(window, 0));
+				var order = window.VTR.TradeCapsuleList.Single();
+				var position = window.VTR.PosCapsuleList.Single();
+				int orderX = order.XPixPos, positionX = position.XPixPos;
+				Drag(window, 0, Centre(order.RMove), Offset(Centre(order.RMove), -60, 0));
+				Assert.Equal(orderX - 60, order.XPixPos);
+				Assert.Equal(window.ChartData.ChartXToOrig(Pane(window, 0).Axes.Bottom.CalcPosPoint(orderX - 60)), order.XPos);
+				Drag(window, 0, Centre(position.RFilled), Offset(Centre(position.RFilled), 40, 0));
+				Assert.Equal(positionX + 40, position.XPixPos);
+				Assert.Equal(99, order.PositionPrice);
+			}, Buy(10), Buy(5, 99));
+		}
+
+		[Fact]
+		public void AnOrdersPriceDraggedToTheChartsEdgeWidensThePriceAxisAndModifiesTheOrderAtTheBroker()
+		{
+			Trading("CAPP", window =>
+			{
+				Draw(Pane(window, 0));
+				var axis = window.Charts[0].ValueAxis;
+				double min = axis.Minimum;
+				var order = window.VTR.TradeCapsuleList.Single();
+				// At the bottom edge the capsule would be cut off: the axis takes it in.
+				Drag(window, 0, Centre(order.REnter), new Point(Centre(order.REnter).X, Plot(window, 0).Bottom));
+				double price = order.PositionPrice;
+				Assert.InRange(price, min - 0.5, 98);
+				Assert.True(Pump(() => axis.Minimum < min));
+				Assert.True(Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1").Items.Single(t => t.Symbol == "CAPP").LimitPrice == price));
+				Assert.True(Pump(() => !order.IsModify));
+			}, Buy(5, 99));
 		}
 	}
 }

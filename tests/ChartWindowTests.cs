@@ -64,10 +64,10 @@ namespace PRIRONOR.Tests
 
 		private static TChart Pane(ChartWindow window, int index) => window.Charts[index].TheChart;
 
-		private static bool Pump(Func<bool> until)
+		private static bool Pump(Func<bool> until, int ms = 3000)
 		{
 			var watch = Stopwatch.StartNew();
-			while (!until() && watch.ElapsedMilliseconds < 3000)
+			while (!until() && watch.ElapsedMilliseconds < ms)
 			{
 				Application.DoEvents();
 				Thread.Sleep(10);

@@ -166,7 +166,7 @@ namespace PRIRONOR
 			var modify = new Order { OrderID = order.OrderID, TargetAccountID = MTTradeManager.GetAccountIDFromKey(_layout.AccountKey), CommandType = TradeCommandType.Modify };
 			modify.SetSymbol(order.Symbol);
 			modify.Legs.Add(new TradeLeg { Symbol = order.Symbol, Action = order.Action, Quantity = (decimal)order.RemainingQTY, OrderType = TradeOrderType.LMT, LimitPrice = (decimal)cap.PositionPrice });
-			MTTradeManager.Current.GetTradeStreamer(_layout.AccountKey, true, false)?.TradeSendCommand(modify);
+			MTTradeManager.Current.GetTradeStreamer(_layout.AccountKey, false, false)?.TradeSendCommand(modify);
 		}
 
 		/// <summary>
