@@ -35,5 +35,7 @@ namespace PRIRONOR.Charting
 		/// Whether the script holds for the bar.
 		/// </summary>
 		public bool Paints(ChartCandle c) => _condition != null && (bool)_condition.Invoke(c.Open, c.High, c.Low, c.Close, c.Volume);
+
+		public override string ToString() => "Paintbar " + Script;
 	}
 }
