@@ -194,6 +194,14 @@ namespace PRIRONOR
 				|| subType == StreamerSymbolSubType.DataStreamer && ((site.SupportedSubs ?? "").Contains("|L1|") || (site.SupportedSubs ?? "").Contains("|L2|"))).ToList();
 		}
 
+		/// <summary>
+		/// Whether the app knows the site.
+		/// </summary>
+		public bool SiteExists(string siteID)
+		{
+			return GetSite(siteID) != null;
+		}
+
 		public void RemoveSite(string siteID)
 		{
 			lock (_sites) _sites.RemoveAll(site => site.ID == siteID);
@@ -320,6 +328,11 @@ namespace PRIRONOR
 		public List<Config.MTLayoutBase> CurrentLayout { get; } = new List<Config.MTLayoutBase>();
 
 		/// <summary>
+		/// Set while the windows of the saved layout are being opened.
+		/// </summary>
+		public bool InLayoutReload { get; private set; }
+
+		/// <summary>
 		/// The user's layout file, in the user's roaming data.
 		/// </summary>
 		public static string LayoutFileName => Path.Combine(MTSettings.UserRoamingDataPath, MTSettings.FileNameFromUserName(MTSettings.AppAccount?.Username) + "_Layout.xml");
@@ -360,12 +373,14 @@ namespace PRIRONOR
 					// An unreadable file is a lost layout: start from none.
 				}
 			}
+			InLayoutReload = true;
 			foreach (Config.MTLayoutBase record in layout ?? new List<Config.MTLayoutBase>())
 			{
 				record.VersionUpdateLayout();
 				if (MTSettings.DEBUGLayoutLoad) Trace.WriteLine("LAYOUT LOAD: " + record.CustToString(), LOGTags.INFO);
 				OpenContentWindow(record);
 			}
+			InLayoutReload = false;
 			LayoutLoadCompleted?.Invoke(this, EventArgs.Empty);
 		}
 

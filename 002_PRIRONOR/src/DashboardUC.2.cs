@@ -36,7 +36,7 @@ namespace PRIRONOR
 				lstSources.Items.Clear();
 				if (MTSettings.CurrentApp != null)
 				{
-					foreach (var site in MTSettings.CurrentApp.GetSiteList(PRIRONOR.RScriptBase.StreamerSymbolSubType.None))
+					foreach (var site in MTSettings.CurrentApp.GetSiteList(PRIRONOR.Shared.StreamerSymbolSubType.None))
 						lstSources.Items.Add(site.Name);
 				}
 			}

@@ -12,28 +12,17 @@ using C1.Win.C1List;
 using C1.Win.C1Ribbon;
 using C1.Win.C1SplitContainer;
 using C1.Win.C1SuperTooltip;
-using C1.Win.C1TileControl;
 using PRIRONOR.Charting;
-using MT.Data2.History;
-using MT.Debugging;
-using MT.HelpProvider;
-using MT.RegWin;
+using PRIRONOR.HelpProvider;
+using PRIRONOR.RegWin;
 using PRIRONOR.SettingsUI;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using MT.TaskDialog;
-using MT.Threaded;
+using PRIRONOR.TaskDialog;
+using PRIRONOR.Threaded;
 using PRIRONOR.Trading;
-using PRIRONOR.Trading.OrdersAndExecutions;
-using PRIRONOR.Trading.Smart;
-using MT.UI.Panels;
-using MT.UI.Panels.PanelItem;
-using MT.UI.SubscriptionWindows;
 using PRIRONOR.Util;
-using PRIRONOR.Util.Websockets;
-using PRIRONOR.Util.wpf;
 using Newtonsoft.Json.Linq;
-using msg = PRIRONOR.Trading.OrdersAndExecutions.OrderExecutionMessager;
 using util = PRIRONOR.Shared.MTUtil;
 using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
 
@@ -509,7 +498,7 @@ namespace PRIRONOR
 				if (letsgo)
 				{
 					R = true;
-					if (MTLogging.Level(10)) Trace.WriteLine(string.Format("LEVEL II ProcessShowTypedSymbol - Calling ShowTypedSymbol keyStr={0} ShiftPressed={1} ControlPressed={2} AltPressed={3} keyData={4}  | for WinID={5} Text={6}", KeyStr, ShiftPressed, ControlPressed, AltPressed, keyData, base.WinID, base.SafeText));
+					if (MTLogging.Level(10)) Trace.WriteLine(string.Format("LEVEL II ProcessShowTypedSymbol - Calling ShowTypedSymbol keyStr={0} ShiftPressed={1} ControlPressed={2} AltPressed={3} keyData={4}  | for WinID={5} Text={6}", KeyStr, ShiftPressed, ControlPressed, AltPressed, keyData, base.InstanceID, base.SafeText));
 
 					ShowTypedSymbol(KeyStr);
 				}

@@ -50,7 +50,7 @@ namespace PRIRONOR
 		/// </summary>
 		private double GetPrevClose()
 		{
-			return lastSymData?.PrevClose ?? 0d;
+			return lastSymData?.PrevCloseRaw ?? 0d;
 		}
 
 		private double GetLastPrice()
@@ -94,12 +94,12 @@ namespace PRIRONOR
 							return;
 						}
 
-						if (!Program.CurrentApp.SiteExists(_streamerID))
+						if (!MTSettings.CurrentApp.SiteExists(_streamerID))
 						{
 							return;
 						}
 
-						CurrentStreamer = Program.CurrentApp.StreamSys.GetStreamer(_streamerID, null, null, false, "LevelII");
+						CurrentStreamer = MTSettings.CurrentApp.StreamSys.GetStreamer(_streamerID, null, null, false, "LevelII");
 						if (CurrentStreamer == null)
 						{
 							return;
@@ -435,7 +435,7 @@ namespace PRIRONOR
 				var tradestreamer = MTSettings.CurrentApp.StreamSys.GetTradeStreamer(Account);
 				if (tradestreamer != null)
 				{
-					tradestreamer.TradeReqTransactions(Account.AccountID, 0, true);
+					tradestreamer.TradeReqTransactions(Account.AccountID, true);
 					tradestreamer.TradeReqPositions(Account.AccountID, true);
 				}
 			}

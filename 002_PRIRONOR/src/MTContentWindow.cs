@@ -1,7 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
+using C1.Win.C1Ribbon;
 using PRIRONOR.Config;
+using PRIRONOR.Util;
 
 namespace PRIRONOR
 {
@@ -70,6 +75,101 @@ namespace PRIRONOR
 		/// </summary>
 		public virtual void UpdateLayoutParams()
 		{
+		}
+
+		/// <summary>
+		/// Renders the window into the print document (as an image, one page); false when cancelled.
+		/// </summary>
+		public virtual bool RenderPrintPreview(C1.C1Preview.C1PrintDocument printDoc, ProgressWindow progressWin, CancellationToken cancelToken)
+		{
+			return MTPrintPreview.RenderMTContentWindowImage(this, printDoc, 8f, progressWin, cancelToken);
+		}
+
+		/// <summary>
+		/// A site's streamer is gone (for the kinds of data in subType): a window showing its data
+		/// lets it go.
+		/// </summary>
+		public virtual void RemoveStreamerID(string streamerID, Shared.StreamerSymbolSubTypeFlags subType = Shared.StreamerSymbolSubTypeFlags.ALL)
+		{
+		}
+
+		/// <summary>
+		/// The window's title, readable from any thread.
+		/// </summary>
+		public string SafeText { get; private set; } = "";
+
+		protected override void OnTextChanged(EventArgs e)
+		{
+			SafeText = Text;
+			base.OnTextChanged(e);
+		}
+
+		/// <summary>
+		/// Set once the window has been shown.
+		/// </summary>
+		public bool IsShown { get; private set; }
+
+		protected override void OnShown(EventArgs e)
+		{
+			IsShown = true;
+			base.OnShown(e);
+		}
+
+		/// <summary>
+		/// True while the layout that opened the window is still opening its other windows.
+		/// </summary>
+		public bool IsLayoutLoadPending => MTSettings.CurrentApp.InLayoutReload && !LayoutLoadedCalled;
+
+		/// <summary>
+		/// The window's context menu: the dashboard and the ribbon; made on first use.
+		/// </summary>
+		public MTThemedContextMenu MainPopupMenu
+		{
+			get
+			{
+				if (_mainPopupMenu == null)
+				{
+					_mainPopupMenu = new MTThemedContextMenu();
+					_mainPopupMenu.Items.Add("Dashboard", null, ribBtShowDashboard_Click);
+					_mainPopupMenu.Items.Add("Show/Hide Ribbon", null, (s, e) => mainRibbon.Minimized = !mainRibbon.Minimized);
+				}
+				return _mainPopupMenu;
+			}
+		}
+
+		/// <summary>
+		/// Whether the key is the shortcut of one of the main actions (the dashboard, the ribbon),
+		/// which the ribbon runs by their keys; with checkOnly the action is left to it, else the
+		/// action is run here.
+		/// </summary>
+		protected bool ProcessMainActionShortcuts(Keys keyData, bool checkOnly)
+		{
+			MTShortcuts.Action action = MTSettings.KeyboardShortcuts.ActionKeys.FirstOrDefault(a => a.Value == keyData && keyData != Keys.None).Key;
+			if (action == MTShortcuts.Action.None || checkOnly) return action != MTShortcuts.Action.None;
+			if (action == MTShortcuts.Action.Global_DashboardMenu) ribBtShowDashboard_Click(this, EventArgs.Empty);
+			else if (action == MTShortcuts.Action.Global_ShowHideRibbon) mainRibbon.Minimized = !mainRibbon.Minimized;
+			return true;
+		}
+
+		/// <summary>
+		/// Gives the ribbon the window's colours and dims each item by its fades for the style
+		/// (0 none, 1 or more fully); the ribbon draws its items as text, so the larger of an item's
+		/// image and text fades dims its text.
+		/// </summary>
+		protected void UpdateRibbonItems(ShouldFade imageFade, ShouldFade textFade)
+		{
+			SetTheme(mainRibbon, false);
+			Color fore = mainRibbon.ForeColor, back = mainRibbon.BackColor;
+			int Mix(int from, int to, double f) => (int)Math.Round(from + (to - from) * f);
+			var pending = new Stack<RibbonItem>(new RibbonToolBar[] { ribbonAppMenu, ribbonQat, ribbonTopToolBar1, ribbonConfigToolBar, ribbonBottomToolBar1 }.SelectMany(t => t.Items));
+			while (pending.Count > 0)
+			{
+				RibbonItem item = pending.Pop();
+				double fade = Math.Min(1, Math.Max(imageFade(WindowVisualStyle, item), textFade(WindowVisualStyle, item)));
+				item.ForeColor = fade <= 0 ? Color.Empty : Color.FromArgb(Mix(fore.R, back.R, fade), Mix(fore.G, back.G, fade), Mix(fore.B, back.B, fade));
+				foreach (RibbonItem child in (item as RibbonMenu)?.Items ?? Enumerable.Empty<RibbonItem>())
+					pending.Push(child);
+			}
 		}
 	}
 }

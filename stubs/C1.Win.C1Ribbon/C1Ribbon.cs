@@ -120,6 +120,8 @@ namespace C1.Win.C1Ribbon
 
 		private int Place(object element, string text, int x, int y, int direction)
 		{
+			if (element is RibbonCheckBox) text = "\u2611 " + text;
+			else if (element is RibbonNumericBox number) text += " \u25C2" + number.Maximum + "\u25B8";
 			int width = element is RibbonSeparator ? 8 : TextRenderer.MeasureText(text ?? "", Font).Width + 12;
 			if (element is RibbonMenu || element is RibbonSplitButton || element is RibbonApplicationMenu) width += ArrowWidth;
 			var bounds = new Rectangle(direction > 0 ? x : x - width, y + 2, width, RowHeight - 4);
@@ -136,7 +138,7 @@ namespace C1.Win.C1Ribbon
 		protected override void OnPaint(PaintEventArgs e)
 		{
 			Graphics g = e.Graphics;
-			g.Clear(SystemColors.Control);
+			g.Clear(BackColor);
 			using (var band = new SolidBrush(ControlPaint.Light(SystemColors.ControlDark)))
 				g.FillRectangle(band, 0, 0, Width, RowHeight);
 			g.DrawLine(SystemPens.ControlDark, 0, Height - 1, Width, Height - 1);
@@ -156,7 +158,9 @@ namespace C1.Win.C1Ribbon
 				}
 				var item = placed.Key as RibbonItem;
 				string text = item?.Text ?? ((RibbonApplicationMenu)placed.Key).Text;
-				Color color = item == null || item.Enabled ? ForeColor : SystemColors.GrayText;
+				if (item is RibbonCheckBox box) text = (box.Checked ? "\u2611 " : "\u2610 ") + text;
+				else if (item is RibbonNumericBox number) text += " \u25C2" + number.Value + "\u25B8";
+				Color color = item != null && !item.Enabled ? SystemColors.GrayText : item != null && !item.ForeColor.IsEmpty ? item.ForeColor : ForeColor;
 				bool hasArrow = placed.Key is RibbonMenu || placed.Key is RibbonSplitButton || placed.Key is RibbonApplicationMenu;
 				var textBounds = new Rectangle(r.X, r.Y, r.Width - (hasArrow ? ArrowWidth : 0), r.Height);
 				TextRenderer.DrawText(g, text, Font, textBounds, color, TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter);
@@ -204,6 +208,8 @@ namespace C1.Win.C1Ribbon
 				}
 				else if (item is RibbonSplitButton split && e.X >= placed.Value.Right - ArrowWidth)
 					DropDown(split.Items, placed.Value);
+				else if (item is RibbonNumericBox number)
+					number.Step(e.X >= placed.Value.Left + placed.Value.Width / 2);
 				else
 					item.OnClick(EventArgs.Empty);
 			}
@@ -236,7 +242,7 @@ namespace C1.Win.C1Ribbon
 				else
 				{
 					if (item is RibbonSplitButton split) menuItem.DropDownItems.AddRange(MenuItems(split.Items));
-					menuItem.Checked = (item as RibbonToggleButton)?.Pressed == true;
+					menuItem.Checked = (item as RibbonToggleButton)?.Pressed == true || (item as RibbonCheckBox)?.Checked == true;
 					menuItem.ShortcutKeyDisplayString = (item as RibbonButton)?.ShortcutKeyDisplayString;
 					menuItem.Click += (s, e) => item.OnClick(EventArgs.Empty);
 				}

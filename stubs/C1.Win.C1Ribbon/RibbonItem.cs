@@ -2,6 +2,7 @@
 // no package registry serves. It holds only what the program uses.
 using System;
 using System.ComponentModel;
+using System.Drawing;
 
 namespace C1.Win.C1Ribbon
 {
@@ -14,6 +15,7 @@ namespace C1.Win.C1Ribbon
 		private string _text;
 		private bool _visible = true;
 		private bool _enabled = true;
+		private Color _foreColor = Color.Empty;
 
 		public string Name { get; set; }
 		public object Tag { get; set; }
@@ -21,6 +23,10 @@ namespace C1.Win.C1Ribbon
 		public string Text { get => _text; set { _text = value; Changed(); } }
 		public bool Visible { get => _visible; set { _visible = value; Changed(); } }
 		public bool Enabled { get => _enabled; set { _enabled = value; Changed(); } }
+		/// <summary>
+		/// The colour of the item's text; Empty for the ribbon's.
+		/// </summary>
+		public Color ForeColor { get => _foreColor; set { _foreColor = value; Changed(); } }
 
 		public event EventHandler Click;
 

@@ -5,14 +5,16 @@
 // Everything it sends comes from the files.
 //
 // Quotes CSV: symbol,time,price,size,bid,ask,bidsize,asksize (a row without a price is a quote
-// only). Depth CSV: symbol,time,side(B|A),price,size,mmid (size 0 removes the level). Times are
-// UTC (ISO 8601); a first line starting with "symbol" is a header.
+// only). Depth CSV: symbol,time,side(B|A),price,size,mmid (size 0 removes the level), or side I
+// for an auction imbalance: the reference price, the size (negative to sell, 0 ends it) and the
+// exchange. Times are UTC (ISO 8601); a first line starting with "symbol" is a header.
 //
 // Protocol (lines over TCP): the client sends "SUB symbol L1|L2", "UNSUB symbol L1|L2" and
 // requests "COMMAND reqID args", answered up to "END reqID" (or "ERR reqID text"): "QUOTE reqID
 // symbols", "SNAP reqID L1|L2 symbols", "BACKFILL reqID symbol". The server greets with HELLO and
 // sends "Q symbol time last lastSize bid ask bidSize askSize volume open high low", "T symbol
-// time price size bid ask" (backfill), "DCLR symbol" and "D symbol B|A price size mmid" (depth).
+// time price size bid ask" (backfill), "DCLR symbol" and "D symbol B|A price size mmid" (depth),
+// "IMB symbol time refPrice size exchange" (imbalances, to the Level II subscribers).
 // More commands are added to the dispatcher (Commands).
 using System;
 using System.Collections.Generic;
@@ -160,6 +162,11 @@ namespace PRIRONOR.Stubs
 				{
 					string symbol = r[0] == "D" ? r[1] : r[0];
 					if (!_symbols.TryGetValue(symbol, out SymbolState s)) _symbols[symbol] = s = new SymbolState();
+					if (r[0] == "D" && r[3] == "I")
+					{
+						Broadcast(symbol + " L2", $"IMB {symbol} {r[2]} {r[4]} {r[5]} {r[6]}");
+						continue;
+					}
 					if (r[0] == "D")
 					{
 						string key = (r[3] == "B" ? "B" : "A") + " " + r[4] + " " + r[6];

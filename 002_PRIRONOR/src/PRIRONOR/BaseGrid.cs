@@ -20,6 +20,42 @@ namespace PRIRONOR
 		/// </summary>
 		public event CustProcessCmdKeyHandler CustProcessCmdKey;
 
+		private string _colorSchemeID;
+
+		public BaseGrid()
+		{
+			styleNegativeValue = Styles.Add("NegativeValue");
+			stylePositiveValue = Styles.Add("PositiveValue");
+		}
+
+		/// <summary>
+		/// The colours of negative and positive values.
+		/// </summary>
+		public readonly CellStyle styleNegativeValue;
+		public readonly CellStyle stylePositiveValue;
+
+		/// <summary>
+		/// The colour scheme (GridColorScheme) the grid is drawn in; none until one is set.
+		/// </summary>
+		public string ColorSchemeID
+		{
+			get { return _colorSchemeID; }
+			set
+			{
+				_colorSchemeID = value;
+				GridColorScheme scheme = GridColorScheme.Get(value);
+				Styles.Normal.BackColor = Styles.EmptyArea.BackColor = scheme.Back;
+				Styles.Normal.ForeColor = Styles.EmptyArea.ForeColor = scheme.Fore;
+				Styles.Fixed.BackColor = scheme.FixedBack;
+				Styles.Fixed.ForeColor = scheme.FixedFore;
+				Styles.Highlight.BackColor = scheme.Highlight;
+				Styles.Highlight.ForeColor = scheme.Fore;
+				stylePositiveValue.ForeColor = scheme.Positive;
+				styleNegativeValue.ForeColor = scheme.Negative;
+				Invalidate();
+			}
+		}
+
 		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
 		{
 			bool result = base.ProcessCmdKey(ref msg, keyData);

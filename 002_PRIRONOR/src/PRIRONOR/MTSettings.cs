@@ -297,6 +297,35 @@ namespace PRIRONOR
 		public static TraceLinkManager TraceLinkMgr = new TraceLinkManager();
 		#endregion
 
+		#region Level II window
+		/// <summary>
+		/// Whether the account may keep Hot Buttons (saved orders).
+		/// </summary>
+		public static bool ACCOUNT_AllowSavedOrders => AppAccount != null && (AppAccount.Flags & (LoginFlags.NORESTRICT_SAVORD | LoginFlags.FULLSUB)) != 0;
+		/// <summary>
+		/// Whether the Level II windows dock their trade ticket and its panels at the bottom.
+		/// </summary>
+		public static bool TRADE_L2_TicketOnButtom;
+		/// <summary>
+		/// Whether the active Level II window shows its Level I quote highlighted.
+		/// </summary>
+		public static bool LEVELII_HighlightLevelI = true;
+		/// <summary>
+		/// Whether the Level II windows show their Level I quote on one line (the quote panel)
+		/// instead of the two-column Level I area.
+		/// </summary>
+		public static bool LEVELII_QuotePanel;
+		/// <summary>
+		/// Whether the number keys typed in a trading window go to its ticket's price and quantity.
+		/// </summary>
+		public static bool TRADE_SepNumKeysForPriceQTY;
+
+		/// <summary>
+		/// Whether the symbol has an imbalance reported for the current auction.
+		/// </summary>
+		public static bool IsSymbolImbalanceActive(string symbol) => Shared.Imbalances.IsActive(symbol);
+		#endregion
+
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";

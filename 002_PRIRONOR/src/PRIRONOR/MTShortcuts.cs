@@ -12,7 +12,9 @@ namespace PRIRONOR
 		{
 			None,
 			Global_DashboardMenu,
-			Global_ShowHideRibbon
+			Global_ShowHideRibbon,
+			/// <summary>Cancels the order selected in an account's order list.</summary>
+			Many_CancelSelected
 		}
 
 		/// <summary>

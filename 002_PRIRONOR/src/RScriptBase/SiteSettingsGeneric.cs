@@ -1,3 +1,5 @@
+using PRIRONOR.Shared;
+
 namespace PRIRONOR.RScriptBase
 {
 	/// <summary>

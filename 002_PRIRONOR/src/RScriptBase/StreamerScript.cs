@@ -16,12 +16,13 @@ namespace PRIRONOR.RScriptBase
 	/// <summary>
 	/// The script of the program's sites. It logs in through the vendor's sign-in service (the
 	/// TORREREN login) and streams from the market-data server that MTSettings.FeedURL names, over
-	/// a line protocol: the script sends "SUB symbol kind", "UNSUB symbol kind" (kind L1, L2 or
-	/// TRADE) and requests "COMMAND reqID args" (QUOTE symbol, SNAP L1|L2 symbols, BACKFILL symbol),
+	/// a line protocol: the script sends "SUB symbol kind", "UNSUB symbol kind" (kind L1, L2,
+	/// TRADE or LULD) and requests "COMMAND reqID args" (QUOTE symbol, SNAP L1|L2 symbols, BACKFILL symbol),
 	/// each answered up to "END reqID" or "ERR reqID text". The server greets with HELLO and sends
 	/// "Q symbol time last lastSize bid ask bidSize askSize volume open high low" (Level I),
 	/// "T symbol time price size bid ask" (a backfilled tick), "DCLR symbol" (depth cleared) and
-	/// "D symbol B|A price size mmid" (a depth level). Sites listing snapshot kinds in their
+	/// "D symbol B|A price size mmid" (a depth level), and to Level II subscribers "IMB symbol time
+	/// refPrice size exchange" (an auction imbalance). Sites listing snapshot kinds in their
 	/// SupportedSubs get snapshots instead of a stream.
 	/// </summary>
 	public class StreamerScript : IL1StreamerScript, IL2StreamerScript, IOAuthStreamerScript, ISnapshotStreamerScript
@@ -58,9 +59,9 @@ namespace PRIRONOR.RScriptBase
 		/// </summary>
 		public bool Connected { get; private set; }
 		/// <summary>
-		/// The sites stream US equities.
+		/// The trading hours the streamer follows; the sites stream US equities.
 		/// </summary>
-		public TimeFrame StreamerTimeframe { get; } = new TimeFrame("US");
+		public TimeFrame StreamerTimeframe { get; set; } = new TimeFrame("US");
 		public int NumActiveControlRequests { get { lock (_pending) return _pending.Count; } }
 		public int MaxConcurrentControlRequests => 4;
 		public long LastActivityTimeTicks { get; private set; }
@@ -110,6 +111,7 @@ namespace PRIRONOR.RScriptBase
 
 		private static string WireKind(StreamerSymbolSubType sub)
 		{
+			if (sub == StreamerSymbolSubType.LastSalesAndSpread) return "LULD";
 			return sub == StreamerSymbolSubType.TRADE ? "TRADE" : sub == StreamerSymbolSubType.L2 || sub == StreamerSymbolSubType.L2_L1only || sub == StreamerSymbolSubType.SFrame ? "L2" : "L1";
 		}
 
@@ -343,6 +345,9 @@ namespace PRIRONOR.RScriptBase
 					sd = GetSymbolData(f[1], false);
 					sd.SetDepthLevel(f[2] == "B", new DepthLevel { Price = ParseDouble(f[3]), Size = ParseFloat(f[4]), MMID = f[5] });
 					_depthChanged.Add(sd);
+					break;
+				case "IMB":
+					Imbalances.Update(f[1], ParseTime(f[2]), ParseDouble(f[3]), ParseDouble(f[4]), f[5]);
 					break;
 				case "END":
 				case "ERR":

@@ -94,6 +94,14 @@ namespace PRIRONOR.RegWin
 		/// </summary>
 		public void UIPost(SendOrPostCallback work, string name = null)
 		{
+			UIPost(work, name, MTErrorObj.Actions.Logged);
+		}
+
+		/// <summary>
+		/// UIPost, the work's error reported with errorAction.
+		/// </summary>
+		public void UIPost(SendOrPostCallback work, string name, MTErrorObj.Actions errorAction)
+		{
 			_syncContext.Post(state =>
 			{
 				try
@@ -102,7 +110,7 @@ namespace PRIRONOR.RegWin
 				}
 				catch (Exception ex)
 				{
-					MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, MTErrorObj.Actions.Logged, null, null, ex, name ?? "UIPost");
+					MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Warning, errorAction, null, null, ex, name ?? "UIPost");
 				}
 			}, null);
 		}
@@ -139,14 +147,47 @@ namespace PRIRONOR.RegWin
 		protected VisualStyle WindowVisualStyle { get; private set; } = VisualStyle.Office2016White;
 
 		/// <summary>
+		/// The names of the controls the window colours itself, which SetTheme leaves as they are.
+		/// </summary>
+		protected List<string> ExcludedFromTheme { get; set; } = new List<string>();
+
+		/// <summary>
+		/// Whether the style is the program's theme (MTThemes' colours) rather than a built-in look.
+		/// </summary>
+		protected bool IsTheme(VisualStyle style)
+		{
+			return style == VisualStyle.Custom;
+		}
+
+		/// <summary>
+		/// Whether the window is drawn in the program's theme.
+		/// </summary>
+		protected bool IsThemed => IsTheme(WindowVisualStyle);
+
+		/// <summary>
+		/// The grid look that goes with a window style.
+		/// </summary>
+		protected C1.Win.C1FlexGrid.VisualStyle FlexGridVisualStyle(VisualStyle style)
+		{
+			switch (style)
+			{
+				case VisualStyle.Office2016Black: return C1.Win.C1FlexGrid.VisualStyle.Office2016Black;
+				case VisualStyle.Office2016White: return C1.Win.C1FlexGrid.VisualStyle.Office2016White;
+				default: return C1.Win.C1FlexGrid.VisualStyle.Custom;
+			}
+		}
+
+		/// <summary>
 		/// Gives the control (with children, its child controls too) the colours of the window's
-		/// visual style.
+		/// visual style; a control named in ExcludedFromTheme keeps its own, with its children.
 		/// </summary>
 		public void SetTheme(Control control, bool children)
 		{
+			if (ExcludedFromTheme.Contains(control.Name)) return;
+			bool themed = IsThemed;
 			bool dark = WindowVisualStyle == VisualStyle.Office2016Black;
-			control.BackColor = dark ? Color.FromArgb(45, 45, 48) : control is TreeView || control is TextBoxBase ? SystemColors.Window : SystemColors.Control;
-			control.ForeColor = dark ? Color.Gainsboro : SystemColors.ControlText;
+			control.BackColor = themed ? MTThemes.GetColor(Theme_Color.BACKGROUND) : dark ? Color.FromArgb(45, 45, 48) : control is TreeView || control is TextBoxBase ? SystemColors.Window : SystemColors.Control;
+			control.ForeColor = themed ? MTThemes.GetColor(Theme_Color.TEXT) : dark ? Color.Gainsboro : SystemColors.ControlText;
 			if (children)
 				foreach (Control child in control.Controls)
 					SetTheme(child, true);
@@ -157,7 +198,32 @@ namespace PRIRONOR.RegWin
 		/// </summary>
 		public void ForceReapplyVisualStyleOrTheme(VisualStyle style)
 		{
+			OnBeforeChangingVisualStyle(style);
 			WindowVisualStyle = style;
+			OnVisualThemeChanged(style);
+		}
+
+		/// <summary>
+		/// Called before the window takes a new style, while it still has the old one.
+		/// </summary>
+		protected virtual void OnBeforeChangingVisualStyle(VisualStyle NewStyle)
+		{
+		}
+
+		/// <summary>
+		/// Called when the window has taken a new style: its controls take the style's colours
+		/// (btx). A window that colours some of its controls itself overrides it and calls btx.
+		/// </summary>
+		protected virtual void OnVisualThemeChanged(VisualStyle NewStyle)
+		{
+			btx(NewStyle);
+		}
+
+		/// <summary>
+		/// Gives the window's controls the colours of the style, but those in ExcludedFromTheme.
+		/// </summary>
+		protected void btx(VisualStyle NewStyle)
+		{
 			SetTheme(this, true);
 		}
 	}

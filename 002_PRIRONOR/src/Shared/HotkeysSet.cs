@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
@@ -74,6 +75,7 @@ namespace PRIRONOR.Shared
 				Items.AddRange(keys ?? new List<MTHotkeyRec>());
 			}
 			FileName = fileName;
+			RecalcActiveKeys();
 			ItemsChanged?.Invoke(this, EventArgs.Empty);
 		}
 
@@ -84,7 +86,50 @@ namespace PRIRONOR.Shared
 				Directory.CreateDirectory(Path.GetDirectoryName(FileName));
 				lock (Items) File.WriteAllText(FileName, JsonConvert.SerializeObject(Items, Formatting.Indented));
 			}
+			RecalcActiveKeys();
 			ItemsChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// The hotkeys that place an order (a Command holding an Order): the Hot Buttons of the
+		/// trading windows, as RecalcActiveKeys last found them.
+		/// </summary>
+		public List<MTHotkeyRec> ActiveKeys { get; private set; } = new List<MTHotkeyRec>();
+
+		public event EventHandler ActiveKeysChanged;
+
+		/// <summary>
+		/// Finds the Hot Buttons again, in the order of the hotkeys.
+		/// </summary>
+		public void RecalcActiveKeys()
+		{
+			lock (Items) ActiveKeys = Items.Where(k => (k.JSON?["Command"] as JArray)?.Any(c => c is JObject command && command["Order"] is JObject) == true).ToList();
+			ActiveKeysChanged?.Invoke(this, EventArgs.Empty);
+		}
+
+		/// <summary>
+		/// A Hot Button that puts the order's first leg in the ticket (Send and Drop false) for the
+		/// window's symbol and account; its limit price is kept as an offset from the last price
+		/// when one is known, so it follows the market.
+		/// </summary>
+		public MTHotkeyRec MakeHotkeyFromOrder(string uniqueID, string shortDesc, Trading.Order order, double last)
+		{
+			Trading.TradeLeg leg = order.GetLeg(0);
+			var jleg = new JObject
+			{
+				["Action"] = leg.Action == Trading.TradeAction.BUY ? "Buy" : "Sell",
+				["Quantity"] = leg.Quantity.ToString(CultureInfo.InvariantCulture),
+				["OrderType"] = leg.OrderType == Trading.TradeOrderType.LMT ? "Limit" : "Market",
+				["TIF"] = leg.TIF ?? "Day",
+			};
+			if (leg.OrderType == Trading.TradeOrderType.LMT)
+			{
+				decimal offset = leg.LimitPrice - (decimal)last;
+				jleg["LimitPrice"] = last > 0 ? "Price " + (offset < 0 ? "- " : "+ ") + Math.Abs(offset).ToString(CultureInfo.InvariantCulture) : leg.LimitPrice.ToString(CultureInfo.InvariantCulture);
+			}
+			if (leg.DisplaySize > 0) jleg["DisplaySize"] = leg.DisplaySize.ToString(CultureInfo.InvariantCulture);
+			var jorder = new JObject { ["Account"] = "default", ["Symbol"] = "default", ["Send"] = "false", ["Drop"] = "false", ["Legs"] = new JArray(jleg) };
+			return new MTHotkeyRec { UniqueID = uniqueID, ShortDesc = shortDesc, JSON = new JObject { ["Vars"] = new JObject(), ["Command"] = new JArray(new JObject { ["Order"] = jorder }) } };
 		}
 	}
 }

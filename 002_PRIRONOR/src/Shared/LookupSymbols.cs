@@ -14,6 +14,15 @@ namespace PRIRONOR.Shared
 		}
 
 		/// <summary>
+		/// Where a window whose data comes from the streamer looks its symbols up: every site's
+		/// symbols are in the program's one list (L2).
+		/// </summary>
+		public static Source LookupSourceFromStreamerID(string streamerID)
+		{
+			return Source.L2;
+		}
+
+		/// <summary>
 		/// One entry of a lookup list: a symbol (or a name the user can type), its exchange and
 		/// what it is.
 		/// </summary>

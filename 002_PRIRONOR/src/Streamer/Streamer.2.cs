@@ -1,4 +1,5 @@
 using PRIRONOR.RScriptBase;
+using PRIRONOR.Shared;
 using System.Threading;
 
 namespace PRIRONOR.Streamer

@@ -33,6 +33,11 @@ namespace PRIRONOR.Streamer
 		private readonly bool supportsFundData;
 		private readonly StreamerSymbolList _symlist;
 		private readonly ConcurrentDictionary<string, ConcurrentQueue<string>> _requests = new ConcurrentDictionary<string, ConcurrentQueue<string>>();
+		/// <summary>
+		/// The refresh interval of each subscriber, in seconds, by its ID.
+		/// </summary>
+		private readonly ConcurrentDictionary<int, int> _subRefresh = new ConcurrentDictionary<int, int>();
+		private int _lastSubID;
 
 		public StreamerScript StreamerScript { get; private set; }
 		public bool ForQuotes { get; set; }
@@ -117,6 +122,43 @@ namespace PRIRONOR.Streamer
 		public void RemoveSymbol(string symbol, StreamerSymbolSubType sub, int subID = 0)
 		{
 			_symlist.Remove(symbol, sub, subID);
+		}
+
+		/// <summary>
+		/// A new subscriber: its ID, for its AddSymbol calls. Its snapshots come every
+		/// refreshInterval seconds, or at the script's fixed interval when that is longer.
+		/// </summary>
+		public int Subscribe(int refreshInterval)
+		{
+			int subID = Interlocked.Increment(ref _lastSubID);
+			_subRefresh[subID] = refreshInterval;
+			return subID;
+		}
+
+		/// <summary>
+		/// Changes a subscriber's refresh interval (seconds) and the trading hours (timeframe ID)
+		/// the streamer follows.
+		/// </summary>
+		public void ChangeRefresh(int subID, int refreshInterval, string timeFrameID)
+		{
+			_subRefresh[subID] = refreshInterval;
+			if (!string.IsNullOrEmpty(timeFrameID) && timeFrameID != StreamerTimeframe?.ID) StreamerScript.StreamerTimeframe = new TimeFrame(timeFrameID);
+		}
+
+		/// <summary>
+		/// The subscriber's snapshots come due at once.
+		/// </summary>
+		public void ForceRefresh(int subID)
+		{
+			_symlist.RefreshNow(subID);
+		}
+
+		/// <summary>
+		/// A subscriber's refresh interval in milliseconds; 0 for one that did not subscribe.
+		/// </summary>
+		public int GetRefreshInterval(int subID)
+		{
+			return _subRefresh.TryGetValue(subID, out int seconds) ? seconds * 1000 : 0;
 		}
 
 		/// <summary>

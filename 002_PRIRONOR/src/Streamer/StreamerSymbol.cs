@@ -1,4 +1,4 @@
-using PRIRONOR.RScriptBase;
+using PRIRONOR.Shared;
 
 namespace PRIRONOR.Streamer
 {

@@ -155,18 +155,28 @@ namespace PRIRONOR.Streamer
 
 		/// <summary>
 		/// Up to max of the subscriptions whose snapshot of the kind is due; each next comes due
-		/// after the kind's fixed refresh interval.
+		/// after the kind's fixed refresh interval, or its subscriber's when that is longer.
 		/// </summary>
 		public List<StreamerSymbol> GetSnapshotList(StreamerSymbolSubType subType, int max)
 		{
 			long now = DateTime.UtcNow.Ticks;
-			long next = now + _streamer.GetFixedRefreshInterval(subType) * TimeSpan.TicksPerMillisecond;
+			int fixedInterval = _streamer.GetFixedRefreshInterval(subType);
 			lock (_items)
 			{
 				List<StreamerSymbol> due = _items.Where(i => i.SnapshotType == subType && i.NextSnapshotTicks <= now).Take(max).ToList();
-				due.ForEach(i => i.NextSnapshotTicks = next);
+				due.ForEach(i => i.NextSnapshotTicks = now + Math.Max(fixedInterval, _streamer.GetRefreshInterval(i.SubID)) * TimeSpan.TicksPerMillisecond);
 				return due;
 			}
+		}
+
+		/// <summary>
+		/// The snapshots of a subscriber's subscriptions come due at once.
+		/// </summary>
+		public void RefreshNow(int subID)
+		{
+			lock (_items)
+				foreach (StreamerSymbol item in _items.Where(i => i.SubID == subID))
+					item.NextSnapshotTicks = 0;
 		}
 
 		public bool HasSubSymbol(string symbol, StreamerSymbolSubTypeFlags flags, int subID)

@@ -61,6 +61,14 @@ namespace PRIRONOR.Streamer
 		}
 
 		/// <summary>
+		/// The trading streamer of an account; null when no streamer has reported the account.
+		/// </summary>
+		public Streamer GetTradeStreamer(Trading.TradeAccount account)
+		{
+			return Trading.MTTradeManager.Current.GetTradeStreamer(account?.AccountKey, false, false);
+		}
+
+		/// <summary>
 		/// Notes a streamer that was paused instead of logging in while a layout loaded.
 		/// </summary>
 		public void StreamerSkippedLogin(long instanceID)

@@ -58,6 +58,16 @@ namespace PRIRONOR.TaskDialog
 			return DialogResult.None;
 		}
 
+		/// <summary>
+		/// Shows a modal dialog with the texts, buttons and icons given; defaultIndex is the button
+		/// Enter presses. The expanded information, footer, verification, radio and command button
+		/// texts are not shown by this dialog, so callers pass null for them.
+		/// </summary>
+		public static DialogResult ShowTaskDialogBox(IWin32Window owner, string title, string mainInstruction, string content, string expandedInfo, string footer, string verificationText, string radioButtons, string commandButtons, eTaskDialogButtons buttons, eSysIcons mainIcon, eSysIcons footerIcon, int defaultIndex)
+		{
+			return ShowTaskDialogBox(new TaskDialogParams { Owner = owner, Title = title, MainInstruction = mainInstruction, Content = content, Buttons = buttons, MainIcon = mainIcon, FooterIcon = footerIcon, DefaultIndex = defaultIndex });
+		}
+
 		private readonly string _eventID;
 		private bool _registered;
 		private readonly Button _defaultButton;
@@ -93,6 +103,7 @@ namespace PRIRONOR.TaskDialog
 			switch (icon)
 			{
 				case eSysIcons.Question: return SystemIcons.Question;
+				case eSysIcons.Shield: return SystemIcons.Shield;
 				default: return SystemIcons.Information;
 			}
 		}

@@ -6,6 +6,7 @@ namespace PRIRONOR.TaskDialog
 	public enum eSysIcons
 	{
 		Question,
-		Information
+		Information,
+		Shield
 	}
 }

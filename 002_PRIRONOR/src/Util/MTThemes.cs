@@ -15,6 +15,10 @@ namespace PRIRONOR.Util
 		{
 			{ Theme_Color.Window_ErrorTooltipBG, Color.FromArgb(192, 0, 0) },
 			{ Theme_Color.Window_ErrorTooltipBG_Good, Color.FromArgb(0, 122, 61) },
+			{ Theme_Color.BACKGROUND, Color.FromArgb(32, 32, 32) },
+			{ Theme_Color.TEXT, Color.Gainsboro },
+			{ Theme_Color.VALUE_NEGATIVE, Color.Tomato },
+			{ Theme_Color.VALUE_POSITIVE_ALT, Color.LimeGreen },
 		};
 
 		public static Color GetColor(Theme_Color color)

@@ -12,6 +12,22 @@ namespace PRIRONOR.Util
 		/// <summary>
 		/// The background of a window's good-news toast.
 		/// </summary>
-		Window_ErrorTooltipBG_Good
+		Window_ErrorTooltipBG_Good,
+		/// <summary>
+		/// The background of a window's areas.
+		/// </summary>
+		BACKGROUND,
+		/// <summary>
+		/// The text on BACKGROUND.
+		/// </summary>
+		TEXT,
+		/// <summary>
+		/// A negative value (a loss, a fall).
+		/// </summary>
+		VALUE_NEGATIVE,
+		/// <summary>
+		/// A positive value where the normal one would not stand out.
+		/// </summary>
+		VALUE_POSITIVE_ALT
 	}
 }

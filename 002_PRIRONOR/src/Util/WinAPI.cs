@@ -41,6 +41,27 @@ namespace PRIRONOR.Util
 			PARENTNOTIFY = 0x0210
 		}
 
+		/// <summary>
+		/// The character a key types on a US keyboard (letters in upper case, Shift+4 gives '$');
+		/// empty for a key that types none. Ctrl and Alt are not looked at.
+		/// </summary>
+		public static string VirtualKeyToChar(Keys keyData)
+		{
+			Keys code = keyData & Keys.KeyCode;
+			bool shift = (keyData & Keys.Shift) != 0;
+			if (code >= Keys.A && code <= Keys.Z) return ((char)('A' + (code - Keys.A))).ToString();
+			if (code >= Keys.NumPad0 && code <= Keys.NumPad9) return ((char)('0' + (code - Keys.NumPad0))).ToString();
+			if (code >= Keys.D0 && code <= Keys.D9) return shift ? (code == Keys.D4 ? "$" : code == Keys.D6 ? "^" : "") : ((char)('0' + (code - Keys.D0))).ToString();
+			switch (code)
+			{
+				case Keys.OemPeriod: return shift ? "" : ".";
+				case Keys.Decimal: return ".";
+				case Keys.OemQuestion: return shift ? "" : "/";
+				case Keys.Divide: return "/";
+				default: return "";
+			}
+		}
+
 		[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Unicode)]
 		private static extern IntPtr SendMessageUser32(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam);
 

@@ -119,5 +119,25 @@ namespace PRIRONOR.Shared
 			string[] list = (symbols ?? "").ToUpperInvariant().Split(new[] { ',', ';', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
 			return list.All(symbol => Regex.IsMatch(symbol, @"^[A-Z0-9.\-/^$=:]+$")) ? list : null;
 		}
+
+		/// <summary>
+		/// Whether a typed character can begin a symbol: a letter, or '$', '.', '/' and '^' (indices,
+		/// options, futures); a digit only when allowDigits.
+		/// </summary>
+		public static bool IsValidSymbolStart(string keyStr, bool allowDigits)
+		{
+			if (string.IsNullOrEmpty(keyStr) || keyStr.Length != 1) return false;
+			char c = keyStr[0];
+			return (c >= 'A' && c <= 'Z') || (c >= 'a' && c <= 'z') || "$./^".IndexOf(c) >= 0 || (allowDigits && char.IsDigit(c));
+		}
+
+		/// <summary>
+		/// The round lot of a symbol: 100 for a US stock or ETF name (letters, with an optional class
+		/// such as BRK.B), 1 for anything else.
+		/// </summary>
+		public static int GetLotSize(string symbol)
+		{
+			return Regex.IsMatch(symbol ?? "", @"^[A-Z]+(\.[A-Z])?$") ? 100 : 1;
+		}
 	}
 }

@@ -7,10 +7,10 @@ namespace PRIRONOR.Util
 	/// </summary>
 	public class MTErrorObj
 	{
-		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Program, WebView, Status, DataError, MT }
-		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Error = ERROR, High, Prompt, TooMany, Notification }
+		public enum ErrorTypes { Exception, GENERAL, LOGIN, Software, Program, WebView, Status, DataError, MT, Misc }
+		public enum Severities { Warning, WARNING = Warning, Important, ERROR, CRITICAL, Medium, Error = ERROR, High, Prompt, TooMany, Notification, Silent }
 		[Flags]
-		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256, Report = 512, Ignore = 1024, Retry = 2048, Rethrow = 4096, Log = LOG, Both = LOG | ShowDialog }
+		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256, Report = 512, Ignore = 1024, Retry = 2048, Rethrow = 4096, Log = LOG, Both = LOG | ShowDialog, ShowError = ShowDialog, NonInvasive = LogOnly }
 
 		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string rName = null)
 		{

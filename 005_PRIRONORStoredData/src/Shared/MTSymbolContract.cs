@@ -82,5 +82,14 @@ namespace PRIRONOR.Shared
 		{
 			return new MTSymbolContract(sym).SymbolType;
 		}
+
+		/// <summary>
+		/// Whether the symbol names a stock listed in the US (no exchange after a ':').
+		/// </summary>
+		public static bool IsUSStockSymbol(string sym)
+		{
+			var contract = new MTSymbolContract(sym);
+			return contract.SymbolType == SymbolType.Equity && contract.Exchange == "";
+		}
 	}
 }

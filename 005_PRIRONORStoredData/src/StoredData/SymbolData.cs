@@ -174,5 +174,10 @@ namespace PRIRONOR.StoredData
 		{
 			return JObject.FromObject(this, serializer ?? JsonSerializer.CreateDefault());
 		}
+
+		/// <summary>
+		/// The last price's change from the previous close; 0 while either is not known.
+		/// </summary>
+		public double Change => Last != 0 && PrevCloseRaw != 0 ? Last - PrevCloseRaw : 0;
 	}
 }

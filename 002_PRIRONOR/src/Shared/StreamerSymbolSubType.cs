@@ -1,4 +1,4 @@
-namespace PRIRONOR.RScriptBase
+namespace PRIRONOR.Shared
 {
 	/// <summary>
 	/// The kind of data a site streams; None asks for every site. L2_L1only is a Level II
@@ -20,5 +20,7 @@ namespace PRIRONOR.RScriptBase
 		SnapshotL1Change,
 		SnapshotSLbl,
 		SnapshotLUpd,
+		/// <summary>The last sales and the limit up/limit down (LULD) price bands.</summary>
+		LastSalesAndSpread,
 	}
 }
