@@ -1,7 +1,9 @@
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Streamer;
+using PRIRONOR.Trading;
 using PRIRONOR.Util;
+using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -23,7 +25,10 @@ namespace PRIRONOR.RScriptBase
 	/// "T symbol time price size bid ask" (a backfilled tick), "DCLR symbol" (depth cleared) and
 	/// "D symbol B|A price size mmid" (a depth level), and to Level II subscribers "IMB symbol time
 	/// refPrice size exchange" (an auction imbalance). Sites listing snapshot kinds in their
-	/// SupportedSubs get snapshots instead of a stream.
+	/// SupportedSubs get snapshots instead of a stream. The broker behind the same server answers
+	/// the TRADE requests (ACCOUNTS, ORDER, MODIFY, TXS, POSITIONS) with "ACCT accountID" (each
+	/// account is then subscribed to as "accountID TRADE"), and reports an account's orders, positions
+	/// and balances as "TXS|POS|BAL accountID json".
 	/// </summary>
 	public class StreamerScript : IL1StreamerScript, IL2StreamerScript, IOAuthStreamerScript, ISnapshotStreamerScript
 	{
@@ -349,6 +354,21 @@ namespace PRIRONOR.RScriptBase
 				case "IMB":
 					Imbalances.Update(f[1], ParseTime(f[2]), ParseDouble(f[3]), ParseDouble(f[4]), f[5]);
 					break;
+				case "ACCT":
+					_streamer.AddSymbol(f[1], StreamerSymbolSubType.TRADE);
+					break;
+				case "TXS":
+					MTTradeManager.Current.UpdateTransactions(new MTTradeTransactions { AccountKey = MTTradeManager.GetAccountKey(_streamer.StreamerID, f[1]), Items = TradeJSON<List<TradeTransaction>>(line, f) });
+					MTTradeManager.Current.AddAccount(_streamer, f[1]);
+					break;
+				case "POS":
+					MTTradeManager.Current.UpdatePositions(new MTTradePositions { AccountKey = MTTradeManager.GetAccountKey(_streamer.StreamerID, f[1]), Items = TradeJSON<List<TradePosition>>(line, f) });
+					break;
+				case "BAL":
+					MTTradeBalances balances = TradeJSON<MTTradeBalances>(line, f);
+					balances.AccountKey = MTTradeManager.GetAccountKey(_streamer.StreamerID, f[1]);
+					MTTradeManager.Current.UpdateBalances(balances);
+					break;
 				case "END":
 				case "ERR":
 					EndRequest(long.Parse(f[1], CultureInfo.InvariantCulture), f[0] == "ERR" ? line : null);
@@ -412,9 +432,18 @@ namespace PRIRONOR.RScriptBase
 			{
 				if (_streamer.L1SymbolsAndData.TryGetValue(symbol, out SymbolData sd) || _streamer.L1OtherSymbolsAndData.TryGetValue(symbol, out sd)) return sd;
 				sd = MTSettings.CurrentApp.SDATA.AddSymbolItem(symbol);
+				if (sd.TimeFrameID == "") sd.TimeFrameID = StreamerTimeframe.ID;
 				(levelI ? _streamer.L1SymbolsAndData : _streamer.L1OtherSymbolsAndData)[symbol] = sd;
 				return sd;
 			}
+		}
+
+		/// <summary>
+		/// The JSON after a broker report's kind and account.
+		/// </summary>
+		private static T TradeJSON<T>(string line, string[] f)
+		{
+			return JsonConvert.DeserializeObject<T>(line.Substring(f[0].Length + f[1].Length + 2));
 		}
 
 		private static DateTime ParseTime(string text)

@@ -250,7 +250,7 @@ namespace PRIRONOR.Streamer
                                 _symlist.IdleToAdd();
                                 // If NOT tradesream since the add above will cause a login, delay full connect until adding complete
                                 // SetupCommandRequests() is called after add is complete
-                                if (IsTrading && !TradeStreamRequired(_symlist.GetSubscribedTypes())) break;
+                                if (IsTrading && !TradeStreamRequired(_symlist.GetSubscribedTypes())) { SetupCommandRequests(); break; }
                                 try
                                 {
                                     // The state only advances when setup succeeds. If setup
