@@ -413,8 +413,8 @@ namespace PRIRONOR
 
 		/// <summary>
 		/// Shows the imbalance panel while the symbol's imbalance is active, or always after the
-		/// Panels menu (manual) turned it on (until hideManualAtUTC, when one is given); the panel
-		/// is made when first needed.
+		/// Panels menu (manual) turned it on (until hideManualAtUTC, when one is given). The panel
+		/// is made on the first call, and from then on the window follows the imbalances.
 		/// </summary>
 		private void ImbalancesPanelShow(bool manual, DateTime hideManualAtUTC)
 		{
@@ -424,7 +424,6 @@ namespace PRIRONOR
 				imbManualTillDT = hideManualAtUTC;
 			}
 			bool show = ShowImbalance && (MTSettings.IsSymbolImbalanceActive(StrSymbol) || ImbalancesShowManual);
-			if (!show && !imbalancesPanelCreated) return;
 			imbalancesPanel.Visible = show;
 			imbalancesPanel.UpdateImbalance();
 			if (show) UpdatePanelPositions();

@@ -43,17 +43,17 @@ namespace PRIRONOR.Streamer
 		}
 
 		/// <summary>
-		/// The trading streamer of the trade login's site, created when there is none yet; the
-		/// window is not used.
+		/// The trading streamer of the trade login's site, created when there is none yet or the
+		/// last one was killed; the window is not used.
 		/// </summary>
 		public Streamer GetTradeStreamer(TradeSettingsUser trade, object window, bool start, bool forQuotes)
 		{
 			lock (_tradeStreamers)
 			{
-				if (!_tradeStreamers.TryGetValue(trade.SiteID, out Streamer streamer))
+				if (!_tradeStreamers.TryGetValue(trade.SiteID, out Streamer streamer) || streamer.IsKilled)
 				{
 					streamer = new Streamer(trade.SiteID) { ForTrading = true, ForQuotes = forQuotes };
-					_tradeStreamers.Add(trade.SiteID, streamer);
+					_tradeStreamers[trade.SiteID] = streamer;
 				}
 				if (start) streamer.Start(false);
 				return streamer;
