@@ -302,9 +302,11 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			MTSettings.ShowImbalances = true;
 			try
 			{
+				Imbalances.Update("AAPL", DateTime.UtcNow, 0, 0, "");
 				var w = Open();
-				Assert.True(Pump(() => F<ImbalancesPanel>(w, "_imbalancesPanel")?.Visible == true));
 				var panel = F<ImbalancesPanel>(w, "_imbalancesPanel");
+				Assert.False(panel.Visible);
+				Assert.True(Pump(() => panel.Visible));
 				Assert.StartsWith("Imb Sell 25,000 @ 190.12 NYSE   Last +0.02", panel.Controls[0].Text);
 				panel.Visible = false;
 				Imbalances.Update("AAPL", DateTime.UtcNow, 190.12, -26000, "NYSE");

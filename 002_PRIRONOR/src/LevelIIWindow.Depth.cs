@@ -221,6 +221,7 @@ namespace PRIRONOR
 			var bids = Aggregate(_bids);
 			var asks = Aggregate(_asks);
 			double total = Math.Max(bids.Sum(b => b.Value), asks.Sum(a => a.Value));
+			if (total <= 0) return;
 			int slots = Math.Max(1, Math.Max(bids.Count, asks.Count));
 			float half = AggGraph.Width / 2f, width = half / slots;
 			using (var bidBrush = new SolidBrush(Grid.stylePositiveValue.GetForeColor()))

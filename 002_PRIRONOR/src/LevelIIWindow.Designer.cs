@@ -278,7 +278,7 @@ namespace PRIRONOR
 			// 
 			// LevelIIWindow
 			// 
-			this.ClientSize = new System.Drawing.Size(420, 560);
+			this.ClientSize = new System.Drawing.Size(500, 600);
 			this.Controls.Add(this.panelMain);
 			this.Controls.Add(this.typedSymbolBox);
 			this.panelMain.BringToFront();

@@ -73,12 +73,12 @@ namespace PRIRONOR
 			PopulatePanelsList();
 			PopulateRibOptions();
 			PopulateColumnList();
-			ribCBShowOpenOrders.Checked = ShowOpenOrders;
-			ribNumAggregates.Enabled = ShowAggregateLevels > 0;
-			if (ShowAggregateLevels > 0) ribNumAggregates.Value = ShowAggregateLevels;
 			ColorSchemeID = _colorSchemeID;
 			GridFontChange(0);
 			LoadSymbol();
+			ribCBShowOpenOrders.Checked = ShowOpenOrders;
+			ribNumAggregates.Enabled = ShowAggregateLevels > 0;
+			if (ShowAggregateLevels > 0) ribNumAggregates.Value = ShowAggregateLevels;
 			panSource.Visible = ShowSiteName;
 			splitLevel1.Visible = useOLDL1Panel && ShowLevelI;
 			if (useNEWL1Panel) quotePanel.Visible = ShowLevelI;
@@ -205,25 +205,20 @@ namespace PRIRONOR
 			EditingTextSoNoNewSymbol = true;
 		}
 
-		private void HideTypedSymbol()
-		{
-			typedSymbolBox.Visible = false;
-			EditingTextSoNoNewSymbol = false;
-			ActiveControl = Grid;
-		}
-
 		private void typedSymbolBox_KeyDown(object sender, KeyEventArgs e)
 		{
 			if (e.KeyCode != Keys.Enter && e.KeyCode != Keys.Escape) return;
 			e.SuppressKeyPress = true;
 			string symbol = typedSymbolBox.Text;
-			HideTypedSymbol();
+			ActiveControl = Grid;
+			typedSymbolBox_Leave(sender, e);
 			if (e.KeyCode == Keys.Enter) ChangeSymbol(symbol);
 		}
 
 		private void typedSymbolBox_Leave(object sender, EventArgs e)
 		{
-			if (typedSymbolBox.Visible) HideTypedSymbol();
+			typedSymbolBox.Visible = false;
+			EditingTextSoNoNewSymbol = false;
 		}
 
 		/// <summary>
@@ -461,7 +456,11 @@ namespace PRIRONOR
 			eval.SetAsk((decimal)(lastSymData?.Ask ?? 0));
 			foreach (JProperty var in (key["Vars"] as JObject)?.Properties().Where(p => p.Value.Type == JTokenType.String) ?? Enumerable.Empty<JProperty>())
 				eval.SetVariable(HotkeyRun.GetVarName(var.Name, false), HotkeyRun.EvalExpression(eval, (string)var.Value, out string _));
-			decimal Value(JToken field, decimal current) => field == null ? current : Convert.ToDecimal(HotkeyRun.EvalExpression(eval, (string)field, out string _) ?? current);
+			decimal Value(JToken field, decimal current)
+			{
+				object value = field == null ? null : HotkeyRun.EvalExpression(eval, (string)field, out string _);
+				return value == null || value is string ? current : Convert.ToDecimal(value);
+			}
 
 			JObject leg = (order["Legs"] as JArray)?.FirstOrDefault() as JObject ?? new JObject();
 			if (clearTicket)

@@ -152,21 +152,22 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Gives the ribbon the window's colours and dims each item by its fades for the style
-		/// (0 none, 1 or more fully); the ribbon draws its items as text, so the larger of an item's
-		/// image and text fades dims its text.
+		/// Gives the ribbon the window's colours and fades each item toward white by its fade for
+		/// the window's style (0 none, 1 or more fully): darkFade's on a dark ribbon, lightFade's on
+		/// a light one. The ribbon draws its items as text, so the fade is its text's.
 		/// </summary>
-		protected void UpdateRibbonItems(ShouldFade imageFade, ShouldFade textFade)
+		protected void UpdateRibbonItems(ShouldFade darkFade, ShouldFade lightFade)
 		{
 			SetTheme(mainRibbon, false);
-			Color fore = mainRibbon.ForeColor, back = mainRibbon.BackColor;
-			int Mix(int from, int to, double f) => (int)Math.Round(from + (to - from) * f);
+			Color fore = mainRibbon.ForeColor;
+			ShouldFade shouldFade = mainRibbon.BackColor.GetBrightness() < 0.5 ? darkFade : lightFade;
+			int Mix(int from, double f) => (int)Math.Round(from + (255 - from) * f);
 			var pending = new Stack<RibbonItem>(new RibbonToolBar[] { ribbonAppMenu, ribbonQat, ribbonTopToolBar1, ribbonConfigToolBar, ribbonBottomToolBar1 }.SelectMany(t => t.Items));
 			while (pending.Count > 0)
 			{
 				RibbonItem item = pending.Pop();
-				double fade = Math.Min(1, Math.Max(imageFade(WindowVisualStyle, item), textFade(WindowVisualStyle, item)));
-				item.ForeColor = fade <= 0 ? Color.Empty : Color.FromArgb(Mix(fore.R, back.R, fade), Mix(fore.G, back.G, fade), Mix(fore.B, back.B, fade));
+				double fade = Math.Min(1, shouldFade(WindowVisualStyle, item));
+				item.ForeColor = fade <= 0 ? Color.Empty : Color.FromArgb(Mix(fore.R, fade), Mix(fore.G, fade), Mix(fore.B, fade));
 				foreach (RibbonItem child in (item as RibbonMenu)?.Items ?? Enumerable.Empty<RibbonItem>())
 					pending.Push(child);
 			}

@@ -139,7 +139,7 @@ namespace C1.Win.C1Ribbon
 		{
 			Graphics g = e.Graphics;
 			g.Clear(BackColor);
-			using (var band = new SolidBrush(ControlPaint.Light(SystemColors.ControlDark)))
+			using (var band = new SolidBrush(ControlPaint.Light(ControlPaint.Dark(BackColor))))
 				g.FillRectangle(band, 0, 0, Width, RowHeight);
 			g.DrawLine(SystemPens.ControlDark, 0, Height - 1, Width, Height - 1);
 			foreach (var placed in _layout)

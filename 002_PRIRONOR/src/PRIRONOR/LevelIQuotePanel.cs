@@ -24,7 +24,7 @@ namespace PRIRONOR
 
 		public void SetColors(Color back, Color fore, Color positive, Color negative)
 		{
-			BackColor = back;
+			BackColor = lblLast.BackColor = lblChange.BackColor = lblBidAsk.BackColor = back;
 			lblLast.ForeColor = lblBidAsk.ForeColor = fore;
 			_positive = positive;
 			_negative = negative;
