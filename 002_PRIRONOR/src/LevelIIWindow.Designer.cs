@@ -131,6 +131,7 @@ namespace PRIRONOR
 			this.panAgg.Visible = false;
 			this.AggGrid.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.AggGrid.Name = "AggGrid";
+			this.AggGrid.CustProcessCmdKey += new PRIRONOR.BaseGrid.CustProcessCmdKeyHandler(this.CustProcessCmdKey);
 			// 
 			// panGraph
 			// 
