@@ -7,7 +7,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using PRIRONOR.RScriptBase;
+using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Stubs;
 using PRIRONOR.TaskbarNotifier;

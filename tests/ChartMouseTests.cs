@@ -344,9 +344,6 @@ namespace PRIRONOR.Tests
 			market.AddAccount("ACC1", 100000);
 			market.Start();
 			var trade = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
-			// The program keeps its trading streamer to the end; one that an earlier test ended goes.
-			var streamers = AppFixture.Field<System.Collections.Generic.Dictionary<string, Streamer.Streamer>>(_fx.App.StreamSys, "_tradeStreamers");
-			lock (streamers) streamers.Remove("ALARICL");
 			var streamer = _fx.App.StreamSys.GetTradeStreamer(trade, null, false, false);
 			try
 			{
@@ -366,7 +363,6 @@ namespace PRIRONOR.Tests
 			finally
 			{
 				streamer.Dispose();
-				lock (streamers) streamers.Remove("ALARICL");
 				market.Stop();
 			}
 		}

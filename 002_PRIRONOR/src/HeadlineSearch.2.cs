@@ -14,7 +14,7 @@ using C1.Win.C1Command;
 using Microsoft.Web.WebView2.Core;
 using PRIRONOR.Config;
 using PRIRONOR.HTTPHandler;
-using PRIRONOR.RScriptBase;
+using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Threaded;
 using PRIRONOR.Util;

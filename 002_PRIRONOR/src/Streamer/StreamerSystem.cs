@@ -43,21 +43,29 @@ namespace PRIRONOR.Streamer
 		}
 
 		/// <summary>
-		/// The trading streamer of the trade login's site, created when there is none yet; the
-		/// window is not used.
+		/// The trading streamer of the trade login's site, created when there is none yet or the
+		/// last one was killed; the window is not used.
 		/// </summary>
 		public Streamer GetTradeStreamer(TradeSettingsUser trade, object window, bool start, bool forQuotes)
 		{
 			lock (_tradeStreamers)
 			{
-				if (!_tradeStreamers.TryGetValue(trade.SiteID, out Streamer streamer))
+				if (!_tradeStreamers.TryGetValue(trade.SiteID, out Streamer streamer) || streamer.IsKilled)
 				{
 					streamer = new Streamer(trade.SiteID) { ForTrading = true, ForQuotes = forQuotes };
-					_tradeStreamers.Add(trade.SiteID, streamer);
+					_tradeStreamers[trade.SiteID] = streamer;
 				}
 				if (start) streamer.Start(false);
 				return streamer;
 			}
+		}
+
+		/// <summary>
+		/// The trading streamer of an account; null when no streamer has reported the account.
+		/// </summary>
+		public Streamer GetTradeStreamer(Trading.TradeAccount account)
+		{
+			return Trading.MTTradeManager.Current.GetTradeStreamer(account?.AccountKey, false, false);
 		}
 
 		/// <summary>
