@@ -716,8 +716,8 @@ namespace PRIRONOR
 		/// <summary>
 		/// A mouse release finishes what the mouse dragged: an edited drawing goes into its pane and
 		/// the chart's layout; a price alert moves to its new price; an order whose price was
-		/// dragged is modified at the broker; a bottom axis drag or a zoom rectangle shows its bars from then on
-		/// (the view's bars and the scroll bar follow); a drag-scroll or a box drag ends.
+		/// dragged is modified at the broker; a bottom axis drag or a zoom rectangle shows its bars
+		/// from then on (the view's bars and the scroll bar follow); a drag-scroll or a box drag ends.
 		/// </summary>
 		private void mainChart_MouseUp(object sender, MouseEventArgs e)
 		{
