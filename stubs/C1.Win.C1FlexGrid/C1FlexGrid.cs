@@ -99,30 +99,12 @@ namespace C1.Win.C1FlexGrid
 		}
 
 		/// <summary>
-		/// The cursor column; setting it moves the cursor there and selects that one cell.
-		/// </summary>
-		public int Col
-		{
-			get { return _col; }
-			set { SetSelection(_row, value, _row, value); }
-		}
-
-		/// <summary>
 		/// The row the selection extends to from the cursor.
 		/// </summary>
 		public int RowSel
 		{
 			get { return _rowSel; }
 			set { SetSelection(_row, _col, value, _colSel); }
-		}
-
-		/// <summary>
-		/// The column the selection extends to from the cursor.
-		/// </summary>
-		public int ColSel
-		{
-			get { return _colSel; }
-			set { SetSelection(_row, _col, _rowSel, value); }
 		}
 
 		public CellRange Selection => new CellRange(_row, _col, _rowSel, _colSel);
@@ -140,7 +122,7 @@ namespace C1.Win.C1FlexGrid
 			if (row == _row && col == _col && rowSel == _rowSel && colSel == _colSel)
 				return;
 
-			RangeEventArgs e = new RangeEventArgs(Selection, new CellRange(row, col, rowSel, colSel));
+			RangeEventArgs e = new RangeEventArgs(new CellRange(row, col, rowSel, colSel));
 			BeforeSelChange?.Invoke(this, e);
 			if (e.Cancel)
 				return;
@@ -151,7 +133,7 @@ namespace C1.Win.C1FlexGrid
 			_colSel = colSel;
 			ShowRow(rowSel);
 			Invalidate();
-			AfterRowColChange?.Invoke(this, new RangeEventArgs(e.OldRange, e.NewRange));
+			AfterRowColChange?.Invoke(this, new RangeEventArgs(e.NewRange));
 		}
 
 		/// <summary>
@@ -411,7 +393,7 @@ namespace C1.Win.C1FlexGrid
 				object value = c[r];
 				string text = value == null && r == 0 && Rows.Fixed > 0 ? c.Caption : Convert.ToString(value);
 				TextFormatFlags align = value is string || value == null ? TextFormatFlags.Left : TextFormatFlags.Right;
-				TextRenderer.DrawText(g, text, style.GetFont(Font), rect, style.GetForeColor(),
+				TextRenderer.DrawText(g, text, Font, rect, style.GetForeColor(),
 					align | TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine);
 				g.DrawRectangle(linePen, rect.X, rect.Y, rect.Width - 1, rect.Height - 1);
 				x += c.Width;

@@ -5,14 +5,13 @@ using System.Drawing;
 namespace C1.Win.C1FlexGrid
 {
 	/// <summary>
-	/// A named cell look. A colour or font left unset (Empty/null) is taken from the Normal style.
+	/// A named cell look. A colour left unset (Empty) is taken from the Normal style.
 	/// </summary>
 	public class CellStyle
 	{
 		readonly CellStyleCollection _owner;
 		Color _backColor = Color.Empty;
 		Color _foreColor = Color.Empty;
-		Font _font;
 
 		internal CellStyle(CellStyleCollection owner, string name)
 		{
@@ -32,12 +31,6 @@ namespace C1.Win.C1FlexGrid
 		{
 			get { return _foreColor; }
 			set { _foreColor = value; _owner.Changed(); }
-		}
-
-		public Font Font
-		{
-			get { return _font; }
-			set { _font = value; _owner.Changed(); }
 		}
 
 		/// <summary>
@@ -60,18 +53,12 @@ namespace C1.Win.C1FlexGrid
 			return _owner.Normal.GetForeColor();
 		}
 
-		internal Font GetFont(Font gridFont)
-		{
-			return _font ?? _owner.Normal._font ?? gridFont;
-		}
-
-		internal bool IsEmpty => _backColor.IsEmpty && _foreColor.IsEmpty && _font == null;
+		internal bool IsEmpty => _backColor.IsEmpty && _foreColor.IsEmpty;
 
 		internal void Clear()
 		{
 			_backColor = Color.Empty;
 			_foreColor = Color.Empty;
-			_font = null;
 		}
 	}
 }

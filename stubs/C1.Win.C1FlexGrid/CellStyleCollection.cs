@@ -1,9 +1,7 @@
 // Stand-in for the ComponentOne FlexGrid library (C1.Win.C1FlexGrid), a paid WinForms library that
 // no package registry serves: the grid's cell styles, written to and read from a string.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Drawing;
 using System.Text;
 
@@ -12,7 +10,7 @@ namespace C1.Win.C1FlexGrid
 	/// <summary>
 	/// The grid's styles: the built-in Normal, Fixed, Highlight and EmptyArea and any added by name.
 	/// </summary>
-	public class CellStyleCollection : IEnumerable<CellStyle>
+	public class CellStyleCollection
 	{
 		readonly C1FlexGrid _grid;
 		readonly List<CellStyle> _styles = new List<CellStyle>();
@@ -35,19 +33,12 @@ namespace C1.Win.C1FlexGrid
 		/// <summary>The grid's area beyond its last row and column.</summary>
 		public CellStyle EmptyArea { get; }
 
-		public int Count => _styles.Count;
-
-		/// <summary>
-		/// The style of that name, or null.
-		/// </summary>
-		public CellStyle this[string name] => _styles.Find(s => s.Name == name);
-
 		/// <summary>
 		/// Adds a style of that name, or gives the one already there.
 		/// </summary>
 		public CellStyle Add(string name)
 		{
-			CellStyle style = this[name];
+			CellStyle style = _styles.Find(s => s.Name == name);
 			if (style == null)
 			{
 				style = new CellStyle(this, name);
@@ -62,7 +53,6 @@ namespace C1.Win.C1FlexGrid
 		/// </summary>
 		public string BuildString(bool includeEmpty)
 		{
-			TypeConverter fontConverter = TypeDescriptor.GetConverter(typeof(Font));
 			StringBuilder sb = new StringBuilder();
 			foreach (CellStyle style in _styles)
 			{
@@ -73,8 +63,6 @@ namespace C1.Win.C1FlexGrid
 					sb.Append("BackColor:").Append(ColorTranslator.ToHtml(style.BackColor)).Append(';');
 				if (!style.ForeColor.IsEmpty)
 					sb.Append("ForeColor:").Append(ColorTranslator.ToHtml(style.ForeColor)).Append(';');
-				if (style.Font != null)
-					sb.Append("Font:").Append(fontConverter.ConvertToInvariantString(style.Font)).Append(';');
 				sb.Append("}\r\n");
 			}
 			return sb.ToString();
@@ -86,7 +74,6 @@ namespace C1.Win.C1FlexGrid
 		/// </summary>
 		public void ParseString(string text)
 		{
-			TypeConverter fontConverter = TypeDescriptor.GetConverter(typeof(Font));
 			foreach (string entry in text.Split('}'))
 			{
 				int brace = entry.IndexOf('{');
@@ -106,9 +93,6 @@ namespace C1.Win.C1FlexGrid
 							break;
 						case "ForeColor":
 							style.ForeColor = ColorTranslator.FromHtml(value);
-							break;
-						case "Font":
-							style.Font = (Font)fontConverter.ConvertFromInvariantString(value);
 							break;
 					}
 				}
@@ -155,9 +139,5 @@ namespace C1.Win.C1FlexGrid
 		{
 			_grid?.Invalidate();
 		}
-
-		public IEnumerator<CellStyle> GetEnumerator() => _styles.GetEnumerator();
-
-		IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 }

@@ -5,18 +5,16 @@ using System;
 namespace C1.Win.C1FlexGrid
 {
 	/// <summary>
-	/// A selection change: the selection before and after it. Setting Cancel in BeforeSelChange
-	/// keeps the old selection.
+	/// A selection change: the selection after it. Setting Cancel in BeforeSelChange keeps the old
+	/// selection.
 	/// </summary>
 	public class RangeEventArgs : EventArgs
 	{
-		public RangeEventArgs(CellRange oldRange, CellRange newRange)
+		public RangeEventArgs(CellRange newRange)
 		{
-			OldRange = oldRange;
 			NewRange = newRange;
 		}
 
-		public CellRange OldRange { get; }
 		public CellRange NewRange { get; }
 		public bool Cancel { get; set; }
 	}

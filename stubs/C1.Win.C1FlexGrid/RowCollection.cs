@@ -9,7 +9,6 @@ namespace C1.Win.C1FlexGrid
 	{
 		readonly C1FlexGrid _grid;
 		int _count = 1;
-		int _fixed = 1;
 
 		internal RowCollection(C1FlexGrid grid)
 		{
@@ -31,10 +30,6 @@ namespace C1.Win.C1FlexGrid
 			}
 		}
 
-		public int Fixed
-		{
-			get { return _fixed; }
-			set { _fixed = value; _grid.SizeChanged_RowsCols(); }
-		}
+		public int Fixed { get; } = 1;
 	}
 }
