@@ -5,8 +5,8 @@ using System.Collections.ObjectModel;
 namespace C1.Win.C1SplitContainer
 {
 	/// <summary>
-	/// The panels of a C1SplitContainer, in the order they are laid out; any change lays them out
-	/// again.
+	/// The panels of a C1SplitContainer, in the order they are laid out; adding one, or a change of
+	/// a panel's Dock, lays them out again.
 	/// </summary>
 	public class SplitterPanelCollection : Collection<C1SplitterPanel>
 	{
@@ -21,25 +21,6 @@ namespace C1.Win.C1SplitContainer
 		{
 			base.InsertItem(index, item);
 			item.DockChanged += (s, e) => _owner.Arrange();
-			_owner.Arrange();
-		}
-
-		protected override void SetItem(int index, C1SplitterPanel item)
-		{
-			base.SetItem(index, item);
-			item.DockChanged += (s, e) => _owner.Arrange();
-			_owner.Arrange();
-		}
-
-		protected override void RemoveItem(int index)
-		{
-			base.RemoveItem(index);
-			_owner.Arrange();
-		}
-
-		protected override void ClearItems()
-		{
-			base.ClearItems();
 			_owner.Arrange();
 		}
 	}
