@@ -19,6 +19,7 @@ namespace C1.Win.C1Ribbon
 		private const int RowHeight = 26;
 		private const int ExpandedHeight = 92;
 		private const int ArrowWidth = 12;
+		private const string AppMenuText = "Menu";
 		private readonly ToolTip _toolTip = new ToolTip();
 		private readonly List<KeyValuePair<object, Rectangle>> _layout = new List<KeyValuePair<object, Rectangle>>();
 		private RibbonApplicationMenu _appMenu;
@@ -97,7 +98,7 @@ namespace C1.Win.C1Ribbon
 			_layout.Clear();
 			int x = 2;
 			if (_appMenu != null && _appMenu.Visible)
-				x = Place(_appMenu, _appMenu.Text, x, 0, 1);
+				x = Place(_appMenu, AppMenuText, x, 0, 1);
 			foreach (RibbonItem item in VisibleItems(_qat))
 				x = Place(item, item.Text, x, 0, 1);
 			int right = Width - 2;
@@ -157,7 +158,7 @@ namespace C1.Win.C1Ribbon
 					g.DrawRectangle(SystemPens.ControlDark, r.X, r.Y, r.Width - 1, r.Height - 1);
 				}
 				var item = placed.Key as RibbonItem;
-				string text = item?.Text ?? ((RibbonApplicationMenu)placed.Key).Text;
+				string text = item != null ? item.Text : AppMenuText;
 				if (item is RibbonCheckBox box) text = (box.Checked ? "\u2611 " : "\u2610 ") + text;
 				else if (item is RibbonNumericBox number) text += " \u25C2" + number.Value + "\u25B8";
 				Color color = item != null && !item.Enabled ? SystemColors.GrayText : item != null && !item.ForeColor.IsEmpty ? item.ForeColor : ForeColor;

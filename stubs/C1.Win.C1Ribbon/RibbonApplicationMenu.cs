@@ -3,10 +3,10 @@
 namespace C1.Win.C1Ribbon
 {
 	/// <summary>
-	/// The application menu: a button at the left of the ribbon's top row that drops down its Items.
+	/// The application menu: a button ("Menu") at the left of the ribbon's top row that drops down
+	/// its Items.
 	/// </summary>
 	public class RibbonApplicationMenu : RibbonToolBar
 	{
-		public string Text { get; set; } = "Menu";
 	}
 }

@@ -5,7 +5,7 @@ using System.Collections.ObjectModel;
 namespace C1.Win.C1Ribbon
 {
 	/// <summary>
-	/// The items of a toolbar or a menu; adding or removing one lays the ribbon out again.
+	/// The items of a toolbar or a menu; adding one, or clearing them, lays the ribbon out again.
 	/// </summary>
 	public class RibbonItemCollection : Collection<RibbonItem>
 	{
@@ -22,21 +22,6 @@ namespace C1.Win.C1Ribbon
 		{
 			item.Parent = this;
 			base.InsertItem(index, item);
-			Ribbon?.Relayout();
-		}
-
-		protected override void SetItem(int index, RibbonItem item)
-		{
-			this[index].Parent = null;
-			item.Parent = this;
-			base.SetItem(index, item);
-			Ribbon?.Relayout();
-		}
-
-		protected override void RemoveItem(int index)
-		{
-			this[index].Parent = null;
-			base.RemoveItem(index);
 			Ribbon?.Relayout();
 		}
 

@@ -6,7 +6,7 @@ namespace C1.Win.C1Ribbon
 {
 	/// <summary>
 	/// A number box of the ribbon, shown as its text and value: a click on its left half lowers
-	/// the value by Increment, on its right half raises it, within Minimum and Maximum.
+	/// the value by one, on its right half raises it, within Minimum and Maximum.
 	/// </summary>
 	public class RibbonNumericBox : RibbonItem
 	{
@@ -14,7 +14,6 @@ namespace C1.Win.C1Ribbon
 
 		public decimal Minimum { get; set; }
 		public decimal Maximum { get; set; } = 100;
-		public decimal Increment { get; set; } = 1;
 
 		public decimal Value
 		{
@@ -36,7 +35,7 @@ namespace C1.Win.C1Ribbon
 		/// </summary>
 		internal void Step(bool up)
 		{
-			Value += up ? Increment : -Increment;
+			Value += up ? 1 : -1;
 		}
 	}
 }
