@@ -5,20 +5,12 @@ using System;
 namespace Microsoft.Web.WebView2.Core
 {
 	/// <summary>
-	/// A finished page load: whether the page came, its HTTP status (0 when no answer came) and the
-	/// load's number.
+	/// A finished page load, loaded or failed.
 	/// </summary>
 	public class CoreWebView2NavigationCompletedEventArgs : EventArgs
 	{
-		internal CoreWebView2NavigationCompletedEventArgs(bool isSuccess, int httpStatusCode, ulong navigationId)
+		internal CoreWebView2NavigationCompletedEventArgs()
 		{
-			IsSuccess = isSuccess;
-			HttpStatusCode = httpStatusCode;
-			NavigationId = navigationId;
 		}
-
-		public bool IsSuccess { get; }
-		public int HttpStatusCode { get; }
-		public ulong NavigationId { get; }
 	}
 }

@@ -20,8 +20,8 @@ namespace Microsoft.Web.WebView2.WinForms
 	public class WebView2 : Control
 	{
 		static readonly HttpClient Http = new HttpClient();
-		static readonly Regex ScrollCall = new Regex(@"^\s*(?:window\.)?(scroll|scrollTo|scrollBy)\s*\(\s*(-?[\d.]+)\s*,\s*(-?[\d.]+)\s*\)\s*;?\s*$");
-		static readonly Regex ScrollRead = new Regex(@"^\s*(?:window\.)?(scrollY|pageYOffset)\s*;?\s*$");
+		static readonly Regex ScrollCall = new Regex(@"^\s*window\.scroll\s*\(\s*(-?[\d.]+)\s*,\s*(-?[\d.]+)\s*\)\s*;?\s*$");
+		static readonly Regex ScrollRead = new Regex(@"^\s*window\.scrollY\s*;?\s*$");
 
 		Uri _source;
 		bool _pageShown;
@@ -73,24 +73,23 @@ namespace Microsoft.Web.WebView2.WinForms
 		{
 			if (CoreWebView2 == null)
 			{
-				CoreWebView2 = new CoreWebView2(this);
+				CoreWebView2 = new CoreWebView2();
 				CoreWebView2InitializationCompleted?.Invoke(this, new CoreWebView2InitializationCompletedEventArgs(null));
 			}
 			return Task.FromResult(0);
 		}
 
 		/// <summary>
-		/// Runs a script on the page. Only window.scroll/scrollTo/scrollBy(x, y), which scroll the
-		/// page vertically, and reading window.scrollY/pageYOffset are known; their JSON result is
-		/// given. Any other script fails with NotSupportedException.
+		/// Runs a script on the page. Only window.scroll(x, y), which scrolls the page vertically, and
+		/// reading window.scrollY are known; their JSON result is given. Any other script
+		/// fails with NotSupportedException.
 		/// </summary>
 		public Task<string> ExecuteScriptAsync(string javaScript)
 		{
 			Match m = ScrollCall.Match(javaScript);
 			if (m.Success)
 			{
-				int y = (int)double.Parse(m.Groups[3].Value, CultureInfo.InvariantCulture);
-				ScrollTo(m.Groups[1].Value == "scrollBy" ? _scrollY + y : y);
+				ScrollTo((int)double.Parse(m.Groups[2].Value, CultureInfo.InvariantCulture));
 				return Task.FromResult("null");
 			}
 			if (ScrollRead.IsMatch(javaScript))
@@ -108,24 +107,15 @@ namespace Microsoft.Web.WebView2.WinForms
 		{
 			_source = uri;
 			ulong id = ++_navigationId;
-			bool ok = false;
-			int status = 0;
 			string text = null;
 			try
 			{
 				if (uri.AbsoluteUri == "about:blank")
-				{
-					ok = true;
 					text = "";
-				}
 				else
 				{
 					using (HttpResponseMessage response = await Http.GetAsync(uri))
-					{
-						status = (int)response.StatusCode;
-						ok = response.IsSuccessStatusCode;
 						text = HtmlToText(await response.Content.ReadAsStringAsync());
-					}
 				}
 			}
 			catch (Exception)
@@ -139,7 +129,7 @@ namespace Microsoft.Web.WebView2.WinForms
 			Text = text ?? "";
 			_scrollY = 0;
 			Invalidate();
-			NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs(ok, status, id));
+			NavigationCompleted?.Invoke(this, new CoreWebView2NavigationCompletedEventArgs());
 		}
 
 		/// <summary>
