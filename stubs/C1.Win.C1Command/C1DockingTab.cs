@@ -10,7 +10,7 @@ namespace C1.Win.C1Command
 	/// </summary>
 	public class C1DockingTab : TabControl
 	{
-		/// <summary>Raised before another tab is selected; Cancel keeps the current one.</summary>
+		/// <summary>Raised before another tab is selected.</summary>
 		public event EventHandler<SelectedIndexChangingEventArgs> SelectedIndexChanging;
 		/// <summary>Raised after another tab was selected.</summary>
 		public event EventHandler SelectedTabChanged;
@@ -18,11 +18,7 @@ namespace C1.Win.C1Command
 		protected override void OnSelecting(TabControlCancelEventArgs e)
 		{
 			if (e.Action == TabControlAction.Selecting)
-			{
-				SelectedIndexChangingEventArgs args = new SelectedIndexChangingEventArgs(e.TabPageIndex);
-				SelectedIndexChanging?.Invoke(this, args);
-				e.Cancel = args.Cancel;
-			}
+				SelectedIndexChanging?.Invoke(this, new SelectedIndexChangingEventArgs());
 			base.OnSelecting(e);
 		}
 

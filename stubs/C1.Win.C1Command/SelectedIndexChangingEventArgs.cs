@@ -1,19 +1,13 @@
 // Stand-in for the ComponentOne Command library (C1.Win.C1Command), a paid WinForms library that no
 // package registry serves: the data of a tab change about to happen.
-using System.ComponentModel;
+using System;
 
 namespace C1.Win.C1Command
 {
 	/// <summary>
-	/// The tab about to be selected; setting Cancel keeps the current tab.
+	/// Another tab is about to be selected.
 	/// </summary>
-	public class SelectedIndexChangingEventArgs : CancelEventArgs
+	public class SelectedIndexChangingEventArgs : EventArgs
 	{
-		public SelectedIndexChangingEventArgs(int newIndex)
-		{
-			NewIndex = newIndex;
-		}
-
-		public int NewIndex { get; }
 	}
 }
