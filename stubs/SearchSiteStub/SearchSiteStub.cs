@@ -271,11 +271,8 @@ namespace PRIRONOR.Stubs
 			foreach (string[] row in rows)
 			{
 				sb.Append("<tr>");
-				for (int i = 0; i < row.Length; i++)
-				{
-					string cell = WebUtility.HtmlEncode(row[i]);
-					sb.Append("<td>").Append(header[i] == "Ticker" ? "<a href=\"quote.ashx?t=" + cell + "\">" + cell + "</a>" : cell).Append("</td>");
-				}
+				foreach (string cell in row)
+					sb.Append("<td>").Append(WebUtility.HtmlEncode(cell)).Append("</td>");
 				sb.Append("</tr>\r\n");
 			}
 			return sb.Append("</table></body></html>").ToString();
