@@ -5,7 +5,7 @@
 //
 // Protocol: requests "TRADE reqID ACCOUNTS" (answered "ACCT accountID" lines), "TRADE reqID ORDER
 // accountID json" and "TRADE reqID MODIFY accountID json" (the order: OrderID, Legs[0] with Symbol,
-// Action BUY|SELL, Quantity, OrderType MKT|LMT, LimitPrice), "TRADE reqID TXS|POSITIONS|BALANCES
+// Action BUY|SELL, Quantity, OrderType MKT|LMT, LimitPrice), "TRADE reqID TXS|POSITIONS
 // accountID", each ended by "END reqID" or "ERR reqID text". "SUB accountID TRADE" subscribes to the
 // account: its "BAL accountID json", "POS accountID json-array" and "TXS accountID json-array" come
 // at once and after every change.
@@ -75,9 +75,6 @@ namespace PRIRONOR.Stubs
 						return;
 					case "POSITIONS":
 						Answer(client, f[1], AccountLines(account).Where(l => l.StartsWith("POS ")).ToList());
-						return;
-					case "BALANCES":
-						Answer(client, f[1], AccountLines(account).Where(l => l.StartsWith("BAL ")).ToList());
 						return;
 				}
 				JObject order = JObject.Parse(string.Join(" ", f.Skip(4)));
