@@ -75,11 +75,11 @@ namespace C1.Win.C1Ribbon
 			}
 		}
 
-		public event EventHandler MinimizedChanged;
-
+		/// <summary>
+		/// Called after Minimized changed, for a derived ribbon to follow it.
+		/// </summary>
 		protected virtual void OnMinimizedChanged(EventArgs e)
 		{
-			MinimizedChanged?.Invoke(this, e);
 		}
 
 		private T Attach<T>(T toolBar) where T : RibbonToolBar
