@@ -140,20 +140,8 @@ namespace PRIRONOR.Tests
 		[Fact]
 		public void ALinkedGroupsSymbolIsSwitchedAndRead()
 		{
-			SymbolLinkChangedArgs changed = null;
-			EventHandler<SymbolLinkChangedArgs> handler = (s, e) => changed = e;
-			MTSettings.SymbolLinkMgr.GroupSymbolChanged += handler;
-			try
-			{
-				AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "msft", color = "Active" }), "OK", HttpStatusCode.OK, "linked group symbol switched");
-				Assert.Equal("WSAPI", changed.Source);
-				AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "ibm", color = "red" }), "OK", HttpStatusCode.OK);
-				Assert.Equal(Shared.MTLinkColor.RED, changed.Color);
-			}
-			finally
-			{
-				MTSettings.SymbolLinkMgr.GroupSymbolChanged -= handler;
-			}
+			AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "msft", color = "Active" }), "OK", HttpStatusCode.OK, "linked group symbol switched");
+			AssertReply(_client.Ask(new { cmd = "SetLinkedSymbol", sym = "ibm", color = "red" }), "OK", HttpStatusCode.OK);
 			Assert.Equal("MSFT", (string)_client.Ask(new { cmd = "GetLinkedSymbol", color = "ACTIVE" })["message"]["sym"]);
 			Assert.Equal("IBM", (string)_client.Ask(new { cmd = "GetLinkedSymbol", color = "Red" })["message"]["sym"]);
 			Assert.Equal(JTokenType.Null, _client.Ask(new { cmd = "GetLinkedSymbol", color = "yellow" })["message"]["sym"].Type);

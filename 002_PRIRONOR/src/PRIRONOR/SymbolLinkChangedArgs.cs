@@ -1,5 +1,4 @@
 using System;
-using PRIRONOR.Shared;
 
 namespace PRIRONOR
 {
@@ -8,20 +7,5 @@ namespace PRIRONOR
 	/// </summary>
 	public class SymbolLinkChangedArgs : EventArgs
 	{
-		public SymbolLinkChangedArgs(MTLinkColor color, MTSymbol symbol, string source, double price)
-		{
-			Color = color;
-			Symbol = symbol;
-			Source = source;
-			Price = price;
-		}
-
-		public MTLinkColor Color { get; }
-		public MTSymbol Symbol { get; }
-		/// <summary>
-		/// Who switched the group ("WSAPI" for the API server).
-		/// </summary>
-		public string Source { get; }
-		public double Price { get; }
 	}
 }
