@@ -18,10 +18,6 @@ namespace PRIRONOR.Trading
 		public OrderAction Action;
 		public double Price;
 		public double PositionPrice;
-		/// <summary>
-		/// The best price a trailing order has followed since it was placed (0: none).
-		/// </summary>
-		public double TrailReferencePrice;
 		public TradeTransaction TheTransaction;
 		public PricePegMode Peg;
 		public PricePegMode OffsetPeg;
@@ -34,12 +30,11 @@ namespace PRIRONOR.Trading
 		private bool IsTrailing => OrderType == OrderType.TStop || OrderType == OrderType.TStopLimit;
 
 		/// <summary>
-		/// The price a trailing order's distance is measured from: its reference price when it
-		/// has one, else the last price.
+		/// The price a trailing order's distance is measured from: the last price.
 		/// </summary>
 		public double GetReferencePriceForTSTOP(double last, List<TradeCapsule> capsules)
 		{
-			return IsTrailing && TrailReferencePrice != 0 ? TrailReferencePrice : last;
+			return last;
 		}
 
 		/// <summary>
