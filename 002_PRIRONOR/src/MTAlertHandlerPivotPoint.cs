@@ -159,7 +159,7 @@ namespace PRIRONOR
                 // for the log.
                 newKeyDT = DateTime.UtcNow;
                 var calcTimeStart = newKeyDT.Ticks;
-                newKeyDT = MTSettings.UtcNowSynced;
+                newKeyDT = MTUtil.UtcNowSynced;
 
 
                 var cd = new ChartDataObject("PIVTALERT", dataSource, true);

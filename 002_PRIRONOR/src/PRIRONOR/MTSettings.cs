@@ -326,10 +326,6 @@ namespace PRIRONOR
 		public static bool IsSymbolImbalanceActive(string symbol) => Shared.Imbalances.IsActive(symbol);
 		#endregion
 
-		#region Alerts
-		public static DateTime UtcNowSynced => Shared.MTUtil.UtcNowSynced;
-		#endregion
-
 		public static string GetSystemInfo()
 		{
 			return $"OS={Environment.OSVersion}, 64bit={Environment.Is64BitProcess}, CLR={Environment.Version}, Processors={Environment.ProcessorCount}, Machine={Environment.MachineName}";
