@@ -8,7 +8,6 @@ using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using PRIRONOR.RScriptBase;
 using PRIRONOR.Stubs;
 using PRIRONOR.Trading;
 using Xunit;
@@ -266,15 +265,10 @@ namespace PRIRONOR.Tests
 			market.AddAccount("ACC1", 100000);
 			market.Start();
 			// A trading streamer as a successful login leaves it (the account's login keeps TORREREN's).
-			var trade = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
-			var streamer = _fx.App.StreamSys.GetTradeStreamer(trade, null, false, false);
+			var streamer = _fx.StartTradeStreamer();
 			try
 			{
-				streamer.UpdateTradeSiteInfo(trade);
-				AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
-				streamer.Start(false);
 				const string key = "ALARICL:ACC1";
-				for (int i = 0; i < 500 && MTTradeManager.Current.GetTradeStreamer(key, false, false) == null; i++) Thread.Sleep(20);
 
 				AssertReply(_client.Ask(new { cmd = "GetBalances", accountKey = "ALARICL:NOPE" }), "fail", HttpStatusCode.NotFound, "invalid accountKey ALARICL:NOPE");
 				AssertReply(_client.Ask(new { cmd = "GetPositions", accountKey = key }), "fail", HttpStatusCode.Unauthorized, $"Trading account {key} has not been started");

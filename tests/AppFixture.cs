@@ -1,9 +1,14 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using PRIRONOR.RScriptBase;
 using PRIRONOR.Stubs;
+using PRIRONOR.Trading;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -96,6 +101,44 @@ namespace PRIRONOR.Tests
 			Receiver.Stop();
 			App.SDATA.Close();
 			App.SNEWS.Close();
+		}
+
+		/// <summary>
+		/// Runs the window messages until the condition holds or ms have passed; whether it holds.
+		/// </summary>
+		public static bool Pump(Func<bool> until, int ms = 10000)
+		{
+			var watch = Stopwatch.StartNew();
+			while (!until() && watch.ElapsedMilliseconds < ms)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			return until();
+		}
+
+		/// <summary>
+		/// The text of the window's error toast; null while it is hidden.
+		/// </summary>
+		public static string Toast(MTContentWindow window)
+		{
+			var popup = Field<Form>(window.ErrorToolTip, "_popup");
+			return popup?.Visible == true ? (string)popup.GetType().GetProperty("PlainText").GetValue(popup) : null;
+		}
+
+		/// <summary>
+		/// The trading streamer of the broker's account ACC1 (a MarketServerStub on FeedURL) as a
+		/// successful login leaves it, once the trade manager has it for ALARICL:ACC1.
+		/// </summary>
+		public Streamer.Streamer StartTradeStreamer()
+		{
+			var login = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
+			var streamer = App.StreamSys.GetTradeStreamer(login, null, false, false);
+			streamer.UpdateTradeSiteInfo(login);
+			Call(streamer.StreamerScript, "LoginAccepted", (string)null);
+			streamer.Start(false);
+			Assert.True(Pump(() => MTTradeManager.Current.GetTradeStreamer("ALARICL:ACC1", false, false) == streamer));
+			return streamer;
 		}
 	}
 

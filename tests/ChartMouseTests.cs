@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
-using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Stubs;
@@ -222,7 +221,7 @@ namespace PRIRONOR.Tests
 			Assert.NotEmpty(indicators[1].HasCompileErrors);
 			Mouse(window, 0, "MouseMove", new Point(legend.Left + 5, legend.Top + 5));
 			Assert.False(indicators[0].Indicator.Highlighted);
-			Assert.True(Pump(() => window.tipshown == indicators[1].HasCompileErrors));
+			Assert.True(AppFixture.Pump(() => window.tipshown == indicators[1].HasCompileErrors));
 
 			// The mouse leaves the chart: nothing stays highlighted or hinted.
 			Cursor.Position = new Point(window.Right + 50, window.Bottom + 50);
@@ -242,7 +241,7 @@ namespace PRIRONOR.Tests
 			var halt = window.Charts[0].HaltRect;
 			Mouse(window, 0, "MouseMove", new Point(halt.Left + 3, halt.Top + 3));
 			Assert.Equal(-98, window.MouseOverLegend);
-			Assert.True(Pump(() => window.tipshown == "Halted: news pending"));
+			Assert.True(AppFixture.Pump(() => window.tipshown == "Halted: news pending"));
 		}
 
 		[Fact]
@@ -307,7 +306,7 @@ namespace PRIRONOR.Tests
 				var label = Rectangle.Round(window.DisplayedAlerts.Single().Rect);
 				Assert.InRange(label.Top + label.Height / 2 - window.Charts[0].ValueAxis.CalcYPosValue(100), -1, 1);
 				Mouse(window, 0, "MouseMove", new Point(label.Left + 5, label.Top + label.Height / 2));
-				Assert.True(Pump(() => window.tipshown == "Alert: Mid-range<BR>at " + 100.0.NiceFormat()));
+				Assert.True(AppFixture.Pump(() => window.tipshown == "Alert: Mid-range<BR>at " + 100.0.NiceFormat()));
 				Assert.True(window.Charts[0].Indicators.Last().Indicator.Highlighted);
 
 				// Dragged up to 100.80 (on the tick grid), the alert is at 70% of the day's range.
@@ -318,12 +317,12 @@ namespace PRIRONOR.Tests
 				Quote(data, Monday.AddSeconds(190), 100.5, 102, 98);
 				var logged = _fx.App.AlertMgr.Log.Last();
 				Assert.StartsWith("Mid-range: PALR CrossingDown", logged.Desc);
-				Assert.True(Pump(() => window.ChartData.ChartCandles.Count == 5));
+				Assert.True(AppFixture.Pump(() => window.ChartData.ChartCandles.Count == 5));
 				Draw(Pane(window, 0));
 				var mark = Rectangle.Round(window.Charts[0].DisplayedAlertLog.Single().DispList.Single().Detect1);
 				Mouse(window, 0, "MouseMove", new Point(mark.Left + 5, mark.Top + 5));
 				var shown = TimeZoneInfo.ConvertTimeFromUtc(Monday.AddSeconds(190), TimeZoneInfo.Local);
-				Assert.True(Pump(() => window.tipshown == $"Alert {shown:MMM d, HH:mm:ss}<BR><BR>{logged.Desc}"));
+				Assert.True(AppFixture.Pump(() => window.tipshown == $"Alert {shown:MMM d, HH:mm:ss}<BR><BR>{logged.Desc}"));
 			}
 			finally
 			{
@@ -343,20 +342,15 @@ namespace PRIRONOR.Tests
 			var market = new MarketServerStub(new Uri(_fx.FeedURL).Port, quotes);
 			market.AddAccount("ACC1", 100000);
 			market.Start();
-			var trade = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
-			var streamer = _fx.App.StreamSys.GetTradeStreamer(trade, null, false, false);
+			var streamer = _fx.StartTradeStreamer();
 			try
 			{
-				streamer.UpdateTradeSiteInfo(trade);
-				AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
-				streamer.Start(false);
-				Assert.True(Pump(() => MTTradeManager.Current.GetTradeStreamer("ALARICL:ACC1", false, false) == streamer, 10000));
 				foreach (var leg in orders)
 				{
 					leg.Symbol = symbol;
 					streamer.TradeSendCommand(new Order { TargetAccountID = "ACC1", Legs = { leg } });
 				}
-				Assert.True(Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1")?.Items.Count(t => t.Symbol == symbol) == orders.Length));
+				Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1")?.Items.Count(t => t.Symbol == symbol) == orders.Length));
 				Store(symbol);
 				test(Open(new MTLayoutChart { Symbol = symbol, AccountKey = "ALARICL:ACC1" }));
 			}
@@ -383,16 +377,16 @@ namespace PRIRONOR.Tests
 				Assert.Equal(new[] { 99, 100.0 }, new[] { order.PositionPrice, position.Price });
 				Mouse(window, 0, "MouseMove", Centre(order.RMove));
 				Assert.True(order.ButtonShowing);
-				Assert.True(Pump(() => window.tipshown == "Move Order Horizontally"));
+				Assert.True(AppFixture.Pump(() => window.tipshown == "Move Order Horizontally"));
 				Mouse(window, 0, "MouseMove", Centre(position.RClose));
 				Assert.False(order.ButtonShowing);
-				Assert.True(Pump(() => window.tipshown == "Close Position"));
+				Assert.True(AppFixture.Pump(() => window.tipshown == "Close Position"));
 				// The market order's fill, on Monday's second bar.
 				Draw(Pane(window, 0));
 				var fill = Rectangle.Round(window.ShowFills.Single().Bot);
 				Assert.Equal(Pane(window, 0).Axes.Bottom.CalcXPosValue(Bar(window, 2)), fill.Left + 4);
 				Mouse(window, 0, "MouseMove", Centre(fill));
-				Assert.True(Pump(() => window.tipshown == "Bought 10 @ 100.00"));
+				Assert.True(AppFixture.Pump(() => window.tipshown == "Bought 10 @ 100.00"));
 			}, Buy(10), Buy(5, 99));
 		}
 
@@ -427,9 +421,9 @@ namespace PRIRONOR.Tests
 				Drag(window, 0, Centre(order.REnter), new Point(Centre(order.REnter).X, Plot(window, 0).Bottom));
 				double price = order.PositionPrice;
 				Assert.InRange(price, min - 0.5, 98);
-				Assert.True(Pump(() => axis.Minimum < min));
-				Assert.True(Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1").Items.Single(t => t.Symbol == "CAPP").LimitPrice == price));
-				Assert.True(Pump(() => !order.IsModify));
+				Assert.True(AppFixture.Pump(() => axis.Minimum < min));
+				Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1").Items.Single(t => t.Symbol == "CAPP").LimitPrice == price));
+				Assert.True(AppFixture.Pump(() => !order.IsModify));
 			}, Buy(5, 99));
 		}
 	}

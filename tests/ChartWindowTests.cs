@@ -1,8 +1,6 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.StoredData;
@@ -63,17 +61,6 @@ namespace PRIRONOR.Tests
 			(ChartWindow)_fx.App.OpenContentWindow(new MTLayoutChart { Symbol = symbol, CandleSize = candleSize, CandleTicks = candleTicks });
 
 		private static TChart Pane(ChartWindow window, int index) => window.Charts[index].TheChart;
-
-		private static bool Pump(Func<bool> until, int ms = 3000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!until() && watch.ElapsedMilliseconds < ms)
-			{
-				Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			return until();
-		}
 
 		private static double[][] Bars(ChartWindow window) =>
 			window.ChartData.ChartCandles.Select(c => new[] { c.Open, c.High, c.Low, c.Close, c.Volume }).ToArray();
@@ -148,11 +135,11 @@ namespace PRIRONOR.Tests
 			Assert.Equal(new[] { 98, 102.0 }, new[] { window.ChartData.Offsets[0].DayLow, window.ChartData.Offsets[1].DayHigh });
 
 			AddTick(data, Monday.AddSeconds(160), 103, 5);
-			Assert.True(Pump(() => candles.Last().Close == 103));
+			Assert.True(AppFixture.Pump(() => candles.Last().Close == 103));
 			Assert.Equal(new[] { 101, 103, 101, 103, 45.0 }, Bars(window).Last());
 			Assert.Equal(4, window.Charts.MainSeries.Count);
 			AddTick(data, Monday.AddSeconds(185), 102.5, 1);
-			Assert.True(Pump(() => window.Charts.MainSeries.Count == 5));
+			Assert.True(AppFixture.Pump(() => window.Charts.MainSeries.Count == 5));
 			Assert.Equal(new[] { 102.5, 102.5, 102.5, 102.5, 1.0 }, Bars(window).Last());
 		}
 

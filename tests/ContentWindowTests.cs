@@ -45,21 +45,6 @@ namespace PRIRONOR.Tests
 
 		private static void Show(MTContentWindow window, string text, int delay = 0) => AppFixture.Call(window, "ErrorTooltipShow", text, delay, 3000, false, null, false);
 
-		private static Form Popup(MTContentWindow window) => AppFixture.Field<Form>(window.ErrorToolTip, "_popup");
-
-		private static string Shown(MTContentWindow window) => Popup(window)?.Visible == true ? (string)Popup(window).GetType().GetProperty("PlainText").GetValue(Popup(window)) : null;
-
-		private static bool Pump(Func<bool> until, int ms = 3000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!until() && watch.ElapsedMilliseconds < ms)
-			{
-				Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			return until();
-		}
-
 		[Fact]
 		public void WindowOpensWithItsRibbonAndTheShortcutKeysOnItsButtons()
 		{
@@ -96,18 +81,18 @@ namespace PRIRONOR.Tests
 		{
 			var window = Open();
 			Show(window, "Order rejected");
-			Assert.Equal("Order rejected", Shown(window));
+			Assert.Equal("Order rejected", AppFixture.Toast(window));
 			Assert.Equal(MTThemes.GetColor(Theme_Color.Window_ErrorTooltipBG), window.ErrorToolTip.BackColor);
 			var watch = Stopwatch.StartNew();
-			Assert.True(Pump(() => Shown(window) == null));
+			Assert.True(AppFixture.Pump(() => AppFixture.Toast(window) == null));
 			Assert.InRange(watch.ElapsedMilliseconds, 800, 2000);
 
 			// From another thread, a good ("!") message, after the default delay.
 			Task.Run(() => Show(window, "!Order filled", 200)).Wait();
-			Assert.True(Pump(() => Shown(window) == "Order filled"));
+			Assert.True(AppFixture.Pump(() => AppFixture.Toast(window) == "Order filled"));
 			Assert.Equal(MTThemes.GetColor(Theme_Color.Window_ErrorTooltipBG_Good), window.ErrorToolTip.BackColor);
 			AppFixture.Call(window, "ErrorTooltipHide");
-			Assert.Null(Shown(window));
+			Assert.Null(AppFixture.Toast(window));
 
 			var isError = typeof(MTContentWindow).GetMethod("IsToastNoteError", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
 			Assert.Equal(new object[] { true, false, false }, new[] { "Rejected", "!Filled", null }.Select(t => isError.Invoke(window, new object[] { t })));
@@ -119,19 +104,19 @@ namespace PRIRONOR.Tests
 			var window = Open();
 			Show(window, "Rejected");
 			Show(window, "Rejected");
-			Assert.Equal("(2) Rejected", Shown(window));
+			Assert.Equal("(2) Rejected", AppFixture.Toast(window));
 			Assert.Equal(2, AppFixture.Field<ExpiringList<(string, bool)>>(window, "ErrorToolTipQue").Items.Count);
 
 			AppFixture.Call(window, "ErrorToolTip_LinkClicked", window.ErrorToolTip, new C1SuperLabelLinkClickedEventArgs("copy"));
 			Assert.Equal("(2) Rejected", Clipboard.GetText());
 			AppFixture.Call(window, "ErrorToolTip_LinkClicked", window.ErrorToolTip, new C1SuperLabelLinkClickedEventArgs("exit"));
-			Assert.Null(Shown(window));
+			Assert.Null(AppFixture.Toast(window));
 
 			// Once the repeats have expired the text shows alone again.
 			Show(window, "Rejected");
 			Thread.Sleep(1100);
 			Show(window, "Rejected");
-			Assert.Equal("Rejected", Shown(window));
+			Assert.Equal("Rejected", AppFixture.Toast(window));
 		}
 
 		[Fact]
@@ -150,7 +135,7 @@ namespace PRIRONOR.Tests
 
 			Task.Run(() => MTContentWindow.GetHotkeyReferrer("R1").GotHotkeyNotify("R1", "!Hotkey sent", true, 60000)).Wait();
 			Assert.Null(MTContentWindow.GetHotkeyReferrer("R1"));
-			Assert.True(Pump(() => Shown(first) == "Hotkey sent"));
+			Assert.True(AppFixture.Pump(() => AppFixture.Toast(first) == "Hotkey sent"));
 
 			MTContentWindow.RemoveHotkeyReferrers(null, first);
 			Assert.Null(MTContentWindow.GetHotkeyReferrer("R2"));

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using C1.Win.C1Command;
@@ -54,17 +53,6 @@ namespace PRIRONOR.Tests
 
 		private static T F<T>(HeadlineSearch w, string name) => AppFixture.Field<T>(w, name);
 
-		private static bool Pump(Func<bool> until, int ms = 10000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!until() && watch.ElapsedMilliseconds < ms)
-			{
-				Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			return until();
-		}
-
 		/// <summary>
 		/// Presses the Run of a tab (on that tab) and waits until the results are shown.
 		/// </summary>
@@ -72,7 +60,7 @@ namespace PRIRONOR.Tests
 		{
 			F<C1DockingTab>(w, "Tabs").SelectedTab = (TabPage)F<Button>(w, "btRun" + tab).Parent.Parent;
 			F<Button>(w, "btRun" + tab).PerformClick();
-			Assert.True(Pump(() => F<Task>(w, "searchTask" + tab).IsCompleted && F<Button>(w, "btRun" + tab).Text == "Run"));
+			Assert.True(AppFixture.Pump(() => F<Task>(w, "searchTask" + tab).IsCompleted && F<Button>(w, "btRun" + tab).Text == "Run"));
 		}
 
 		private static string[] Symbols(HeadlineSearch w)
@@ -82,8 +70,6 @@ namespace PRIRONOR.Tests
 		}
 
 		private string[] Requests(string path) => _site.Requests.Where(r => r.Contains(path)).ToArray();
-
-		private static string Toast(HeadlineSearch w) => (string)AppFixture.Field<object>(w.ErrorToolTip, "_popup")?.GetType().GetProperty("PlainText").GetValue(AppFixture.Field<object>(w.ErrorToolTip, "_popup"));
 
 		[Fact]
 		public void WindowOpensFromItsLayoutRecordWithItsFourTabs()
@@ -166,7 +152,7 @@ namespace PRIRONOR.Tests
 			browser.NavigationCompleted += (s, e) => loaded++;
 			F<BaseGrid>(w, "GridSymbols").Row = 3;
 			Assert.Equal(_url + "company/AAPL/news", browser.URL);
-			Assert.True(Pump(() => loaded == 1));
+			Assert.True(AppFixture.Pump(() => loaded == 1));
 			Assert.Contains("Apple opens its developer conference registration", browser.Text);
 			Assert.Equal("40", browser.ExecuteScriptAsync("window.scrollY").Result);
 		}
@@ -178,7 +164,7 @@ namespace PRIRONOR.Tests
 			F<ComboBox>(w, "cmbURL2").Text = _url + "filings";
 			Run(w, 2);
 			Assert.Empty(Symbols(w));
-			Assert.Contains("401 Unauthorized", Toast(w));
+			Assert.Contains("401 Unauthorized", AppFixture.Toast(w));
 
 			F<TextBox>(w, "txtLoginID2").Text = "trader";
 			F<TextBox>(w, "txtLoginPassword2").Text = "wrong";
@@ -217,7 +203,7 @@ namespace PRIRONOR.Tests
 
 			F<CheckBox>(w, "cbNYSE3").Checked = F<CheckBox>(w, "cbAMEX3").Checked = false;
 			F<Button>(w, "btRun3").PerformClick();
-			Assert.Equal("Check at least one exchange", Toast(w));
+			Assert.Equal("Check at least one exchange", AppFixture.Toast(w));
 		}
 
 		[Fact]
@@ -226,12 +212,12 @@ namespace PRIRONOR.Tests
 			var w = Open(delayMs: 5000);
 			F<Button>(w, "btRun1").PerformClick();
 			Assert.Null(F<Task>(w, "searchTask1"));
-			Assert.Equal("Enter the URL to search", Toast(w));
+			Assert.Equal("Enter the URL to search", AppFixture.Toast(w));
 
 			F<ComboBox>(w, "cmbURL1").Text = _url + "screener.ashx";
 			F<Button>(w, "btRun1").PerformClick();
 			Assert.Equal("Cancel", F<Button>(w, "btRun1").Text);
-			Assert.True(Pump(() => _site.Requests.Length == 1));
+			Assert.True(AppFixture.Pump(() => _site.Requests.Length == 1));
 			var watch = Stopwatch.StartNew();
 			Run(w, 1);
 			Assert.InRange(watch.ElapsedMilliseconds, 0, 4000);

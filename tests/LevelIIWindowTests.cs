@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -7,7 +6,6 @@ using System.Threading;
 using System.Windows.Forms;
 using C1.Win.C1Ribbon;
 using PRIRONOR.Config;
-using PRIRONOR.RScriptBase;
 using PRIRONOR.SettingsUI;
 using PRIRONOR.Shared;
 using PRIRONOR.Stubs;
@@ -68,19 +66,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			foreach (MTHotkeyRec key in MTSettings.Hotkeys.Items.ToArray()) MTSettings.Hotkeys.Remove(key.UniqueID);
 		}
 
-		/// <summary>
-		/// The account's trading streamer as a successful login leaves it, once the broker has
-		/// reported the account.
-		/// </summary>
-		private void StartAccount()
-		{
-			var login = new TradeSettingsUser { NodeID = "ALARICL", SiteID = "ALARICL", Username = "joe@example.com", Password = "secret1" };
-			_trade = _fx.App.StreamSys.GetTradeStreamer(login, null, false, false);
-			_trade.UpdateTradeSiteInfo(login);
-			AppFixture.Call(_trade.StreamerScript, "LoginAccepted", (string)null);
-			_trade.Start(false);
-			Assert.True(Pump(() => MTTradeManager.Current.GetTradeStreamer(Key, false, false) == _trade));
-		}
+		private void StartAccount() => _trade = _fx.StartTradeStreamer();
 
 		private LevelIIWindow Open(Action<MTLayoutLevelII> set = null, bool waitForDepth = true)
 		{
@@ -88,22 +74,11 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			set?.Invoke(layout);
 			var w = (LevelIIWindow)_fx.App.OpenContentWindow(layout);
 			// SData keeps the symbol's data of earlier tests until the book comes again on subscribing.
-			if (waitForDepth) Assert.True(Pump(() => Sent("SUB AAPL L2") >= 1 && Side(w, "B", "PRICE").Length == 3 && F<Label>(w, "labelValLast").Text == "190.10"));
+			if (waitForDepth) Assert.True(AppFixture.Pump(() => Sent("SUB AAPL L2") >= 1 && Side(w, "B", "PRICE").Length == 3 && F<Label>(w, "labelValLast").Text == "190.10"));
 			return w;
 		}
 
 		private static T F<T>(object target, string name) => AppFixture.Field<T>(target, name);
-
-		private static bool Pump(Func<bool> until, int ms = 8000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!until() && watch.ElapsedMilliseconds < ms)
-			{
-				Application.DoEvents();
-				Thread.Sleep(10);
-			}
-			return until();
-		}
 
 		/// <summary>
 		/// How often the market server got the line, or the request (with any reqID after the command).
@@ -114,7 +89,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 		{
 			bool done = false;
 			w.UIPost(a => done = true);
-			Assert.True(Pump(() => done));
+			Assert.True(AppFixture.Pump(() => done));
 		}
 
 		/// <summary>
@@ -154,7 +129,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			Assert.Equal("190.05 x 300", F<Label>(w, "labelValBid").Text);
 
 			// The levels streamed later keep their order at a price; by size the larger comes first.
-			Assert.True(Pump(() => Side(w, "B", "MMID").Length == 5));
+			Assert.True(AppFixture.Pump(() => Side(w, "B", "MMID").Length == 5));
 			Assert.Equal(new[] { "ARCA", "EDGX", "NSDQ", "ZZZZ", "AAAA" }, Side(w, "B", "MMID"));
 			w.L2DataSort = L2Sort.PriceSize;
 			AppFixture.Call(w, "ribBtTEST_Click", null, EventArgs.Empty);
@@ -174,12 +149,12 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			Assert.Null(F<Streamer.Streamer>(w, "CurrentStreamer"));
 			Assert.Equal(0, F<int>(w, "StreamSubID"));
 			Assert.Equal(1, changes);
-			Assert.True(Pump(() => Sent("UNSUB AAPL L2") == 1 && Sent("UNSUB AAPL L1") == 1));
+			Assert.True(AppFixture.Pump(() => Sent("UNSUB AAPL L2") == 1 && Sent("UNSUB AAPL L1") == 1));
 
 			w.StreamerID = "TORREREN";
 			Assert.Equal(2, changes);
 			Assert.NotEqual(0, F<int>(w, "StreamSubID"));
-			Assert.True(Pump(() => Sent("SUB AAPL L2") == 2));
+			Assert.True(AppFixture.Pump(() => Sent("SUB AAPL L2") == 2));
 			w.StreamerID = "TORREREN";
 			Assert.Equal(2, changes);
 
@@ -205,17 +180,17 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 
 			// Quotes off, the ticket's Level I still comes; a refresh turns them on at the passive
 			// interval and asks the account's orders and positions.
-			Assert.True(Pump(() => Sent("SNAP", "L1 AAPL") >= 1));
+			Assert.True(AppFixture.Pump(() => Sent("SNAP", "L1 AAPL") >= 1));
 			Assert.Equal(0, Sent("SUB AAPL L2"));
 			w.ForceRefresh();
 			Assert.True(F<bool>(w, "_quotesActive"));
 			Assert.Equal(5, w.StreamRefreshInterval);
-			Assert.True(Pump(() => Sent("SUB AAPL L2") == 1 && Sent("TRADE", "TXS ACC1") >= 1 && Sent("TRADE", "POSITIONS ACC1") >= 1));
-			Assert.True(Pump(() => F<Label>(w, "labelValLast").Text == "190.10"));
+			Assert.True(AppFixture.Pump(() => Sent("SUB AAPL L2") == 1 && Sent("TRADE", "TXS ACC1") >= 1 && Sent("TRADE", "POSITIONS ACC1") >= 1));
+			Assert.True(AppFixture.Pump(() => F<Label>(w, "labelValLast").Text == "190.10"));
 			Thread.Sleep(1500);
 			int snaps = Sent("SNAP", "L1 AAPL");
 			w.ForceRefresh();
-			Assert.True(Pump(() => Sent("SNAP", "L1 AAPL") > snaps, 2500));
+			Assert.True(AppFixture.Pump(() => Sent("SNAP", "L1 AAPL") > snaps, 2500));
 
 			// A streaming site is not refreshed.
 			var s = Open(l => l.QuotesActive = false, false);
@@ -236,9 +211,9 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 				site.SupportedSubs += "LastSalesAndSpread|";
 				var luld = Open();
 				luld.ShowLULD = true;
-				Assert.True(Pump(() => Sent("SUB AAPL LULD") == 1));
+				Assert.True(AppFixture.Pump(() => Sent("SUB AAPL LULD") == 1));
 				luld.ShowLULD = false;
-				Assert.True(Pump(() => Sent("UNSUB AAPL LULD") == 1));
+				Assert.True(AppFixture.Pump(() => Sent("UNSUB AAPL LULD") == 1));
 
 				w.ShowImbalance = true;
 				Assert.False(w.ShowImbalance);
@@ -306,17 +281,17 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 				var w = Open();
 				var panel = F<ImbalancesPanel>(w, "_imbalancesPanel");
 				Assert.False(panel.Visible);
-				Assert.True(Pump(() => panel.Visible));
+				Assert.True(AppFixture.Pump(() => panel.Visible));
 				Assert.StartsWith("Imb Sell 25,000 @ 190.12 NYSE   Last +0.02", panel.Controls[0].Text);
 				panel.Visible = false;
 				Imbalances.Update("AAPL", DateTime.UtcNow, 190.12, -26000, "NYSE");
-				Assert.False(Pump(() => panel.Visible, 500));
+				Assert.False(AppFixture.Pump(() => panel.Visible, 500));
 				AppFixture.SetField(w, "imbPanelIgnoreShowTillDT", DateTime.UtcNow);
 				Imbalances.Update("AAPL", DateTime.UtcNow, 190.12, -26000, "NYSE");
-				Assert.True(Pump(() => panel.Visible));
+				Assert.True(AppFixture.Pump(() => panel.Visible));
 				// The imbalance ends: the change gets through at once.
 				Imbalances.Update("AAPL", DateTime.UtcNow, 190.12, 0, "NYSE");
-				Assert.True(Pump(() => !panel.Visible));
+				Assert.True(AppFixture.Pump(() => !panel.Visible));
 			}
 			finally
 			{
@@ -344,7 +319,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 				ticket.LimitPrice = price;
 				Assert.True(ticket.SendOrder(null));
 			}
-			Assert.True(Pump(() => TradeAccountView.GetOpenOrders(Key).Count(o => o.Symbol == "AAPL") == 2));
+			Assert.True(AppFixture.Pump(() => TradeAccountView.GetOpenOrders(Key).Count(o => o.Symbol == "AAPL") == 2));
 			var orders = TradeAccountView.GetOpenOrders(Key).Where(o => o.Symbol == "AAPL").ToList();
 			Assert.True(Press(w, Keys.Down));
 			Assert.True(Press(w, Keys.Down));
@@ -365,7 +340,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			box.Text = "MSFT";
 			AppFixture.Call(w, "typedSymbolBox_KeyDown", box, new KeyEventArgs(Keys.Enter));
 			Assert.Equal("MSFT", w.StrSymbol);
-			Assert.True(Pump(() => Sent("SUB MSFT L2") == 1 && Sent("UNSUB AAPL L2") == 1));
+			Assert.True(AppFixture.Pump(() => Sent("SUB MSFT L2") == 1 && Sent("UNSUB AAPL L2") == 1));
 		}
 
 		[Fact]
@@ -385,7 +360,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			Assert.Equal("Buy 200 LMT", key.ShortDesc);
 			Assert.Equal("Price + 0.05", (string)key.JSON["Command"][0]["Order"]["Legs"][0]["LimitPrice"]);
 			Menu(w, "ribMenuPanels", "TRADE_SAVEDORDERS");
-			Assert.True(Pump(() => F<TradeSavedOrdersPanel>(w, "_orderTypePanel").Controls[0].Controls.Count == 1));
+			Assert.True(AppFixture.Pump(() => F<TradeSavedOrdersPanel>(w, "_orderTypePanel").Controls[0].Controls.Count == 1));
 
 			AppFixture.Call(w, "DoSavedOrders", StoredOrderDropdownActions.Edit, key.UniqueID);
 			editor = Application.OpenForms.OfType<HotkeyEditor>().Single(e => !e.IsClosed);
@@ -403,9 +378,9 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			// Sent, the buy limit above the last price fills at the broker and shows in the account.
 			AppFixture.Call(w, "DoSavedOrders", StoredOrderDropdownActions.Send, key.UniqueID);
 			Assert.Equal("false", (string)key.JSON["Command"][0]["Order"]["Drop"]);
-			Assert.True(Pump(() => MTTradeManager.Current.GetTransactions(Key).Items.Any(t => t.Symbol == "AAPL" && t.Status == "Filled" && t.FilledQTY == 200)));
+			Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions(Key).Items.Any(t => t.Symbol == "AAPL" && t.Status == "Filled" && t.FilledQTY == 200)));
 			Assert.Contains(MTContentWindow.HotkeyReferrer, r => r.Key.StartsWith(key.UniqueID) && r.Value == w);
-			Assert.True(Pump(() => F<Label>(w, "labelValPosQTY").Text == "200"));
+			Assert.True(AppFixture.Pump(() => F<Label>(w, "labelValPosQTY").Text == "200"));
 
 			foreach (DialogResult answer in new[] { DialogResult.Cancel, DialogResult.OK })
 			{
@@ -439,9 +414,9 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			var w = Open(l => l.AccountKey = Key);
 			var level1 = F<SplitContainer>(w, "splitLevel1");
 			w.IsActive = false;
-			Assert.True(Pump(() => level1.BackColor == Color.Black));
+			Assert.True(AppFixture.Pump(() => level1.BackColor == Color.Black));
 			w.IsActive = true;
-			Assert.True(Pump(() => level1.BackColor == Color.LightYellow));
+			Assert.True(AppFixture.Pump(() => level1.BackColor == Color.LightYellow));
 			w.IsActive = false;
 
 			w.ForceReapplyVisualStyleOrTheme(VisualStyle.Office2016Black);
@@ -452,12 +427,12 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			Assert.False(w.BorderColor.IsEmpty);
 
 			w.ForceReapplyVisualStyleOrTheme(VisualStyle.Custom);
-			Assert.True(Pump(() => level1.BackColor == PRIRONOR.Util.MTThemes.GetColor(PRIRONOR.Util.Theme_Color.BACKGROUND)));
+			Assert.True(AppFixture.Pump(() => level1.BackColor == PRIRONOR.Util.MTThemes.GetColor(PRIRONOR.Util.Theme_Color.BACKGROUND)));
 			MTSettings.LEVELII_HighlightLevelI = false;
 			try
 			{
 				w.IsActive = true;
-				Assert.False(Pump(() => level1.BackColor == Color.LightYellow, 500));
+				Assert.False(AppFixture.Pump(() => level1.BackColor == Color.LightYellow, 500));
 			}
 			finally
 			{

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -91,13 +90,6 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			return streamer;
 		}
 
-		private static void WaitFor(Func<bool> condition, int ms = 10000)
-		{
-			var watch = Stopwatch.StartNew();
-			while (!condition() && watch.ElapsedMilliseconds < ms) Thread.Sleep(20);
-			Assert.True(condition());
-		}
-
 		[Fact]
 		public void LoginIsRefusedBySignInService()
 		{
@@ -105,7 +97,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			var streamer = Get("TORREREN");
 			streamer.StateChanged += (s, e) => { lock (states) states.Add(e.NewState); };
 			streamer.Resume();
-			WaitFor(() => streamer.State == StreamerStates.INITIALIZED && streamer.Status == StreamerStatus.Paused);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.INITIALIZED && streamer.Status == StreamerStatus.Paused));
 			Assert.Equal(new[] { StreamerStates.StartingLogin, StreamerStates.LoggingIn, StreamerStates.INITIALIZED }.Select(v => v.ToString()), states.Select(v => v.ToString()));
 			Assert.Equal("Invalid username or password.", streamer.LastErrorMessage);
 			Assert.Contains(_notes, n => n.StreamerID == "TORREREN" && n.EventID == "LoginFailed");
@@ -117,7 +109,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		{
 			int requests = _f.Auth.Requests.Length;
 			var streamer = Get("ALARICL", false);
-			WaitFor(() => { lock (_notes) return _notes.Any(n => n.StreamerID == "ALARICL" && n.EventID == "Configure"); });
+			Assert.True(AppFixture.Pump(() => { lock (_notes) return _notes.Any(n => n.StreamerID == "ALARICL" && n.EventID == "Configure"); }));
 			Assert.Equal(StreamerStates.StartingLogin, streamer.State);
 			Assert.Equal(requests, _f.Auth.Requests.Length);
 		}
@@ -127,18 +119,18 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		{
 			var states = new List<StreamerStates>();
 			var streamer = BehindLogin("TORREREN", states);
-			WaitFor(() => streamer.State == StreamerStates.Running);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.Running));
 			Assert.Equal(new[] { StreamerStates.LoggedIn, StreamerStates.ConnectionSetup, StreamerStates.Running }.Select(v => v.ToString()), states.Select(v => v.ToString()));
 			var sd = _f.App.SDATA.AddSymbolItem("AAPL");
 			var changes = new List<SymbolDataChangeType>();
 			sd.Changed += (s, e) => { lock (changes) changes.Add(e.ChangeType); };
 			streamer.AddSymbol("AAPL", StreamerSymbolSubType.L1);
-			WaitFor(() => sd.Bid == 190.06);	// the full quote, before the stream's next trade
+			Assert.True(AppFixture.Pump(() => sd.Bid == 190.06));	// the full quote, before the stream's next trade
 			Assert.Equal(190.10, sd.Last);
 			Assert.Equal(190.14, sd.Ask);
 			Assert.Equal(400f, sd.BidSize);
 			Assert.Equal(100, sd.Volume);
-			WaitFor(() => sd.Last == 190.50);	// streamed at +1.5 s
+			Assert.True(AppFixture.Pump(() => sd.Last == 190.50));	// streamed at +1.5 s
 			Assert.Equal(300, sd.Volume);
 			Assert.Equal(190.50, sd.High);
 			Assert.Equal(190.10, sd.Low);
@@ -152,7 +144,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			var streamer = BehindLogin("TORREREN");
 			var sd = _f.App.SDATA.AddSymbolItem("AAPL");
 			streamer.AddSymbol("AAPL", StreamerSymbolSubType.L2);
-			WaitFor(() => sd.GetDepth(true).Length == 2 && sd.GetDepth(false).Length == 2);
+			Assert.True(AppFixture.Pump(() => sd.GetDepth(true).Length == 2 && sd.GetDepth(false).Length == 2));
 			Assert.Equal(new[] { "190.05 300 NSDQ", "190 500 ARCA" }, sd.GetDepth(true).Select(l => $"{l.Price} {l.Size} {l.MMID}"));
 			Assert.Equal(new[] { "190.15 200 NSDQ", "190.2 400 EDGX" }, sd.GetDepth(false).Select(l => $"{l.Price} {l.Size} {l.MMID}"));
 		}
@@ -164,7 +156,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			var sd = _f.App.SDATA.AddSymbolItem("IBM");
 			Thread.Sleep(200);	// IBM's trades replayed
 			streamer.RequestBackfill("IBM");
-			WaitFor(() => sd.NumTicks == 3);
+			Assert.True(AppFixture.Pump(() => sd.NumTicks == 3));
 			sd.SymbolLock.EnterReadLock();
 			try
 			{
@@ -184,7 +176,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			Assert.True(streamer.IsSnapshotQuotes);
 			var sd = _f.App.SDATA.AddSymbolItem("MSFT");
 			streamer.AddSymbol("MSFT", StreamerSymbolSubType.L1);
-			WaitFor(() => sd.Last == 411.00);	// replayed at +1.5 s, seen by a later snapshot
+			Assert.True(AppFixture.Pump(() => sd.Last == 411.00));	// replayed at +1.5 s, seen by a later snapshot
 			int snaps = _market.Requests.Count(r => r.StartsWith("SNAP "));
 			Thread.Sleep(2500);
 			Assert.InRange(_market.Requests.Count(r => r.StartsWith("SNAP ")) - snaps, 1, 4);	// one a second, not one a cycle
@@ -209,7 +201,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		public void PausedSubChangesWaitAndAnUnmatchedResumeResetsTheCount()
 		{
 			var streamer = BehindLogin("TORREREN");
-			WaitFor(() => streamer.State == StreamerStates.Running);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.Running));
 			streamer.PauseSubChanges();
 			streamer.PauseSubChanges();
 			streamer.ResumeSubChanges();
@@ -219,7 +211,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			Assert.True(streamer.SubChanged);
 			Assert.DoesNotContain("SUB SPY L1", _market.Requests);
 			streamer.ResumeSubChanges();
-			WaitFor(() => _market.Requests.Contains("SUB SPY L1"));
+			Assert.True(AppFixture.Pump(() => _market.Requests.Contains("SUB SPY L1")));
 			streamer.ResumeSubChanges();	// unmatched
 			Assert.False(streamer.SubChangesPaused);
 			streamer.PauseSubChanges();
@@ -230,14 +222,14 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		public void PausedStreamerWaitsUntilResumed()
 		{
 			var streamer = BehindLogin("TORREREN");
-			WaitFor(() => streamer.State == StreamerStates.Running);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.Running));
 			streamer.Pause();
-			WaitFor(() => streamer.Status == StreamerStatus.Paused);
+			Assert.True(AppFixture.Pump(() => streamer.Status == StreamerStatus.Paused));
 			streamer.AddSymbol("SPY", StreamerSymbolSubType.L2);
 			Thread.Sleep(300);
 			Assert.DoesNotContain("SUB SPY L2", _market.Requests);
 			streamer.Resume();
-			WaitFor(() => _market.Requests.Contains("SUB SPY L2"));
+			Assert.True(AppFixture.Pump(() => _market.Requests.Contains("SUB SPY L2")));
 			Assert.Equal(StreamerStatus.Active, streamer.Status);
 		}
 
@@ -250,7 +242,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			try
 			{
 				streamer.Resume();
-				WaitFor(() => streamer.State == StreamerStates.Suspended && streamer.Status == StreamerStatus.Paused);
+				Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.Suspended && streamer.Status == StreamerStatus.Paused));
 			}
 			finally
 			{
@@ -263,21 +255,21 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			Thread.Sleep(300);
 			Assert.Equal(StreamerStates.Suspended, streamer.State);
 			AppFixture.SetField(streamer, "_lastFailedRetryTime", DateTime.UtcNow.Ticks - 31 * TimeSpan.TicksPerMinute);
-			WaitFor(() => streamer.State == StreamerStates.INITIALIZED);	// logged in again: refused
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.INITIALIZED));	// logged in again: refused
 		}
 
 		[Fact]
 		public void LostServerIsReportedAndConnectedAgainWhenBack()
 		{
 			var streamer = BehindLogin("TORREREN");
-			WaitFor(() => streamer.State == StreamerStates.Running);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.Running));
 			_market.Stop();
-			WaitFor(() => streamer.State == StreamerStates.LoggedIn);
-			WaitFor(() => MTError.GetErrors().Any(e => e.ErrorType == MTErrorObj.ErrorTypes.DataError && e.Source == "TORREREN" && e.Exception is IOException));
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.LoggedIn));
+			Assert.True(AppFixture.Pump(() => MTError.GetErrors().Any(e => e.ErrorType == MTErrorObj.ErrorTypes.DataError && e.Source == "TORREREN" && e.Exception is IOException)));
 			Thread.Sleep(1500);
 			Assert.Equal(StreamerStates.LoggedIn, streamer.State);	// SetUpConnection false: tried again
 			StartMarket();
-			WaitFor(() => streamer.State == StreamerStates.Running);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.Running));
 		}
 
 		[Fact]
@@ -287,7 +279,7 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			var thread = AppFixture.Field<Thread>(streamer, "_thread");
 			streamer.Dispose();
 			Assert.False(thread.IsAlive);
-			WaitFor(() => streamer.Status == StreamerStatus.Killed);
+			Assert.True(AppFixture.Pump(() => streamer.Status == StreamerStatus.Killed));
 			Assert.NotSame(streamer, Get("TORREREN"));
 		}
 	}
