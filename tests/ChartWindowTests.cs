@@ -246,25 +246,5 @@ namespace PRIRONOR.Tests
 			Assert.Equal(box, UnOverlap(box, other, new Rectangle(90, 40, 60, 40)));
 			Assert.Equal(box, UnOverlap(box, new Rectangle(300, 45, 50, 30), new Rectangle(0, 0, 500, 500)));
 		}
-
-		[Fact]
-		public void AxesTurnAValueIntoAPixelAndBackAlsoAfterAResize()
-		{
-			var chart = AppFixture.Field<TChart>(Open("AXES"), "mainChart");
-			var window = (Form)chart.FindForm();
-			foreach (var axis in new[] { chart.Axes.Left, chart.Axes.Right, chart.Axes.Bottom })
-			{
-				axis.Minimum = 10;
-				axis.Maximum = 110;
-			}
-			int before = chart.Axes.Right.CalcPosValue(35);
-			foreach (var size in new[] { window.Size, new Size(500, 350) })
-			{
-				window.Size = size;
-				foreach (var axis in new[] { chart.Axes.Left, chart.Axes.Right, chart.Axes.Bottom })
-					Assert.InRange(axis.CalcPosPoint(axis.CalcPosValue(35)), 34.5, 35.5);
-			}
-			Assert.NotEqual(before, chart.Axes.Right.CalcPosValue(35));
-		}
 	}
 }

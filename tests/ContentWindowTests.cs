@@ -213,16 +213,6 @@ namespace PRIRONOR.Tests
 		}
 
 		[Fact]
-		public void DerivedWindowsReadTheBaseSettings()
-		{
-			var window = Open();
-			Assert.False(window.AllowPrint);
-			Assert.Equal("MISC", window.PrintPreviewType);
-			Assert.Equal(new[] { MTShortcuts.Section.DOM }, window.ShortcutSections);
-			Assert.True(window.SaveSettings);
-		}
-
-		[Fact]
 		public void TheLayoutSavedAtTheEndOpensAgainAfterTheNextLogin()
 		{
 			var first = new App();

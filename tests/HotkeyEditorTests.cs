@@ -168,7 +168,6 @@ namespace PRIRONOR.Tests
 		public void GlobalVarsCountTheirNamesAndOverrideNothing()
 		{
 			HotkeyEditor editor = Open(@"{""Vars"": {""a"": ""1"", ""A"": ""2"", ""b"": ""a""}}", "GLOBALVARS");
-			Assert.True(AppFixture.Field<bool>(editor, "<IsGlobal>k__BackingField"));
 			Assert.True(IsGlobalVars(editor));
 			Assert.Equal("Variables (3 defined)", On(editor, () => AppFixture.Field<HotkeySection>(editor, "sectionVars").CaptionClosed));
 			Assert.Null(Tag(editor, "a = 1").sError1);

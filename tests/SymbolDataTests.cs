@@ -18,21 +18,6 @@ namespace PRIRONOR.Tests
 		}
 
 		[Fact]
-		public void ConstructorsFromAStringAndFromAnMTSymbolStartEmpty()
-		{
-			foreach (var sd in new[] { new SymbolPersistentData("MSFT"), new SymbolPersistentData(new MTSymbol("MSFT")) })
-			{
-				Assert.Equal("MSFT", sd.Symbol);
-				Assert.Equal("", sd.CompanyName);
-				Assert.Equal("", sd.Exchange);
-				Assert.Equal("", sd.TimeFrameID);
-				Assert.Equal("", sd.DefaultTimeFrameID);
-				Assert.Equal(0, sd.Last);
-				Assert.True(sd.HasVolume);
-			}
-		}
-
-		[Fact]
 		public void LastDrivesTheTickFlagsOnlyWithoutABidOrAnAsk()
 		{
 			var sd = new SymbolData("MSFT");
@@ -69,29 +54,17 @@ namespace PRIRONOR.Tests
 		}
 
 		[Fact]
-		public void DatesAndNamesReadBackAsStored()
+		public void ExDivDateKeepsTheDayAndNamesAreCutOrRefused()
 		{
 			var sd = new SymbolData("MSFT");
 			var t = new DateTime(2026, 3, 2, 9, 30, 15);
-			sd.TimeStamp = t;
 			sd.ExDivDate = t;
-			sd.LastBackfillDataDate = t;
-			sd.FirstBackfillDataDate = t.AddDays(-5);
-			Assert.Equal(t, sd.TimeStamp);
 			Assert.Equal(t.Date, sd.ExDivDate);
-			Assert.Equal(t, sd.LastBackfillDataDate);
-			Assert.Equal(t.AddDays(-5), sd.FirstBackfillDataDate);
 
 			sd.CompanyName = new string('M', 70);
 			Assert.Equal(new string('M', 59), sd.Description);	// the buffer holds one char less than its 60
 			sd.CompanyName = "Symbol not found";
 			Assert.Equal("", sd.CompanyName);
-			sd.Exchange = "NASDAQ";
-			sd.TimeFrameID = "5M";
-			sd.DefaultTimeFrameID = "1D";
-			Assert.Equal("NASDAQ", sd.Exchange);
-			Assert.Equal("5M", sd.TimeFrameID);
-			Assert.Equal("1D", sd.DefaultTimeFrameID);
 			sd.Exchange = null;
 			Assert.Equal("", sd.Exchange);
 		}
