@@ -134,6 +134,12 @@ namespace PRIRONOR.Tests
 			Assert.Equal(when, (DateTime)_client.Ask(new { cmd = "GetLimitToCloseExpireTime", reqID = "2" })["message"]["endDate"]);
 			AssertReply(_client.Ask(new { cmd = "SetLimitToCloseExpireTime", endDate = "2031-03-04 15:30" }), "fail", HttpStatusCode.BadRequest, $"Expiration not changed: {when}");
 			AssertReply(_client.Ask(new { cmd = "SetLimitToCloseExpireTime", endDate = "next tuesday" }), "fail", HttpStatusCode.BadRequest, $"Expiration not changed: {when}");
+
+			// Closed (the shutdown saves the account) and started again: the login saves the account before anything reads the expiry.
+			MTSettings.AppAccount.Save();
+			MTSettings.TRADE_LimitToCloseExpireTime = DateTime.MinValue;
+			_fx.LogIn().Save();
+			Assert.Equal(when, (DateTime)_client.Ask(new { cmd = "GetLimitToCloseExpireTime" })["message"]["endDate"]);
 		}
 
 		[Fact]
@@ -209,6 +215,12 @@ namespace PRIRONOR.Tests
 			AssertReply(_client.Ask(new { cmd = "GetPortSnapshot", portID = "NOPE" }), "fail", HttpStatusCode.NotFound, "no such portID");
 
 			Assert.Equal("Snap A", (string)_client.Ask(new { cmd = "GetSymbolSnapshot", sym = "snapa" })["message"]["CompanyName"]);
+			// As XML the reply is one that a strict reader takes.
+			_client.Send("<request><cmd>GetSymbolSnapshot</cmd><sym>snapa</sym></request>");
+			var xml = new System.Xml.XmlDocument();
+			xml.Load(System.Xml.XmlReader.Create(new StringReader(_client.ReadLine())));
+			Assert.Equal("Snap A", xml.SelectSingleNode("/response/message/CompanyName").InnerText);
+			Assert.Equal("SNAPA", xml.SelectSingleNode("/response/message/Symbol").InnerText);
 			AssertReply(_client.Ask(new { cmd = "GetSymbolSnapshot", sym = "unheld" }), "fail", HttpStatusCode.NotFound, "No data found for sym UNHELD");
 		}
 

@@ -975,6 +975,8 @@ namespace PRIRONOR {
 
 				UserSysSettings sysLocal = SystemSettings;
 				if (sysLocal != null) {
+					//a run that has not read the saved expiry yet (the save at login) keeps it
+					if (MTSettings.TRADE_LimitToCloseExpireTime == DateTime.MinValue) MTSettings.TRADE_LimitToCloseExpireTime = sysLocal.TRADE_LimitToCloseExpireTime;
 					sysLocal.TRADE_LimitToCloseExpireTime = MTSettings.TRADE_LimitToCloseExpireTime;
 
 					UserSettingsLocal userLocal = sysLocal.Users[_username];

@@ -215,9 +215,16 @@ namespace PRIRONOR.APIServer
 			return JSON;
 		}
 
+		/// <summary>
+		/// The JSON as a &lt;response&gt; document; its texts leave out the characters XML cannot
+		/// hold (an unset char value is '\0').
+		/// </summary>
 		protected static string JSONToXML(string json)
 		{
-			return JsonConvert.DeserializeXmlNode(json, "response").OuterXml;
+			XmlDocument doc = JsonConvert.DeserializeXmlNode(json, "response");
+			foreach (XmlNode text in doc.SelectNodes("//text()"))
+				text.Value = new string(text.Value.Where(c => XmlConvert.IsXmlChar(c) || char.IsSurrogate(c)).ToArray());
+			return doc.OuterXml;
 		}
 
 		/// <summary>
