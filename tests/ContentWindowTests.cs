@@ -56,6 +56,11 @@ namespace PRIRONOR.Tests
 			Assert.Equal(Keys.Control | Keys.F12, window.ribBtShowDashboard.ShortcutKeys);
 			Assert.Equal("Show Dashboard (Ctrl+F12)", window.ribBtShowDashboard.ToolTip);
 			Assert.Equal("Ctrl+F1", showHide.ShortcutKeyDisplayString);
+			// Options opens the settings window with its menu; the Window split button, which has nothing, is not shown.
+			Assert.False(AppFixture.Field<RibbonSplitButton>(window, "ribSplitBtMenu").Visible);
+			AppFixture.Call(AppFixture.Field<RibbonButton>(window, "ribBtOptions"), "OnClick", EventArgs.Empty);
+			Assert.True(MTSettings.IsSettingsWindowOpen && !MTSettings.IsSettingsWindowOpenWithNoMenu);
+			Application.OpenForms.OfType<SettingsUI.SettingsWindow>().Single().Close();
 
 			var changed = new MTShortcuts();
 			changed.ActionKeys[MTShortcuts.Action.Global_DashboardMenu] = Keys.F10;
@@ -217,7 +222,7 @@ namespace PRIRONOR.Tests
 		{
 			var first = new App();
 			MTSettings.CurrentApp = first;
-			first.OpenContentWindow(new MTLayoutTradeBase { WindowType = typeof(MTContentWindow).FullName, AccountKey = "ACC1" });
+			first.OpenContentWindow(new MTLayoutTradeBase { WindowType = typeof(MTContentWindow).FullName, AccountKey = "ACC1" }).Bounds = new System.Drawing.Rectangle(130, 140, 420, 310);
 			Open(first);
 			first.AppShutdown("end of the first run", true, false);
 			Assert.True(File.Exists(App.LayoutFileName));
@@ -237,6 +242,8 @@ namespace PRIRONOR.Tests
 			var windows = Application.OpenForms.OfType<MTContentWindow>().Where(w => !w.IsClosed).ToArray();
 			Assert.Equal(2, windows.Length);
 			Assert.All(windows, w => Assert.True(AppFixture.Field<bool>(w, "LayoutLoadedCalled")));
+			// The window moved and resized comes back there.
+			Assert.Equal(new System.Drawing.Rectangle(130, 140, 420, 310), windows[0].Bounds);
 			windows[0].Close();
 			Assert.Single(next.CurrentLayout);
 		}

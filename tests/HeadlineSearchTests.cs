@@ -46,9 +46,7 @@ namespace PRIRONOR.Tests
 			_site.Start();
 			_app = new App(new[] { "/SEARCHURL=" + _url });
 			MTSettings.CurrentApp = _app;
-			layout = layout ?? new MTLayoutHeadlineSearch();
-			layout.WindowType = typeof(HeadlineSearch).FullName;
-			return (HeadlineSearch)_app.OpenContentWindow(layout);
+			return (HeadlineSearch)_app.OpenContentWindow(layout ?? new MTLayoutHeadlineSearch());
 		}
 
 		private static T F<T>(HeadlineSearch w, string name) => AppFixture.Field<T>(w, name);

@@ -64,6 +64,7 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 			_trade?.Dispose();
 			_market.Stop();
 			foreach (MTHotkeyRec key in MTSettings.Hotkeys.Items.ToArray()) MTSettings.Hotkeys.Remove(key.UniqueID);
+			if (File.Exists(App.LayoutFileName)) File.Delete(App.LayoutFileName);
 		}
 
 		private void StartAccount() => _trade = _fx.StartTradeStreamer();
@@ -391,6 +392,27 @@ AAPL,2024-03-01T14:30:03.500Z,I,190.12,-25000,NYSE
 				Assert.Equal(answer == DialogResult.Cancel, MTSettings.Hotkeys.GetItem(key.UniqueID) != null);
 			}
 			Assert.Empty(MTSettings.Hotkeys.ActiveKeys);
+		}
+
+		[Fact]
+		public void ARecordWithoutColumnsShowsTheDefaultViewWhichTheLayoutKeepsWithTheWindowsPlace()
+		{
+			// A record as the README describes it, without <Columns>.
+			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
+			File.WriteAllText(App.LayoutFileName, "<ArrayOfMTLayoutBase xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance'><MTLayoutBase xsi:type='MTLayoutLevelII'><Symbol>AAPL</Symbol><StreamerID>TORREREN</StreamerID></MTLayoutBase></ArrayOfMTLayoutBase>");
+			LevelIIWindow Load()
+			{
+				AppFixture.Call(_fx.App, "LoadLayout");
+				var w = Application.OpenForms.OfType<LevelIIWindow>().Single();
+				Assert.True(AppFixture.Pump(() => Side(w, "B", "MMID", "PRICE", "SIZE").Length == 3));
+				return w;
+			}
+			var first = Load();
+			first.Bounds = new Rectangle(60, 70, 520, 640);
+			AppFixture.Call(_fx.App, "SaveLayout");
+			first.Close();
+			Assert.Contains("<string>PRICE</string>", File.ReadAllText(App.LayoutFileName));
+			Assert.Equal(new Rectangle(60, 70, 520, 640), Load().Bounds);
 		}
 
 		[Fact]

@@ -74,6 +74,7 @@ namespace PRIRONOR
 		/// </summary>
 		public override void UpdateLayoutParams()
 		{
+			base.UpdateLayoutParams();
 			if (!(_layoutParams is MTLayoutHeadlineSearch layout))
 				return;
 			layout.ParamMinPrice = ParamMinPrice;

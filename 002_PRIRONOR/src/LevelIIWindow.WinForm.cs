@@ -35,7 +35,7 @@ namespace PRIRONOR
 			_fontSizeIncrease = _layout.FontSizeIncrease;
 			_colorSchemeID = _layout.ColorSchemeID;
 			_l2DataSort = _layout.L2DataSort;
-			if (_layout.Columns != null) _currentView = new ColumnView(_layout.Columns);
+			if (_layout.Columns?.Count > 0) _currentView = new ColumnView(_layout.Columns);
 			ShowDisplaySize = _layout.ShowDisplaySize;
 			ShowSiteName = _layout.ShowSiteName;
 			ShowLevelI = _layout.ShowLevelI;
@@ -126,6 +126,7 @@ namespace PRIRONOR
 		/// </summary>
 		public override void UpdateLayoutParams()
 		{
+			base.UpdateLayoutParams();
 			SaveView();
 			_layout.Symbol = StrSymbol;
 			_layout.StreamerID = StreamerID;

@@ -46,14 +46,17 @@ namespace PRIRONOR
 			this.ribbonAppMenu.Items.Add(this.ribBtHelp);
 			this.ribBtOptions.Name = "ribBtOptions";
 			this.ribBtOptions.Text = "Options";
+			this.ribBtOptions.Click += new System.EventHandler(this.ribBtOptions_Click);
 			this.ribBtHelp.Name = "ribBtHelp";
 			this.ribBtHelp.Text = "Help";
+			this.ribBtHelp.Click += new System.EventHandler(this.ribBtHelp_Click);
 			// 
 			// ribbonQat
 			// 
 			this.ribbonQat.Items.Add(this.ribSplitBtMenu);
 			this.ribSplitBtMenu.Name = "ribSplitBtMenu";
 			this.ribSplitBtMenu.Text = "Window";
+			this.ribSplitBtMenu.Visible = false;
 			// 
 			// ribbonTopToolBar1
 			// 

@@ -47,6 +47,23 @@ namespace PRIRONOR
 			mainRibbon.Minimized = !ribBtShowHideRibbon.Pressed;
 		}
 
+		/// <summary>
+		/// Opens the settings window with its menu of pages.
+		/// </summary>
+		private void ribBtOptions_Click(object sender, EventArgs e)
+		{
+			SettingsUI.SettingsWindow.ShowOnlyThePanel = false;
+			MTSettings.ShowSettingsWindow(typeof(SettingsUI.SettingsTradingHotkeys));
+		}
+
+		/// <summary>
+		/// Opens the help page of this kind of window, as a HELP: link does.
+		/// </summary>
+		private void ribBtHelp_Click(object sender, EventArgs e)
+		{
+			MTSettings.CurrentApp.LinkClicked(this, "HELP:" + GetType().Name);
+		}
+
 		private static int _lastInstanceID;
 
 		/// <summary>
@@ -71,10 +88,26 @@ namespace PRIRONOR
 		}
 
 		/// <summary>
-		/// Writes the window's state into its layout record (_layoutParams) before the layout is saved.
+		/// Writes the window's state into its layout record (_layoutParams) before the layout is saved:
+		/// here its place, size and whether it is minimized or maximized.
 		/// </summary>
 		public virtual void UpdateLayoutParams()
 		{
+			_layoutParams.Bounds = WindowState == FormWindowState.Normal ? Bounds : RestoreBounds;
+			_layoutParams.WindowState = WindowState;
+		}
+
+		/// <summary>
+		/// Takes the place, size and state its layout record keeps, once the window has updated it.
+		/// </summary>
+		protected override void OnLoad(EventArgs e)
+		{
+			if (!_layoutParams.Bounds.IsEmpty)
+			{
+				Bounds = _layoutParams.Bounds;
+				WindowState = _layoutParams.WindowState;
+			}
+			base.OnLoad(e);
 		}
 
 		/// <summary>

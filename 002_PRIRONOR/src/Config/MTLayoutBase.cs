@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.Reflection;
+using System.Windows.Forms;
 
 namespace PRIRONOR.Config
 {
@@ -13,6 +15,17 @@ namespace PRIRONOR.Config
 		/// The full name of the window's type; the layout opens that window from this record.
 		/// </summary>
 		public string WindowType { get; set; }
+
+		/// <summary>
+		/// The window's place and size (those it goes back to from minimized or maximized); empty
+		/// until the window has updated its layout.
+		/// </summary>
+		public Rectangle Bounds { get; set; }
+
+		/// <summary>
+		/// Whether the window is minimized or maximized.
+		/// </summary>
+		public FormWindowState WindowState { get; set; }
 
 		/// <summary>
 		/// Copies the fields every layout has into another layout.

@@ -10,6 +10,11 @@ namespace PRIRONOR.Config
 	[Serializable]
 	public class MTLayoutHeadlineSearch : MTLayoutBase
 	{
+		public MTLayoutHeadlineSearch()
+		{
+			WindowType = typeof(HeadlineSearch).FullName;
+		}
+
 		public decimal ParamMinPrice { get; set; } = 0.01M;
 		public decimal ParamMaxPrice { get; set; } = 100000;
 		public List<string> SearchURLHistory1 { get; set; } = new List<string>();
