@@ -1,9 +1,11 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.StoredData;
+using PRIRONOR.Stubs;
 using PRIRONOR.Util;
 using Steema.TeeChart;
 using Xunit;
@@ -141,6 +143,50 @@ namespace PRIRONOR.Tests
 			AddTick(data, Monday.AddSeconds(185), 102.5, 1);
 			Assert.True(AppFixture.Pump(() => window.Charts.MainSeries.Count == 5));
 			Assert.Equal(new[] { 102.5, 102.5, 102.5, 102.5, 1.0 }, Bars(window).Last());
+		}
+
+		/// <summary>
+		/// The market server (MarketServerStub on FeedURL, the broker of ACC1) replaying the rows
+		/// (symbol,time,price,size) and the TORREREN streamer as a login leaves it, for the test.
+		/// </summary>
+		private void Market(string rows, Action test)
+		{
+			string quotes = Path.Combine(_fx.Root, Guid.NewGuid() + ".csv");
+			File.WriteAllText(quotes, rows);
+			var market = new MarketServerStub(new Uri(_fx.FeedURL).Port, quotes);
+			market.AddAccount("ACC1", 100000);
+			market.Start();
+			var feed = _fx.App.StreamSys.GetStreamer("TORREREN", null, null, true, "test");
+			AppFixture.Call(feed.StreamerScript, "LoginAccepted", (string)null);
+			try
+			{
+				test();
+			}
+			finally
+			{
+				feed.Dispose();
+				market.Stop();
+			}
+		}
+
+		[Fact]
+		public void ChartsOpenedBeforeTheirTicksShowTheirBarsWhenTheyCome()
+		{
+			// No ticks are stored: four come with the backfill, the fifth 2 s later, in the next minute.
+			Market("LATE,2024-03-04T14:30:58Z,100,10\nLATE,2024-03-04T14:30:58Z,101,20\nLATE,2024-03-04T14:30:58Z,99,5\nLATE,2024-03-04T14:30:58Z,99.5,5\nLATE,2024-03-04T14:31:00Z,102,7\n", () =>
+			{
+				var minute = Open(new MTLayoutChart { Symbol = "LATE", StreamerID = "TORREREN" });
+				var ticks = Open(new MTLayoutChart { Symbol = "LATE", StreamerID = "TORREREN", CandleTicks = 3 });
+				Assert.True(AppFixture.Pump(() => Bars(minute).Length == 2 && Bars(ticks).Length == 2 && Bars(ticks)[1].Last() == 12));
+				Assert.Equal(new[] { new[] { 100, 101, 99, 99.5, 40 }, new[] { 102, 102, 102, 102, 7.0 } }, Bars(minute));
+				Assert.Equal(new[] { new[] { 100, 101, 99, 99, 35.0 }, new[] { 99.5, 102, 99.5, 102, 12.0 } }, Bars(ticks));
+				// Each paints, and its view ends at its last bar.
+				foreach (var window in new[] { minute, ticks })
+				{
+					Draw(Pane(window, 0));
+					Assert.InRange(window.ChartData.IndexToX(1), Pane(window, 0).Axes.Bottom.Minimum, Pane(window, 0).Axes.Bottom.Maximum);
+				}
+			});
 		}
 
 		[Fact]

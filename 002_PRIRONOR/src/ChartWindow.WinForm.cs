@@ -109,11 +109,12 @@ namespace PRIRONOR
 			{
 				if (IsClosed || ChartData == null || ChartData.Killed) return;
 				bool backfill = e.ChangeType == SymbolDataChangeType.Backfill;
+				bool hadBars = ChartData.ChartCandles.Count > 0;
 				if (backfill) ChartData.FullRecalc();
 				bool newBar = backfill || ChartData.Update();
 				foreach (var pane in Charts) pane.RefreshChart(backfill);
-				// A new bar scrolls the view on when the last bar was in view.
-				if (newBar && _shownFrom + VisibleBars * ChartData.XPerBar >= ChartData.IndexToX(ChartData.ChartCandles.Count - 2)) ShowLatestBars();
+				// A new bar scrolls the view on when the last bar was in view, or when there was none.
+				if (newBar && (!hadBars || _shownFrom + VisibleBars * ChartData.XPerBar >= ChartData.IndexToX(ChartData.ChartCandles.Count - 2))) ShowLatestBars();
 				else ShowRange(_shownFrom);
 			}, "ChartWindow.DataChanged");
 		}

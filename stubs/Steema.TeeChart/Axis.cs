@@ -57,11 +57,12 @@ namespace Steema.TeeChart
 		}
 
 		/// <summary>
-		/// The pixel of a value along this axis.
+		/// The pixel of a value along this axis; a value far off the axis is held at pixel
+		/// -1000000 or 1000000, off the chart, where the drawing clips it.
 		/// </summary>
 		public int CalcPosValue(double value)
 		{
-			return Convert.ToInt32(Math.Round(GetXPixelValue(value)));
+			return Convert.ToInt32(Math.Max(-1e6, Math.Min(1e6, Math.Round(GetXPixelValue(value)))));
 		}
 
 		/// <summary>
