@@ -1,13 +1,11 @@
 using System;
 using System.Drawing;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
-using PRIRONOR.Stubs;
 using PRIRONOR.Trading;
 using PRIRONOR.Util;
 using Xunit;
@@ -333,32 +331,34 @@ namespace PRIRONOR.Tests
 		/// <summary>
 		/// The broker (MarketServerStub: the symbol at 100 on Monday at 9:31 Eastern, account ACC1)
 		/// and a trading streamer as a login leaves it; the orders are placed, then the test runs on
-		/// a chart window of the symbol in the account.
+		/// a chart window of the layout's symbol in the account, over the stored ticks unless the
+		/// layout names a streamer.
 		/// </summary>
-		private void Trading(string symbol, Action<ChartWindow> test, params TradeLeg[] orders)
+		private void Trading(string symbol, Action<ChartWindow> test, params TradeLeg[] orders) => Trading(new MTLayoutChart { Symbol = symbol }, test, orders);
+
+		private void Trading(MTLayoutChart layout, Action<ChartWindow> test, params TradeLeg[] orders)
 		{
-			string quotes = Path.Combine(_fx.Root, symbol + ".csv");
-			File.WriteAllText(quotes, $"symbol,time,price,size\n{symbol},{Monday.AddSeconds(70):s}Z,100,100\n");
-			var market = new MarketServerStub(new Uri(_fx.FeedURL).Port, quotes);
-			market.AddAccount("ACC1", 100000);
-			market.Start();
-			var streamer = _fx.StartTradeStreamer();
-			try
+			string symbol = layout.Symbol;
+			Market($"{symbol},{Monday.AddSeconds(70):s}Z,100,100\n", () =>
 			{
-				foreach (var leg in orders)
+				var streamer = _fx.StartTradeStreamer();
+				try
 				{
-					leg.Symbol = symbol;
-					streamer.TradeSendCommand(new Order { TargetAccountID = "ACC1", Legs = { leg } });
+					foreach (var leg in orders)
+					{
+						leg.Symbol = symbol;
+						streamer.TradeSendCommand(new Order { TargetAccountID = "ACC1", Legs = { leg } });
+					}
+					Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1")?.Items.Count(t => t.Symbol == symbol) == orders.Length));
+					if (layout.StreamerID == null) Store(symbol);
+					layout.AccountKey = "ALARICL:ACC1";
+					test(Open(layout));
 				}
-				Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1")?.Items.Count(t => t.Symbol == symbol) == orders.Length));
-				Store(symbol);
-				test(Open(new MTLayoutChart { Symbol = symbol, AccountKey = "ALARICL:ACC1" }));
-			}
-			finally
-			{
-				streamer.Dispose();
-				market.Stop();
-			}
+				finally
+				{
+					streamer.Dispose();
+				}
+			});
 		}
 
 		private static TradeLeg Buy(double qty, double limit = 0) =>
@@ -409,10 +409,12 @@ namespace PRIRONOR.Tests
 		}
 
 		[Fact]
-		public void AnOrdersPriceDraggedToTheChartsEdgeWidensThePriceAxisAndModifiesTheOrderAtTheBroker()
+		public void AnOrdersPriceDraggedToTheChartsEdgeWidensThePriceAxisAndModifiesTheOrderAtTheBrokerOnTheTickGrid()
 		{
-			Trading("CAPP", window =>
+			// The chart opens before its tick comes from the market server.
+			Trading(new MTLayoutChart { Symbol = "CAPP", StreamerID = "TORREREN" }, window =>
 			{
+				Assert.True(AppFixture.Pump(() => window.ChartData.ChartCandles.Count == 1));
 				Draw(Pane(window, 0));
 				var axis = window.Charts[0].ValueAxis;
 				double min = axis.Minimum;
@@ -420,7 +422,8 @@ namespace PRIRONOR.Tests
 				// At the bottom edge the capsule would be cut off: the axis takes it in.
 				Drag(window, 0, Centre(order.REnter), new Point(Centre(order.REnter).X, Plot(window, 0).Bottom));
 				double price = order.PositionPrice;
-				Assert.InRange(price, min - 0.5, 98);
+				Assert.InRange(price, min - 0.5, 99);
+				Assert.Equal(Math.Round(price, 2), price);
 				Assert.True(AppFixture.Pump(() => axis.Minimum < min));
 				Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1").Items.Single(t => t.Symbol == "CAPP").LimitPrice == price));
 				Assert.True(AppFixture.Pump(() => !order.IsModify));

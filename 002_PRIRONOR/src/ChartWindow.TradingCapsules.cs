@@ -15,9 +15,10 @@ namespace PRIRONOR
 	public partial class ChartWindow
 	{
 		/// <summary>
-		/// The symbol's price step (0.01 before the chart has its data).
+		/// The symbol's price step (0.01 before the chart has its data), the float's decimal value
+		/// (0.01f itself is 0.00999999977...), so that prices on its grid keep its decimals.
 		/// </summary>
-		public double MinTickSize => ChartData?.Symbol.MinTickSize ?? 0.01;
+		public double MinTickSize => (double)(decimal)(ChartData?.Symbol.MinTickSize ?? 0.01f);
 
 		/// <summary>
 		/// The step of an order's price while it is placed on the chart.
