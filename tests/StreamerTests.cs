@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
+using PRIRONOR.Charting;
+using PRIRONOR.Config;
 using PRIRONOR.RScriptBase;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -36,6 +39,17 @@ AAPL,2024-03-01T14:30:00.000Z,B,190.00,500,ARCA
 AAPL,2024-03-01T14:30:00.000Z,A,190.20,400,EDGX
 AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 ";
+		/// <summary>
+		/// CHG's last trade of Thursday (New York) and one on Friday; PELT's first trade, then two with a quote-only row between.
+		/// </summary>
+		private const string TwoDays = @"CHG,2024-03-01T04:59:59.000Z,20.00,100,19.99,20.01,100,100
+CHG,2024-03-01T05:00:00.000Z,20.25,100,20.24,20.26,100,100
+LAY,2024-03-01T05:00:00.000Z,30.00,100,29.99,30.01,100,100
+PELT,2024-03-01T05:00:00.000Z,10.00,100,9.99,10.01,100,100
+PELT,2024-03-01T05:00:03.000Z,10.20,600,10.19,10.21,100,100
+PELT,2024-03-01T05:00:03.100Z,,,10.19,10.22,200,300
+PELT,2024-03-01T05:00:03.200Z,10.10,400,10.09,10.11,100,100
+";
 		private readonly AppFixture _f;
 		private readonly string _quotesFile, _depthFile;
 		private readonly List<Streamer.Streamer> _streamers = new List<Streamer.Streamer>();
@@ -56,6 +70,8 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		public void Dispose()
 		{
 			ScriptPrompt.NotifyEvent -= OnNotify;
+			foreach (var window in Application.OpenForms.OfType<MTContentWindow>().ToArray()) window.Close();
+			if (File.Exists(App.LayoutFileName)) File.Delete(App.LayoutFileName);
 			_streamers.ForEach(s => s.Dispose());
 			_market.Stop();
 		}
@@ -70,6 +86,19 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			_market = new MarketServerStub(new Uri(_f.FeedURL).Port, _quotesFile, _depthFile);
 			_market.Start();
 		}
+
+		/// <summary>
+		/// The market server replaying TwoDays (from now) in place of the CSVs above.
+		/// </summary>
+		private void ReplayTwoDays()
+		{
+			_market.Stop();
+			File.WriteAllText(_quotesFile, TwoDays);
+			_market = new MarketServerStub(new Uri(_f.FeedURL).Port, _quotesFile);
+			_market.Start();
+		}
+
+		private static string LastLabel(Form window, string name = "labelValLast") => AppFixture.Field<Label>(window, name).Text;
 
 		private Streamer.Streamer Get(string site, bool paused = true)
 		{
@@ -91,9 +120,10 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 		}
 
 		[Fact]
-		public void LoginIsRefusedBySignInService()
+		public void LoginWithTheAccountsLoginIsRefusedBySignInService()
 		{
 			var states = new List<StreamerStates>();
+			AppFixture.Call(_f.App, "SetUserSettings");	// as App.Login applies the account's login
 			var streamer = Get("TORREREN");
 			streamer.StateChanged += (s, e) => { lock (states) states.Add(e.NewState); };
 			streamer.Resume();
@@ -101,7 +131,59 @@ AAPL,2024-03-01T14:30:00.000Z,A,190.15,200,NSDQ
 			Assert.Equal(new[] { StreamerStates.StartingLogin, StreamerStates.LoggingIn, StreamerStates.INITIALIZED }.Select(v => v.ToString()), states.Select(v => v.ToString()));
 			Assert.Equal("Invalid username or password.", streamer.LastErrorMessage);
 			Assert.Contains(_notes, n => n.StreamerID == "TORREREN" && n.EventID == "LoginFailed");
-			Assert.Contains(_f.Auth.Requests, r => r.Contains("cmd=STREAMLOGIN&site=TORREREN"));
+			Assert.Contains(_f.Auth.Requests, r => r.Contains($"cmd=STREAMLOGIN&site=TORREREN&uid=joe%40example.com&pwd={MTUtil.GetPasswordHash("secret1")}&"));
+		}
+
+		[Fact]
+		public void LayoutStreamerLogsInOnceTheLayoutHasLoaded()
+		{
+			Get("TORREREN").Dispose();	// none logged in yet
+			ReplayTwoDays();
+			_f.App.CurrentLayout.Add(new MTLayoutLevelII { Symbol = "LAY", StreamerID = "TORREREN" });
+			AppFixture.Call(_f.App, "SaveLayout");
+			_f.App.CurrentLayout.Clear();
+			int before = _f.Auth.Requests.Length, atLoad = -1;
+			Streamer.Streamer streamer = null;
+			EventHandler loaded = (s, e) =>
+			{
+				streamer = Get("TORREREN");
+				Assert.True(AppFixture.Pump(() => streamer.Status == StreamerStatus.Paused));
+				atLoad = _f.Auth.Requests.Length;
+			};
+			_f.App.LayoutLoadCompleted += loaded;
+			AppFixture.Call(_f.App, "LoadLayout");
+			_f.App.LayoutLoadCompleted -= loaded;
+			Assert.Equal(before, atLoad);
+			Assert.True(AppFixture.Pump(() => streamer.State == StreamerStates.INITIALIZED));	// logged in: refused
+			Assert.Contains(_f.Auth.Requests.Skip(before), r => r.Contains("cmd=STREAMLOGIN&site=TORREREN"));
+
+			AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
+			streamer.Resume();
+			Assert.True(AppFixture.Pump(() => LastLabel(Application.OpenForms.OfType<LevelIIWindow>().Single()) == "30.00"));
+		}
+
+		[Fact]
+		public void AQuoteOnlyRowAddsNoTickNorBarVolume()
+		{
+			ReplayTwoDays();
+			var streamer = BehindLogin("TORREREN");
+			var sd = _f.App.SDATA.AddSymbolItem("PELT");
+			streamer.AddSymbol("PELT", StreamerSymbolSubType.L1);
+			Assert.True(AppFixture.Pump(() => sd.NumTicks == 1));	// the first trade, before the chart opens
+			var chart = (ChartWindow)_f.App.OpenContentWindow(new MTLayoutChart { Symbol = "PELT", StreamerID = "TORREREN" });
+			var candles = chart.ChartData.ChartCandles;
+			Assert.True(AppFixture.Pump(() => candles.Last().Close == 10.10));
+			Assert.Equal(1100, candles.Last().Volume);
+			Assert.Equal(new[] { 10f, 10.2f, 10.1f }, Enumerable.Range(0, sd.NumTicks).Select(i => sd.GetTick(i).Price));
+		}
+
+		[Fact]
+		public void LevelIIShowsTheChangeFromThePreviousDaysLastTrade()
+		{
+			ReplayTwoDays();
+			BehindLogin("TORREREN");
+			var w = (LevelIIWindow)_f.App.OpenContentWindow(new MTLayoutLevelII { Symbol = "CHG", StreamerID = "TORREREN" });
+			Assert.True(AppFixture.Pump(() => LastLabel(w, "labelValChange") == "+0.25"));
 		}
 
 		[Fact]

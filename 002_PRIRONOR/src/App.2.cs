@@ -62,6 +62,8 @@ namespace PRIRONOR
 			if (MTSettings.AppAccount != null)
 			{
 				Shared.ScriptPrompt.Username = MTSettings.AppAccount.Username.ToLowerInvariant();
+				// The TORREREN site shares the account's login: its data streamer signs in with it.
+				MTSettings.AppAccount.SetSitePassword("TORREREN");
 				if (MTSettings.AppAccount.Username.ToLowerInvariant().StartsWith("dev:"))
 				{
 					MTSettings.IsDeveloper = true;

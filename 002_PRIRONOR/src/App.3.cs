@@ -376,6 +376,7 @@ namespace PRIRONOR
 				}
 			}
 			InLayoutReload = true;
+			InLayoutReloadDelayed = true;
 			foreach (Config.MTLayoutBase record in layout ?? new List<Config.MTLayoutBase>())
 			{
 				record.VersionUpdateLayout();
@@ -384,6 +385,8 @@ namespace PRIRONOR
 			}
 			InLayoutReload = false;
 			LayoutLoadCompleted?.Invoke(this, EventArgs.Empty);
+			InLayoutReloadDelayed = false;
+			StreamSys.LoginSkippedStreamers();
 		}
 
 		/// <summary>

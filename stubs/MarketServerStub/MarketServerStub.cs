@@ -12,7 +12,9 @@
 // Protocol (lines over TCP): the client sends "SUB symbol L1|L2", "UNSUB symbol L1|L2" and
 // requests "COMMAND reqID args", answered up to "END reqID" (or "ERR reqID text"): "QUOTE reqID
 // symbols", "SNAP reqID L1|L2 symbols", "BACKFILL reqID symbol". The server greets with HELLO and
-// sends "Q symbol time last lastSize bid ask bidSize askSize volume open high low", "T symbol
+// sends "Q symbol time last lastSize bid ask bidSize askSize volume open high low prevClose" (a
+// quote-only row leaves last, lastSize and volume as they were; prevClose is the last trade of
+// the day, in New York, before the day the symbol's rows end on, 0 for none), "T symbol
 // time price size bid ask" (backfill), "DCLR symbol" and "D symbol B|A price size mmid" (depth),
 // "IMB symbol time refPrice size exchange" (imbalances, to the Level II subscribers).
 // More commands are added to the dispatcher (Commands); the broker's are in MarketServerStub.2.cs.
@@ -63,6 +65,7 @@ namespace PRIRONOR.Stubs
 		private readonly TcpListener _listener;
 		private readonly List<KeyValuePair<DateTime, string[]>> _events = new List<KeyValuePair<DateTime, string[]>>();
 		private readonly Dictionary<string, SymbolState> _symbols = new Dictionary<string, SymbolState>();
+		private readonly Dictionary<string, double> _prevCloses = new Dictionary<string, double>();
 		private readonly List<Client> _clients = new List<Client>();
 		private readonly List<string> _requests = new List<string>();
 		private readonly ManualResetEventSlim _stop = new ManualResetEventSlim();
@@ -78,6 +81,12 @@ namespace PRIRONOR.Stubs
 			_listener = new TcpListener(IPAddress.Loopback, port);
 			_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			foreach (string[] row in ReadCsv(quotesFile)) _events.Add(new KeyValuePair<DateTime, string[]>(ParseTime(row[1]), row));
+			TimeZoneInfo newYork = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
+			foreach (var rows in _events.GroupBy(e => e.Value[0], e => new { Day = TimeZoneInfo.ConvertTimeFromUtc(e.Key, newYork).Date, e.Key, Price = Number(e.Value[2]) }))
+			{
+				var close = rows.Where(r => r.Day < rows.Max(l => l.Day) && r.Price > 0).OrderBy(r => r.Key).LastOrDefault();
+				if (close != null) _prevCloses[rows.Key] = close.Price;
+			}
 			if (depthFile != null)
 				foreach (string[] row in ReadCsv(depthFile)) _events.Add(new KeyValuePair<DateTime, string[]>(ParseTime(row[1]), new[] { "D" }.Concat(row).ToArray()));
 			_events = _events.OrderBy(e => e.Key).ToList();
@@ -207,7 +216,7 @@ namespace PRIRONOR.Stubs
 		{
 			SymbolState s = State(symbol);
 			if (s == null) return new string[0];
-			return new[] { $"Q {symbol} {Text(s.Time)} {Text(s.Last)} {Text(s.LastSize)} {Text(s.Bid)} {Text(s.Ask)} {Text(s.BidSize)} {Text(s.AskSize)} {Text(s.Volume)} {Text(s.Open)} {Text(s.High)} {Text(s.Low)}" };
+			return new[] { $"Q {symbol} {Text(s.Time)} {Text(s.Last)} {Text(s.LastSize)} {Text(s.Bid)} {Text(s.Ask)} {Text(s.BidSize)} {Text(s.AskSize)} {Text(s.Volume)} {Text(s.Open)} {Text(s.High)} {Text(s.Low)} {Text(_prevCloses.TryGetValue(symbol, out double prevClose) ? prevClose : 0)}" };
 		}
 
 		private IEnumerable<string> BookLines(string symbol)

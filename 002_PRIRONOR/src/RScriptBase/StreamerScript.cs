@@ -21,7 +21,7 @@ namespace PRIRONOR.RScriptBase
 	/// a line protocol: the script sends "SUB symbol kind", "UNSUB symbol kind" (kind L1, L2,
 	/// TRADE or LULD) and requests "COMMAND reqID args" (QUOTE symbol, SNAP L1|L2 symbols, BACKFILL symbol),
 	/// each answered up to "END reqID" or "ERR reqID text". The server greets with HELLO and sends
-	/// "Q symbol time last lastSize bid ask bidSize askSize volume open high low" (Level I),
+	/// "Q symbol time last lastSize bid ask bidSize askSize volume open high low prevClose" (Level I),
 	/// "T symbol time price size bid ask" (a backfilled tick), "DCLR symbol" (depth cleared) and
 	/// "D symbol B|A price size mmid" (a depth level), and to Level II subscribers "IMB symbol time
 	/// refPrice size exchange" (an auction imbalance). Sites listing snapshot kinds in their
@@ -383,6 +383,8 @@ namespace PRIRONOR.RScriptBase
 			sd.SymbolLock.EnterWriteLock();
 			try
 			{
+				// A trade adds to the day's volume; a quote-only line (bid and ask) leaves it and adds no tick.
+				bool trade = ParseDouble(f[9]) != sd.Volume;
 				sd.TimeStamp = time;
 				sd.Last = ParseDouble(f[3]);
 				sd.LastVol = ParseFloat(f[4]);
@@ -394,7 +396,8 @@ namespace PRIRONOR.RScriptBase
 				sd.Open = ParseDouble(f[10]);
 				sd.High = ParseDouble(f[11]);
 				sd.Low = ParseDouble(f[12]);
-				sd.AddTick(new TickQuote { QuoteTimeTicks = time.Ticks / TimeSpan.TicksPerMillisecond, Price = (float)sd.Last, Size = sd.LastVol, Bid = (float)sd.Bid, Ask = (float)sd.Ask });
+				sd.PrevCloseRaw = ParseDouble(f[13]);
+				if (trade) sd.AddTick(new TickQuote { QuoteTimeTicks = time.Ticks / TimeSpan.TicksPerMillisecond, Price = (float)sd.Last, Size = sd.LastVol, Bid = (float)sd.Bid, Ask = (float)sd.Ask });
 			}
 			finally
 			{

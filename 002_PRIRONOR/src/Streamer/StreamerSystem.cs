@@ -73,7 +73,24 @@ namespace PRIRONOR.Streamer
 		/// </summary>
 		public void StreamerSkippedLogin(long instanceID)
 		{
-			_skippedLogins.AddIfNotExist(instanceID);
+			lock (_skippedLogins) _skippedLogins.AddIfNotExist(instanceID);
+			// One that skipped as the layout finished loading logs in at once.
+			if (!MTSettings.CurrentApp.InLayoutReloadDelayed) LoginSkippedStreamers();
+		}
+
+		/// <summary>
+		/// Lets the streamers that skipped their login while the layout loaded log in now.
+		/// </summary>
+		public void LoginSkippedStreamers()
+		{
+			List<Streamer> streamers;
+			lock (_streamers) streamers = _streamers.Values.ToList();
+			lock (_skippedLogins)
+			{
+				foreach (Streamer streamer in streamers.Where(s => _skippedLogins.Contains(s.InstanceID)))
+					streamer.Resume();
+				_skippedLogins.Clear();
+			}
 		}
 
 		/// <summary>
