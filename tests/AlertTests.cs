@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using PRIRONOR.Shared;
+using System.Windows.Forms;
+using System.Xml.Serialization;
 using PRIRONOR.StoredData;
 using PRIRONOR.Stubs;
 using PRIRONOR.TaskbarNotifier;
@@ -40,6 +40,7 @@ namespace PRIRONOR.Tests
 		{
 			Mgr.Alerts.ForEach(a => Mgr.RemoveAlert(a.ID));
 			NotifyManager.RemoveEvent(e => e.Payload is AlertTriggerPayload);
+			_f.App.StreamSys.GetStreamer("TORREREN", null, null, true, "test").Dispose();
 		}
 
 		/// <summary>
@@ -262,33 +263,44 @@ namespace PRIRONOR.Tests
 				Assert.Contains("Type_WoodiesPivots", reader.ReadToEnd());
 		}
 
-		[Fact]
-		public void StreamedQuotesTriggerAPivotAlert()
+		/// <summary>
+		/// The alert popups on show.
+		/// </summary>
+		private static List<TaskbarNotifierWindow> Popups()
 		{
+			return Application.OpenForms.OfType<TaskbarNotifierWindow>().Where(w => AppFixture.Field<TBNotifyEventGeneral>(w, "_event").Payload is AlertTriggerPayload).ToList();
+		}
+
+		[Fact]
+		public void AlertsFromTheUsersFileTriggerOnTheQuotesTheySubscribeAndThePivotOnTheBackfilledPriorDay()
+		{
+			// Monday is the market server's history of PVS; Tuesday's rows come from its start (@0),
+			// the crosses 4 s later (@4). No window shows the symbols.
+			Directory.CreateDirectory(MTSettings.UserRoamingDataPath);
 			string quotes = Path.Combine(_f.Root, "alert-quotes.csv");
-			File.WriteAllLines(quotes, new[] { "STP,2024-03-05T14:30:00.000Z,99,10,,,,", "STP,2024-03-05T14:30:04.000Z,200,10,,,,", "STP,2024-03-05T14:30:04.500Z,30,10,,,," });
+			File.WriteAllLines(quotes, new[] { "PVS,2024-03-04T14:30:00Z,100,1", "PVS,2024-03-04T15:00:00Z,110,1", "PVS,2024-03-04T16:00:00Z,90,1", "PVS,2024-03-04T19:30:00Z,104,1",
+				"RNG,@0,110,1", "RNG,@0,90,1", "LSA,@0,90,1", "LSA,@0,110,1", "LSB,@0,110,1", "LSB,@0,90,1", "PVS,@0,99,1", "PVS,@0,,,98.9",
+				"RNG,@4,105,1", "LSA,@4,95,1", "LSB,@4,105,1", "PVS,@4,103,1" }.Select(r => r.Replace("@0", "2024-03-05T14:30:00Z").Replace("@4", "2024-03-05T14:30:04Z")));
 			var market = new MarketServerStub(new Uri(_f.FeedURL).Port, quotes);
 			var streamer = _f.App.StreamSys.GetStreamer("TORREREN", null, null, true, "test");
 			try
 			{
 				market.Start();
-				// Monday's ticks, as a backfill brings them.
-				var sd = _f.App.SDATA.AddSymbolItem("STP");
-				sd.MergeTicks(new[] { (0, 100f), (30, 110f), (90, 90f), (330, 104f) }.Select(t => new TickQuote { QuoteTimeTicks = Mon.AddMinutes(t.Item1).Ticks / TimeSpan.TicksPerMillisecond, Price = t.Item2 }).ToList());
-				Pivot("STP", MTAlertPivotPoints.PivotFlags.Type_PivotPoints, true);
 				AppFixture.Call(streamer.StreamerScript, "LoginAccepted", (string)null);
-				streamer.Resume();
-				streamer.AddSymbol("STP", StreamerSymbolSubType.L1);
-				var triggers = new List<string>();
-				var watch = Stopwatch.StartNew();
-				while (triggers.Count < 2 && watch.ElapsedMilliseconds < 15000)
-				{
-					Thread.Sleep(50);
-					triggers.AddRange(Triggers());
-				}
-				// The full quote (99) gave the day's first price; 200 and 30 came streamed.
-				Assert.Equal(new[] { "STP Up Pivot 101.33 200", "STP Down Pivot 101.33 30" }, triggers);
-				Assert.Equal("US", sd.TimeFrameID);
+				var alerts = new List<MTAlertBase> { new MTAlertPivotPoints { ID = "PV1", Desc = "Pivots", AlertType = MTAlertType.PivotPointUp, internalSymbols = "PVS", PPType = MTAlertPivotPoints.PivotFlags.Type_PivotPoints, Point_Pivot = true }, new MTAlertBase { ID = "RG1", Desc = "Range", AlertType = MTAlertType.CrossingUpRangePercent | MTAlertType.CrossingDownRangePercent, MainPrice = 50, internalSymbols = "RNG" } };
+				alerts.Add(new MTAlertBase { ID = "LS1", Desc = "List", AlertType = alerts[1].AlertType, AlertCategory = MTAlertCategory.SymbolList, MainPrice = 50, internalSymbols = "LSA,LSB" });
+				using (var stream = File.Create(MTAlertManager.FileName))
+					new XmlSerializer(typeof(List<MTAlertBase>)).Serialize(stream, alerts);
+				Mgr.Load();
+				var expected = new[] { "RNG CrossingUpRangePercent at 105", "LSA CrossingDownRangePercent at 95", "LSB CrossingUpRangePercent at 105", "PVS PivotPointUp Pivot 101.333333333333 at 103" };
+				Assert.True(AppFixture.Pump(() => { _f.App.DoActions(); return Popups().Count == 4; }, 15000));
+				Assert.Equal(expected.OrderBy(t => t), Popups().Select(w => AppFixture.Field<Label>(w, "lblContent").Text).OrderBy(t => t));
+				string log = File.ReadAllText(MTLogging.LogFileName);
+				Assert.All(expected, t => Assert.Contains(t, log));
+
+				// Removed, the alerts leave no subscription behind.
+				Mgr.Alerts.ForEach(a => Mgr.RemoveAlert(a.ID));
+				Assert.True(AppFixture.Pump(() => new[] { "RNG", "LSA", "LSB", "PVS" }.All(sym => market.Requests.Contains($"UNSUB {sym} L1"))));
 			}
 			finally
 			{

@@ -72,6 +72,7 @@ namespace PRIRONOR
             base.ArmAlert(key);
             if (!string.IsNullOrWhiteSpace(skey))
             {
+                DataStreamer.RequestBackfill(skey);
                 var sdata = MTSettings.CurrentApp.SDATA.FindSymbolItem(skey);
                 if (sdata != null)
                 {

@@ -2,7 +2,8 @@
 // (/FEEDURL=tcp://host:port/). It replays the trades and quotes of a CSV file (and the Level II
 // levels of an optional depth CSV) in real time from its start, streams them to the subscribed
 // connections and answers full-quote, snapshot and backfill requests from what it has replayed.
-// Everything it sends comes from the files.
+// The rows of the days before the files' last day are its history, replayed at the start; a
+// quote's open, high, low and volume are its day's. Everything it sends comes from the files.
 //
 // Quotes CSV: symbol,time,price,size,bid,ask,bidsize,asksize (a row without a price is a quote
 // only). Depth CSV: symbol,time,side(B|A),price,size,mmid (size 0 removes the level), or side I
@@ -148,12 +149,13 @@ namespace PRIRONOR.Stubs
 		}
 
 		/// <summary>
-		/// Publishes each row when its time has come, counted from the first row's time.
+		/// Publishes each row when its time has come, counted from the time of the last day's first
+		/// row (the days before are published at once).
 		/// </summary>
 		private void Replay(DateTime start)
 		{
 			if (_events.Count == 0) return;
-			DateTime first = _events[0].Key;
+			DateTime first = _events.First(e => e.Key.Date == _events[_events.Count - 1].Key.Date).Key;
 			foreach (var e in _events)
 			{
 				TimeSpan wait = start + (e.Key - first) - DateTime.UtcNow;
@@ -176,6 +178,7 @@ namespace PRIRONOR.Stubs
 						Broadcast(symbol + " L2", $"D {symbol} {r[3]} {r[4]} {r[5]} {r[6]}");
 						continue;
 					}
+					if (s.Time.Date != e.Key.Date) s.Open = s.High = s.Volume = 0;
 					s.Time = e.Key;
 					if (Number(r[2]) > 0)
 					{

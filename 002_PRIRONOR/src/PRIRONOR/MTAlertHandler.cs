@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 
 namespace PRIRONOR
@@ -12,6 +13,7 @@ namespace PRIRONOR
 	{
 		private static readonly TimeZoneInfo Eastern = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
 		private readonly HashSet<string> _armed = new HashSet<string>();
+		private int _subID;
 
 		protected MTAlertHandler(MTAlertManager newManager, MTAlertBase newAlertDef)
 		{
@@ -26,14 +28,40 @@ namespace PRIRONOR
 		/// The manager calls QuoteChanged off the streamer's thread, one call after the other.
 		/// </summary>
 		public bool DoAsyncUpdates { get; protected set; }
+		/// <summary>
+		/// The first Level I site's streamer, which the alert's armed symbols are subscribed at.
+		/// </summary>
+		protected Streamer.Streamer DataStreamer { get; private set; }
 
 		/// <summary>
-		/// Arms the alert for a symbol, so its quote changes may trigger it.
+		/// Arms the alert for a symbol, so its quote changes may trigger it: the alert subscribes
+		/// the symbol's Level I quotes at the data streamer.
 		/// </summary>
 		public virtual void ArmAlert(string key)
 		{
 			if (string.IsNullOrWhiteSpace(key)) return;
-			lock (_armed) _armed.Add(key);
+			lock (_armed)
+			{
+				_armed.Add(key);
+				if (DataStreamer == null)
+				{
+					DataStreamer = MTSettings.CurrentApp.StreamSys.GetStreamer(MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.L1)[0].ID, null, null, false, "Alerts");
+					_subID = DataStreamer.Subscribe(0);
+				}
+				DataStreamer.AddSymbol(key, StreamerSymbolSubType.L1, _subID);
+			}
+		}
+
+		/// <summary>
+		/// Disarms the alert for all its symbols and ends their subscriptions.
+		/// </summary>
+		public void DisarmAll()
+		{
+			lock (_armed)
+			{
+				foreach (string key in _armed) DataStreamer.RemoveSymbol(key, StreamerSymbolSubType.L1, _subID);
+				_armed.Clear();
+			}
 		}
 
 		/// <summary>

@@ -65,6 +65,7 @@ namespace PRIRONOR
 			lock (_alerts)
 			{
 				_alerts.Clear();
+				Handlers().ForEach(h => h.DisarmAll());
 				lock (_handlers) _handlers.Clear();
 				foreach (MTAlertBase alert in saved ?? new List<MTAlertBase>())
 				{
@@ -109,7 +110,11 @@ namespace PRIRONOR
 			lock (_alerts)
 			{
 				if (_alerts.RemoveAll(a => a.ID == id) == 0) return false;
-				lock (_handlers) _handlers.Remove(id);
+				lock (_handlers)
+				{
+					if (_handlers.TryGetValue(id, out var entry)) entry.Item1.DisarmAll();
+					_handlers.Remove(id);
+				}
 			}
 			Save();
 			return true;
