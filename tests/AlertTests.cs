@@ -308,5 +308,22 @@ namespace PRIRONOR.Tests
 				market.Stop();
 			}
 		}
+
+		[Fact]
+		public void APopupTakesAPlaceThatNoPopupOnShowHolds()
+		{
+			int minute = 0;
+			foreach (var price in new[] { 110d, 90 }) Feed("XPP", Mon.AddMinutes(++minute), price);
+			Range("XPP");	// the level is 100; each quote below crosses it
+			foreach (var price in new[] { 101d, 99, 101, 99, 101, 99 }) Feed("XPP", Tue.AddMinutes(++minute), price);
+			_f.App.DoActions();
+			Popups()[1].Close();
+			Popups()[3].Close();
+			foreach (var price in new[] { 101d, 99 }) Feed("XPP", Tue.AddMinutes(++minute), price);
+			_f.App.DoActions();
+			Assert.Equal(6, Popups().Count);
+			var shown = Application.OpenForms.OfType<TaskbarNotifierWindow>().ToList();
+			Assert.All(shown, a => Assert.DoesNotContain(shown, b => b != a && b.Bounds.IntersectsWith(a.Bounds)));
+		}
 	}
 }

@@ -45,15 +45,16 @@ namespace PRIRONOR.TaskbarNotifier
 						return;
 				}
 				var window = new TaskbarNotifierWindow(ev);
-				int stacked;
+				var area = Screen.PrimaryScreen.WorkingArea;
+				int stacked = 0;
 				lock (_lock)
 				{
-					stacked = _windows.Count;
+					// The lowest place that no popup on show holds.
+					while (_windows.Values.Any(w => w.Top == area.Bottom - window.Height * (stacked + 1)))
+						stacked++;
 					_windows[ev] = window;
 				}
 				window.FormClosed += (s, e) => Remove(ev);
-				// Above the popups already on show.
-				var area = Screen.PrimaryScreen.WorkingArea;
 				window.Location = new System.Drawing.Point(area.Right - window.Width, area.Bottom - window.Height * (stacked + 1));
 				window.Show();
 			});
