@@ -329,7 +329,7 @@ namespace PRIRONOR.Tests
 		}
 
 		/// <summary>
-		/// The broker (MarketServerStub: the symbol at 100 on Monday at 9:31 Eastern, account ACC1)
+		/// The broker (MarketServerStub: the symbol at 98 on Friday, at 100 on Monday at 9:31 Eastern, account ACC1)
 		/// and a trading streamer as a login leaves it; the orders are placed, then the test runs on
 		/// a chart window of the layout's symbol in the account, over the stored ticks unless the
 		/// layout names a streamer.
@@ -339,7 +339,7 @@ namespace PRIRONOR.Tests
 		private void Trading(MTLayoutChart layout, Action<ChartWindow> test, params TradeLeg[] orders)
 		{
 			string symbol = layout.Symbol;
-			Market($"{symbol},{Monday.AddSeconds(70):s}Z,100,100\n", () =>
+			Market($"{symbol},{Friday:s}Z,98,5\n{symbol},{Monday.AddSeconds(70):s}Z,100,100\n", () =>
 			{
 				var streamer = _fx.StartTradeStreamer();
 				try
@@ -414,7 +414,7 @@ namespace PRIRONOR.Tests
 			// The chart opens before its tick comes from the market server.
 			Trading(new MTLayoutChart { Symbol = "CAPP", StreamerID = "TORREREN" }, window =>
 			{
-				Assert.True(AppFixture.Pump(() => window.ChartData.ChartCandles.Count == 1));
+				Assert.True(AppFixture.Pump(() => window.ChartData.ChartCandles.Count == 2));
 				Draw(Pane(window, 0));
 				var axis = window.Charts[0].ValueAxis;
 				double min = axis.Minimum;
@@ -422,7 +422,7 @@ namespace PRIRONOR.Tests
 				// At the bottom edge the capsule would be cut off: the axis takes it in.
 				Drag(window, 0, Centre(order.REnter), new Point(Centre(order.REnter).X, Plot(window, 0).Bottom));
 				double price = order.PositionPrice;
-				Assert.InRange(price, min - 0.5, 99);
+				Assert.InRange(price, min - 0.5, 98);
 				Assert.Equal(Math.Round(price, 2), price);
 				Assert.True(AppFixture.Pump(() => axis.Minimum < min));
 				Assert.True(AppFixture.Pump(() => MTTradeManager.Current.GetTransactions("ALARICL:ACC1").Items.Single(t => t.Symbol == "CAPP").LimitPrice == price));

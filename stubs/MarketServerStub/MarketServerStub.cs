@@ -2,7 +2,8 @@
 // (/FEEDURL=tcp://host:port/). It replays the trades and quotes of a CSV file (and the Level II
 // levels of an optional depth CSV) in real time from its start, streams them to the subscribed
 // connections and answers full-quote, snapshot and backfill requests from what it has replayed.
-// Everything it sends comes from the files.
+// The rows of the (New York) days before the files' last day are its history, replayed at the start; a
+// quote's open, high, low and volume are its day's. Everything it sends comes from the files.
 //
 // Quotes CSV: symbol,time,price,size,bid,ask,bidsize,asksize (a row without a price is a quote
 // only). Depth CSV: symbol,time,side(B|A),price,size,mmid (size 0 removes the level), or side I
@@ -62,6 +63,7 @@ namespace PRIRONOR.Stubs
 			public readonly SortedDictionary<string, string> Book = new SortedDictionary<string, string>();
 		}
 
+		private static readonly TimeZoneInfo NewYork = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
 		private readonly TcpListener _listener;
 		private readonly List<KeyValuePair<DateTime, string[]>> _events = new List<KeyValuePair<DateTime, string[]>>();
 		private readonly Dictionary<string, SymbolState> _symbols = new Dictionary<string, SymbolState>();
@@ -81,8 +83,7 @@ namespace PRIRONOR.Stubs
 			_listener = new TcpListener(IPAddress.Loopback, port);
 			_listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
 			foreach (string[] row in ReadCsv(quotesFile)) _events.Add(new KeyValuePair<DateTime, string[]>(ParseTime(row[1]), row));
-			TimeZoneInfo newYork = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
-			foreach (var rows in _events.GroupBy(e => e.Value[0], e => new { Day = TimeZoneInfo.ConvertTimeFromUtc(e.Key, newYork).Date, e.Key, Price = Number(e.Value[2]) }))
+			foreach (var rows in _events.GroupBy(e => e.Value[0], e => new { Day = Day(e.Key), e.Key, Price = Number(e.Value[2]) }))
 			{
 				var close = rows.Where(r => r.Day < rows.Max(l => l.Day) && r.Price > 0).OrderBy(r => r.Key).LastOrDefault();
 				if (close != null) _prevCloses[rows.Key] = close.Price;
@@ -136,6 +137,14 @@ namespace PRIRONOR.Stubs
 			return DateTime.Parse(text, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
 		}
 
+		/// <summary>
+		/// The New York day of a UTC time.
+		/// </summary>
+		private static DateTime Day(DateTime time)
+		{
+			return TimeZoneInfo.ConvertTimeFromUtc(time, NewYork).Date;
+		}
+
 		private static double Number(string text)
 		{
 			return string.IsNullOrEmpty(text) ? 0 : double.Parse(text, CultureInfo.InvariantCulture);
@@ -157,12 +166,13 @@ namespace PRIRONOR.Stubs
 		}
 
 		/// <summary>
-		/// Publishes each row when its time has come, counted from the first row's time.
+		/// Publishes each row when its time has come, counted from the time of the last day's first
+		/// row (the days before are published at once).
 		/// </summary>
 		private void Replay(DateTime start)
 		{
 			if (_events.Count == 0) return;
-			DateTime first = _events[0].Key;
+			DateTime first = _events.First(e => Day(e.Key) == Day(_events[_events.Count - 1].Key)).Key;
 			foreach (var e in _events)
 			{
 				TimeSpan wait = start + (e.Key - first) - DateTime.UtcNow;
@@ -185,6 +195,7 @@ namespace PRIRONOR.Stubs
 						Broadcast(symbol + " L2", $"D {symbol} {r[3]} {r[4]} {r[5]} {r[6]}");
 						continue;
 					}
+					if (Day(s.Time) != Day(e.Key)) s.Open = s.High = s.Volume = 0;
 					s.Time = e.Key;
 					if (Number(r[2]) > 0)
 					{
