@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using C1.Win.C1SuperTooltip;
 using PRIRONOR.Charting;
 using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
@@ -24,9 +26,9 @@ namespace PRIRONOR.Tests
 		/// The pixel of a bar's value and a price (a value) on a pane.
 		/// </summary>
 		private static Point At(ChartWindow window, int pane, double x, double price) =>
-			new Point(Pane(window, pane).Axes.Bottom.CalcXPosValue(x), window.Charts[pane].ValueAxis.CalcYPosValue(price));
+			new Point(Pane(window, pane).Axes.Bottom.CalcXPosValue(x), Charts(window)[pane].ValueAxis.CalcYPosValue(price));
 
-		private static double Bar(ChartWindow window, int bar) => window.ChartData.IndexToX(bar);
+		private static double Bar(ChartWindow window, int bar) => Data(window).IndexToX(bar);
 
 		/// <summary>
 		/// A mouse event on a pane as the user makes it: the pointer there (the moves the display
@@ -57,6 +59,15 @@ namespace PRIRONOR.Tests
 
 		private static Rectangle Plot(ChartWindow window, int pane) => Pane(window, pane).Chart.AdjustedChartRect;
 
+		/// <summary>
+		/// The hint the window's tooltip shows (its lines joined by &lt;BR&gt;); null while it is hidden.
+		/// </summary>
+		private static string Hint(ChartWindow window)
+		{
+			var popup = AppFixture.Field<Form>(AppFixture.Field<C1SuperTooltip>(window, "ChartToolTip"), "_popup");
+			return popup?.Visible == true ? ((string)popup.GetType().GetProperty("PlainText").GetValue(popup)).Replace(Environment.NewLine, "<BR>") : null;
+		}
+
 		[Fact]
 		public void ADrawingIsMovedAndItsPointEditedAndTheLayoutKeepsIt()
 		{
@@ -67,12 +78,12 @@ namespace PRIRONOR.Tests
 			line.Coords[0] = new ChartXY { X = Bar(window, 1), Y = 100 };
 			line.Coords[1] = new ChartXY { X = Bar(window, 3), Y = 101.5 };
 			var bottom = Pane(window, 0).Axes.Bottom;
-			var axis = window.Charts[0].ValueAxis;
+			var axis = Charts(window)[0].ValueAxis;
 			Point p0 = At(window, 0, Bar(window, 1), 100), p1 = At(window, 0, Bar(window, 3), 101.5);
 			// The line's middle moves the whole line.
 			Drag(window, 0, new Point((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2), Offset(new Point((p0.X + p1.X) / 2, (p0.Y + p1.Y) / 2), 20, 15));
 			var moved = layout.Drawings.Single();
-			Assert.Same(window.Charts[0].ChartDrawItems.Single(), moved);
+			Assert.Same(Charts(window)[0].ChartDrawItems.Single(), moved);
 			Assert.Equal(new[] { bottom.CalcPosPoint(p0.X + 20), axis.CalcPosPoint(p0.Y + 15), bottom.CalcPosPoint(p1.X + 20), axis.CalcPosPoint(p1.Y + 15) },
 				new[] { moved.Coords[0].X, moved.Coords[0].Y, moved.Coords[1].X, moved.Coords[1].Y });
 
@@ -114,7 +125,7 @@ namespace PRIRONOR.Tests
 			var window = Open(layout);
 			var rows = new[] { 101, 102, 100.0 };
 			for (int row = 0; row < 3; row++) envelope.Coords[row] = new ChartXY { X = Bar(window, row + 1), Y = rows[row] };
-			var axis = window.Charts[0].ValueAxis;
+			var axis = Charts(window)[0].ValueAxis;
 			// Row 1's left end is taken below the middle row; the price is on the tick grid.
 			var from = At(window, 0, Bar(window, 1), 102);
 			var to = At(window, 0, Bar(window, 1), 100.5);
@@ -138,11 +149,11 @@ namespace PRIRONOR.Tests
 			var to = new Point(main.Axes.Bottom.CalcXPosValue(Bar(window, 2)) + 2, y);
 			Drag(window, 0, from, to, MouseButtons.Right, false);
 			// While it is dragged it spans the lows and highs of its bars.
-			Assert.Equal(new[] { 99.5, 102 }, new[] { window.ZoomStart.Y, window.ZoomEnd.Y });
+			Assert.Equal(new[] { 99.5, 102 }, new[] { AppFixture.Field<ChartXY>(window, "ZoomStart").Y, AppFixture.Field<ChartXY>(window, "ZoomEnd").Y });
 			Mouse(window, 0, "MouseUp", to, MouseButtons.Right);
-			Assert.False(window.DragZooming);
-			Assert.Equal(2, window.VisibleBars);
-			Assert.Equal(2 * window.ChartData.XPerBar, ScrollBar(window).Span);
+			Assert.False(Get<bool>(window, "DragZooming"));
+			Assert.Equal(2, Get<int>(window, "VisibleBars"));
+			Assert.Equal(2 * Data(window).XPerBar, ScrollBar(window).Span);
 			Assert.InRange(main.Axes.Bottom.Minimum, Bar(window, 0) + 1, Bar(window, 1));
 			Assert.InRange(main.Axes.Bottom.Maximum, Bar(window, 2), Bar(window, 3) - 1);
 		}
@@ -157,12 +168,12 @@ namespace PRIRONOR.Tests
 			double min = bottom.Minimum, perPixel = (bottom.Maximum - bottom.Minimum) / Plot(window, 0).Width;
 			var from = new Point(Plot(window, 0).Left + 300, Plot(window, 0).Bottom - 30);
 			Drag(window, 0, from, Offset(from, 120, 0), release: false);
-			Assert.True(window.DragScrolling);
+			Assert.True(Get<bool>(window, "DragScrolling"));
 			// The scroll bar has 10000 steps over its room (42 bars).
 			Assert.InRange(bottom.Minimum, min - 120 * perPixel - 252, min - 120 * perPixel + 252);
-			Assert.Equal(bottom.Minimum + window.ChartData.XPerBar / 2, ScrollBar(window).Position, 3);
+			Assert.Equal(bottom.Minimum + Data(window).XPerBar / 2, ScrollBar(window).Position, 3);
 			Mouse(window, 0, "MouseUp", Offset(from, 120, 0), MouseButtons.Left);
-			Assert.False(window.DragScrolling);
+			Assert.False(Get<bool>(window, "DragScrolling"));
 		}
 
 		[Fact]
@@ -171,20 +182,20 @@ namespace PRIRONOR.Tests
 			Store("AXDR");
 			var window = Open("AXDR");
 			var rect = Plot(window, 0);
-			var axis = window.Charts[0].ValueAxis;
+			var axis = Charts(window)[0].ValueAxis;
 			double min = axis.Minimum, max = axis.Maximum;
 			// The price axis widens 1% a pixel down from where the drag starts (out of the press's box).
 			var press = new Point(rect.Right + 10, rect.Top + rect.Height / 2);
 			Drag(window, 0, press, Offset(press, 0, 30));
 			Assert.Equal((max - min) * Math.Pow(1.01, 15), axis.Maximum - axis.Minimum, 6);
 			Assert.Equal((max + min) / 2, (axis.Maximum + axis.Minimum) / 2, 6);
-			Assert.False(window.IsAxisDragging);
+			Assert.False(Get<bool>(window, "IsAxisDragging"));
 
 			// The bottom axis shows more bars dragged left; they stay the view's bars.
 			press = new Point(rect.Left + rect.Width / 2, rect.Bottom + 5);
 			Drag(window, 0, press, Offset(press, -40, 0));
-			Assert.Equal(73, window.VisibleBars);
-			Assert.Equal(73 * window.ChartData.XPerBar, ScrollBar(window).Span);
+			Assert.Equal(73, Get<int>(window, "VisibleBars"));
+			Assert.Equal(73 * Data(window).XPerBar, ScrollBar(window).Span);
 		}
 
 		[Fact]
@@ -193,11 +204,12 @@ namespace PRIRONOR.Tests
 			Store("TBOX");
 			var window = Open("TBOX");
 			MoveTo(window, 0, 2);
-			var box = window.TraceDragBox.Bounds;
-			Assert.True(window.TraceDragBox.Visible);
+			var traceBox = Get<ChartBoxBase>(window, "TraceDragBox");
+			var box = traceBox.Bounds;
+			Assert.True(traceBox.Visible);
 			Drag(window, 0, new Point(box.Left + 20, box.Top + 20), new Point(box.Left + 80, box.Top + 60));
-			Assert.Equal(Offset(box.Location, 60, 40), window.TraceDragBox.Location);
-			Assert.Equal(ChartDragItemType.None, window.Dragging);
+			Assert.Equal(Offset(box.Location, 60, 40), traceBox.Location);
+			Assert.Equal(ChartDragItemType.None, Get<ChartDragItemType>(window, "Dragging"));
 		}
 
 		[Fact]
@@ -207,26 +219,26 @@ namespace PRIRONOR.Tests
 			MTSettings.CHART_IndSelectHighlight = true;
 			var window = Open(new MTLayoutChart { Symbol = "PBAR", Paintbars = { "Close > Open", "Close >" } });
 			Draw(Pane(window, 0));
-			var indicators = window.Charts[0].Indicators;
+			var indicators = Charts(window)[0].Indicators;
 			// Bar 2 closed above its open, bar 1 did not.
 			Mouse(window, 0, "MouseMove", At(window, 0, Bar(window, 1), 100));
-			Assert.Equal(-1, window.MouseOverLegend);
+			Assert.Equal(-1, AppFixture.Field<int>(window, "MouseOverLegend"));
 			Mouse(window, 0, "MouseMove", At(window, 0, Bar(window, 2), 101));
-			Assert.Equal(0, window.MouseOverLegend);
+			Assert.Equal(0, AppFixture.Field<int>(window, "MouseOverLegend"));
 			Assert.True(indicators[0].Indicator.Highlighted);
 
 			var legend = indicators[1].LegendRect;
 			Assert.NotEmpty(indicators[1].HasCompileErrors);
 			Mouse(window, 0, "MouseMove", new Point(legend.Left + 5, legend.Top + 5));
 			Assert.False(indicators[0].Indicator.Highlighted);
-			Assert.True(AppFixture.Pump(() => window.tipshown == indicators[1].HasCompileErrors));
+			Assert.True(AppFixture.Pump(() => Hint(window) == indicators[1].HasCompileErrors));
 
 			// The mouse leaves the chart: nothing stays highlighted or hinted.
 			Cursor.Position = new Point(window.Right + 50, window.Bottom + 50);
 			AppFixture.Call(Pane(window, 0), "OnMouseLeave", EventArgs.Empty);
-			Assert.Null(window.tipshown);
+			Assert.Null(Hint(window));
 			Assert.False(indicators[1].Indicator.Highlighted);
-			Assert.Equal(-1, window.MouseOverLegend);
+			Assert.Equal(-1, AppFixture.Field<int>(window, "MouseOverLegend"));
 		}
 
 		[Fact]
@@ -236,10 +248,10 @@ namespace PRIRONOR.Tests
 			Halts.SetHalt("HALT", "Halted: news pending");
 			var window = Open("HALT");
 			Draw(Pane(window, 0));
-			var halt = window.Charts[0].HaltRect;
+			var halt = Charts(window)[0].HaltRect;
 			Mouse(window, 0, "MouseMove", new Point(halt.Left + 3, halt.Top + 3));
-			Assert.Equal(-98, window.MouseOverLegend);
-			Assert.True(AppFixture.Pump(() => window.tipshown == "Halted: news pending"));
+			Assert.Equal(-98, AppFixture.Field<int>(window, "MouseOverLegend"));
+			Assert.True(AppFixture.Pump(() => Hint(window) == "Halted: news pending"));
 		}
 
 		[Fact]
@@ -253,13 +265,13 @@ namespace PRIRONOR.Tests
 				var p = At(window, pane, Bar(window, 2), 0);
 				p.Y = Plot(window, pane).Top + Plot(window, pane).Height / 3;
 				Mouse(window, pane, "MouseMove", p);
-				Assert.Equal(window.Charts[pane].ValueAxis.CalcPosPoint(p.Y).NiceFormat(), tip.Text);
-				Assert.Equal(pane, window.TraceChartIndex);
+				Assert.Equal(Charts(window)[pane].ValueAxis.CalcPosPoint(p.Y).NiceFormat(), tip.Text);
+				Assert.Equal(pane, Get<int>(window, "TraceChartIndex"));
 				foreach (int other in new[] { 0, 1 })
 				{
 					Draw(Pane(window, other));
-					Assert.Equal(p.X, window.OverlayVertLineX);
-					Assert.Equal(other == pane ? p.Y : -1, window.OverlayHorizLineY);
+					Assert.Equal(p.X, LineX(window));
+					Assert.Equal(other == pane ? p.Y : -1, AppFixture.Field<int>(window, "OverlayHorizLineY"));
 				}
 			}
 		}
@@ -271,8 +283,8 @@ namespace PRIRONOR.Tests
 			var window = new ChartWindow(new MTLayoutChart { Symbol = "NOTL" });
 			AppFixture.Call(AppFixture.Field<Steema.TeeChart.TChart>(window, "mainChart"), "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 30, 40, 0));
 			Assert.False(window.IsLoaded);
-			Assert.Equal(Point.Empty, window.MouseXY);
-			Assert.False(window.WindowIsTraceActivated);
+			Assert.Equal(Point.Empty, Get<Point>(window, "MouseXY"));
+			Assert.False(Get<bool>(window, "WindowIsTraceActivated"));
 			window.Dispose();
 		}
 
@@ -301,26 +313,26 @@ namespace PRIRONOR.Tests
 				var window = Open("PALR");
 				Draw(Pane(window, 0));
 				// Half way from the day's low to its high, 100; its label shows the alert's hint.
-				var label = Rectangle.Round(window.DisplayedAlerts.Single().Rect);
-				Assert.InRange(label.Top + label.Height / 2 - window.Charts[0].ValueAxis.CalcYPosValue(100), -1, 1);
+				var label = Rectangle.Round(Get<DisplayedAlertList>(window, "DisplayedAlerts").Single().Rect);
+				Assert.InRange(label.Top + label.Height / 2 - Charts(window)[0].ValueAxis.CalcYPosValue(100), -1, 1);
 				Mouse(window, 0, "MouseMove", new Point(label.Left + 5, label.Top + label.Height / 2));
-				Assert.True(AppFixture.Pump(() => window.tipshown == "Alert: Mid-range<BR>at " + 100.0.NiceFormat()));
-				Assert.True(window.Charts[0].Indicators.Last().Indicator.Highlighted);
+				Assert.True(AppFixture.Pump(() => Hint(window) == "Alert: Mid-range<BR>at " + 100.0.NiceFormat()));
+				Assert.True(Charts(window)[0].Indicators.Last().Indicator.Highlighted);
 
 				// Dragged up to 100.80 (on the tick grid), the alert is at 70% of the day's range.
-				var from = new Point(label.Left + 5, window.Charts[0].ValueAxis.CalcYPosValue(100));
-				Drag(window, 0, from, new Point(from.X, window.Charts[0].ValueAxis.CalcYPosValue(100.8)));
+				var from = new Point(label.Left + 5, Charts(window)[0].ValueAxis.CalcYPosValue(100));
+				Drag(window, 0, from, new Point(from.X, Charts(window)[0].ValueAxis.CalcYPosValue(100.8)));
 				Assert.Equal(70, _fx.App.AlertMgr.Alerts.Single(a => a.ID == "PALR1").MainPrice, 3);
 				// A fall from 101 to 100.50 crosses the new level, not the old one.
 				Quote(data, Monday.AddSeconds(190), 100.5, 102, 98);
 				var logged = _fx.App.AlertMgr.Log.Last();
 				Assert.StartsWith("Mid-range: PALR CrossingDown", logged.Desc);
-				Assert.True(AppFixture.Pump(() => window.ChartData.ChartCandles.Count == 5));
+				Assert.True(AppFixture.Pump(() => Data(window).ChartCandles.Count == 5));
 				Draw(Pane(window, 0));
-				var mark = Rectangle.Round(window.Charts[0].DisplayedAlertLog.Single().DispList.Single().Detect1);
+				var mark = Rectangle.Round(Charts(window)[0].DisplayedAlertLog.Single().DispList.Single().Detect1);
 				Mouse(window, 0, "MouseMove", new Point(mark.Left + 5, mark.Top + 5));
 				var shown = TimeZoneInfo.ConvertTimeFromUtc(Monday.AddSeconds(190), TimeZoneInfo.Local);
-				Assert.True(AppFixture.Pump(() => window.tipshown == $"Alert {shown:MMM d, HH:mm:ss}<BR><BR>{logged.Desc}"));
+				Assert.True(AppFixture.Pump(() => Hint(window) == $"Alert {shown:MMM d, HH:mm:ss}<BR><BR>{logged.Desc}"));
 			}
 			finally
 			{
@@ -372,21 +384,22 @@ namespace PRIRONOR.Tests
 			Trading("CAPH", window =>
 			{
 				Draw(Pane(window, 0));
-				var order = window.VTR.TradeCapsuleList.Single();
-				var position = window.VTR.PosCapsuleList.Single();
+				var capsules = Get<ChartTradeCapsules>(window, "VTR");
+				var order = capsules.TradeCapsuleList.Single();
+				var position = capsules.PosCapsuleList.Single();
 				Assert.Equal(new[] { 99, 100.0 }, new[] { order.PositionPrice, position.Price });
 				Mouse(window, 0, "MouseMove", Centre(order.RMove));
 				Assert.True(order.ButtonShowing);
-				Assert.True(AppFixture.Pump(() => window.tipshown == "Move Order Horizontally"));
+				Assert.True(AppFixture.Pump(() => Hint(window) == "Move Order Horizontally"));
 				Mouse(window, 0, "MouseMove", Centre(position.RClose));
 				Assert.False(order.ButtonShowing);
-				Assert.True(AppFixture.Pump(() => window.tipshown == "Close Position"));
+				Assert.True(AppFixture.Pump(() => Hint(window) == "Close Position"));
 				// The market order's fill, on Monday's second bar.
 				Draw(Pane(window, 0));
-				var fill = Rectangle.Round(window.ShowFills.Single().Bot);
+				var fill = Rectangle.Round(Get<List<FillMarker>>(window, "ShowFills").Single().Bot);
 				Assert.Equal(Pane(window, 0).Axes.Bottom.CalcXPosValue(Bar(window, 2)), fill.Left + 4);
 				Mouse(window, 0, "MouseMove", Centre(fill));
-				Assert.True(AppFixture.Pump(() => window.tipshown == "Bought 10 @ 100.00"));
+				Assert.True(AppFixture.Pump(() => Hint(window) == "Bought 10 @ 100.00"));
 			}, Buy(10), Buy(5, 99));
 		}
 
@@ -396,12 +409,13 @@ namespace PRIRONOR.Tests
 			Trading("CAPM", window =>
 			{
 				Draw(Pane(window, 0));
-				var order = window.VTR.TradeCapsuleList.Single();
-				var position = window.VTR.PosCapsuleList.Single();
+				var capsules = Get<ChartTradeCapsules>(window, "VTR");
+				var order = capsules.TradeCapsuleList.Single();
+				var position = capsules.PosCapsuleList.Single();
 				int orderX = order.XPixPos, positionX = position.XPixPos;
 				Drag(window, 0, Centre(order.RMove), Offset(Centre(order.RMove), -60, 0));
 				Assert.Equal(orderX - 60, order.XPixPos);
-				Assert.Equal(window.ChartData.ChartXToOrig(Pane(window, 0).Axes.Bottom.CalcPosPoint(orderX - 60)), order.XPos);
+				Assert.Equal(Data(window).ChartXToOrig(Pane(window, 0).Axes.Bottom.CalcPosPoint(orderX - 60)), order.XPos);
 				Drag(window, 0, Centre(position.RFilled), Offset(Centre(position.RFilled), 40, 0));
 				Assert.Equal(positionX + 40, position.XPixPos);
 				Assert.Equal(99, order.PositionPrice);
@@ -414,11 +428,11 @@ namespace PRIRONOR.Tests
 			// The chart opens before its tick comes from the market server.
 			Trading(new MTLayoutChart { Symbol = "CAPP", StreamerID = "TORREREN" }, window =>
 			{
-				Assert.True(AppFixture.Pump(() => window.ChartData.ChartCandles.Count == 1));
+				Assert.True(AppFixture.Pump(() => Data(window).ChartCandles.Count == 1));
 				Draw(Pane(window, 0));
-				var axis = window.Charts[0].ValueAxis;
+				var axis = Charts(window)[0].ValueAxis;
 				double min = axis.Minimum;
-				var order = window.VTR.TradeCapsuleList.Single();
+				var order = Get<ChartTradeCapsules>(window, "VTR").TradeCapsuleList.Single();
 				// At the bottom edge the capsule would be cut off: the axis takes it in.
 				Drag(window, 0, Centre(order.REnter), new Point(Centre(order.REnter).X, Plot(window, 0).Bottom));
 				double price = order.PositionPrice;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
+using PRIRONOR.Shared;
 using PRIRONOR.StoredData;
 using PRIRONOR.Stubs;
 using PRIRONOR.Util;
@@ -62,10 +63,19 @@ namespace PRIRONOR.Tests
 		private ChartWindow Open(string symbol, long candleSize = TimeSpan.TicksPerMinute, int candleTicks = 0) =>
 			(ChartWindow)_fx.App.OpenContentWindow(new MTLayoutChart { Symbol = symbol, CandleSize = candleSize, CandleTicks = candleTicks });
 
-		private static TChart Pane(ChartWindow window, int index) => window.Charts[index].TheChart;
+		/// <summary>
+		/// The window's private property of that name.
+		/// </summary>
+		private static T Get<T>(ChartWindow window, string name) => (T)AppFixture.Call(window, "get_" + name);
+
+		private static ChartPaneList Charts(ChartWindow window) => Get<ChartPaneList>(window, "Charts");
+
+		private static ChartDataObject Data(ChartWindow window) => Get<ChartDataObject>(window, "ChartData");
+
+		private static TChart Pane(ChartWindow window, int index) => Charts(window)[index].TheChart;
 
 		private static double[][] Bars(ChartWindow window) =>
-			window.ChartData.ChartCandles.Select(c => new[] { c.Open, c.High, c.Low, c.Close, c.Volume }).ToArray();
+			Data(window).ChartCandles.Select(c => new[] { c.Open, c.High, c.Low, c.Close, c.Volume }).ToArray();
 
 		/// <summary>
 		/// Moves the mouse (and the screen's pointer) onto a pane over a bar, as the user does.
@@ -73,7 +83,7 @@ namespace PRIRONOR.Tests
 		private static void MoveTo(ChartWindow window, int pane, int bar)
 		{
 			var chart = Pane(window, pane);
-			int x = chart.Axes.Bottom.CalcXPosValue(window.ChartData.IndexToX(bar));
+			int x = chart.Axes.Bottom.CalcXPosValue(Data(window).IndexToX(bar));
 			int y = chart.Chart.AdjustedChartRect.Top + chart.Chart.AdjustedChartRect.Height / 3;
 			Cursor.Position = chart.PointToScreen(new Point(x, y));
 			AppFixture.Call(chart, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, x, y, 0));
@@ -92,22 +102,30 @@ namespace PRIRONOR.Tests
 		/// </summary>
 		private static bool BoxShows(ChartWindow window, Bitmap painted, int centreX, int y, params string[] lines)
 		{
-			int lineHeight = Convert.ToInt32("A".Measure(window.OverFontBold).Height);
-			int width = lines.Max(l => Convert.ToInt32(l.Measure(window.OverFontNormal).Width)) + 3;
-			int x = Math.Min(Math.Max(0, centreX - width / 2), window.Charts[0].TheChart.Chart.AdjustedChartRect.Right - width);
+			var font = AppFixture.Field<Font>(window, "OverFontNormal");
+			int lineHeight = LineHeight(window);
+			int width = lines.Max(l => Convert.ToInt32(l.Measure(font).Width)) + 3;
+			int x = Math.Min(Math.Max(0, centreX - width / 2), Pane(window, 0).Chart.AdjustedChartRect.Right - width);
 			using (var expected = new Bitmap(painted.Width, painted.Height))
 			using (var g = Graphics.FromImage(expected))
 			{
-				g.FillRectangle(window.OverBackBrush, x, y, width, lineHeight * lines.Length);
-				g.DrawRectangle(window.OverBackPen, x, y, width, lineHeight * lines.Length);
+				g.FillRectangle(AppFixture.Field<Brush>(window, "OverBackBrush"), x, y, width, lineHeight * lines.Length);
+				g.DrawRectangle(AppFixture.Field<Pen>(window, "OverBackPen"), x, y, width, lineHeight * lines.Length);
 				for (int i = 0; i < lines.Length; i++)
-					g.DrawString(lines[i], window.OverFontNormal, window.OverFontBrush, x + (width - Convert.ToInt32(lines[i].Measure(window.OverFontNormal).Width)) / 2, y + lineHeight * i);
+					g.DrawString(lines[i], font, AppFixture.Field<Brush>(window, "OverFontBrush"), x + (width - Convert.ToInt32(lines[i].Measure(font).Width)) / 2, y + lineHeight * i);
 				for (int px = x; px <= Math.Min(x + width, painted.Width - 1); px++)
 					for (int py = y; py <= Math.Min(y + lineHeight * lines.Length, painted.Height - 1); py++)
 						if (expected.GetPixel(px, py) != painted.GetPixel(px, py)) return false;
 			}
 			return true;
 		}
+
+		private static int LineHeight(ChartWindow window) => Convert.ToInt32("A".Measure(AppFixture.Field<Font>(window, "OverFontBold")).Height);
+
+		/// <summary>
+		/// Where the trace's line down the panes is painted.
+		/// </summary>
+		private static int LineX(ChartWindow window) => AppFixture.Field<int>(window, "OverlayVertLineX");
 
 		private static string[] Shown(DateTime utc)
 		{
@@ -131,17 +149,17 @@ namespace PRIRONOR.Tests
 			}, Bars(window));
 			// Monday's first bar follows Friday's last one on the chart's time axis, and maps back
 			// to its real time.
-			var candles = window.ChartData.ChartCandles;
+			var candles = Data(window).ChartCandles;
 			Assert.Equal(60000, candles[1].Timestamp - candles[0].Timestamp);
-			Assert.Equal(Monday.Ticks, window.ChartData.ChartXToOrig(candles[1].Timestamp));
-			Assert.Equal(new[] { 98, 102.0 }, new[] { window.ChartData.Offsets[0].DayLow, window.ChartData.Offsets[1].DayHigh });
+			Assert.Equal(Monday.Ticks, Data(window).ChartXToOrig(candles[1].Timestamp));
+			Assert.Equal(new[] { 98, 102.0 }, new[] { Data(window).Offsets[0].DayLow, Data(window).Offsets[1].DayHigh });
 
 			AddTick(data, Monday.AddSeconds(160), 103, 5);
 			Assert.True(AppFixture.Pump(() => candles.Last().Close == 103));
 			Assert.Equal(new[] { 101, 103, 101, 103, 45.0 }, Bars(window).Last());
-			Assert.Equal(4, window.Charts.MainSeries.Count);
+			Assert.Equal(4, Charts(window).MainSeries.Count);
 			AddTick(data, Monday.AddSeconds(185), 102.5, 1);
-			Assert.True(AppFixture.Pump(() => window.Charts.MainSeries.Count == 5));
+			Assert.True(AppFixture.Pump(() => Charts(window).MainSeries.Count == 5));
 			Assert.Equal(new[] { 102.5, 102.5, 102.5, 102.5, 1.0 }, Bars(window).Last());
 		}
 
@@ -184,7 +202,7 @@ namespace PRIRONOR.Tests
 				foreach (var window in new[] { minute, ticks })
 				{
 					Draw(Pane(window, 0));
-					Assert.InRange(window.ChartData.IndexToX(1), Pane(window, 0).Axes.Bottom.Minimum, Pane(window, 0).Axes.Bottom.Maximum);
+					Assert.InRange(Data(window).IndexToX(1), Pane(window, 0).Axes.Bottom.Minimum, Pane(window, 0).Axes.Bottom.Maximum);
 				}
 			});
 		}
@@ -194,7 +212,7 @@ namespace PRIRONOR.Tests
 		{
 			Store("TCKS");
 			var window = Open("TCKS", candleTicks: 2);
-			Assert.False(window.ChartData.ChartIsTimeBased);
+			Assert.False(Data(window).ChartIsTimeBased);
 			Assert.Equal(new[]
 			{
 				new[] { 98, 98.5, 98, 98.5, 10 },
@@ -202,7 +220,7 @@ namespace PRIRONOR.Tests
 				new[] { 99.5, 100.5, 99.5, 100.5, 30 },
 				new[] { 102, 102, 101, 101, 70.0 },
 			}, Bars(window));
-			Assert.Equal(3, window.Charts.MainSeries.XValues.Last());
+			Assert.Equal(3, Charts(window).MainSeries.XValues.Last());
 		}
 
 		[Fact]
@@ -211,21 +229,21 @@ namespace PRIRONOR.Tests
 			Store("TRCE");
 			foreach (var window in new[] { Open("TRCE"), Open("TRCE", candleTicks: 2) })
 			{
-				bool ticks = !window.ChartData.ChartIsTimeBased;
+				bool ticks = !Data(window).ChartIsTimeBased;
 				var main = Pane(window, 0);
-				int lineHeight = Convert.ToInt32("A".Measure(window.OverFontBold).Height);
+				int lineHeight = LineHeight(window);
 				MoveTo(window, 0, 2);
-				Assert.Equal(2, window.TraceIndex);
+				Assert.Equal(2, Get<int>(window, "TraceIndex"));
 				var painted = Draw(main);
 				var expected = Shown(ticks ? Monday.AddSeconds(50) : Monday.AddSeconds(60));
-				Assert.True(BoxShows(window, painted, window.OverlayVertLineX, main.Height - lineHeight * 2, expected));
-				Assert.False(BoxShows(window, painted, window.OverlayVertLineX, main.Height - lineHeight * 2, Shown(Monday)));
+				Assert.True(BoxShows(window, painted, LineX(window), main.Height - lineHeight * 2, expected));
+				Assert.False(BoxShows(window, painted, LineX(window), main.Height - lineHeight * 2, Shown(Monday)));
 
 				// On the volume pane, with the pointer below the main pane, the box takes the top row.
 				MoveTo(window, 1, 3);
 				var volume = Draw(Pane(window, 1));
-				Assert.True(BoxShows(window, volume, window.OverlayVertLineX, 0, Shown(ticks ? Monday.AddSeconds(80) : Monday.AddSeconds(120))));
-				Assert.False(BoxShows(window, Draw(main), window.OverlayVertLineX, main.Height - lineHeight * 2, Shown(Monday.AddSeconds(120))));
+				Assert.True(BoxShows(window, volume, LineX(window), 0, Shown(ticks ? Monday.AddSeconds(80) : Monday.AddSeconds(120))));
+				Assert.False(BoxShows(window, Draw(main), LineX(window), main.Height - lineHeight * 2, Shown(Monday.AddSeconds(120))));
 			}
 		}
 
@@ -236,27 +254,26 @@ namespace PRIRONOR.Tests
 			var window = Open("DRAW");
 			var main = Pane(window, 0);
 			// One pixel is one second on the bottom axis, so the drawing's ends are the bars' times.
-			main.Axes.Bottom.Minimum = window.ChartData.ChartCandles[0].Timestamp - 60000;
+			main.Axes.Bottom.Minimum = Data(window).ChartCandles[0].Timestamp - 60000;
 			main.Axes.Bottom.Maximum = main.Axes.Bottom.Minimum + main.Chart.AdjustedChartRect.Width * 1000.0;
 			MoveTo(window, 0, 3);
 			var painted = Draw(main);
 			string price = 101.0.NiceFormat();
 			Assert.Equal(new[] { ("Time", Shown(Monday.AddSeconds(120))[1]), ("Open", price), ("High", price), ("Low", price), ("Close", price), ("Volume", "40") },
-				window.TraceDragBox.Lines.Skip(1).Select(l => (l.Item1, l.Item2)));
-			var inside = window.TraceDragBox.Bounds;
+				Get<ChartBoxBase>(window, "TraceDragBox").Lines.Skip(1).Select(l => (l.Item1, l.Item2)));
+			var inside = Get<ChartBoxBase>(window, "TraceDragBox").Bounds;
 			Assert.Equal(Color.LightYellow.ToArgb(), painted.GetPixel(inside.Right - 2, inside.Bottom - 2).ToArgb());
 
 			// Point 1 of a line is moved to the traced bar: the other end gets its time box and the
 			// moved end its time with the difference, 2 minutes and 2 bars.
 			var line = new ChartDrawItem_Line();
-			line.PixelCoord[0] = new PointF(main.Axes.Bottom.CalcXPosValue(window.ChartData.IndexToX(1)), 50);
-			line.PixelCoord[1] = new PointF(window.OverlayVertLineX, 60);
-			window.DrawingItem = line;
-			window.IsDrawingItem = true;
-			window.DrawingItemPoint = 1;
+			line.PixelCoord[0] = new PointF(main.Axes.Bottom.CalcXPosValue(Data(window).IndexToX(1)), 50);
+			line.PixelCoord[1] = new PointF(LineX(window), 60);
+			AppFixture.Call(window, "set_DrawingItem", line);
+			AppFixture.Call(window, "set_IsDrawingItem", true);
+			AppFixture.SetField(window, "DrawingItemPoint", 1);
 			painted = Draw(main);
-			int lineHeight = Convert.ToInt32("A".Measure(window.OverFontBold).Height);
-			Assert.True(BoxShows(window, painted, window.OverlayVertLineX, main.Height - lineHeight * 3, Shown(Monday.AddSeconds(120)).Concat(new[] { "Δ 2:00 (2b)" }).ToArray()));
+			Assert.True(BoxShows(window, painted, LineX(window), main.Height - LineHeight(window) * 3, Shown(Monday.AddSeconds(120)).Concat(new[] { "Δ 2:00 (2b)" }).ToArray()));
 		}
 
 		[Fact]
@@ -267,7 +284,7 @@ namespace PRIRONOR.Tests
 			var before = Draw(Pane(window, 0));
 			MoveTo(window, 0, 0);
 			var after = Draw(Pane(window, 0));
-			Assert.Equal(-1, window.TraceIndex);
+			Assert.Equal(-1, Get<int>(window, "TraceIndex"));
 			for (int x = 0; x < before.Width; x += 3)
 				for (int y = 0; y < before.Height; y += 3)
 					Assert.Equal(before.GetPixel(x, y), after.GetPixel(x, y));

@@ -171,7 +171,7 @@ PELT,2024-03-01T05:00:03.200Z,10.10,400,10.09,10.11,100,100
 			streamer.AddSymbol("PELT", StreamerSymbolSubType.L1);
 			Assert.True(AppFixture.Pump(() => sd.NumTicks == 1));	// the first trade, before the chart opens
 			var chart = (ChartWindow)_f.App.OpenContentWindow(new MTLayoutChart { Symbol = "PELT", StreamerID = "TORREREN" });
-			var candles = chart.ChartData.ChartCandles;
+			var candles = ((ChartDataObject)AppFixture.Call(chart, "get_ChartData")).ChartCandles;
 			Assert.True(AppFixture.Pump(() => candles.Last().Close == 10.10));
 			Assert.Equal(1100, candles.Last().Volume);
 			Assert.Equal(new[] { 10f, 10.2f, 10.1f }, Enumerable.Range(0, sd.NumTicks).Select(i => sd.GetTick(i).Price));

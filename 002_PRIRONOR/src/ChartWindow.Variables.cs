@@ -18,11 +18,11 @@ namespace PRIRONOR
 		/// <summary>
 		/// The chart's data; null until the window has loaded.
 		/// </summary>
-		public ChartDataObject ChartData { get; private set; }
+		private ChartDataObject ChartData { get; set; }
 		/// <summary>
 		/// The panes: the main price pane first, then the indicator panes.
 		/// </summary>
-		public ChartPaneList Charts { get; private set; }
+		private ChartPaneList Charts { get; set; }
 		public TChart TheBaseChart => Charts?[0].TheChart ?? mainChart;
 		/// <summary>
 		/// The chart a drawing or zoom started on.
@@ -54,7 +54,7 @@ namespace PRIRONOR
 		/// <summary>
 		/// How many bars the window shows at a time.
 		/// </summary>
-		public int VisibleBars { get; set; } = 60;
+		private int VisibleBars { get; set; } = 60;
 		#endregion
 
 		#region Trace
@@ -84,7 +84,7 @@ namespace PRIRONOR
 		/// <summary>
 		/// The bar under the trace; -1 for none.
 		/// </summary>
-		public int TraceIndex { get; set; } = -1;
+		private int TraceIndex { get; set; } = -1;
 		/// <summary>
 		/// The last tick of the bar under the trace.
 		/// </summary>
@@ -101,8 +101,8 @@ namespace PRIRONOR
 		/// <summary>
 		/// The pane the trace is on.
 		/// </summary>
-		public int TraceChartIndex { get; set; }
-		public ChartBoxBase TraceDragBox { get; } = new ChartBoxBase(ChartDragItemType.TraceBox);
+		private int TraceChartIndex { get; set; }
+		private ChartBoxBase TraceDragBox { get; } = new ChartBoxBase(ChartDragItemType.TraceBox);
 		public IEnumerable<ChartBoxBase> DragBoxes => new[] { TraceDragBox };
 		public int MinBoxWidth = 110;
 		public int MinBoxHeight = 40;
@@ -110,26 +110,26 @@ namespace PRIRONOR
 		/// The trace link group's colour; 0 for none.
 		/// </summary>
 		public int TraceLinkColor { get; set; }
-		public bool WindowIsTraceActivated { get; set; }
+		private bool WindowIsTraceActivated { get; set; }
 		/// <summary>
 		/// Where the trace lines are painted; -1 for none.
 		/// </summary>
-		public int OverlayVertLineX = -1;
-		public int OverlayHorizLineY = -1;
+		private int OverlayVertLineX = -1;
+		private int OverlayHorizLineY = -1;
 		/// <summary>
 		/// The time conversion caches (see TimeConvert.UTCToLocal).
 		/// </summary>
 		public int OverlayTimeIndex;
 		public int DataUpdateConvertIndex;
-		public Font OverFontBold = new Font("Arial", 8f, FontStyle.Bold);
-		public Font OverFontNormal = new Font("Arial", 8f);
-		public Brush OverFontBrush = Brushes.Black;
-		public Brush OverBackBrush = new SolidBrush(Color.FromArgb(255, 255, 225));
-		public Pen OverBackPen = Pens.DimGray;
+		private Font OverFontBold = new Font("Arial", 8f, FontStyle.Bold);
+		private Font OverFontNormal = new Font("Arial", 8f);
+		private Brush OverFontBrush = Brushes.Black;
+		private Brush OverBackBrush = new SolidBrush(Color.FromArgb(255, 255, 225));
+		private Pen OverBackPen = Pens.DimGray;
 		#endregion
 
 		#region Mouse
-		public Point MouseXY { get; set; }
+		private Point MouseXY { get; set; }
 		public bool MouseOnChart { get; set; }
 		public int MouseTraceIndex { get; set; } = -1;
 		/// <summary>
@@ -143,20 +143,20 @@ namespace PRIRONOR
 		/// Where the mouse went down last.
 		/// </summary>
 		public int[] LastMouseDown = new int[2];
-		public bool DragScrolling { get; set; }
+		private bool DragScrolling { get; set; }
 		public int DragScrollStartPixX;
 		public double DragScrollStartPos;
 		public double DragScrollSpan;
-		public bool IsAxisDragging { get; set; }
+		private bool IsAxisDragging { get; set; }
 		public bool PendingAxisDragging { get; set; }
 		public Point AxisDraggingPoint { get; set; }
 		public Rectangle AxisDraggerRect;
 		public bool MouseOverAxisDragger { get; set; }
 		public bool MouseOverAxis { get; set; }
 		public Rectangle MouseOverAxisRect { get; set; }
-		public bool DragZooming { get; set; }
-		public ChartXY ZoomStart;
-		public ChartXY ZoomEnd;
+		private bool DragZooming { get; set; }
+		private ChartXY ZoomStart;
+		private ChartXY ZoomEnd;
 		/// <summary>
 		/// The box around the mouse-down point that the mouse must leave before a drag starts.
 		/// </summary>
@@ -173,13 +173,13 @@ namespace PRIRONOR
 		/// <summary>
 		/// The drawing being made or edited (a copy of its pane's item); null for none.
 		/// </summary>
-		public ChartDrawItem DrawingItem { get; set; }
-		public bool IsDrawingItem { get; set; }
+		private ChartDrawItem DrawingItem { get; set; }
+		private bool IsDrawingItem { get; set; }
 		public bool PendingDrawingItem { get; set; }
 		/// <summary>
 		/// The point of the drawing being moved: 5 moves the whole item, 10 rotates it.
 		/// </summary>
-		public int DrawingItemPoint;
+		private int DrawingItemPoint;
 		/// <summary>
 		/// The drawing's index in its pane; -1 while it is being made.
 		/// </summary>
@@ -201,7 +201,7 @@ namespace PRIRONOR
 		#endregion
 
 		#region Alerts, beads, interest tree
-		public DisplayedAlertList DisplayedAlerts { get; } = new DisplayedAlertList();
+		private DisplayedAlertList DisplayedAlerts { get; } = new DisplayedAlertList();
 		public ChartPriceAlert DraggingAlert { get; set; }
 		public double DraggingAlertStartPrice;
 		public int DraggingAlertStartY;
@@ -228,8 +228,8 @@ namespace PRIRONOR
 		/// <summary>
 		/// The chart's order and position capsules.
 		/// </summary>
-		public ChartTradeCapsules VTR { get; } = new ChartTradeCapsules();
-		public ChartDragItemType Dragging { get; set; }
+		private ChartTradeCapsules VTR { get; } = new ChartTradeCapsules();
+		private ChartDragItemType Dragging { get; set; }
 		public Rectangle DraggingRectangle { get; set; }
 		public Point DraggingStart { get; set; }
 		public bool IsDraggingCapsulePlacement;
@@ -265,7 +265,7 @@ namespace PRIRONOR
 		public int PriceUnderMouseY { get; set; }
 		public bool TradeShowPos = true;
 		public bool TradeShowFilledTrans = true;
-		public List<FillMarker> ShowFills { get; } = new List<FillMarker>();
+		private List<FillMarker> ShowFills { get; } = new List<FillMarker>();
 		public BorrowInfo Borrow { get; } = new BorrowInfo();
 		#endregion
 
@@ -306,7 +306,7 @@ namespace PRIRONOR
 		/// <summary>
 		/// The hint showing; null or empty for none.
 		/// </summary>
-		public string tipshown;
+		private string tipshown;
 		public string HintToShow { get; set; }
 		public Rectangle HintRect { get; set; }
 		public Control HintControl { get; set; }
@@ -327,7 +327,7 @@ namespace PRIRONOR
 		/// The legend under the mouse: an indicator's index, -1 none, -99 the news box, -98 the
 		/// borrow or halt box; on pane MouseOverLegendChartNum (-100 none).
 		/// </summary>
-		public int MouseOverLegend = -1;
+		private int MouseOverLegend = -1;
 		public int MouseOverLegendChartNum = -100;
 		public bool MouseInLegend { get; set; }
 		public bool PriceToolTipShown { get; set; }

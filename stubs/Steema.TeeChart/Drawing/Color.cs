@@ -2,7 +2,7 @@
 namespace Steema.TeeChart.Drawing
 {
 	/// <summary>
-	/// A colour as the chart library hands it out; converts to and from System.Drawing.Color.
+	/// A colour as the chart library hands it out; converts from System.Drawing.Color.
 	/// </summary>
 	public struct Color
 	{
@@ -14,7 +14,5 @@ namespace Steema.TeeChart.Drawing
 		}
 
 		public static implicit operator Color(System.Drawing.Color value) => new Color(value);
-
-		public static implicit operator System.Drawing.Color(Color color) => color.value;
 	}
 }
