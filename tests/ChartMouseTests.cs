@@ -337,6 +337,8 @@ namespace PRIRONOR.Tests
 			finally
 			{
 				_fx.App.AlertMgr.RemoveAlert("PALR1");
+				// The data streamer the alert subscribed at goes with it.
+				_fx.App.StreamSys.GetStreamer("TORREREN", null, null, true, "test").Dispose();
 			}
 		}
 
