@@ -26,7 +26,7 @@ namespace PRIRONOR.APIServer
 
 		public APIServer()
 		{
-			// The command names are the handlers' names without "Process".
+			// The command names are the handlers' names without "Process"; NewOrder and ModifyOrder both go to ProcessSendTrade.
 			_commands = new Dictionary<string, Action<string, string, CommQueueItem, JObject>>(StringComparer.OrdinalIgnoreCase)
 			{
 				{ "SetLimitToCloseExpireTime", ProcessSetLimitToCloseExpireTime },

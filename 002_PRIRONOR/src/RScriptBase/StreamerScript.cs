@@ -133,8 +133,8 @@ namespace PRIRONOR.RScriptBase
 
 		/// <summary>
 		/// Sends the credentials to the sign-in service and sets the streamer's state from its
-		/// reply: LoggedIn when accepted; when refused INITIALIZED, and ErrorState when there is no
-		/// usable reply, both paused.
+		/// reply: LoggedIn when accepted; ErrorState when the reply is empty; INITIALIZED otherwise
+		/// (refused, or a reply without ResponseStatus); paused but when accepted.
 		/// </summary>
 		private void Login(string credentials, string secret)
 		{

@@ -14,7 +14,7 @@ namespace PRIRONOR.RScriptBase
 	public static class TORREREN_SharedData
 	{
 		/// <summary>
-		/// True once the program has logged in through TORREREN; only then is there an HTB schedule.
+		/// Set when the program tries the TORREREN login, whatever its result; only then is there an HTB schedule.
 		/// </summary>
 		public static bool IsTorrerenApp;
 		/// <summary>

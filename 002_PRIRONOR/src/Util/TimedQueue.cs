@@ -1,7 +1,8 @@
 namespace PRIRONOR.Util
 {
 	/// <summary>
-	/// A queue of events that keeps only those of the last period, at most a number of them.
+	/// Holds the limits a window's flashes were given (a count and a period in ms); it keeps
+	/// nothing else and nothing reads them.
 	/// </summary>
 	public class TimedQueue
 	{
