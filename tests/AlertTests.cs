@@ -87,7 +87,7 @@ namespace PRIRONOR.Tests
 		private string[] Triggers()
 		{
 			_f.App.DoActions();
-			var shown = NotifyManager.Events.Where(e => e.Payload is AlertTriggerPayload).ToList();
+			var shown = Popups().Select(w => AppFixture.Field<TBNotifyEventGeneral>(w, "_event")).ToList();
 			NotifyManager.RemoveEvent(e => e.Payload is AlertTriggerPayload);
 			return shown.Select(e => (AlertTriggerPayload)e.Payload).Select(p => string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}{3}", p.Key,
 				p.AlertType.ToString().Replace("RangePercent", "").Replace("PivotPoint", ""), p.Tag == null ? "" : $"{p.Tag} {p.RefValue:0.##} ", p.TriggerValue)).ToArray();
@@ -131,7 +131,7 @@ namespace PRIRONOR.Tests
 
 			Feed("XRA", Tue.AddMinutes(10), 100);
 			_f.App.DoActions();
-			var shown = NotifyManager.Events.Single(e => e.Payload is AlertTriggerPayload);
+			var shown = AppFixture.Field<TBNotifyEventGeneral>(Popups().Single(), "_event");
 			Assert.Equal("CYVAVEX - Alert: Mid-range", shown.NotifyTitle);
 			Assert.Equal("XRA CrossingDownRangePercent at 100", shown.NotifyContent);
 			Assert.Equal(100f, ((AlertTriggerPayload)shown.Payload).TriggerQuote.Price);

@@ -1,12 +1,13 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
 using System.Drawing;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using PRIRONOR.Charting;
 using PRIRONOR.Config;
-using PRIRONOR.HelpProvider;
 using PRIRONOR.Shared;
 using PRIRONOR.TaskbarNotifier;
 using PRIRONOR.Trading;
@@ -50,21 +51,29 @@ namespace PRIRONOR.Tests
 		[Fact]
 		public void LinksReachTheHelpSystemAndSiteLoginsOpenTheAppUrl()
 		{
+			// With no URL handler here, the shell runs an http URL as a program on the PATH: each page is a script noting it was opened.
+			string browser = Path.Combine(_fixture.Root, "browser"), opened = Path.Combine(browser, "opened");
+			foreach (string page in new[] { "help/Charts", "help/Scans", "login" })
+			{
+				string file = Path.Combine(browser, "http:", "helptest", page);
+				Directory.CreateDirectory(Path.GetDirectoryName(file));
+				File.WriteAllText(file, $"#!/bin/sh\necho {page} >> {opened}\n");
+				Process.Start("chmod", "+x " + file).WaitForExit();
+			}
+			Environment.SetEnvironmentVariable("PATH", browser + ":" + Environment.GetEnvironmentVariable("PATH"));
+			string appURL = MTSettings.AppURL;
 			using (var form = new Form())
 			{
 				var label = new LinkLabel();
 				form.Controls.Add(label);
+				MTSettings.AppURL = "http://helptest/";
 				App.LinkClicked(label, "HELP:Charts");
-				Assert.Equal("Charts", HelpSystem.Current.LastHelpID);
-
 				App.LinkLabel_LinkClicked(null, new C1.Win.C1SuperTooltip.C1SuperLabelLinkClickedEventArgs("HELP:Scans"));
-				Assert.Equal("Scans", HelpSystem.Current.LastHelpID);
-
-				string appURL = MTSettings.AppURL;
-				MTSettings.AppURL = "HELP:Home";
+				MTSettings.AppURL = "http://helptest/login";
 				App.LinkClicked(null, "SITELOGIN:QUOTEMEDIA");
 				MTSettings.AppURL = appURL;
-				Assert.Equal("Home", HelpSystem.Current.LastHelpID);
+				Assert.True(AppFixture.Pump(() => File.Exists(opened) && File.ReadAllLines(opened).Length == 3));
+				Assert.Equal(new[] { "help/Charts", "help/Scans", "login" }, File.ReadAllLines(opened).OrderBy(l => l));
 
 				// A link is marked visited only when it was handled.
 				label.Links.Clear();
@@ -74,6 +83,12 @@ namespace PRIRONOR.Tests
 				Assert.False(App.LinkClicked(label, null));
 			}
 		}
+
+		/// <summary>
+		/// The notifications of the popups on show with the payload.
+		/// </summary>
+		private static TBNotifyEventGeneral[] Shown(object payload) =>
+			Application.OpenForms.OfType<TaskbarNotifierWindow>().Select(w => AppFixture.Field<TBNotifyEventGeneral>(w, "_event")).Where(e => e.Payload == payload).ToArray();
 
 		[Fact]
 		public void ScriptNotificationsArePoppedUpReplacedAndOpenTheSourcesTab()
@@ -85,9 +100,9 @@ namespace PRIRONOR.Tests
 				var rec = new ScriptPrompt.NotificationEventRec { StreamerID = "TORREREN", EventID = "E1", Title = "Halt", Message = "SPY halted", DelayStaying = 60000, CloseExisting = true };
 				ScriptPrompt.Notify(rec);
 				// Queued for the main thread, not shown on the script's thread.
-				Assert.DoesNotContain(NotifyManager.Events, e => e.Payload == rec);
+				Assert.Empty(Shown(rec));
 				App.DoActions();
-				var shown = Assert.Single(NotifyManager.Events, e => e.Payload == rec);
+				var shown = Assert.Single(Shown(rec));
 				Assert.Equal("CYVAVEX - Halt", shown.NotifyTitle);
 				Assert.Equal("Torreren:  SPY halted", shown.NotifyContent);
 				Assert.Equal(60000, shown.DelayStaying);
@@ -95,13 +110,13 @@ namespace PRIRONOR.Tests
 				var again = new ScriptPrompt.NotificationEventRec { StreamerID = "TORREREN", EventID = "E1", Title = "Halt", Message = "SPY still halted", CloseExisting = true };
 				ScriptPrompt.Notify(again);
 				App.DoActions();
-				Assert.DoesNotContain(NotifyManager.Events, e => e.Payload == rec);
-				var replaced = Assert.Single(NotifyManager.Events, e => e.Payload == again);
+				Assert.Empty(Shown(rec));
+				var replaced = Assert.Single(Shown(again));
 				Assert.Equal(TBNotifyEventGeneral.DefaultDelayStaying, replaced.DelayStaying);
 
 				// Without a URL to open, a click shows the dashboard's sources.
 				AppFixture.Call(replaced, "OnUserAction", "ContentClick");
-				Assert.Equal(DashboardTab.Sources, dashboard.Controls.OfType<DashboardUC>().Single().CurrentTab);
+				Assert.Equal((int)DashboardTab.Sources, AppFixture.Field<TabControl>(dashboard.Controls.OfType<DashboardUC>().Single(), "tabControl").SelectedIndex);
 				NotifyManager.RemoveEvent(e => true);
 				dashboardProperty.SetValue(App, null);
 			}
@@ -165,9 +180,11 @@ namespace PRIRONOR.Tests
 				var button = AppFixture.Field<Button>(dashboard.Controls.OfType<DashboardUC>().Single(), "btnHtbLocateTest");
 				button.PerformClick();
 				button.PerformClick();
-				Assert.Single(TaskDialog.TaskDialog.OpenEventIDs, id => id == "DASHBOARDTEST");
-				foreach (var dialog in Application.OpenForms.OfType<TaskDialog.TaskDialog>().ToList()) dialog.Close();
-				Assert.Empty(TaskDialog.TaskDialog.OpenEventIDs);
+				Assert.Single(Application.OpenForms.OfType<TaskDialog.TaskDialog>());
+				Application.OpenForms.OfType<TaskDialog.TaskDialog>().Single().Close();
+				// Closed, its EventID is free: the test shows its dialog again.
+				button.PerformClick();
+				Assert.Single(Application.OpenForms.OfType<TaskDialog.TaskDialog>()).Close();
 			}
 			MTSettings.IsCoreDeveloperBASE = false;
 			using (var dashboard = new MTDashboard())

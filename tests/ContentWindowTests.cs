@@ -169,10 +169,11 @@ namespace PRIRONOR.Tests
 
 			Assert.Null(APIServer.APIServer.CurrentServer);
 			window.SendInfoToAPI(new JObject { ["id"] = 1 });
-			var server = APIServer.APIServer.StartServer(0);
+			int port = AppFixture.FreePort();
+			APIServer.APIServer.StartServer(port);
 			try
 			{
-				using (var client = new APIClient(server.Port))
+				using (var client = new APIClient(port))
 				{
 					client.Ask(new { cmd = "EnumDataStreamers" });
 					window.SendInfoToAPI(new JObject { ["id"] = 2 });

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -115,7 +116,7 @@ namespace PRIRONOR.Tests
 		{
 			var queue = new ByteBufferQueue();
 			Assert.True(await NewInstance().GETStreaming(_url + "stream", queue));
-			Assert.Equal(LocalHttpServer.StreamBytes, queue.DequeueAll());
+			Assert.Equal(LocalHttpServer.StreamBytes, AppFixture.Field<Queue<byte>>(queue, "_queue"));
 		}
 
 		[Fact]
@@ -129,7 +130,7 @@ namespace PRIRONOR.Tests
 			try
 			{
 				Assert.True(await http.GETStreamingFromFile(file, queue));
-				Assert.Equal(data, queue.DequeueAll());
+				Assert.Equal(data, AppFixture.Field<Queue<byte>>(queue, "_queue"));
 			}
 			finally { File.Delete(file); }
 			Assert.False(await http.GETStreamingFromFile(file, queue));

@@ -36,12 +36,7 @@ namespace PRIRONOR.APIServer
 		}
 
 		/// <summary>
-		/// The port the server listens on.
-		/// </summary>
-		public int Port { get; private set; }
-
-		/// <summary>
-		/// Listens on 127.0.0.1 at the port (0 takes a free one) and starts the reader, dispatcher
+		/// Listens on 127.0.0.1 at the port and starts the reader, dispatcher
 		/// and writer threads.
 		/// </summary>
 		public void Start(int port)
@@ -49,7 +44,6 @@ namespace PRIRONOR.APIServer
 			_stop = new CancellationTokenSource();
 			_listener = new TcpListener(IPAddress.Loopback, port);
 			_listener.Start();
-			Port = ((IPEndPoint)_listener.LocalEndpoint).Port;
 			StartThread(AcceptLoop, "API accept");
 			StartThread(DispatchLoop, "API dispatch");
 			StartThread(WriteLoop, "API write");

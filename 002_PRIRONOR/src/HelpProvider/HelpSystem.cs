@@ -14,18 +14,12 @@ namespace PRIRONOR.HelpProvider
 		public static HelpSystem Current { get; } = new HelpSystem();
 
 		/// <summary>
-		/// The help ID of the last request, so a caller can see what was asked.
-		/// </summary>
-		public string LastHelpID { get; private set; }
-
-		/// <summary>
 		/// Opens the help page for the ID (AppURL + "help/" + ID) in the browser. The requesting form
 		/// may be null (a link whose control has no form).
 		/// </summary>
 		/// <returns>true when the page was handed to the browser.</returns>
 		public bool ProcessRequestClient(Form form, string helpID)
 		{
-			LastHelpID = helpID;
 			string url = MTSettings.AppURL + "help/" + Uri.EscapeDataString(helpID ?? "");
 			return MTSettings.CurrentApp != null && MTSettings.CurrentApp.LaunchLink(url);
 		}

@@ -21,18 +21,6 @@ namespace PRIRONOR.TaskDialog
 		private static readonly List<string> _openEventIDs = new List<string>();
 
 		/// <summary>
-		/// The event IDs of the dialogs now open (a snapshot).
-		/// </summary>
-		public static IReadOnlyList<string> OpenEventIDs
-		{
-			get
-			{
-				lock (_openLock)
-					return _openEventIDs.ToList();
-			}
-		}
-
-		/// <summary>
 		/// Shows the dialog. A modal one returns the button pressed; a non-modal one, or one blocked
 		/// because a dialog with the same EventID is open, returns DialogResult.None.
 		/// </summary>

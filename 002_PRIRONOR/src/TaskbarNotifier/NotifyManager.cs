@@ -16,18 +16,6 @@ namespace PRIRONOR.TaskbarNotifier
 		private static readonly Dictionary<TBNotifyEventGeneral, TaskbarNotifierWindow> _windows = new Dictionary<TBNotifyEventGeneral, TaskbarNotifierWindow>();
 
 		/// <summary>
-		/// A snapshot of the notifications on show.
-		/// </summary>
-		public static IReadOnlyList<TBNotifyEventGeneral> Events
-		{
-			get
-			{
-				lock (_lock)
-					return _events.ToList();
-			}
-		}
-
-		/// <summary>
 		/// Shows the notification in a popup that closes itself after its DelayStaying.
 		/// </summary>
 		public static void AddEvent(TBNotifyEventGeneral ev)
