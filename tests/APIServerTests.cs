@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
@@ -110,9 +111,9 @@ namespace PRIRONOR.Tests
 			AssertReply(_client.Ask(new { cmd = "NoSuchThing", reqID = "7" }), "fail", HttpStatusCode.BadRequest, "unknown command NoSuchThing");
 			_client.Send("{not json");
 			AssertReply(JObject.Parse(_client.ReadLine()), "fail", HttpStatusCode.BadRequest);
-			// An "items" entry that is not an object throws in the handler.
-			var reply = _client.Ask(new { cmd = "AddToPort", reqID = "8", @new = true, items = new object[] { 5 } });
-			AssertReply(reply, "fail", HttpStatusCode.InternalServerError);
+			// An "items" entry that is not an object is skipped.
+			var reply = _client.Ask(new { cmd = "AddToPort", reqID = "8", @new = true, items = new object[] { 5, null } });
+			AssertReply(reply, "OK", HttpStatusCode.OK);
 			Assert.Equal("8", (string)reply["reqID"]);
 
 			_client.Send("<request><cmd>GetSymbolSnapshot</cmd><reqID>9</reqID><sym>nosuchsym</sym></request>");
@@ -280,6 +281,9 @@ namespace PRIRONOR.Tests
 				var buy = new { Symbol = "MSFT", Action = "BUY", Quantity = 10, OrderType = "MKT" };
 				AssertReply(_client.Ask(new { cmd = "NewOrder", accountKey = key, order = new { Legs = new object[0] } }), "fail", HttpStatusCode.BadRequest, "order must have Legs, at least one");
 				AssertReply(_client.Ask(new { cmd = "NewOrder", accountKey = key, order = new { Legs = new[] { new { Action = "HOLD" } } } }), "fail", HttpStatusCode.BadRequest, "order invalid value \"HOLD\" in Legs[0].Action");
+				// An account whose transactions have not come yet takes the order too.
+				var cached = AppFixture.Field<Dictionary<string, MTTradeTransactions>>(MTTradeManager.Current, "_transactions");
+				lock (cached) cached.Remove(key);
 				AssertReply(_client.Ask(new { cmd = "NewOrder", reqID = "N1", accountKey = key, order = new { Legs = new[] { buy } } }), "OK", HttpStatusCode.OK, "new order sent");
 				var balances = _client.Next("Balances", r => (double)r["message"]["Cash"] == 99000)["message"];
 				Assert.Equal(1000, (double)balances["MarketValue"]);

@@ -125,11 +125,12 @@ namespace PRIRONOR.Tests
 			int minute = 0;
 			foreach (var price in new[] { 100d, 110, 90 }) Feed("XRA", Mon.AddMinutes(++minute), price);
 			Range("XRA");	// low 90, high 110: the level is 100
-			foreach (var price in new[] { 95d, 101, 104, 99.5, 98, 120 }) Feed("XRA", Tue.AddMinutes(++minute), price);
-			// 101 crosses up, 99.5 down; 120 makes the high 120, the level 105, and crosses it.
+			foreach (var price in new[] { 95d, 101, 104, 99.5, 98, 120, 140, 152 }) Feed("XRA", Tue.AddMinutes(++minute), price);
+			// 101 crosses up, 99.5 down; 120 makes the high 120, the level 105, and crosses it;
+			// 140 and 152 raise the level to 121, past 120, without a fall below it.
 			Assert.Equal(new[] { "XRA CrossingUp 101", "XRA CrossingDown 99.5", "XRA CrossingUp 120" }, Triggers());
 
-			Feed("XRA", Tue.AddMinutes(10), 100);
+			Feed("XRA", Tue.AddMinutes(++minute), 100);
 			_f.App.DoActions();
 			var shown = AppFixture.Field<TBNotifyEventGeneral>(Popups().Single(), "_event");
 			Assert.Equal("CYVAVEX - Alert: Mid-range", shown.NotifyTitle);
@@ -177,6 +178,14 @@ namespace PRIRONOR.Tests
 		[Fact]
 		public void APivotLevelCrossedUpThenDownTriggersWithThatLevelOnly()
 		{
+			// Ticks without a trade price give no day to take levels from.
+			var early = Pivot("PVQ", MTAlertPivotPoints.PivotFlags.Type_PivotPoints);
+			var sd = _f.App.SDATA.AddSymbolItem("PVQ");
+			sd.TimeFrameID = "US";
+			sd.AddTick(new TickQuote { QuoteTimeTicks = Tue.Ticks / TimeSpan.TicksPerMillisecond, Bid = 100.9f, Ask = 101.1f });
+			_f.App.SDATA.OnSymbolChanged(sd, SymbolDataChangeType.QuoteUpdate);
+			WaitForHandlers();
+			Assert.DoesNotContain($"ALERT {early.ID} PVQ", File.ReadAllText(MTLogging.LogFileName));
 			TwoDays("PVX");
 			Feed("PVX", Tue.AddMinutes(2), 102);
 			Pivot("PVX", MTAlertPivotPoints.PivotFlags.Type_PivotPoints);

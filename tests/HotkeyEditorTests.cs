@@ -113,7 +113,7 @@ namespace PRIRONOR.Tests
 		public void ActionFieldsAreCheckedForTheirKind()
 		{
 			HotkeyEditor editor = Open(@"{""Command"": [
-				{""Order"": {""Symbol"": ""'AAPL,MSFT'"", ""Legs"": [{""TIF"": ""'GTC'"", ""Action"": ""'Hold'"", ""LimitPrice"": ""101.5""}, {""TIF"": ""Day_During""}]}},
+				{""Order"": {""Symbol"": ""'AAPL,MSFT'"", ""Legs"": [{""TIF"": ""'GTC'"", ""Action"": ""'Hold'"", ""LimitPrice"": ""101.5""}, {""TIF"": ""Day_During""}, {""TIF"": ""'Day_' + 'During'""}]}},
 				{""Flatten"": {""Symbol"": ""'AAPL,MSFT'""}},
 				{""Order"": {""Symbol"": ""group: Red"", ""Legs"": [{""TIF"": ""default"", ""LimitPrice"": ""peg(bid, 0.05)""}]}},
 				{""Order"": {""Symbol"": ""group: Magenta""}},
@@ -124,6 +124,7 @@ namespace PRIRONOR.Tests
 			Assert.Equal("Has to evaluate to Buy, Sell or None", Tag(editor, "Action = \"Hold\"", 0).sError2);
 			Assert.StartsWith("Price fields should not usually be absolute numbers", Tag(editor, "LimitPrice = 101.5", 0).sError2);
 			Assert.Null(Tag(editor, "TIF = Day_During", 0).sError2);
+			Assert.Null(Tag(editor, "TIF = \"Day_\" + \"During\"", 0).sError2);
 			Assert.Null(Tag(editor, "Symbol = \"AAPL,MSFT\"", 1).sError2);
 			Assert.True(Nodes(editor, 2).All(n => ((HotkeyNodeTag)n.Tag).sError2 == null));
 			Assert.True(AppFixture.Field<bool>(editor, "<HasColorSymbol>k__BackingField"));

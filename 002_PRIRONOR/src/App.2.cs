@@ -386,8 +386,8 @@ namespace PRIRONOR
 				lock (sendLogsLock)
 				{
 					// Only one upload runs at a time. The continuation below clears the task when
-					// it completes.
-					if (sendLogsTask != null)
+					// it completes; one that completed before it was stored here is over too.
+					if (sendLogsTask != null && !sendLogsTask.IsCompleted)
 					{
 						if (!byServer)
 						{

@@ -329,7 +329,7 @@ namespace PRIRONOR
         /// The flag is cleared first, so redirects or later navigations on the same page do not
         /// scroll again.
         /// </summary>
-        private void Browser_NavigationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs e)
+        private async void Browser_NavigationCompleted(object sender, Microsoft.Web.WebView2.Core.CoreWebView2NavigationCompletedEventArgs e)
         {
             if (!webPageScrollDown) return;
             webPageScrollDown = false;
@@ -339,7 +339,7 @@ namespace PRIRONOR
                 // Scrolls vertically by BrowserAutoScrollUnits pixels, for example 100 gives
                 // window.scroll(0,100). A script failure is logged and the dialog result set to
                 // Cancel instead of being rethrown into the WebView2 event.
-                this.Browser.ExecuteScriptAsync($"window.scroll(0,{BrowserAutoScrollUnits})");
+                await this.Browser.ExecuteScriptAsync($"window.scroll(0,{BrowserAutoScrollUnits})");
             }
             catch (Exception ex)
             {

@@ -73,8 +73,8 @@ namespace PRIRONOR
 
             if (prevPrice != 0 && curPrice != 0)
             {
-                // The previous price is only updated on a cross or when a price is 0. Otherwise it
-                // stays at the last cross, so slow drifts across the level still count.
+                // The previous price is the last quote's, so a level that moves past the price of
+                // an earlier cross, as the range widens, is not crossed again.
                 if (prevPrice < prevPriceRangePercent && curPrice >= prevPriceRangePercent)
                 {
                     if ((AlertDef.AlertType & MTAlertType.CrossingUpRangePercent) != 0)
@@ -122,8 +122,7 @@ namespace PRIRONOR
                     PreviousPrice[dataSource.Symbol] = curPrice;
                 }
             }
-            else
-                PreviousPrice[dataSource.Symbol] = curPrice;
+            PreviousPrice[dataSource.Symbol] = curPrice;
             
             return AlertUpdateResponse.Handled;
         }

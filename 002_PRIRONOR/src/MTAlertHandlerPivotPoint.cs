@@ -184,8 +184,8 @@ namespace PRIRONOR
 
                     var dayOffsets = cd.Offsets;
                     // The newest offset is the current day. Its bounds drive the recalc reasons
-                    // above.
-                    cacheV.LastOffset = dayOffsets[dayOffsets.Length - 1];
+                    // above. A symbol without ticks has no day yet and keeps an empty one.
+                    cacheV.LastOffset = dayOffsets.Length > 0 ? dayOffsets[dayOffsets.Length - 1] : new TimeOffset();
                     cacheV.NextRecalcTime = new DateTime(cd.NextFullRecalcTimeStamp);
                     // PrevDT and PrevPrice are reset and then filled from the newest unfiltered
                     // tick of the current day. If no such tick exists, PrevPrice stays 0 and no
@@ -222,7 +222,7 @@ namespace PRIRONOR
                                             // only the bid floor applies.
                                             cacheV.PrevPrice = Math.Max(tsh[ix].Bid, tsh[ix].Price);
                                             if (tsh[ix].Ask != 0f)
-                                                cacheV.PrevPrice = Math.Min(tsh[ix].Ask, tsh[ix].Price);
+                                                cacheV.PrevPrice = Math.Min(tsh[ix].Ask, cacheV.PrevPrice);
                                             break;
                                         case MTAlertFlags.BasedOnBID:
                                             cacheV.PrevPrice = tsh[ix].Bid;

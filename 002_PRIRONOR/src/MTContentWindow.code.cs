@@ -168,9 +168,7 @@ namespace PRIRONOR
         /// </summary>
         public void GotHotkeyNotify(string sReqID, string sError, bool OK, int duration)
         {
-            // This removal runs outside the lock that the other referrer methods take, even though
-            // this method may be called from a server thread.
-            HotkeyReferrer.Remove(sReqID);
+            lock (HotkeyReferrer) HotkeyReferrer.Remove(sReqID);
             // The result is always shown with the configured error duration; the duration argument
             // is not used.
             UIPost(new SendOrPostCallback(a => ErrorTooltipShow(sError,0,MTSettings.TRADE_ErrorTooltipDuration * 1000)));

@@ -76,8 +76,7 @@ namespace PRIRONOR.APIServer
             string sym = JSONUtil.GetJPropertyString(JSON, "sym", null)?.ToUpperInvariant();
             string color = JSONUtil.GetJPropertyString(JSON, "color", null);
 
-            // A blank or whitespace sym produces no reply at all, so the caller gets no response
-            // for that request.
+            // A blank or whitespace sym is answered as a missing parameter.
             if (!string.IsNullOrWhiteSpace(sym))
             {
                 MTLinkColor linkTo = MTLinkColor.NONE;
@@ -110,6 +109,8 @@ namespace PRIRONOR.APIServer
                     }
                 }
             }
+            else
+                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "Missing parameters: sym", reqID, null), false));
         }
 
         private void ProcessGetLinkedSymbol(string cmd, string reqID, CommQueueItem item, JObject JSON)

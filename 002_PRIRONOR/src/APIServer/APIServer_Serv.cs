@@ -115,9 +115,9 @@ namespace PRIRONOR.APIServer
                         "items needs to be an array", reqID), false));
                     return;
                 }
-                foreach (JObject jo in items)
+                foreach (JObject jo in items.Select(t => t as JObject))
                 {
-                    // Null entries are skipped.
+                    // Null and non-object entries are skipped.
                     if (jo == null)
                         continue;
                     var itemID = JSONUtil.GetJPropertyString(jo, "itemID", null);
@@ -475,7 +475,7 @@ namespace PRIRONOR.APIServer
                     // from the matching existing transaction, if one is found.
                     o = JsonConvert.DeserializeObject<Order>(jo.ToString());
 
-                    var ts = MTTradeManager.Current.GetTransactions(accountKey).Items.ToList();
+                    var ts = MTTradeManager.Current.GetTransactions(accountKey)?.Items.ToList();
                     if (ts != null)
                     {
                         foreach (var t1 in ts)

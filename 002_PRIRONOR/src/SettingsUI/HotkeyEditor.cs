@@ -501,13 +501,13 @@ namespace PRIRONOR.SettingsUI
 
                                                             // The accepted set is a comma-framed, lower-case
                                                             // list: ",default," followed by the
-                                                            // OrderTimeInForce.Day name, with "day_during" added
+                                                            // OrderTimeInForce names, with "day_during" added
                                                             // after "day". The framing commas ensure only whole
                                                             // entries match. For example, "day" matches ",day,"
                                                             // but not "day_during".
                                                             const string initial = ",Default, ";
-                                                            OrderTimeInForce tifs = OrderTimeInForce.Day;
-                                                            v = (initial + tifs.ToString().ReplaceAll("Day,", "Day, Day_During,") + ",").ToLowerInvariant();
+                                                            string tifs = string.Join(", ", Enum.GetNames(typeof(OrderTimeInForce)));
+                                                            v = (initial + tifs + ",").ReplaceAll("Day,", "Day, Day_During,").ToLowerInvariant();
                                                             v = v.ReplaceAll(" ", "");
 
                                                             // This compares references, not text, so a
@@ -612,7 +612,7 @@ namespace PRIRONOR.SettingsUI
                                                                 // branches treat the ConditionalType casing
                                                                 // differently.
                                                                 if (lastCmd != "None" && lastCmd != "OCA" && nAction > 0)
-                                                                    if (error != null && !mod.IsOffset)
+                                                                    if (error == null && !mod.IsOffset)
                                                                     {
                                                                         tag1.sError2 = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
                                                                         // The break leaves the switch case here, so the

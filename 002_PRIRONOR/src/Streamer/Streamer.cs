@@ -423,11 +423,12 @@ namespace PRIRONOR.Streamer
                                                     }
                                                 }
                                             }
-                                            // Records the position after the last slot that sent
-                                            // something, so the next cycle starts at the following
-                                            // slot. When nothing was sent (snapSent stays -1), the
-                                            // rotation point is left unchanged.
-                                            if (snapSent >= 0) _lastSnapSent = snapSent;
+                                            // Records the slot after the last one that sent
+                                            // something (snapSent counts from this cycle's first
+                                            // slot), so the next cycle starts there. When nothing
+                                            // was sent (snapSent stays -1), the rotation point is
+                                            // left unchanged.
+                                            if (snapSent >= 0) _lastSnapSent = (_lastSnapSent + snapSent) % numSnaps;
                                         }
                                         else
                                         {
