@@ -15,7 +15,8 @@ namespace PRIRONOR.Tests
 {
 	/// <summary>
 	/// A local HTTP server on 127.0.0.1: /text says hello, /echo answers "content type|body",
-	/// /missing is a 404, /stream sends StreamBytes chunked, /multipart lists the parts it parsed.
+	/// /missing is a 404, /stream sends StreamBytes chunked, /multipart lists the parts it parsed,
+	/// /host answers the Host header; it also listens under the name localhost.
 	/// </summary>
 	public sealed class LocalHttpServer : IDisposable
 	{
@@ -31,6 +32,7 @@ namespace PRIRONOR.Tests
 			probe.Stop();
 			Url = $"http://127.0.0.1:{port}/";
 			_listener.Prefixes.Add(Url);
+			_listener.Prefixes.Add($"http://localhost:{port}/");
 			_listener.Start();
 			Task.Run(Serve);
 		}
@@ -51,6 +53,7 @@ namespace PRIRONOR.Tests
 				{
 					case "/text": reply = Encoding.UTF8.GetBytes("hello"); break;
 					case "/echo": reply = Encoding.UTF8.GetBytes($"{req.ContentType}|{Encoding.UTF8.GetString(body)}"); break;
+					case "/host": reply = Encoding.UTF8.GetBytes(req.UserHostName); break;
 					case "/stream": res.SendChunked = true; reply = StreamBytes; break;
 					case "/multipart":
 						string boundary = Regex.Match(req.ContentType, "boundary=\"?([^\";]+)").Groups[1].Value;
@@ -91,6 +94,15 @@ namespace PRIRONOR.Tests
 			var http = NewInstance();
 			Assert.Equal("application/json|{\"a\":1}", http.POST(_url + "echo", "{\"a\":1}"));
 			Assert.Equal("application/x-www-form-urlencoded|a=1&b=2", http.POST(_url + "echo", "a=1&b=2"));
+		}
+
+		[Fact]
+		public void ForcedIP4RequestsSendEachOnesHostName()
+		{
+			var http = new HTTPConnection2 { ForceIP4 = true }.GetInstance(null);
+			string local = _url.Replace("127.0.0.1", "localhost");
+			Assert.Equal(new Uri(_url).Authority, http.GET(_url + "host"));
+			Assert.Equal(new Uri(local).Authority, http.GET(local + "host"));
 		}
 
 		[Fact]
@@ -142,6 +154,16 @@ namespace PRIRONOR.Tests
 			Assert.Equal("A\r\nAuthorization: Basic <removed>\r\nB: 1\r\n", HTTPInstance.LogFilterRemoveBasicAuth("A\r\nAuthorization: Basic dXM6cHc=\r\nB: 1\r\n"));
 			Assert.Null(HTTPInstance.LogFilterRemoveBasicAuth(null));
 			Assert.Equal("A\r\nB: 1\r\n", HTTPInstance.LogFilterRemoveBasicAuth("A\r\nB: 1\r\n"));
+		}
+
+		[Fact]
+		public void RequestLogMasksALastPasswordAndTakesBracedHeaders()
+		{
+			var http = NewInstance();
+			http.CustomLogging = HTTPLogging.ReqHeaders;
+			http.Headers.Add("X-Note", "{x}");
+			Assert.Equal("hello", http.GET(_url + "text?user=a&password=secret"));
+			Assert.Equal(_url + "text?user=a&password=******", http.LogURL);
 		}
 
 		[Fact]

@@ -97,17 +97,18 @@ namespace PRIRONOR.HTTPHandler {
                 var addresses = await Dns.GetHostAddressesAsync(uri.Host);
                 var ipv4 = addresses.FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork);
 
+                // The Host header an earlier request left is dropped, so it is never sent to
+                // another host.
+                Headers.Remove("Host");
                 // If Found
                 if (ipv4 != null) {
                     // Add a Header for the Host:
                     if (Headers == null) Headers = new NameValueCollection();
-                    else if (Headers.GetValues("Host") == null) {
-                        // Certificate checks are told about this IP, because the certificate names
-                        // the host rather than the address the request now goes to.
-                        PermissiveCertificatePolicy.IgnoreIPHost(ipv4, false);
-                        url = $"{uri.Scheme}://{ipv4}{uri.PathAndQuery}";
-                        Headers.Add("Host", uri.Host);
-                    }
+                    // Certificate checks are told about this IP, because the certificate names
+                    // the host rather than the address the request now goes to.
+                    PermissiveCertificatePolicy.IgnoreIPHost(ipv4, false);
+                    url = $"{uri.Scheme}://{ipv4}:{uri.Port}{uri.PathAndQuery}";
+                    Headers.Add("Host", uri.Authority);
                 }
 
                 // Only the DNS lookup is timed here. Anything over 500 ms is traced as slow when
@@ -195,9 +196,10 @@ namespace PRIRONOR.HTTPHandler {
                 REQ.ERRORHandler(ex, false);
             }
             finally {
-                // This always runs, so the stopwatch stops and the per-request id is cleared on
-                // success, error or cancellation.
+                // This always runs, so the stopwatch stops, the per-request id is cleared and the
+                // response is released on success, error or cancellation.
                 REQ.STOP();
+                response?.Dispose();
             }
 
             // Error wrapped in response.
@@ -245,6 +247,7 @@ namespace PRIRONOR.HTTPHandler {
             StatusCode = HttpStatusCode.OK;
             RequestStartTime = DateTime.MinValue;
             RequestEndTime = DateTime.MinValue;
+            RequestURL = url;
 
             // Need the Actual URL attempted in case of error...
             string initURL = url;
@@ -319,6 +322,7 @@ namespace PRIRONOR.HTTPHandler {
                 REQ.ERRORHandler(ex, false);
             } finally {
                 REQ.STOP();
+                response?.Dispose();
             }
 
             // Error wrapped in response.
@@ -396,6 +400,7 @@ namespace PRIRONOR.HTTPHandler {
             StatusCode = HttpStatusCode.OK;
             RequestStartTime = DateTime.MinValue;
             RequestEndTime = DateTime.MinValue;
+            RequestURL = url;
 
             // Need the Actual URL attempted in case of error...
             string initURL = url;
@@ -466,6 +471,7 @@ namespace PRIRONOR.HTTPHandler {
                 REQ.ERRORHandler(ex, false);
             } finally {
                 REQ.STOP();
+                response?.Dispose();
             }
 
             // Error wrapped in response.
@@ -631,7 +637,7 @@ namespace PRIRONOR.HTTPHandler {
                 // Build Logging Variables
                 var sb = new System.Text.StringBuilder();
                 if (MTLogging.Level(Instance.NormalLogLevel)) {
-                    double requestTime = _stopwatch.ElapsedTicks / 10000.0;
+                    double requestTime = _stopwatch.Elapsed.TotalMilliseconds;
                     sb.AppendLine($"Rq# {ReqNum}: HTTP.RunGetRequest: ENTERED | {httpReqMsg.Method} {Instance.LogURL} | {requestTime.ToStringInvariant()} ms");
                     if (httpReqMsg.Method != HttpMethod.Get) sb.AppendLine($"\tPOST DATA==>>{postData}<<==");
                 }
@@ -647,12 +653,12 @@ namespace PRIRONOR.HTTPHandler {
                                 switch (header.Key) {
                                     // User-Agent and Accept are printed through their parsed
                                     // values, which join multiple entries into one line.
-                                    case "User-Agent": sb.AppendFormat(httpReqMsg.Headers.UserAgent.ToString()); break;
-                                    case "Accept": sb.AppendFormat(httpReqMsg.Headers.Accept.ToString()); break;
+                                    case "User-Agent": sb.Append(httpReqMsg.Headers.UserAgent.ToString()); break;
+                                    case "Accept": sb.Append(httpReqMsg.Headers.Accept.ToString()); break;
                                     default:
                                         switch (header.Value.Count()) {
                                             case 0: break;
-                                            case 1: sb.AppendFormat(header.Value.First()); break;
+                                            case 1: sb.Append(header.Value.First()); break;
                                             default:
                                                 foreach (string value in header.Value) {
                                                     sb.AppendLine();
@@ -671,7 +677,7 @@ namespace PRIRONOR.HTTPHandler {
                                 sb.Append($"\t{header.Key}: ");
                                 switch (header.Value.Count()) {
                                     case 0: break;
-                                    case 1: sb.AppendFormat(header.Value.First()); break;
+                                    case 1: sb.Append(header.Value.First()); break;
                                     default:
                                         foreach (string value in header.Value) {
                                             sb.AppendLine();
@@ -704,14 +710,13 @@ namespace PRIRONOR.HTTPHandler {
 
             public void RequestFinished() {
                 if (MTLogging.Level(Instance.NormalLogLevel)) {
-                    double requestTime = _stopwatch.ElapsedTicks / 10000.0;
+                    double requestTime = _stopwatch.Elapsed.TotalMilliseconds;
                     Trace.WriteLine($"Rq# {ReqNum}: HTTP: Initial Request finished in : {requestTime.ToStringInvariant()} ms", "~INF~");
                 }
             }
 
             public void ResponseFinished(HttpResponseMessage response) {
-                // Convert ticks to milliseconds by dividing by 10,000
-                long loadTime = (long)(_stopwatch.ElapsedTicks / 10000.0);
+                long loadTime = (long)_stopwatch.Elapsed.TotalMilliseconds;
                 // This is the URI of the request that was finally sent. That can differ from the
                 // requested URL after redirects or IPv4 rewriting.
                 Instance.ResponseURL = response.RequestMessage.RequestUri.ToString();
@@ -739,9 +744,10 @@ namespace PRIRONOR.HTTPHandler {
 
             private string _logURLFilter(string value) {
                 if (value == null) return null;
-                // This masks a password value up to the next "&", without regard to case. For
-                // example, "?user=a&Password=xyz&x=1" becomes "?user=a&password=******&x=1".
-                value = System.Text.RegularExpressions.Regex.Replace(value, "password=.*?&", "password=******&", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                // This masks a password value up to the next "&", white space or the end, without
+                // regard to case. For example, "?user=a&Password=xyz&x=1" becomes
+                // "?user=a&password=******&x=1".
+                value = System.Text.RegularExpressions.Regex.Replace(value, "password=[^&\\s]*", "password=******", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                 value = LogFilterRemoveBasicAuth(value);
                 // A custom filter runs after the built-in masking, so it receives text that is
                 // already masked.
