@@ -14,7 +14,7 @@ namespace PRIRONOR.Tests
 		static TimeSpan H(double hours) => TimeSpan.FromHours(hours);
 
 		[Fact]
-		public void ConstructionAppliesTheZoneButOnlyStoresTheCalculationDate()
+		public void ConstructionAppliesTheZoneAndTheCalculationDate()
 		{
 			var inUtc = new TimeFrameTimePeriod(H(9.5), H(16), TimeZoneInfo.Utc);
 			Assert.Equal(H(9.5), inUtc.UTCStart);
@@ -22,9 +22,9 @@ namespace PRIRONOR.Tests
 			var summer = new DateTime(2026, 7, 15, 12, 0, 0);
 			var p = new TimeFrameTimePeriod(H(9.5), H(16), Eastern, summer);
 			Assert.Equal(summer, p.TZCalcDate);
-			// Converted before the date was stored, so still the base offset of -5h.
-			Assert.Equal(H(14.5), p.UTCStart);
-			Assert.Equal(H(21), p.UTCEnd);
+			// Converted with the summer offset of -4h.
+			Assert.Equal(H(13.5), p.UTCStart);
+			Assert.Equal(H(20), p.UTCEnd);
 		}
 
 		[Fact]

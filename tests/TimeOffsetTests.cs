@@ -96,7 +96,7 @@ namespace PRIRONOR.Tests
 			var days = new[] { Rec(offset: Hour) };
 			TimeOffset.UpdateHighLow(days, 0, 7f, At(10));
 			Assert.Equal(7, days[0].DayHighRegSession);
-			Assert.Equal(At(9), days[0].DayHighX);
+			Assert.Equal(At(10), days[0].DayHighX);
 
 			days = new[] { Rec(offset: Hour) };
 			TimeOffset.UpdateHighLow(days, 0, 7f, At(10), withChartOffsets: true);
@@ -162,7 +162,7 @@ namespace PRIRONOR.Tests
 		{
 			var o = new TimeOffset(1, At(4), At(20), Hour, rollOver: At(28));
 			o.ExtendToRollover();
-			Assert.Equal(At(28), o.ChartTo);
+			Assert.Equal(At(29), o.ChartTo);
 			Assert.Equal(At(28), o.OrigTo);
 			Assert.Equal(At(5), o.ChartFrom);
 			Assert.True(o.IsExtended);

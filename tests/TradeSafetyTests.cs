@@ -69,7 +69,7 @@ namespace PRIRONOR.Tests
 		}
 
 		[Fact]
-		public void CheckAppliesARecordOnlyInsideItsWindowAndForgetsItOnceExpired()
+		public void CheckAppliesARecordOnlyInsideItsWindowAndKeepsItAfterACheckPastItsEnd()
 		{
 			var now = DateTime.Now;
 			var ts = new TradeSafety();
@@ -78,8 +78,8 @@ namespace PRIRONOR.Tests
 			Assert.Same(TradeSafetyCheckResult.Allowed, ts.Check(1, 1m, now));
 			Assert.True(ts.Check(1, 1m, now.AddHours(1)).IsRestricted);
 			Assert.Same(TradeSafetyCheckResult.Allowed, ts.Check(1, 1m, now.AddHours(2)));
-			Assert.Empty(ts.Sessions);
-			Assert.Same(TradeSafetyCheckResult.Allowed, ts.Check(1, 1m, now.AddHours(1)));
+			Assert.Single(ts.Sessions);
+			Assert.True(ts.Check(1, 1m, now.AddHours(1)).IsRestricted);
 		}
 
 		[Fact]

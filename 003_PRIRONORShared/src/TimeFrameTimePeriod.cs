@@ -137,15 +137,14 @@ namespace PRIRONOR.Shared
 
         public TimeFrameTimePeriod(TimeSpan start, TimeSpan end, string timezoneID, DateTime CalcDate) : this(start, end, timezoneID)
         {
-            // This is assigned after the base constructor has already converted start and end, so
-            // no recalculation happens here. The UTC values still reflect the base offset until
-            // SetTimeZone or TZCalcDate is called.
-            _TZCalcDate = CalcDate;
+            // Assigned through the property, so start and end are converted again with the UTC
+            // offset in effect on the calculation date.
+            TZCalcDate = CalcDate;
         }
 
         public TimeFrameTimePeriod(TimeSpan start, TimeSpan end, TimeZoneInfo timezone, DateTime CalcDate) : this(start, end, timezone)
         {
-            _TZCalcDate = CalcDate;
+            TZCalcDate = CalcDate;
         }
 
         public TimeSpan ConvertTZtoUTC(TimeZoneInfo TZ, TimeSpan TS)

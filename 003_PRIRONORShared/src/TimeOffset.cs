@@ -159,7 +159,7 @@ namespace PRIRONOR.Shared
 		/// </summary>
 		public void ExtendToRollover()
 		{
-			ChartTo = Rollover;
+			ChartTo = Rollover + Offset;
 			OrigTo = Rollover;
 			IsExtended = true;
 		}
@@ -409,9 +409,9 @@ namespace PRIRONOR.Shared
 			TimeOffset offs = Offsets[recIndex];
 
 			// The session bounds are compared against the chart-shifted time only when
-			// withChartOffsets is true. The stored time qTime always has Offset removed.
+			// withChartOffsets is true. The stored time qTime is in original ticks either way.
 			Int64 offstest = withChartOffsets ? offs.Offset : 0;
-			Int64 qTime = QuoteTimeTicks - offs.Offset;
+			Int64 qTime = QuoteTimeTicks - offstest;
 			bool RegSession = true;
 			bool PreSession = false;
 			bool PostSession = false;

@@ -90,15 +90,15 @@ namespace PRIRONOR.Shared
 				DateTime? asOf = null)
 		{
 			DateTime now = asOf ?? DateTime.Now;
-			PurgeExpired(now);
+			PurgeExpired();
 
 			// The first active session that fails a rule decides the result. The limits of all
 			// active sessions apply together.
 			foreach (var sess in Sessions)
 			{
-				// Both ends of the window are inclusive here, while PurgeExpired already removed
-				// any session with End at or before now.
-				if (now < sess.Start || now > sess.End)
+				// The window includes Start and excludes End. Only sessions already over by the
+				// clock were purged, so a check at a later asOf keeps the ones still in effect.
+				if (now < sess.Start || now >= sess.End)
 					continue;  // not in this session's time window
 
 				// 1) Size = 0 → block all opening orders
@@ -209,8 +209,7 @@ namespace PRIRONOR.Shared
 		private void PurgeExpired(DateTime? asOf = null)
 		{
 			var now = asOf ?? DateTime.Now;
-			// Expired records are removed permanently and cannot be revived by a later Check with
-			// an earlier asOf.
+			// Expired records are removed permanently.
 			Sessions.RemoveAll(s => s.End <= now);
 		}
 	}
