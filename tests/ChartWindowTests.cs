@@ -264,16 +264,34 @@ namespace PRIRONOR.Tests
 			var inside = Get<ChartBoxBase>(window, "TraceDragBox").Bounds;
 			Assert.Equal(Color.LightYellow.ToArgb(), painted.GetPixel(inside.Right - 2, inside.Bottom - 2).ToArgb());
 
-			// Point 1 of a line is moved to the traced bar: the other end gets its time box and the
-			// moved end its time with the difference, 2 minutes and 2 bars.
+			// Point 1 of a line is moved to the traced bar: the other end gets its time box, left of
+			// its point, and the moved end its time with the difference, 2 minutes and 2 bars; both
+			// in local time, here New York's (the machine's zone for this paint, so it is not UTC).
 			var line = new ChartDrawItem_Line();
 			line.PixelCoord[0] = new PointF(main.Axes.Bottom.CalcXPosValue(Data(window).IndexToX(1)), 50);
 			line.PixelCoord[1] = new PointF(LineX(window), 60);
 			AppFixture.Call(window, "set_DrawingItem", line);
 			AppFixture.Call(window, "set_IsDrawingItem", true);
 			AppFixture.SetField(window, "DrawingItemPoint", 1);
-			painted = Draw(main);
-			Assert.True(BoxShows(window, painted, LineX(window), main.Height - LineHeight(window) * 3, Shown(Monday.AddSeconds(120)).Concat(new[] { "Δ 2:00 (2b)" }).ToArray()));
+			var periods = (System.Collections.IList)typeof(TimeConvert).GetField("_periods", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+			string zone = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", "America/New_York");
+			TimeZoneInfo.ClearCachedData();
+			periods.Clear();
+			try
+			{
+				painted = Draw(main);
+				Assert.True(BoxShows(window, painted, LineX(window), main.Height - LineHeight(window) * 3, Shown(Monday.AddSeconds(120)).Concat(new[] { "Δ 2:00 (2b)" }).ToArray()));
+				var other = Shown(Monday).Concat(new[] { "" }).ToArray();
+				int width = other.Max(l => Convert.ToInt32(l.Measure(AppFixture.Field<Font>(window, "OverFontNormal")).Width)) + 3;
+				Assert.True(BoxShows(window, painted, (int)line.PixelCoord[0].X - (width + 1) / 2, main.Height - LineHeight(window) * 3, other));
+			}
+			finally
+			{
+				Environment.SetEnvironmentVariable("TZ", zone);
+				TimeZoneInfo.ClearCachedData();
+				periods.Clear();
+			}
 		}
 
 		[Fact]

@@ -410,7 +410,7 @@ namespace PRIRONOR
                             // plotted data.
                             var xRight = tChart.Axes.Bottom.CalcXPosValue(0);
                             var xMax = tChart.Axes.Bottom.CalcXPosValue(ChartData.ChartCandles.Count - 1);
-                            px = Math.Max(Math.Min(e.X, xMax), xRight);
+                            px = Math.Max(Math.Min(px, xMax), xRight);
                         }
                         if (DrawingItemPoint == 5)
                         {
@@ -803,7 +803,7 @@ namespace PRIRONOR
                     if (!IsDrawingItem) {
                         if (DragBoxesInGearBox(e.Location))
                             SetToCursor = Cursors.Hand;
-                        else if (SetToCursor != Cursors.SizeNS && SetToCursor != Cursors.SizeNS)
+                        else if (SetToCursor != Cursors.SizeNS && SetToCursor != Cursors.Hand)
                             SetToGeneralCursor();
                     }
                     #region Dragging a position capsule.
@@ -1126,6 +1126,7 @@ namespace PRIRONOR
                             }
                         } // lock (VTR.trades)
 
+                        var edgeStepped = false; // an edge step keeps its one-pixel nudge of OldMouseXY past this event
                         if (!thisIsInsideAdjustingDragLoop)
                         {
                             // The old code here would be in an infin loop and never give a chance for the UI thread to run
@@ -1261,6 +1262,7 @@ namespace PRIRONOR
                                     // inside the "rising" test, so stepping continues while the
                                     // pointer rests at the edge.
                                     OldMouseXY.Y += 1; // this fixes a problem where if the thread moved a candle off the screen, and the cap was at the top of the screen, then the OldMouseXY would not update, so we move it by one.
+                                    edgeStepped = true;
                                     this.ScrollBarCounter++;
                                     if (MTLogging.Level(10))
                                         Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {staticPositionRatio} Current Price = {ChartData.Symbol.Last} e.Y = {e.Y} OldMouseXY.Y = {OldMouseXY.Y}", "~INF~");
@@ -1318,6 +1320,7 @@ namespace PRIRONOR
 
                                     Thread.Sleep(10); // try to allow the UI thread to get caught up with the changes.
                                     OldMouseXY.Y -= 1; // this fixes a problem where if the thread moved a candle off the screen, and the cap was at the top of the screen, then the OldMouseXY would not update, so we move it by one.
+                                    edgeStepped = true;
 
                                     this.ScrollBarCounter++; // artificially change the ScrollBarCounter so next thread call to PaintRoutine will sure work
                                     if (MTLogging.Level(10))
@@ -1333,7 +1336,7 @@ namespace PRIRONOR
                         else
                             Changed.Add(0); // do this so pp price matches the screen
 
-                        OldMouseXY = new Point(e.X, e.Y);
+                        if (!edgeStepped) OldMouseXY = new Point(e.X, e.Y);
                         return;
                     }
                     #endregion
@@ -1822,6 +1825,7 @@ namespace PRIRONOR
                                     }
                                     catch (InvalidOperationException err) {
                                         var tt = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err);
+                                        MTError.AddError(tt);
 
                                     }
                                 }

@@ -171,7 +171,7 @@ namespace PRIRONOR
                                         }
                                         else
                                         {
-                                            var newDT = new DateTime(ChartData.ChartToOrig(dtThen2.Ticks));
+                                            var newDT = GetShowTimeFromUTC(new DateTime(ChartData.ChartToOrig(dtThen2.Ticks)));
                                             DateTxt = string.Format("{0} {1}", MTSettings.AppCulture.DateTimeFormat.GetShortestDayName(newDT.DayOfWeek), newDT.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern));
                                             TimeTxt = newDT.ToString("HH:mm:ss");
                                             AdjustTxt = null;
@@ -239,7 +239,7 @@ namespace PRIRONOR
                                     // The opposite-end box sits to the left of its point when that
                                     // end is earlier and to the right otherwise, so it extends
                                     // away from the drawing.
-                                    int dx = Convert.ToInt32(mainChart.Axes.Bottom.GetXPixelValue(((dtThen2.Ticks + 0D) / 10000)));
+                                    int dx = Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X);
                                     if (dtThen2 < dtThen) X = Math.Min(Math.Max(0, (dx - Width)), CRect.Right - Width);
                                     else X = Math.Min(Math.Max(0, (dx)), CRect.Right - Width);
                                     Y = mainChart.Height - (LineHeight * 3);
