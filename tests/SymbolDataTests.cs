@@ -94,7 +94,7 @@ namespace PRIRONOR.Tests
 		[InlineData("/ZN", 110.0, 0.015625f, 6)]
 		[InlineData("/YM", 0.0, 1f, 0)]
 		[InlineData("/CL", 70.0, 0.001f, 3)]
-		[InlineData("EUR/USD", 1.1, 0.00001f, 0)]	// printed as 1E-05, which has no dot
+		[InlineData("EUR/USD", 1.1, 0.00001f, 5)]
 		public void MinTickSizeIsDerivedFromTheSymbolUntilSet(string symbol, double last, float tick, int digits)
 		{
 			var sd = new SymbolData(symbol) { Last = last };
@@ -176,6 +176,24 @@ namespace PRIRONOR.Tests
 			Assert.Equal("MSFT", sd.Symbol);
 			Assert.Equal(1200, sd.Volume);
 			Assert.Equal(0, sd.BidSize + sd.LastVol);
+		}
+
+		/// <summary>A stream that hands out at most 7 bytes a call, as a pipe may.</summary>
+		private class TrickleStream : MemoryStream
+		{
+			public TrickleStream(byte[] data) : base(data) { }
+			public override int Read(byte[] buffer, int offset, int count) => base.Read(buffer, offset, Math.Min(count, 7));
+		}
+
+		[Fact]
+		public void ARecordDeliveredInPiecesIsReadWhole()
+		{
+			var stream = new MemoryStream();
+			new SymbolData("MSFT") { Last = 410.5, CompanyName = "Microsoft" }.ToStream(new BinaryWriter(stream));
+			var sd = new SymbolData(null);
+			sd.FromStream(new BinaryReader(new TrickleStream(stream.ToArray())));
+			Assert.Equal(410.5, sd.Last);
+			Assert.Equal("Microsoft", sd.CompanyName);
 		}
 
 		[Fact]

@@ -22,7 +22,7 @@ namespace PRIRONOR.StoredData
         public int NewsItemID;
         //The above section is all that is stored.
 
-        public string SymbolsStrForDisplay => _SymbolsStr.Replace("|",",");
+        public string SymbolsStrForDisplay => _SymbolsStr?.Replace("|",",") ?? "";
 
         /// <summary> Retrives industry standard symbol strings sparated by "|", i.e. "COST|SPY|USDJPY". </summary> 
         public string SymbolsStr
@@ -237,7 +237,6 @@ namespace PRIRONOR.StoredData
             Flags = (NewsFlags)reader.ReadInt32();
             NewsItemID = reader.ReadInt32();
             reader.Read(_ComboString, 0, _ComboString.Length);
-            reader.ReadBytes(31);
         }
         public string ComboString
         {

@@ -109,15 +109,15 @@ namespace PRIRONOR.StoredData
 
 		public void Dispose()
 		{
-			FileLock.Dispose();
 			Dispose(true);
+			FileLock.Dispose();
 			GC.SuppressFinalize(this);
 		}
 
 		protected virtual void Dispose(bool disposing)
 		{
 			if (IsOpen)
-				SaveHeader(true);
+				CloseMMF();
 		}
 		#endregion
 
@@ -252,7 +252,7 @@ namespace PRIRONOR.StoredData
 			try
 			{
 				//Verify that this reads in the correct data, i.e reads in the LAST saved item
-				if (sb.Length != SymbolIndex.StringToStore.Length)
+				if (initialIndexString != SymbolIndex.StringToStore)
 				{
 					int ind = 0;
 					if (!UpdatedVersionOnly) sb = new StringBuilder(SymbolIndex.StringToStore);
@@ -292,13 +292,13 @@ namespace PRIRONOR.StoredData
 								GetDrawFileItem(SymbolIndexRecords[ind], item);
 								item.ExtensionItem = -1;
 								WriteDrawFileItem(SymbolIndexRecords[ind], item);
-								FilledIndex[ind] = false;
+								FilledIndex[SymbolIndexRecords[ind]] = false;
 								TotalItems--;
-								ind++;
+								SymbolIndexRecords.RemoveAt(ind);
 							}
 						}
 						//rebuild in case the terminator ~9 was replaced
-						SymbolIndex = new SymbolIDIndex(sb.ToString());
+						SymbolIndex = new SymbolIDIndex(SymbolIndex.StringToStore);
 					}
 					catch (Exception exz)
 					{
@@ -417,9 +417,9 @@ namespace PRIRONOR.StoredData
 					MTError.AddError(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Error, MTErrorObj.Actions.Retry, ex: ex, source: "SDRAW.CreateMMF - Error backing up existing file");
 				}
 			}
-			else if (!Directory.Exists(Path.GetDirectoryName(MMFQualifiedFileName)))
+			else if (!Directory.Exists(Path.GetDirectoryName(Path.GetFullPath(MMFQualifiedFileName))))
 			{
-				Directory.CreateDirectory(Path.GetDirectoryName(MMFQualifiedFileName));
+				Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(MMFQualifiedFileName)));
 			}
 			Capacity = InitialCapacity;
 			FilledIndex = new MTBitArray(Capacity);
@@ -540,11 +540,11 @@ namespace PRIRONOR.StoredData
 						GetDrawFileItem(SymbolIndexRecords[ind], item);
 						item.ExtensionItem = -1;
 						WriteDrawFileItem(SymbolIndexRecords[ind], item);
-						// ind counts positions in SymbolIndexRecords, not file slots, but it is
-						// used here to clear FilledIndex.
-						FilledIndex[ind] = false;
+						// The record's file slot is freed and the record leaves the list, so a later
+						// save or add does not write into a slot a drawing may take.
+						FilledIndex[SymbolIndexRecords[ind]] = false;
 						TotalItems--;
-						ind++;
+						SymbolIndexRecords.RemoveAt(ind);
 					}
 				}
 			}
@@ -1058,7 +1058,7 @@ namespace PRIRONOR.StoredData
 									if ((item.DrawType == DrawType.DT_ALERT || item.DrawType == DrawType.DT_ALERT_LINE || item.DrawType == DrawType.DT_ALERT_H_LINE)
 										&& (item.Flags & DrawItemFlags.IsAlert) != 0)
 									{
-										itemlist.Add(item);
+										itemlist.Add(item.Copy());
 									}
 								}
 								item.FromStreamSkipTheRest(reader);
@@ -1144,14 +1144,14 @@ namespace PRIRONOR.StoredData
 		public DrawItem GetDrawItem(int ind, Boolean nolock=false)
 		{
 			// A queued write that has not reached the file yet is returned in place of the file
-			// contents, so readers see the latest version. The returned object is the queued one
-			// itself.
+			// contents, so readers see the latest version. A copy is returned, so the caller
+			// cannot change the queued one.
 			lock (PendingChanges)
 			{
 				var matchedItem = PendingChanges.FirstOrDefault(X => X.FilePage == ind);
 				if (matchedItem != null)
 				{
-					return matchedItem;
+					return matchedItem.Copy();
 				}
 			}
 
@@ -1248,8 +1248,8 @@ namespace PRIRONOR.StoredData
 						}
 					}
 
-					// Only the fixed record is written; the text held in extension slots is not
-					// rewritten here.
+					// Only the fixed record is written; a changed text is not queued but removed and
+					// added again by AddDrawItem.
 					FileLock.EnterWriteLock();
 					try
 					{
@@ -1321,7 +1321,7 @@ namespace PRIRONOR.StoredData
 				PendingChanges.RemoveAll(X => X.FilePage == ind);
 			}
 
-			if (!NoLock) FileLock.EnterReadLock();
+			if (!NoLock) FileLock.EnterWriteLock();
 			DrawItem item = new DrawItem();
 			try
 			{
@@ -1370,7 +1370,7 @@ namespace PRIRONOR.StoredData
 			}
 			finally
 			{
-				if (!NoLock) FileLock.ExitReadLock();
+				if (!NoLock) FileLock.ExitWriteLock();
 			}
 		}
 		#endregion
@@ -1459,17 +1459,19 @@ namespace PRIRONOR.StoredData
 		#region Drawing
 		/// <summary>
 		/// This adds a drawing under Sym and returns its first slot. A positive ExistingPage is
-		/// updated in place through the write queue, except for trendline begins, which are removed
-		/// and added again. PreservePage reuses ExistingPage as the slot.
+		/// updated in place through the write queue, except for trendline begins and drawings whose
+		/// text changed, which are removed and added again (the queue writes only the fixed record).
+		/// PreservePage reuses ExistingPage as the slot.
 		/// </summary>
 		public int AddDrawItem(string Sym, DrawItem Item, int ExistingPage, Boolean NoLock = false, Boolean PreservePage = false)
 		{
 			if (Item == null)
 				return -1;
 
-			if (ExistingPage > 0 && Item.DrawType == DrawType.DT_TRENDLINE_BEGIN)
+			if (ExistingPage > 0 && (Item.DrawType == DrawType.DT_TRENDLINE_BEGIN || (!PreservePage && !ItemHasBeenRemoved(ExistingPage, NoLock)
+				&& (Item.Text ?? "") != (GetDrawItem(ExistingPage, NoLock).Text ?? ""))))
 			{
-				RemoveDrawItem(ExistingPage);
+				RemoveDrawItem(ExistingPage, NoLock);
 				ExistingPage = 0;
 			}
 			else if (ExistingPage > 0 && !PreservePage)

@@ -370,7 +370,7 @@ namespace PRIRONOR.StoredData
             MTBitArray checkheader = new MTBitArray(Capacity);
 
             // PART 1 - check the SymbolIndex
-            bool firstwarning = false;
+            bool firstwarning = true;
             foreach (var i in SymbolIndexRecords)
             {
                 if(!FilledIndex[i])
@@ -446,8 +446,9 @@ namespace PRIRONOR.StoredData
             catch (StoredDataVersionException)
             {
                 // A version that cannot be used leaves the store closed, and IsOpen stays false
-                // for every caller.
-                CloseMMF();
+                // for every caller; nothing is saved into the old file.
+                MMF.Dispose();
+                MMF = null;
                 return;
             }
 
@@ -509,6 +510,7 @@ namespace PRIRONOR.StoredData
                         if (!nolocks)
                         {
                             NewsItem Item = GetNewsItem(foundpos, true);
+                            if (Item == null) continue;     // removed as empty already
                             changesymbols.AddRange(GetSymbolList(Item.Symbols, true));
                         }
                         // Removes the item and its extension records from the indexes and the
@@ -710,6 +712,8 @@ namespace PRIRONOR.StoredData
                                         {
                                             // We got bad data excepton:
                                             RemoveEmptyNewsItem(n, true);
+                                            Item = new NewsItem();
+                                            Item.FromStreamSkipTheRest(reader);
                                             continue;
                                         }
                                         DateTimeIndex.Insert(itemcounter, Item.Ticks, n);
@@ -833,9 +837,9 @@ namespace PRIRONOR.StoredData
             }
             // A null result means the slot or one of its extension records is marked empty, so the
             // slot is cleaned from the indexes. This runs after the read lock is released because
-            // the cleanup takes the write lock.
+            // the cleanup takes the write lock, unless the caller holds it already (nolock).
             if (Item == null)
-                RemoveEmptyNewsItem(ind, false);
+                RemoveEmptyNewsItem(ind, nolock);
             return Item;
         }
         public NewsItem _getNewsItem(int ind, bool IgnoreEmpties = false, MTBitArray CheckIt = null)
@@ -1501,7 +1505,7 @@ namespace PRIRONOR.StoredData
                             
                             int symidpos = SymbolIndex.GetIndexForSymbolIndexPos(found);
                             int indarrayi = Array.IndexOf(Item.Symbols, symidpos);
-                            if (indarrayi == -1)
+                            if (indarrayi == -1 && symarindx < 20)
                                 Item.Symbols[symarindx++] = SymbolIndex.GetIndexForSymbolIndexPos(found);
 
                             continue;
@@ -1690,14 +1694,14 @@ namespace PRIRONOR.StoredData
 
         public void Dispose()
         {
-            FileLock.Dispose();
             Dispose(true);
+            FileLock.Dispose();
             GC.SuppressFinalize(this);
         }
         protected virtual void Dispose(bool disposing)
         {
             if(IsOpen)
-                SaveHeader(true, -1);
+                CloseMMF();
         }
         #endregion
 
@@ -1743,8 +1747,7 @@ namespace PRIRONOR.StoredData
         /// <param name="handler"></param>
         public void Subscribe(string Symbols, NewsChangedEventHandler handler)
         {
-            // Subscribe splits on SYMBOL_SEPARATOR, while the string form of Unsubscribe splits on
-            // ','.
+            // Subscribe and the string form of Unsubscribe both split on SYMBOL_SEPARATOR.
             List<string> slst = Symbols.Split(SYMBOL_SEPARATOR).ToList();
             Subscribe(slst, handler);
         }
@@ -1772,7 +1775,7 @@ namespace PRIRONOR.StoredData
         }
         public void Unsubscribe(string Symbols, NewsChangedEventHandler handler)
         {
-            List<string> slst = Symbols.Split(',').ToList();
+            List<string> slst = Symbols.Split(SYMBOL_SEPARATOR).ToList();
             Unsubscribe(slst, handler);
         }
         public void Unsubscribe(List<string> SymbolList, NewsChangedEventHandler handler)

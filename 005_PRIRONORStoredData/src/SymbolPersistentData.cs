@@ -468,11 +468,11 @@ namespace PRIRONOR.StoredData
 		public int NumDigits {
 				get
 				{
-					// The digit count is read from the invariant-culture text of the float step.
-					// For example, "0.0001" has its dot at index 1 and a length of 6, so it has 6
-					// - 1 - 1 = 4 digits. A step printed in exponent form, such as the crypto one,
-					// gives a count that does not match its real precision.
-					string MTS = this.MinTickSize.ToString(CultureInfo.InvariantCulture);
+					// The digit count is read from the invariant-culture text of the float step, written
+					// with up to ten decimals so that small steps such as 0.00001 are not printed in
+					// exponent form. For example, "0.0001" has its dot at index 1 and a length of 6,
+					// so it has 6 - 1 - 1 = 4 digits.
+					string MTS = this.MinTickSize.ToString("0.##########", CultureInfo.InvariantCulture);
 
 					int idx = MTS.IndexOf('.');
 
@@ -521,6 +521,8 @@ namespace PRIRONOR.StoredData
 							// value stored by the setter in the meantime is not overwritten.
 							Interlocked.CompareExchange(ref _data.CostMultiplier, (int)dAns, 0);
 						}
+						else
+							return dAns;
 					}
 
 					// A negative stored value always marks a scaled fraction, so the sign decides
@@ -817,9 +819,11 @@ namespace PRIRONOR.StoredData
 			int nsize = Marshal.SizeOf(sCopy);
 			byte[] buffer = new byte[nsize];
 			IntPtr ptr = Marshal.AllocHGlobal(nsize);
-			// The number of bytes actually read is not checked. A short stream leaves the end of
-			// the buffer zero-filled.
-			reader.Read(buffer, 0, nsize);
+			// A pipe may deliver the struct in pieces, so reading goes on until it is whole; a
+			// stream that ends early leaves the end of the buffer zero-filled.
+			int nread = 0, n;
+			while (nread < nsize && (n = reader.Read(buffer, nread, nsize - nread)) > 0)
+				nread += n;
 			Marshal.Copy(buffer, 0, ptr, nsize);
 			sCopy = (SymbolPersistentDataStruct)Marshal.PtrToStructure(ptr, typeof(SymbolPersistentDataStruct));
 			// The read struct replaces every field of _data, including the symbol flags.
