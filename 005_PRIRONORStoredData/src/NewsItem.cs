@@ -237,6 +237,7 @@ namespace PRIRONOR.StoredData
             Flags = (NewsFlags)reader.ReadInt32();
             NewsItemID = reader.ReadInt32();
             reader.Read(_ComboString, 0, _ComboString.Length);
+            reader.ReadBytes(31);
         }
         public string ComboString
         {
