@@ -95,8 +95,6 @@ namespace PRIRONOR
                                 TriggerQuote = dataSource.GetLastTick()
                             });
                         }
-
-                    PreviousPrice[dataSource.Symbol] = curPrice;
                 }
                 else if (prevPrice > prevPriceRangePercent && curPrice <= prevPriceRangePercent)
                 {
@@ -118,8 +116,6 @@ namespace PRIRONOR
                                 TriggerQuote = dataSource.GetLastTick()
                             });
                         }
-
-                    PreviousPrice[dataSource.Symbol] = curPrice;
                 }
             }
             PreviousPrice[dataSource.Symbol] = curPrice;
