@@ -174,8 +174,7 @@ namespace PRIRONOR.Shared
         {
             // This is a shallow copy. The TimeZoneInfo reference is shared between the original
             // and the copy.
-            TimeFrameTimePeriod T = (TimeFrameTimePeriod)this.MemberwiseClone();
-            return T;
+            return (TimeFrameTimePeriod)this.MemberwiseClone();
         }
 
         /// <summary>
@@ -208,29 +207,28 @@ namespace PRIRONOR.Shared
         public void ChangeToHourIntervals(bool grow)
         {
             // needed for futures
-            Int64 sixhr = 36000000000;
+            Int64 oneHour = TimeSpan.TicksPerHour;
 
-            // The constant is 36,000,000,000 ticks, which is one hour and not six. Any start that
-            // is not already on a whole hour gets moved.
-            if (TZStart.Ticks % sixhr != 0)
+            // Any start that is not already on a whole hour gets moved.
+            if (TZStart.Ticks % oneHour != 0)
             {
                 Int64 t = TZStart.Ticks;
                 if (grow)
-                    TZStart = new TimeSpan((TZStart.Ticks / sixhr) * sixhr); // round down to nearest hour
+                    TZStart = new TimeSpan((TZStart.Ticks / oneHour) * oneHour); // round down to nearest hour
                 else
-                    TZStart = new TimeSpan((TZStart.Ticks / sixhr) * sixhr + sixhr); // round up to nearest hour
+                    TZStart = new TimeSpan((TZStart.Ticks / oneHour) * oneHour + oneHour); // round up to nearest hour
                 // The offset records the shift in ticks, not in hours. For example a start of
                 // 09:30 rounded down gives -18,000,000,000.
                 SessionStartHourOffset = TZStart.Ticks - t;
             }
-            if (TZEnd.Ticks % sixhr != 0)
+            if (TZEnd.Ticks % oneHour != 0)
             {
                 Int64 t = TZEnd.Ticks;
                 // Growing rounds the end up. Shrinking rounds it down.
                 if (grow)
-                    TZEnd = new TimeSpan((TZEnd.Ticks / sixhr) * sixhr + sixhr);
+                    TZEnd = new TimeSpan((TZEnd.Ticks / oneHour) * oneHour + oneHour);
                 else
-                    TZEnd = new TimeSpan((TZEnd.Ticks / sixhr) * sixhr);
+                    TZEnd = new TimeSpan((TZEnd.Ticks / oneHour) * oneHour);
                 SessionEndHourOffset = TZEnd.Ticks - t;
             }
         }
