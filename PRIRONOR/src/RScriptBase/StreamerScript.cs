@@ -269,7 +269,7 @@ namespace PRIRONOR.RScriptBase
 				foreach (var request in _pending.Where(p => DateTime.UtcNow - p.Value.Item3 > RequestTimeout).ToList())
 				{
 					_pending.Remove(request.Key);
-					MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"{request.Value.Item1} {request.Value.Item2}: no answer", rName: _streamer.StreamerID);
+					MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"{request.Value.Item1} {request.Value.Item2}: no answer", source: _streamer.StreamerID);
 				}
 			}
 		}
@@ -419,7 +419,7 @@ namespace PRIRONOR.RScriptBase
 			}
 			if (error != null)
 			{
-				MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"{request.Item1} {request.Item2}: {error}", rName: _streamer.StreamerID);
+				MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"{request.Item1} {request.Item2}: {error}", source: _streamer.StreamerID);
 				return;
 			}
 			if (request.Item1 != "BACKFILL" || !_backfills.TryGetValue(request.Item2, out List<TickQuote> ticks)) return;

@@ -264,7 +264,7 @@ namespace PRIRONOR.Streamer
                                 catch (Exception E)
                                 {
                                     ScriptNotify(StreamerNotify.EventSubscriptionError);
-                                    MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report | MTErrorObj.Actions.Ignore, exc: E, rName: StreamerID);
+                                    MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report | MTErrorObj.Actions.Ignore, exc: E, source: StreamerID);
                                 }
                                 break;
                             #endregion LoggedIn
@@ -392,7 +392,7 @@ namespace PRIRONOR.Streamer
                                                         // further slots are served this cycle.
                                                         if (InactivityLoginNeeded)
                                                         {
-                                                            if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main(): InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", rName: StreamerID);
+                                                            if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main(): InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", source: StreamerID);
                                                             ScriptNotify(StreamerNotify.LoginNeeded);
                                                             break;
                                                         }
@@ -445,12 +445,12 @@ namespace PRIRONOR.Streamer
                                     var msDupBothStreamIn = mainLoopWatch.ElapsedMilliseconds - msBegBothStreamIn;
                                     if (msBegBothStreamIn + msDupBothStreamIn > 300)
                                     {
-                                        if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - MAIN SLOW: {msBegBothStreamIn}ms + StreamIn {msDupBothStreamIn}ms to complete, SubChanged={SubChanged} actionFlags={besBackfills}, _lastSnapSent={_lastSnapSent} : LAST StreamIn Stats: {StreamerScript.StreamInLastStats()}", rName: StreamerID);
+                                        if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - MAIN SLOW: {msBegBothStreamIn}ms + StreamIn {msDupBothStreamIn}ms to complete, SubChanged={SubChanged} actionFlags={besBackfills}, _lastSnapSent={_lastSnapSent} : LAST StreamIn Stats: {StreamerScript.StreamInLastStats()}", source: StreamerID);
                                     }
-                                    if (SubChanged && besFullQuotes && ForQuotes && MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - SubChanged", rName: StreamerID);
+                                    if (SubChanged && besFullQuotes && ForQuotes && MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - SubChanged", source: StreamerID);
                                 }
-                                catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report, exc: E, rName: StreamerID); }
-                                catch (Exception E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report | MTErrorObj.Actions.Ignore, exc: E, rName: StreamerID); }
+                                catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report, exc: E, source: StreamerID); }
+                                catch (Exception E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report | MTErrorObj.Actions.Ignore, exc: E, source: StreamerID); }
                                 break;
                             #endregion Running
 
@@ -458,7 +458,7 @@ namespace PRIRONOR.Streamer
                             // An unrecognised state cannot be recovered from, so the loop ends and
                             // the finally block marks the streamer Killed.
                             default:
-                                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, $"UNKNOWN STREAMER STATE = {(long)_state} in StreamerID={StreamerID}, InstanceID={InstanceID}  - killing streamer", rName: "STREAMER"));
+                                MTError.AddError(new MTErrorObj(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, $"UNKNOWN STREAMER STATE = {(long)_state} in StreamerID={StreamerID}, InstanceID={InstanceID}  - killing streamer", source: "STREAMER"));
                                 _killit = true;
                                 break;
                                 #endregion Unknown State
@@ -471,8 +471,8 @@ namespace PRIRONOR.Streamer
                         // DoEvents runs on every tenth cycle.
                         if (cycleCount % 5 == 0) Thread.Sleep(1);   // don't sleep every time.  This speeds thing up.
                     }
-                    catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, exc: E, rName: $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); break; }
-                    catch (IOException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report, exc: E, rName: $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); }
+                    catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, exc: E, source: $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); break; }
+                    catch (IOException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report, exc: E, source: $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); }
                     catch (Exception E)
                     {
                         MTErrorObj.Actions actFlags = MTErrorObj.Actions.Report;
@@ -483,7 +483,7 @@ namespace PRIRONOR.Streamer
                     }
                 }
             }
-            catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, exc: E, rName: $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); }
+            catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Error, MTErrorObj.Actions.Report, exc: E, source: $"StreamerID={StreamerID}, InstanceID={InstanceID}: Main()"); }
             finally
             {
                 Status = StreamerStatus.Killed;
@@ -501,7 +501,7 @@ namespace PRIRONOR.Streamer
         /// An unmatched Resume that drives the count below zero is logged and the count is reset to
         /// 0, so later pauses still take effect.
         /// </summary>
-        public void ResumeSubChanges() { if (Interlocked.Decrement(ref _pauseSubChangesCount) < 0) { MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.ResumeSubChanges: BAD COUNT! Resetting!! StreamerID={StreamerID}, InstanceID={InstanceID}, Count={_pauseSubChangesCount}", rName: StreamerID); Interlocked.Exchange(ref _pauseSubChangesCount, 0); } }
+        public void ResumeSubChanges() { if (Interlocked.Decrement(ref _pauseSubChangesCount) < 0) { MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.ResumeSubChanges: BAD COUNT! Resetting!! StreamerID={StreamerID}, InstanceID={InstanceID}, Count={_pauseSubChangesCount}", source: StreamerID); Interlocked.Exchange(ref _pauseSubChangesCount, 0); } }
         /// <summary>
         /// Sub changes are paused while any PauseSubChanges call is still unmatched by a
         /// ResumeSubChanges call.

@@ -26,17 +26,17 @@ namespace PRIRONOR.Util
 			AddError(new MTErrorObj(type, severity, action, message, details, exception, source));
 		}
 
-		public static void AddError(MTErrorObj.ErrorTypes type, MTErrorObj.Severities severity, MTErrorObj.Actions action, Exception exc, string rName = null)
+		public static void AddError(MTErrorObj.ErrorTypes type, MTErrorObj.Severities severity, MTErrorObj.Actions action, Exception exc, string source = null)
 		{
-			AddError(new MTErrorObj(type, severity, action, null, null, exc, rName));
+			AddError(new MTErrorObj(type, severity, action, null, null, exc, source));
 		}
 
 		/// <summary>
 		/// Writes a status line to the log without recording an error.
 		/// </summary>
-		public static void WriteLine(MTErrorObj.ErrorTypes type, string message, string rName = null)
+		public static void WriteLine(MTErrorObj.ErrorTypes type, string message, string source = null)
 		{
-			Trace.WriteLine($"{type} {rName}: {message}", "~INF~");
+			Trace.WriteLine($"{type} {source}: {message}", "~INF~");
 		}
 
 		public static MTErrorObj[] GetErrors()

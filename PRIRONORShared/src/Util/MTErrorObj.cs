@@ -12,7 +12,7 @@ namespace PRIRONOR.Util
 		[Flags]
 		public enum Actions { None = 0, Delete = 1, Reported = 2, LOG = 4, LogAndContinue = 8, LogAndDismiss = 16, ShowDialog = 32, LogOnly = 64, Continue = 128, Logged = LOG, Warning = 256, Report = 512, Ignore = 1024, Retry = 2048, Rethrow = 4096, Log = LOG, Both = LOG | ShowDialog, ShowError = ShowDialog, NonInvasive = LogOnly }
 
-		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string rName = null)
+		public MTErrorObj(ErrorTypes type, Severities severity, Actions action, string message = null, string details = null, Exception ex = null, string source = null)
 		{
 			Time = DateTime.UtcNow;
 			ErrorType = type;
@@ -21,7 +21,7 @@ namespace PRIRONOR.Util
 			Message = message ?? ex?.Message;
 			Details = details;
 			Exception = ex;
-			Source = rName;
+			Source = source;
 		}
 
 		public DateTime Time { get; private set; }
