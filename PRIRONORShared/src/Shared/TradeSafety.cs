@@ -13,7 +13,7 @@ namespace PRIRONOR.Shared
 	{
 		public bool IsRestricted { get; set; }
 		public string Reason { get; set; }
-		// Add this to link back to the exact session that caused the block:
+		// Links back to the exact session that caused the block.
 		public string TriggeringRecordID { get; set; }
 
 		/// <summary>
