@@ -539,11 +539,9 @@ namespace PRIRONOR.StoredData
 				}
 				set
 				{
-					double fvalue = value;
-
 					// Exactly 1 also takes the scaled branch and is stored as -1000, which still
 					// reads back as 1.
-					if ((fvalue == 0) || (fvalue > 1))
+					if ((value == 0) || (value > 1))
 					{
 						_data.CostMultiplier = (int)value;
 					}
