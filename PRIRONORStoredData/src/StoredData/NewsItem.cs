@@ -94,7 +94,7 @@ namespace PRIRONOR.StoredData
         public long Ticks { get { return _timeStamp; } set { _timeStamp = value; _hash = -1; } }
         public bool IsRead { get { return (Flags & NewsFlags.Read) != 0; } set 
             {
-                var tmpFlags = Flags;
+                var oldFlags = Flags;
 
                 if (value == false)
                     Flags &= ~NewsFlags.Read;
@@ -103,7 +103,7 @@ namespace PRIRONOR.StoredData
 
                 // Saving happens only when the Read bit actually changed and the item has an ID.
                 // Items built with the data constructor have ID 0 and are not written.
-                if (NewsItemID != 0   && Flags != tmpFlags)
+                if (NewsItemID != 0   && Flags != oldFlags)
                 {
                     if (UseOldSNews)
                         SNewsOLD.Current.WriteNewsFileItem(NewsItemID, this);

@@ -951,8 +951,7 @@ namespace PRIRONOR.StoredData
         public List<MTSymbol> GetMTSymbolList(int[] slist)
         {
             List<string> ret = GetSymbolList(slist);
-            List<MTSymbol> tmp = SData.Current.GetMTSymbolList(ret);
-            return tmp;
+            return SData.Current.GetMTSymbolList(ret);
         }
 
         /// <summary>
@@ -1148,18 +1147,18 @@ namespace PRIRONOR.StoredData
         public void SetSymbolAsRead(string sym)
         {
             if (!IsOpen) return;
-            MTSymbolContract tmpcon = new PRIRONOR.Shared.MTSymbolContract(sym);
-            if (string.IsNullOrWhiteSpace(tmpcon.Symbol)) return;
-            int slashord = tmpcon.Symbol.IndexOfAny(new char[] { '.', '/', '-' });
+            MTSymbolContract contract = new PRIRONOR.Shared.MTSymbolContract(sym);
+            if (string.IsNullOrWhiteSpace(contract.Symbol)) return;
+            int slashord = contract.Symbol.IndexOfAny(new char[] { '.', '/', '-' });
             string symtst = null;
             // Builds a symbol prefix up to and including the first '.', '/' or '-' so related
             // symbols (for example "ABC." variants) are marked read together; a symbol without one
             // gets "." added.
             if (slashord > 0)
-                symtst = tmpcon.Symbol.Substring(0, slashord + 1);
+                symtst = contract.Symbol.Substring(0, slashord + 1);
             else
-                symtst = tmpcon.Symbol + ".";
-            List<string> Symbols = SData.Current.GetStrSymbolList(symtst, tmpcon.Exchange);
+                symtst = contract.Symbol + ".";
+            List<string> Symbols = SData.Current.GetStrSymbolList(symtst, contract.Exchange);
             if (!Symbols.Contains(sym))
                 Symbols.Add(sym);
 
@@ -1370,22 +1369,22 @@ namespace PRIRONOR.StoredData
             List<string> syms2notify = new List<string>();
             List<NewsItemExtra> Extras = null;
             // add the first URL in the length of the object
-            string tmp = Item.FullString;
-            if (string.IsNullOrWhiteSpace(tmp))
+            string text = Item.FullString;
+            if (string.IsNullOrWhiteSpace(text))
             {
-                tmp = "";
+                text = "";
             }
             // Text beyond URLMainSize goes into a chain of extension records, each holding up to
             // URLExtraSize characters.
-            if (tmp.Length > NewsFileItem.URLMainSize)
+            if (text.Length > NewsFileItem.URLMainSize)
             {
                 Extras = new List<NewsItemExtra>();
-                tmp = tmp.Remove(0, NewsFileItem.URLMainSize);
-                while (tmp.Length > 0)
+                text = text.Remove(0, NewsFileItem.URLMainSize);
+                while (text.Length > 0)
                 {
                     NewsItemExtra ext = new NewsItemExtra();
-                    ext.URL = tmp;
-                    tmp = tmp.Remove(0, Math.Min(NewsFileItem.URLExtraSize, tmp.Length));
+                    ext.URL = text;
+                    text = text.Remove(0, Math.Min(NewsFileItem.URLExtraSize, text.Length));
                     Extras.Add(ext);
                 }
             }
@@ -1523,8 +1522,8 @@ namespace PRIRONOR.StoredData
 
                     int symid = SymbolIndex.GetIndexForSymbolIndexPos(found);
                     
-                    int i2 = Array.IndexOf(Item.Symbols, symid);
-                    if (i2 == -1 && symarindx > -1 && symarindx < 20)
+                    int itemsympos = Array.IndexOf(Item.Symbols, symid);
+                    if (itemsympos == -1 && symarindx > -1 && symarindx < 20)
                     {
                         Item.Symbols[symarindx] = SymbolIndex.GetIndexForSymbolIndexPos(found);
                         symarindx++;
