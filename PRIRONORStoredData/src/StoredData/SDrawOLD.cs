@@ -260,8 +260,8 @@ namespace PRIRONOR.StoredData
 					{
 						while (sb.Length > 0)
 						{
-							int pos2 = SymbolIndexRecords[ind];
-							GetDrawFileItem(pos2, item);
+							int slot = SymbolIndexRecords[ind];
+							GetDrawFileItem(slot, item);
 							int stlen = Math.Min(sb.Length, DrawFileItem.StringExtraSize);
 							string st = sb.ToString(0, stlen);
 							sb.Remove(0, stlen);
@@ -275,7 +275,7 @@ namespace PRIRONOR.StoredData
 								SymbolIndexRecords.Add(file_ind);
 								item.ExtensionItem = file_ind;
 							}
-							WriteDrawFileItem(pos2, item);
+							WriteDrawFileItem(slot, item);
 							ind++;
 						}
 						// After a shorter string there are records left over, so the last record
@@ -342,16 +342,16 @@ namespace PRIRONOR.StoredData
 					if (val.EndsWith("!A"))
 					{
 						// all alert trendlines / klines
-						int pos3 = val.IndexOf("~");
-						if (pos3 >= 0) pos3 = val.IndexOf("~", pos3 + 1);
-						if (pos3 >= 0)
+						int tildepos = val.IndexOf("~");
+						if (tildepos >= 0) tildepos = val.IndexOf("~", tildepos + 1);
+						if (tildepos >= 0)
 						{
-							char tkind = val[pos3 + 1];
+							char tkind = val[tildepos + 1];
 							// A 'P' kind near the end of the string is skipped, because it is
 							// already the target form.
-							if ((tkind != 'P') || (pos3 <= val.Length - 5))
+							if ((tkind != 'P') || (tildepos <= val.Length - 5))
 							{ // do not process Kline '!AP!A
-								string sym2 = val.Substring(0, pos3 + 1) + "P!A";
+								string converted_sym = val.Substring(0, tildepos + 1) + "P!A";
 								List<DrawItem> converted_items = GetDrawItemsForSymbol(val);
 								if (converted_items != null)
 								{
@@ -365,7 +365,7 @@ namespace PRIRONOR.StoredData
 											// old one.
 											RemoveDrawItem(converted_item.FilePage);
 											converted_item.FilePage = 0;
-											AddDrawItem(sym2, converted_item, converted_item.FilePage);
+											AddDrawItem(converted_sym, converted_item, converted_item.FilePage);
 										}
 									}
 								}
@@ -691,8 +691,8 @@ namespace PRIRONOR.StoredData
 										&& (item.Flags & DrawItemFlags.IsAlert) != 0)
 									{
 										string str = item.AlertID;
-										int ind1 = IDs.BinarySearch(str); // see if this ID is still there
-										if (ind1 >= 0)
+										int found = IDs.BinarySearch(str); // see if this ID is still there
+										if (found >= 0)
 										{
 											removeinds.Add(k);
 										}
@@ -769,8 +769,8 @@ namespace PRIRONOR.StoredData
 										&& (item.Flags & DrawItemFlags.IsAlert) != 0)
 									{
 										string str = item.AlertID;
-										int ind1 = IDs.BinarySearch(str); // see if this ID is still there
-										if (ind1 < 0)
+										int found = IDs.BinarySearch(str); // see if this ID is still there
+										if (found < 0)
 										{
 											removeinds.Add(k);
 										}
@@ -778,7 +778,7 @@ namespace PRIRONOR.StoredData
 										{
 											// Removing the matched entry keeps the list sorted, so
 											// later binary searches still work.
-											IDs.RemoveAt(ind1);
+											IDs.RemoveAt(found);
 										}
 									}
 								}
@@ -828,7 +828,7 @@ namespace PRIRONOR.StoredData
 				List<string> removeids = new List<string>();
 				// The cutoff is in milliseconds (ticks / 10000), so it can be compared with the
 				// coordinate times.
-				long cutoff = DateTime.Now.AddDays((-155)).Ticks / 10000;
+				long cutoff = DateTime.Now.AddDays(-CHART_MAX_ANNOTATION_CUTOFF).Ticks / TimeSpan.TicksPerMillisecond;
 				string curID = "";
 				while (ind < FilledIndex.Length)
 				{
@@ -1239,12 +1239,12 @@ namespace PRIRONOR.StoredData
 				{
 					if (PendingChanges.Count == 0) return;
 
-					List<DrawItem> temp = new List<DrawItem>();
+					List<DrawItem> pending = new List<DrawItem>();
 					lock (PendingChanges)
 					{
 						foreach (var item in PendingChanges)
 						{
-							temp.Add(item.Copy());
+							pending.Add(item.Copy());
 						}
 					}
 
@@ -1253,7 +1253,7 @@ namespace PRIRONOR.StoredData
 					FileLock.EnterWriteLock();
 					try
 					{
-						foreach (var item in temp)
+						foreach (var item in pending)
 						{
 							WriteDrawFileItem(item.FilePage, item);
 						}
@@ -1265,7 +1265,7 @@ namespace PRIRONOR.StoredData
 
 					lock (PendingChanges)
 					{
-						foreach (var item in temp)
+						foreach (var item in pending)
 						{
 							PendingChanges.RemoveAll(X => X.FilePage == item.FilePage && X.LastUpdatedTicks == item.LastUpdatedTicks);
 						}
@@ -1530,7 +1530,7 @@ namespace PRIRONOR.StoredData
 				if (symindexpos > -1)
 				{
 					// we need to store symindx
-					int ind2 = symindexpos / DrawFileItem.StringExtraSize;
+					int recind = symindexpos / DrawFileItem.StringExtraSize;
 					Boolean AfterFirst = false;
 					while (symstr.Length > 0)
 					{
@@ -1538,9 +1538,9 @@ namespace PRIRONOR.StoredData
 						long_symbol_container.ExtensionItem = -1;
 						// Only the first record touched already holds text; the records after it
 						// start empty.
-						if ((ind2 < SymbolIndexRecords.Count) && !AfterFirst) GetDrawFileItem(SymbolIndexRecords[ind2], long_symbol_container);
-						int ind3 = symindexpos - (ind2 * DrawFileItem.StringExtraSize); // position within the current text
-						int chars_to_add = Math.Min(symstr.Length, DrawFileItem.StringExtraSize - ind3); // max chars we can add (not more that remains in symstr)
+						if ((recind < SymbolIndexRecords.Count) && !AfterFirst) GetDrawFileItem(SymbolIndexRecords[recind], long_symbol_container);
+						int addat = symindexpos - (recind * DrawFileItem.StringExtraSize); // position within the current text
+						int chars_to_add = Math.Min(symstr.Length, DrawFileItem.StringExtraSize - addat); // max chars we can add (not more that remains in symstr)
 						try
 						{
 							long_symbol_container.Str += symstr.Substring(0, chars_to_add);
@@ -1551,7 +1551,7 @@ namespace PRIRONOR.StoredData
 							{
 								AfterFirst = true;
 							}
-							else if (ind2 == SymbolIndexRecords.Count)
+							else if (recind == SymbolIndexRecords.Count)
 							{
 								AfterFirst = true;
 								filled_file_pos = FilledIndex.FindFirstZero();
@@ -1559,23 +1559,23 @@ namespace PRIRONOR.StoredData
 								TotalItems++;
 								SaveHeader(false, filled_file_pos);
 								DrawSymbolIndexItem temp_for_copy = new DrawSymbolIndexItem();
-								GetDrawFileItem(SymbolIndexRecords[ind2 - 1], temp_for_copy);
+								GetDrawFileItem(SymbolIndexRecords[recind - 1], temp_for_copy);
 								temp_for_copy.ExtensionItem = filled_file_pos;
-								WriteDrawFileItem(SymbolIndexRecords[ind2 - 1], temp_for_copy);
+								WriteDrawFileItem(SymbolIndexRecords[recind - 1], temp_for_copy);
 								long_symbol_container.ExtensionItem = -1;
 								SymbolIndexRecords.Add(filled_file_pos);
 							}
 							if (filled_file_pos != -1) LastSymbolIndexRecord = filled_file_pos; // because the previous one will need updating
-							WriteDrawFileItem(SymbolIndexRecords[ind2], long_symbol_container);
+							WriteDrawFileItem(SymbolIndexRecords[recind], long_symbol_container);
 						}
 						catch (Exception ex)
 						{
 							if (MTLogging.Level(0))
 								MTError.AddError(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Error,
 									MTErrorObj.Actions.Retry,
-									String.Format("SDRAW.AddDrawItem - ERROR. addat={1}, addlen{2}. {0}", ex.ToString(), ind3, chars_to_add), null, ex, "SDRAW");
+									String.Format("SDRAW.AddDrawItem - ERROR. addat={1}, addlen{2}. {0}", ex.ToString(), addat, chars_to_add), null, ex, "SDRAW");
 						}
-						ind2++;
+						recind++;
 					}
 				}
 
@@ -1584,13 +1584,13 @@ namespace PRIRONOR.StoredData
 				{
 					// if we have just added a Symbol, make sure this Sym is NOT OK - there should be no items that start with it
 					// if it does - somehow the index went AWOL - and so we remove all the past sym items and reinintialize it
-					int cnt2 = GetDrawItemsForSymbolCount(Sym);
-					if (cnt2 != 0)
+					int orphans = GetDrawItemsForSymbolCount(Sym);
+					if (orphans != 0)
 					{
 						DeleteAllDrawItemsForSymbol(Sym, true);
 						MTError.AddError(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Error,
 							MTErrorObj.Actions.Retry,
-							String.Format("SDRAW.AddDrawItem - indexing error - orphaned list of {0} items for newly created sym {1}!", cnt2, Sym), null, null, "SDRAW");
+							String.Format("SDRAW.AddDrawItem - indexing error - orphaned list of {0} items for newly created sym {1}!", orphans, Sym), null, null, "SDRAW");
 						// The retry passes NoLock true because the write lock is already held
 						// here.
 						return AddDrawItem(Sym, Item, ExistingPage, true);
@@ -1622,35 +1622,35 @@ namespace PRIRONOR.StoredData
 					MTError.AddError(MTErrorObj.ErrorTypes.Runtime, MTErrorObj.Severities.Error, MTErrorObj.Actions.Retry, ex: ex, source: "FilledIndex error");
 					ExceptionDispatchInfo.Capture(ex).Throw();
 				}
-				int filled_ind2 = -1;
+				int ext_ind = -1;
 				if (extraItems != null && extraItems.Count > 0)
 				{
-					filled_ind2 = FilledIndex.FindFirstZero();
-					FilledIndex[filled_ind2] = true;
+					ext_ind = FilledIndex.FindFirstZero();
+					FilledIndex[ext_ind] = true;
 					TotalItems++;
-					SaveHeader(false, filled_ind2);
+					SaveHeader(false, ext_ind);
 				}
-				Item.ExtensionItem = filled_ind2;
+				Item.ExtensionItem = ext_ind;
 				WriteDrawFileItem(filled_ind, Item);
-				int filled_ind3 = -1;
+				int next_ext_ind = -1;
 				if (extraItems != null && extraItems.Count > 0)
 				{
-					for (int ind2 = 0; ind2 < extraItems.Count; ind2++)
+					for (int i = 0; i < extraItems.Count; i++)
 					{
 						// Every chunk except the last reserves the slot for the next one; the last
 						// one ends the chain with -1.
-						if (ind2 < extraItems.Count - 1)
+						if (i < extraItems.Count - 1)
 						{
-							filled_ind3 = FilledIndex.FindFirstZero();
-							FilledIndex[filled_ind3] = true;
+							next_ext_ind = FilledIndex.FindFirstZero();
+							FilledIndex[next_ext_ind] = true;
 							TotalItems++;
-							SaveHeader(false, filled_ind3);
+							SaveHeader(false, next_ext_ind);
 						}
 						else
-							filled_ind3 = -1;
-						extraItems[ind2].ExtensionItem = filled_ind3;
-						WriteDrawFileItem(filled_ind2, extraItems[ind2]);
-						filled_ind2 = filled_ind3;
+							next_ext_ind = -1;
+						extraItems[i].ExtensionItem = next_ext_ind;
+						WriteDrawFileItem(ext_ind, extraItems[i]);
+						ext_ind = next_ext_ind;
 					}
 				}
 				return filled_ind;
