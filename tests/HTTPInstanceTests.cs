@@ -77,7 +77,7 @@ namespace PRIRONOR.Tests
 		private readonly string _url;
 		public HTTPInstanceTests(LocalHttpServer server) { _url = server.Url; }
 
-		private static HTTPInstance NewInstance() => new HTTPConnection2().GetInstance(null);
+		private static HTTPInstance NewInstance() => new HTTPHost().GetInstance(null);
 
 		[Fact]
 		public async Task GetAndGetAsyncReturnTheBody()
@@ -99,7 +99,7 @@ namespace PRIRONOR.Tests
 		[Fact]
 		public void ForcedIP4RequestsSendEachOnesHostName()
 		{
-			var http = new HTTPConnection2 { ForceIP4 = true }.GetInstance(null);
+			var http = new HTTPHost { ForceIP4 = true }.GetInstance(null);
 			string local = _url.Replace("127.0.0.1", "localhost");
 			Assert.Equal(new Uri(_url).Authority, http.GET(_url + "host"));
 			Assert.Equal(new Uri(local).Authority, http.GET(local + "host"));

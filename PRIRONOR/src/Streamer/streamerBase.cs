@@ -8,6 +8,6 @@ namespace PRIRONOR.Streamer
 	/// </summary>
 	public abstract class streamerBase
 	{
-		public static readonly HTTPConnection2 CommonHTTPHost = new HTTPConnection2();
+		public static readonly HTTPHost CommonHTTPHost = new HTTPHost();
 	}
 }

@@ -3,7 +3,7 @@ namespace PRIRONOR.HTTPHandler {
     /// An HTTP host of its own (its own cookies, e.g. for a site login), and the settings shared
     /// by all HTTP connections.
     /// </summary>
-    public class HTTPConnection : HTTPConnection2 {
+    public class HTTPConnection : HTTPHost {
         /// <summary>
         /// Set by the program for developer accounts.
         /// </summary>

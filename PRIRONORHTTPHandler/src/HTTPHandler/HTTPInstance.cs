@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace PRIRONOR.HTTPHandler {
     public partial class HTTPInstance {
-        private HTTPConnection2 Host;
+        private HTTPHost Host;
 
         /// <summary>
         /// Stores the last HTTP status code received by this instance.
@@ -55,7 +55,7 @@ namespace PRIRONOR.HTTPHandler {
         /// The HTTP Connection Host, do not call directly.
         /// </summary>
         /// <param name="_host"></param>
-        internal HTTPInstance(HTTPConnection2 _host) {
+        internal HTTPInstance(HTTPHost _host) {
             Host = _host;
         }
 
@@ -556,11 +556,11 @@ namespace PRIRONOR.HTTPHandler {
         private partial class HTTPRequest {
             private Stopwatch _stopwatch;
             public HTTPInstance Instance { get; private set; }
-            private HTTPConnection2 Host;
+            private HTTPHost Host;
             public string URL { get; set; }
             public long ReqNum { get; private set; }
 
-            public HTTPRequest(HTTPConnection2 _host, HTTPInstance _inst, string url) {
+            public HTTPRequest(HTTPHost _host, HTTPInstance _inst, string url) {
                 Host = _host;
                 Instance = _inst;
                 URL = url;

@@ -8,7 +8,7 @@ namespace PRIRONOR.HTTPHandler {
     /// The HTTP host: owns the one HttpClient (and its cookies) that all of its HTTPInstance objects
     /// send through, and numbers their requests.
     /// </summary>
-    public class HTTPConnection2 {
+    public class HTTPHost {
         private readonly object _initLock = new object();
         private long _reqNum = 0;
 
