@@ -757,7 +757,7 @@ namespace PRIRONOR.HTTPHandler {
         }
     }
 
-    public static class ExceptionExtensions {
+    public static class HttpHeadersExtensions {
         /// <summary>
         /// Returns the first value of the named header, or null when the headers are null, the name
         /// is blank or the header has no values.
