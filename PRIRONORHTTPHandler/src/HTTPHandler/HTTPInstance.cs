@@ -566,7 +566,7 @@ namespace PRIRONOR.HTTPHandler {
                 URL = url;
             }
 
-            private long stp1 = 0;
+            private long startElapsedMs = 0;
 
             public void START(HttpRequestMessage httpReqMsg, string postData) {
                 // Every request gets the next number from the shared host, and that number ties
@@ -580,7 +580,7 @@ namespace PRIRONOR.HTTPHandler {
                 }
 
                 _stopwatch = Stopwatch.StartNew();
-                stp1 = _stopwatch.ElapsedMilliseconds;
+                startElapsedMs = _stopwatch.ElapsedMilliseconds;
                 Instance.LogURL = _logURLFilter(URL);
 
                 // Instance headers are reapplied on every request. Add validates them, so a header

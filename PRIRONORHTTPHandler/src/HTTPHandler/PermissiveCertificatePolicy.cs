@@ -24,8 +24,8 @@ namespace PRIRONOR.HTTPHandler {
             ServicePointManager.ServerCertificateValidationCallback = (sender, certificate, chain, errors) => {
                 if (errors == SslPolicyErrors.None) return true;
                 if (errors != SslPolicyErrors.RemoteCertificateNameMismatch) return false;
-                if (!(sender is HttpWebRequest request) || !IPAddress.TryParse(request.RequestUri.Host, out var ip2)) return false;
-                lock (_ips) return _ips.Contains(ip2);
+                if (!(sender is HttpWebRequest request) || !IPAddress.TryParse(request.RequestUri.Host, out var requestIp)) return false;
+                lock (_ips) return _ips.Contains(requestIp);
             };
         }
     }
