@@ -529,8 +529,7 @@ namespace PRIRONOR.HTTPHandler {
         /// </summary>
         public static string LogFilterRemoveBasicAuth(string source) {
             if (source == null || !source.Contains("Authorization: Basic")) return source;
-            source = source.SubstringBefore($"Authorization: Basic ") + "Authorization: Basic <removed>\r\n" + source.SubstringAfter("Authorization: Basic ").SubstringAfter("\r\n");
-            return source;
+            return source.SubstringBefore($"Authorization: Basic ") + "Authorization: Basic <removed>\r\n" + source.SubstringAfter("Authorization: Basic ").SubstringAfter("\r\n");
         }
 
         /// <summary>
