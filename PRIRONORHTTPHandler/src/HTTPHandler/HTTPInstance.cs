@@ -14,7 +14,7 @@ using System.Threading.Tasks;
 
 namespace PRIRONOR.HTTPHandler {
     public partial class HTTPInstance {
-        private HTTPConnection2 Host;
+        private HTTPHost Host;
 
         /// <summary>
         /// Stores the last HTTP status code received by this instance.
@@ -55,7 +55,7 @@ namespace PRIRONOR.HTTPHandler {
         /// The HTTP Connection Host, do not call directly.
         /// </summary>
         /// <param name="_host"></param>
-        internal HTTPInstance(HTTPConnection2 _host) {
+        internal HTTPInstance(HTTPHost _host) {
             Host = _host;
         }
 
@@ -529,8 +529,7 @@ namespace PRIRONOR.HTTPHandler {
         /// </summary>
         public static string LogFilterRemoveBasicAuth(string source) {
             if (source == null || !source.Contains("Authorization: Basic")) return source;
-            source = source.SubstringBefore($"Authorization: Basic ") + "Authorization: Basic <removed>\r\n" + source.SubstringAfter("Authorization: Basic ").SubstringAfter("\r\n");
-            return source;
+            return source.SubstringBefore($"Authorization: Basic ") + "Authorization: Basic <removed>\r\n" + source.SubstringAfter("Authorization: Basic ").SubstringAfter("\r\n");
         }
 
         /// <summary>
@@ -556,17 +555,17 @@ namespace PRIRONOR.HTTPHandler {
         private partial class HTTPRequest {
             private Stopwatch _stopwatch;
             public HTTPInstance Instance { get; private set; }
-            private HTTPConnection2 Host;
+            private HTTPHost Host;
             public string URL { get; set; }
             public long ReqNum { get; private set; }
 
-            public HTTPRequest(HTTPConnection2 _host, HTTPInstance _inst, string url) {
+            public HTTPRequest(HTTPHost _host, HTTPInstance _inst, string url) {
                 Host = _host;
                 Instance = _inst;
                 URL = url;
             }
 
-            private long stp1 = 0;
+            private long startElapsedMs = 0;
 
             public void START(HttpRequestMessage httpReqMsg, string postData) {
                 // Every request gets the next number from the shared host, and that number ties
@@ -580,7 +579,7 @@ namespace PRIRONOR.HTTPHandler {
                 }
 
                 _stopwatch = Stopwatch.StartNew();
-                stp1 = _stopwatch.ElapsedMilliseconds;
+                startElapsedMs = _stopwatch.ElapsedMilliseconds;
                 Instance.LogURL = _logURLFilter(URL);
 
                 // Instance headers are reapplied on every request. Add validates them, so a header
@@ -757,7 +756,7 @@ namespace PRIRONOR.HTTPHandler {
         }
     }
 
-    public static class ExceptionExtensions {
+    public static class HttpHeadersExtensions {
         /// <summary>
         /// Returns the first value of the named header, or null when the headers are null, the name
         /// is blank or the header has no values.
