@@ -28,6 +28,7 @@ using VisualStyle = C1.Win.C1Ribbon.VisualStyle;
 
 namespace PRIRONOR
 {
+	// The panels' order and colours, the keys, the hotkeys and the Hot Buttons.
 	public partial class LevelIIWindow : TradeWindowBase, ITradeTicketParent, IMTData, ISharableObject
 	{
 		/// <summary>
