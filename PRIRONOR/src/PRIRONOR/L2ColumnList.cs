@@ -22,7 +22,7 @@ namespace PRIRONOR
 		/// <summary>
 		/// The view of a new window: participant, price and size.
 		/// </summary>
-		public ColumnView SetDefaultView()
+		public ColumnView MakeDefaultView()
 		{
 			return new ColumnView(new[] { "MMID", "PRICE", "SIZE" });
 		}

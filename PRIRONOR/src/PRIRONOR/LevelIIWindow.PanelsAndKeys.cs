@@ -492,7 +492,7 @@ namespace PRIRONOR
 				{
 					if (TradeUC.ActiveControl is C1Combo || TradeUC.ActiveControl?.Parent is C1Combo)
 						letsgo = false;
-					else if (((ContainerControl)TradeUC).ActiveControl is MTNumericEdit && KeyStr == ".")
+					else if (TradeUC.ActiveControl is MTNumericEdit && KeyStr == ".")
 						letsgo = false;
 				}
 
@@ -578,27 +578,27 @@ namespace PRIRONOR
 			if (TradeUC == null)
 				return;
 
-			MTHotkeyRec key2;
+			MTHotkeyRec hotkey;
 			if (EditOnly)
-				key2 = MTSettings.Hotkeys.GetItem(orderID);
+				hotkey = MTSettings.Hotkeys.GetItem(orderID);
 			else
 			{
 				// The order is built, copied into a hotkey, then built again with the other flag.
 				// This leaves the ticket's current order as it was before.
 				TradeUC.BuildOrder(true);
-				key2 = MTSettings.Hotkeys.MakeHotkeyFromOrder(orderID, null, CurrentOrder, QuoteLast);
+				hotkey = MTSettings.Hotkeys.MakeHotkeyFromOrder(orderID, null, CurrentOrder, QuoteLast);
 
-				TradeUC.UpdateSavedOrder(key2);
+				TradeUC.UpdateSavedOrder(hotkey);
 
 				TradeUC.BuildOrder(false);
 			}
 			// The editor works on a copy, so the stored hotkey changes only when the editor saves.
-			key2 = key2.Copy();
+			hotkey = hotkey.Copy();
 			if (orderID == null)
-				key2.UniqueID = "new" + newcount++;
+				hotkey.UniqueID = "new" + newcount++;
 
-			HotkeyEditor.CreateInThread(MTSettings.Hotkeys, key2, MTSettings.Hotkeys.GlobalVars, new SaveHotkeyMethod(SaveHotKeyFromEditor), false, this);
-			OpenedEditors.AddIfNotExist(key2.UniqueID);
+			HotkeyEditor.CreateInThread(MTSettings.Hotkeys, hotkey, MTSettings.Hotkeys.GlobalVars, new SaveHotkeyMethod(SaveHotKeyFromEditor), false, this);
+			OpenedEditors.AddIfNotExist(hotkey.UniqueID);
 		}
 
 		private void DoSavedOrders(StoredOrderDropdownActions action, string ID)

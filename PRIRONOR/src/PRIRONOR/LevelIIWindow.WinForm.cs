@@ -335,7 +335,7 @@ namespace PRIRONOR
 			}
 		}
 
-		private void UpdateFontTootips()
+		private void UpdateFontTooltips()
 		{
 			float size = Grid.Font.Size;
 			ribBtFontGrow.ToolTip = $"Larger grid font ({size:0.#} pt now, Ctrl+Plus)";

@@ -306,7 +306,7 @@ namespace PRIRONOR
 			set
 			{
 				_fontSizeIncrease = value;
-				UpdateFontTootips();
+				UpdateFontTooltips();
 			}
 		}
 
@@ -379,7 +379,7 @@ namespace PRIRONOR
 				{
 					// Built on first read, so CurrentView never returns null; assigning null is
 					// ignored.
-					_currentView = allColumns.SetDefaultView();
+					_currentView = allColumns.MakeDefaultView();
 				}
 				return _currentView;
 			}
@@ -594,7 +594,7 @@ namespace PRIRONOR
 				string theName = theButton.Name;
 				if (string.IsNullOrWhiteSpace(theName)) return;
 
-				bool TicketShown;
+				bool hotButtonsShown;
 
 				switch (theName)
 				{
@@ -672,8 +672,8 @@ namespace PRIRONOR
 						TradeShowSavedOrders = theButton.Pressed;
 						// Saved-order buttons show only when trading is enabled, the ticket is
 						// shown, the account allows saved orders and the option is on.
-						TicketShown = _tradingEnabled && TradeShowTicket && MTSettings.ACCOUNT_AllowSavedOrders && TradeShowSavedOrders;
-						orderTypePanel.Visible = TicketShown;
+						hotButtonsShown = _tradingEnabled && TradeShowTicket && MTSettings.ACCOUNT_AllowSavedOrders && TradeShowSavedOrders;
+						orderTypePanel.Visible = hotButtonsShown;
 						orderTypePanel.UpdateButtonColors();
 						if (TradeShowSavedOrders) UpdatePanelPositions(); else UpdateFocusAfterPanelChange();
 						break;
@@ -797,12 +797,12 @@ namespace PRIRONOR
                         return;
                     // The active state is checked again on the UI thread because it may have
                     // changed since the event was queued.
-                    bool isActive2 = MTSettings.IsSymbolImbalanceActive(StrSymbol) || ImbalancesShowManual;
-                    if (ImbalancePanelIsShown != isActive2)
+                    bool shouldShow = MTSettings.IsSymbolImbalanceActive(StrSymbol) || ImbalancesShowManual;
+                    if (ImbalancePanelIsShown != shouldShow)
                     {
                         ImbalancesPanelShow(false, default);
                         if (MTLogging.Level(10))
-                            Trace.WriteLine($"LEVEL II IMBALANCES CHANGING from {!isActive2} to {isActive2} on Symbol={Symbol}, ImbalancePanelIsShown={ImbalancePanelIsShown}, Panel.Visible={imbalancesPanel.Visible}, win={SafeText}");
+                            Trace.WriteLine($"LEVEL II IMBALANCES CHANGING from {!shouldShow} to {shouldShow} on Symbol={Symbol}, ImbalancePanelIsShown={ImbalancePanelIsShown}, Panel.Visible={imbalancesPanel.Visible}, win={SafeText}");
                     }
                 }, null, MTErrorObj.Actions.NonInvasive);
             }
