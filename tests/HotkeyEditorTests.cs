@@ -79,7 +79,7 @@ namespace PRIRONOR.Tests
 			List<TreeNode> order = Nodes(editor, 0);
 			Assert.Equal(new[] { "Order", "Account = default", "Symbol = default", "ConditionalType = OTO", "Leg 1" }, order.Take(5).Select(n => n.Text));
 			Assert.Equal(new[] { "LEG0", "LEG1" }, order.Where(n => n.Text.StartsWith("Leg ")).Select(n => ((HotkeyNodeTag)n.Tag).Tag));
-			Assert.All(Nodes(editor).Concat(order), n => Assert.True(((HotkeyNodeTag)n.Tag).sError1 == null && ((HotkeyNodeTag)n.Tag).sError2 == null, n.Text));
+			Assert.All(Nodes(editor).Concat(order), n => Assert.True(((HotkeyNodeTag)n.Tag).NameError == null && ((HotkeyNodeTag)n.Tag).ValueError == null, n.Text));
 			Assert.True(JToken.DeepEquals(JObject.Parse(KeyJSON)["Vars"], On(editor, () => (JObject)AppFixture.Call(editor, "GetJSONForVars"))));
 
 			On(editor, () => order.Last(n => n.Text == "Quantity = qty").Text = "Quantity = 200");
@@ -96,12 +96,12 @@ namespace PRIRONOR.Tests
 		{
 			var globals = new MTHotkeyRec { UniqueID = "GLOBALVARS", JSON = JObject.Parse(@"{""Vars"": {""limit"": ""5""}}") };
 			HotkeyEditor editor = Open(@"{""Vars"": {""1x"": ""1"", ""y"": ""1 +"", ""z"": ""1/(Pos-Pos)"", ""BID"": ""2"", ""Limit"": ""3"", ""IF Pos"": {""THEN"": {}}}}", "k1", globals);
-			Assert.Equal("Invalid variable name 1x", Tag(editor, "1x = 1").sError1);
-			Assert.StartsWith("Invalid expression: ", Tag(editor, "y = 1 +").sError2);
-			Assert.Null(Tag(editor, "z = 1/(Pos-Pos)").sError2);
-			Assert.Equal("Overrides system variable 'Bid'", Tag(editor, "BID = 2").sError1);
-			Assert.Equal("!Overrides global variable", Tag(editor, "Limit = 3").sError1);
-			Assert.Equal("Condition has to be boolean instead of Decimal", Tag(editor, "Pos").sError2);
+			Assert.Equal("Invalid variable name 1x", Tag(editor, "1x = 1").NameError);
+			Assert.StartsWith("Invalid expression: ", Tag(editor, "y = 1 +").ValueError);
+			Assert.Null(Tag(editor, "z = 1/(Pos-Pos)").ValueError);
+			Assert.Equal("Overrides system variable 'Bid'", Tag(editor, "BID = 2").NameError);
+			Assert.Equal("!Overrides global variable", Tag(editor, "Limit = 3").NameError);
+			Assert.Equal("Condition has to be boolean instead of Decimal", Tag(editor, "Pos").ValueError);
 			Assert.False(On(editor, () => AppFixture.Field<Button>(editor, "btSave").Enabled));
 			Assert.StartsWith("1x = 1: Invalid variable name", Status(editor));
 			Assert.Equal(System.Drawing.Color.DarkOrange, Nodes(editor).First(n => n.Text == "Limit = 3").ForeColor);
@@ -119,20 +119,20 @@ namespace PRIRONOR.Tests
 				{""Order"": {""Symbol"": ""group: Magenta""}},
 				{""ChartParameter"": {""Period"": ""5x"", ""Frequency"": ""5q""}},
 				{""ChartParameter"": {""Period"": ""NoChange"", ""Frequency"": ""x""}}]}".Replace("'", "\\\""));
-			Assert.Equal("Invalid expression: Symbol is invalid", Tag(editor, "Symbol = \"AAPL,MSFT\"", 0).sError2);
-			Assert.Equal("Has to evaluate to a valid TIF condition", Tag(editor, "TIF = \"GTC\"", 0).sError2);
-			Assert.Equal("Has to evaluate to Buy, Sell or None", Tag(editor, "Action = \"Hold\"", 0).sError2);
-			Assert.StartsWith("Price fields should not usually be absolute numbers", Tag(editor, "LimitPrice = 101.5", 0).sError2);
-			Assert.Null(Tag(editor, "TIF = Day_During", 0).sError2);
-			Assert.Null(Tag(editor, "TIF = \"Day_\" + \"During\"", 0).sError2);
-			Assert.Null(Tag(editor, "Symbol = \"AAPL,MSFT\"", 1).sError2);
-			Assert.True(Nodes(editor, 2).All(n => ((HotkeyNodeTag)n.Tag).sError2 == null));
+			Assert.Equal("Invalid expression: Symbol is invalid", Tag(editor, "Symbol = \"AAPL,MSFT\"", 0).ValueError);
+			Assert.Equal("Has to evaluate to a valid TIF condition", Tag(editor, "TIF = \"GTC\"", 0).ValueError);
+			Assert.Equal("Has to evaluate to Buy, Sell or None", Tag(editor, "Action = \"Hold\"", 0).ValueError);
+			Assert.StartsWith("Price fields should not usually be absolute numbers", Tag(editor, "LimitPrice = 101.5", 0).ValueError);
+			Assert.Null(Tag(editor, "TIF = Day_During", 0).ValueError);
+			Assert.Null(Tag(editor, "TIF = \"Day_\" + \"During\"", 0).ValueError);
+			Assert.Null(Tag(editor, "Symbol = \"AAPL,MSFT\"", 1).ValueError);
+			Assert.True(Nodes(editor, 2).All(n => ((HotkeyNodeTag)n.Tag).ValueError == null));
 			Assert.True(AppFixture.Field<bool>(editor, "<HasColorSymbol>k__BackingField"));
-			Assert.Equal("Invalid expression: Invalid group color magenta", Tag(editor, "Symbol = group: Magenta", 3).sError2);
-			Assert.Equal("Invalid Chart Period", Tag(editor, "Period = 5x", 4).sError2);
-			Assert.Equal("Unknown chart frequency unit 'q'", Tag(editor, "Frequency = 5q", 4).sError2);
-			Assert.Null(Tag(editor, "Period = NoChange", 5).sError2);
-			Assert.Equal("Invalid Chart Frequency", Tag(editor, "Frequency = x", 5).sError2);
+			Assert.Equal("Invalid expression: Invalid group color magenta", Tag(editor, "Symbol = group: Magenta", 3).ValueError);
+			Assert.Equal("Invalid Chart Period", Tag(editor, "Period = 5x", 4).ValueError);
+			Assert.Equal("Unknown chart frequency unit 'q'", Tag(editor, "Frequency = 5q", 4).ValueError);
+			Assert.Null(Tag(editor, "Period = NoChange", 5).ValueError);
+			Assert.Equal("Invalid Chart Frequency", Tag(editor, "Frequency = x", 5).ValueError);
 		}
 
 		[Fact]
@@ -171,7 +171,7 @@ namespace PRIRONOR.Tests
 			HotkeyEditor editor = Open(@"{""Vars"": {""a"": ""1"", ""A"": ""2"", ""b"": ""a""}}", "GLOBALVARS");
 			Assert.True(IsGlobalVars(editor));
 			Assert.Equal("Variables (3 defined)", On(editor, () => AppFixture.Field<HotkeySection>(editor, "sectionVars").CaptionClosed));
-			Assert.Null(Tag(editor, "a = 1").sError1);
+			Assert.Null(Tag(editor, "a = 1").NameError);
 			Assert.False(IsGlobalVars(Open("{}", "k2")));
 		}
 

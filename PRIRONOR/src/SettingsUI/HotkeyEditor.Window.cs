@@ -304,8 +304,8 @@ namespace PRIRONOR.SettingsUI
             foreach (TreeNode node in nodes)
             {
                 var tag = node.Tag as HotkeyNodeTag;
-                string error = string.Join("; ", new[] { tag?.sError1, tag?.sError2 }.Where(s => !string.IsNullOrEmpty(s)).Select(s => s.TrimStart('!')));
-                bool bad = !string.IsNullOrEmpty(tag?.sError2) || (!string.IsNullOrEmpty(tag?.sError1) && !tag.sError1.StartsWith("!"));
+                string error = string.Join("; ", new[] { tag?.NameError, tag?.ValueError }.Where(s => !string.IsNullOrEmpty(s)).Select(s => s.TrimStart('!')));
+                bool bad = !string.IsNullOrEmpty(tag?.ValueError) || (!string.IsNullOrEmpty(tag?.NameError) && !tag.NameError.StartsWith("!"));
                 node.ForeColor = bad ? Color.Red : error != "" ? Color.DarkOrange : Color.Empty;
                 if (error != "") node.ToolTipText = error;
                 if (bad && firstError == null) firstError = node.Text + ": " + error;

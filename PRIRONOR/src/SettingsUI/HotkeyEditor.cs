@@ -37,9 +37,9 @@ namespace PRIRONOR.SettingsUI
 
         /// <summary>
         /// Checks every node in the list against a test evaluator and records problems on each
-        /// node's HotkeyNodeTag: sError1 for name problems, sError2 for value problems. IsVars is
+        /// node's HotkeyNodeTag: NameError for name problems, ValueError for value problems. IsVars is
         /// true for the variables tree and false for action fields. The return value is true only
-        /// when some VAR node's sError2 differs from what it was before the call, so callers can
+        /// when some VAR node's ValueError differs from what it was before the call, so callers can
         /// tell whether a redraw is needed.
         /// </summary>
         public bool ValidateVarsNodeList(string Action, List<TreeNode> list, bool resetEvaluator, bool IsVars) //Also gets error strings for tooltips
@@ -198,9 +198,9 @@ namespace PRIRONOR.SettingsUI
                         {
                             // The previous value error is saved so the method can report whether
                             // this node's validation result changed.
-                            var oldstring = tag1.sError2;
-                            tag1.sError1 = null;
-                            tag1.sError2 = null;
+                            var oldstring = tag1.ValueError;
+                            tag1.NameError = null;
+                            tag1.ValueError = null;
 
                             var text = vNode.Text;
 
@@ -209,16 +209,16 @@ namespace PRIRONOR.SettingsUI
                             // Name checking applies only to the variables tree. Action fields use
                             // fixed names.
                             bool isbad = IsVars && !provider.IsValidIdentifier(varname);
-                            // A leading "!" in sError1 appears to mark a softer problem. Here,
+                            // A leading "!" in NameError appears to mark a softer problem. Here,
                             // overriding a global variable gets the "!" while overriding a system
                             // variable does not.
-                            if (isbad) tag1.sError1 = "Invalid variable name " + varname;
+                            if (isbad) tag1.NameError = "Invalid variable name " + varname;
                             else if (IsVars)
                             {
                                 if (GlobalVarsListLower.Contains(varname))
-                                    tag1.sError1 = "!Overrides global variable";
+                                    tag1.NameError = "!Overrides global variable";
                                 else if (usedSysVars.ContainsKey(varname))
-                                    tag1.sError1 = "Overrides system variable '" + usedSysVars[varname] + "'";
+                                    tag1.NameError = "Overrides system variable '" + usedSysVars[varname] + "'";
 
                                 // On a reset, the name is registered first with the placeholder
                                 // 1234. Its real value is stored later, but only if its expression
@@ -269,7 +269,7 @@ namespace PRIRONOR.SettingsUI
 
                                     if (acti == -1)
                                     {
-                                        tag1.sError2 = "Need a valid hotkey.";
+                                        tag1.ValueError = "Need a valid hotkey.";
                                     }
                                 }
                                 else //not account or hotkey
@@ -402,7 +402,7 @@ namespace PRIRONOR.SettingsUI
                                         // Period and Frequency messages are shown as they are. All
                                         // other fields get an "Invalid expression:" prefix.
                                         if ("Period".EqualsInvariantIgnoreCase(varname) || "Frequency".EqualsInvariantIgnoreCase(varname))    //slight bad form, fields named not syntax/logic
-                                            tag1.sError2 = error;
+                                            tag1.ValueError = error;
                                         else
                                         {
                                             // A TIF value of "day_during" is accepted even though
@@ -412,7 +412,7 @@ namespace PRIRONOR.SettingsUI
                                                 //special OK here
                                             }
                                             else if (!error.Contains("divide by zero"))
-                                                tag1.sError2 = "Invalid expression: " + error;
+                                                tag1.ValueError = "Invalid expression: " + error;
                                         }
                                     }
                                     else
@@ -475,13 +475,13 @@ namespace PRIRONOR.SettingsUI
                                                                         d = (cresult as string).TryParse(DateTime.MinValue,
                                                                             "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.None, false);
                                                                     if (d == DateTime.MinValue)
-                                                                        tag1.sError2 = "Bad expression: should be Date mm/dd/yyyy";
+                                                                        tag1.ValueError = "Bad expression: should be Date mm/dd/yyyy";
                                                                 }
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            tag1.sError2 = "Bad expression: should be Date mm/dd/yyyy";
+                                                            tag1.ValueError = "Bad expression: should be Date mm/dd/yyyy";
                                                         }
                                                         break;
                                                     }
@@ -493,7 +493,7 @@ namespace PRIRONOR.SettingsUI
                                                         {
                                                             //probably ok, might not set (all others set "Day")
                                                             if (!(cresult == null && Action == "ChangeOrder"))
-                                                                tag1.sError2 = "Bad expression";
+                                                                tag1.ValueError = "Bad expression";
                                                         }
                                                         else
                                                         {
@@ -520,10 +520,10 @@ namespace PRIRONOR.SettingsUI
                                                             else if (!v.Contains("," + (cresult as string).ToLowerInvariant() + ","))
                                                             {
                                                                 if (Action == "ChangeOrder")
-                                                                    tag1.sError2 =
+                                                                    tag1.ValueError =
                                                                         "Has to evaluate to a valid TIF condition or be empty/default";
                                                                 else
-                                                                    tag1.sError2 = "Has to evaluate to a valid TIF condition";
+                                                                    tag1.ValueError = "Has to evaluate to a valid TIF condition";
                                                             }
                                                         }
 
@@ -534,11 +534,11 @@ namespace PRIRONOR.SettingsUI
                                                     {
                                                         if (!(cresult is string))
                                                         {
-                                                            tag1.sError2 = "Bad expression";
+                                                            tag1.ValueError = "Bad expression";
                                                         }
                                                         else if (!"|buy|sell|none|".Contains("|" + (cresult as string).ToLowerInvariant() + "|"))
                                                         {
-                                                            tag1.sError2 = "Has to evaluate to Buy, Sell or None";
+                                                            tag1.ValueError = "Has to evaluate to Buy, Sell or None";
                                                         }
 
                                                         break;
@@ -553,7 +553,7 @@ namespace PRIRONOR.SettingsUI
                                                             // price offset.
                                                             object r = EvalExpression(eval, cresult as string, out error, out JSONPasteOffset mod, null, true, false);
                                                             if (!mod.IsOffset)
-                                                                tag1.sError2 = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
+                                                                tag1.ValueError = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
                                                         }
                                                         else
                                                         {
@@ -562,7 +562,7 @@ namespace PRIRONOR.SettingsUI
                                                             var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                             if (!string.IsNullOrEmpty(msg))
                                                             {
-                                                                tag1.sError2 = msg;
+                                                                tag1.ValueError = msg;
                                                             }
                                                         }
 
@@ -575,7 +575,7 @@ namespace PRIRONOR.SettingsUI
                                                         {
                                                             object r = EvalExpression(eval, cresult as string, out error, out JSONPasteOffset mod, null, true, false);
                                                             if (!mod.IsOffset)
-                                                                tag1.sError2 = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
+                                                                tag1.ValueError = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
                                                         }
                                                         else
                                                         {
@@ -584,7 +584,7 @@ namespace PRIRONOR.SettingsUI
                                                             var msg = CheckForVarsThatMayNotWork(exp, "");
                                                             if (!string.IsNullOrEmpty(msg))
                                                             {
-                                                                tag1.sError2 = msg;
+                                                                tag1.ValueError = msg;
                                                             }
                                                         }
 
@@ -614,7 +614,7 @@ namespace PRIRONOR.SettingsUI
                                                                 if (lastCmd != "None" && lastCmd != "OCA" && nAction > 0)
                                                                     if (error == null && !mod.IsOffset)
                                                                     {
-                                                                        tag1.sError2 = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
+                                                                        tag1.ValueError = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
                                                                         // The break leaves the switch case here, so the
                                                                         // later type checks do not run for this field.
                                                                         break;
@@ -625,7 +625,7 @@ namespace PRIRONOR.SettingsUI
                                                                 // intended.
                                                                 if (error == null && !mod.IsOffset && (!sSuggest.StartsWith("tstop")))
                                                                 {
-                                                                    tag1.sError2 = "Price fields should not usually be absolute numbers. Try Bid or Ask or Price, with an offset if needed.";
+                                                                    tag1.ValueError = "Price fields should not usually be absolute numbers. Try Bid or Ask or Price, with an offset if needed.";
                                                                     break;
                                                                 }
                                                             }
@@ -635,7 +635,7 @@ namespace PRIRONOR.SettingsUI
                                                                 if (lastCmd != "none" && nAction > 0)
                                                                     if (error == null && !mod.IsOffset)
                                                                     {
-                                                                        tag1.sError2 = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
+                                                                        tag1.ValueError = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
                                                                         break;
                                                                     }
                                                             }
@@ -653,19 +653,19 @@ namespace PRIRONOR.SettingsUI
                                                                     var n = exp.Remove(exp.Length - 1);
                                                                     var d = n.TryParse(decimal.MinValue);
                                                                     if (d == decimal.MinValue)
-                                                                        tag1.sError2 = "Bad expression: " + exp;
+                                                                        tag1.ValueError = "Bad expression: " + exp;
                                                                     else
                                                                     {
                                                                         var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                                         if (!string.IsNullOrEmpty(msg))
                                                                         {
-                                                                            tag1.sError2 = msg;
+                                                                            tag1.ValueError = msg;
                                                                         }
                                                                     }
                                                                 }
                                                             }
                                                             else
-                                                                tag1.sError2 = "Can't evaluate " + exp;
+                                                                tag1.ValueError = "Can't evaluate " + exp;
                                                         }
                                                         else
                                                         {
@@ -678,7 +678,7 @@ namespace PRIRONOR.SettingsUI
                                                                                              || "stopprice".EqualsInvariantIgnoreCase(varname)))
                                                                 {
                                                                     if (!CheckForPeg(eval, ref exp))
-                                                                        tag1.sError2 = "Bad peg expression - it has to be a simple peg(Base, offset) or pegpct(Base, offset) call.";
+                                                                        tag1.ValueError = "Bad peg expression - it has to be a simple peg(Base, offset) or pegpct(Base, offset) call.";
                                                                 }
                                                             }
                                                             else if (cresult is string)
@@ -700,29 +700,29 @@ namespace PRIRONOR.SettingsUI
                                                                     // for bracketed-order fields.
                                                                     decimal d = (cresult as string).TryParse(decimal.MinValue);
                                                                     if (d == decimal.MinValue)
-                                                                        tag1.sError2 = "Bad expression: evaluates to a string, should be a decimal";
+                                                                        tag1.ValueError = "Bad expression: evaluates to a string, should be a decimal";
                                                                     else
                                                                     {
                                                                         var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                                         if (!string.IsNullOrEmpty(msg))
                                                                         {
-                                                                            tag1.sError2 = msg;
+                                                                            tag1.ValueError = msg;
                                                                         }
                                                                     }
                                                                 }
 
                                                             }
                                                             else
-                                                                tag1.sError2 = "Bad type: is " + cresult.GetType().ToString().Replace("System.", "") + ", should be a decimal";
+                                                                tag1.ValueError = "Bad type: is " + cresult.GetType().ToString().Replace("System.", "") + ", should be a decimal";
                                                             // The variable check runs only when no earlier check
                                                             // on this field has set an error, so it never
                                                             // replaces a more specific message.
-                                                            if (string.IsNullOrEmpty(tag1.sError2))
+                                                            if (string.IsNullOrEmpty(tag1.ValueError))
                                                             {
                                                                 var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                                 if (!string.IsNullOrEmpty(msg))
                                                                 {
-                                                                    tag1.sError2 = msg;
+                                                                    tag1.ValueError = msg;
                                                                 }
                                                             }
                                                         }
@@ -739,20 +739,20 @@ namespace PRIRONOR.SettingsUI
                                 // Exceptions from evaluation are shown as expression errors.
                                 // Divide-by-zero is ignored, as above.
                                 if (!exc.Message.Contains("divide by zero"))
-                                    tag1.sError2 = "Invalid expression: " + exc.Message;
+                                    tag1.ValueError = "Invalid expression: " + exc.Message;
                             }
 
-                            // Only changes to sError2 are reported. sError1, the name problems, is
+                            // Only changes to ValueError are reported. NameError, the name problems, is
                             // not compared.
-                            if (oldstring != tag1.sError2) ret = true;
+                            if (oldstring != tag1.ValueError) ret = true;
                         }
                         break;
 
 
                     case "COND":
                         {
-                            tag1.sError1 = null;
-                            tag1.sError2 = null;
+                            tag1.NameError = null;
+                            tag1.ValueError = null;
 
                             var text = vNode.Text;
                             string exp = GetExpression(text);
@@ -765,20 +765,20 @@ namespace PRIRONOR.SettingsUI
                                 if (!string.IsNullOrEmpty(error))
                                 {
                                     if (!error.Contains("divide by zero"))
-                                        tag1.sError2 = "Invalid expression: " + error;
+                                        tag1.ValueError = "Invalid expression: " + error;
                                 }
                                 else
                                 {
                                     if (!(v is bool))
                                     {
-                                        tag1.sError2 = "Condition has to be boolean instead of " + v.GetType().ToString().Replace("System.", "");
+                                        tag1.ValueError = "Condition has to be boolean instead of " + v.GetType().ToString().Replace("System.", "");
                                     }
                                 }
                             }
                             catch (Exception exc)
                             {
                                 if (!exc.Message.Contains("divide by zero"))
-                                    tag1.sError2 = "Invalid expression: " + exc.Message;
+                                    tag1.ValueError = "Invalid expression: " + exc.Message;
                             }
                         }
                         break;
@@ -792,7 +792,7 @@ namespace PRIRONOR.SettingsUI
 
                 // Tooltips are cleared only for nodes without errors. Nodes with errors keep their
                 // tooltip, which is set elsewhere.
-                if (tag1 == null || (string.IsNullOrEmpty(tag1.sError1) && string.IsNullOrEmpty(tag1.sError2)))
+                if (tag1 == null || (string.IsNullOrEmpty(tag1.NameError) && string.IsNullOrEmpty(tag1.ValueError)))
                 {
                     vNode.ToolTipText = null;
                 }

@@ -23,11 +23,11 @@ namespace PRIRONOR.SettingsUI
 		/// <summary>
 		/// A problem with the name; one starting with "!" is only a note.
 		/// </summary>
-		public string sError1 { get; set; }
+		public string NameError { get; set; }
 
 		/// <summary>
 		/// A problem with the value.
 		/// </summary>
-		public string sError2 { get; set; }
+		public string ValueError { get; set; }
 	}
 }
