@@ -158,16 +158,16 @@ namespace PRIRONOR.SettingsUI
                 usedSysVars.Add(v.Name.ToLowerInvariant(), v.Name);
 
             #region Main Loop
-            // nAction starts at -1 and is raised by each LEG node, so the first leg is 0. Price
-            // checks that apply to secondary legs test nAction > 0.
-            int nAction = -1;
+            // legIndex starts at -1 and is raised by each LEG node, so the first leg is 0. Price
+            // checks that apply to secondary legs test legIndex > 0.
+            int legIndex = -1;
 
             // Per-run state filled in as the nodes are visited in list order. A field is checked
-            // against values seen earlier in the same list: sSuggest holds the order type and
-            // lastCmd the conditional type.
-            string sSuggest = "";
-            string lastCmd = "None";
-            string Symbol = "";
+            // against values seen earlier in the same list: orderType holds the order type and
+            // conditionalType the conditional type.
+            string orderType = "";
+            string conditionalType = "None";
+            string lastOtherTag = "";
             bool SymbolIsGiven = false;
             bool SymbolGroupIsGiven = false;
             bool QuantityIsGiven = false;
@@ -177,30 +177,30 @@ namespace PRIRONOR.SettingsUI
             foreach (TreeNode vNode in list)
             {
                 string tag = GetTag(vNode);
-                var tag1 = vNode.Tag as HotkeyNodeTag;
+                var nodeTag = vNode.Tag as HotkeyNodeTag;
 
                 switch (tag)
                 {
                     case "LEG0":
                     case "LEG1":
                     case "LEG2":
-                        nAction++;
+                        legIndex++;
                         break;
 
                     case "THEN":
                         // The "+" (add an ELSE) is offered only while the THEN node has exactly
                         // one sibling, which means no ELSE exists yet.
-                        tag1.AddPlus = vNode.Parent.Nodes.Count == 2;
-                        tag1.Hint = "Add an ELSE";
+                        nodeTag.AddPlus = vNode.Parent.Nodes.Count == 2;
+                        nodeTag.Hint = "Add an ELSE";
                         break;
 
                     case "VAR":
                         {
                             // The previous value error is saved so the method can report whether
                             // this node's validation result changed.
-                            var oldstring = tag1.ValueError;
-                            tag1.NameError = null;
-                            tag1.ValueError = null;
+                            var oldValueError = nodeTag.ValueError;
+                            nodeTag.NameError = null;
+                            nodeTag.ValueError = null;
 
                             var text = vNode.Text;
 
@@ -212,13 +212,13 @@ namespace PRIRONOR.SettingsUI
                             // A leading "!" in NameError appears to mark a softer problem. Here,
                             // overriding a global variable gets the "!" while overriding a system
                             // variable does not.
-                            if (isbad) tag1.NameError = "Invalid variable name " + varname;
+                            if (isbad) nodeTag.NameError = "Invalid variable name " + varname;
                             else if (IsVars)
                             {
                                 if (GlobalVarsListLower.Contains(varname))
-                                    tag1.NameError = "!Overrides global variable";
+                                    nodeTag.NameError = "!Overrides global variable";
                                 else if (usedSysVars.ContainsKey(varname))
-                                    tag1.NameError = "Overrides system variable '" + usedSysVars[varname] + "'";
+                                    nodeTag.NameError = "Overrides system variable '" + usedSysVars[varname] + "'";
 
                                 // On a reset, the name is registered first with the placeholder
                                 // 1234. Its real value is stored later, but only if its expression
@@ -240,7 +240,7 @@ namespace PRIRONOR.SettingsUI
                             {
                                 // These flags record which action fields have a non-default value.
                                 // The global warnings after the loop use them.
-                                if (!IsVars && varname == "conditionaltype") lastCmd = GetExpression(text);
+                                if (!IsVars && varname == "conditionaltype") conditionalType = GetExpression(text);
                                 if (!IsVars && varname == "symbol" && exp != "default") SymbolIsGiven = true;
                                 if (!IsVars && varname == "symbol" && exp.StartsWith("group:")) SymbolGroupIsGiven = true;
                                 if (!IsVars && varname == "quantity" && exp != "default") QuantityIsGiven = true;
@@ -269,7 +269,7 @@ namespace PRIRONOR.SettingsUI
 
                                     if (acti == -1)
                                     {
-                                        tag1.ValueError = "Need a valid hotkey.";
+                                        nodeTag.ValueError = "Need a valid hotkey.";
                                     }
                                 }
                                 else //not account or hotkey
@@ -356,10 +356,10 @@ namespace PRIRONOR.SettingsUI
                                     }
                                     else if (!IsVars && "Symbol".EqualsInvariantIgnoreCase(varname))
                                     {
-                                        // Symbol holds the tag of the most recent node that was
+                                        // lastOtherTag holds the tag of the most recent node that was
                                         // not LEG, THEN, VAR or COND. A FLATTEN node earlier in
                                         // the list therefore lets any symbol value pass.
-                                        if (Symbol == "FLATTEN")
+                                        if (lastOtherTag == "FLATTEN")
                                         {
                                             error = null;
                                         }
@@ -395,14 +395,14 @@ namespace PRIRONOR.SettingsUI
 
                                     // The order type is remembered so later price fields can relax
                                     // the absolute-price warning for tstop orders.
-                                    if (varname == "ordertype") sSuggest = exp.ToLowerInvariant();
+                                    if (varname == "ordertype") orderType = exp.ToLowerInvariant();
 
                                     if (!string.IsNullOrEmpty(error))
                                     {
                                         // Period and Frequency messages are shown as they are. All
                                         // other fields get an "Invalid expression:" prefix.
                                         if ("Period".EqualsInvariantIgnoreCase(varname) || "Frequency".EqualsInvariantIgnoreCase(varname))    //slight bad form, fields named not syntax/logic
-                                            tag1.ValueError = error;
+                                            nodeTag.ValueError = error;
                                         else
                                         {
                                             // A TIF value of "day_during" is accepted even though
@@ -412,7 +412,7 @@ namespace PRIRONOR.SettingsUI
                                                 //special OK here
                                             }
                                             else if (!error.Contains("divide by zero"))
-                                                tag1.ValueError = "Invalid expression: " + error;
+                                                nodeTag.ValueError = "Invalid expression: " + error;
                                         }
                                     }
                                     else
@@ -475,13 +475,13 @@ namespace PRIRONOR.SettingsUI
                                                                         d = (cresult as string).TryParse(DateTime.MinValue,
                                                                             "yyyy-M-d", CultureInfo.InvariantCulture, DateTimeStyles.None, false);
                                                                     if (d == DateTime.MinValue)
-                                                                        tag1.ValueError = "Bad expression: should be Date mm/dd/yyyy";
+                                                                        nodeTag.ValueError = "Bad expression: should be Date mm/dd/yyyy";
                                                                 }
                                                             }
                                                         }
                                                         else
                                                         {
-                                                            tag1.ValueError = "Bad expression: should be Date mm/dd/yyyy";
+                                                            nodeTag.ValueError = "Bad expression: should be Date mm/dd/yyyy";
                                                         }
                                                         break;
                                                     }
@@ -493,7 +493,7 @@ namespace PRIRONOR.SettingsUI
                                                         {
                                                             //probably ok, might not set (all others set "Day")
                                                             if (!(cresult == null && Action == "ChangeOrder"))
-                                                                tag1.ValueError = "Bad expression";
+                                                                nodeTag.ValueError = "Bad expression";
                                                         }
                                                         else
                                                         {
@@ -520,10 +520,10 @@ namespace PRIRONOR.SettingsUI
                                                             else if (!v.Contains("," + (cresult as string).ToLowerInvariant() + ","))
                                                             {
                                                                 if (Action == "ChangeOrder")
-                                                                    tag1.ValueError =
+                                                                    nodeTag.ValueError =
                                                                         "Has to evaluate to a valid TIF condition or be empty/default";
                                                                 else
-                                                                    tag1.ValueError = "Has to evaluate to a valid TIF condition";
+                                                                    nodeTag.ValueError = "Has to evaluate to a valid TIF condition";
                                                             }
                                                         }
 
@@ -534,11 +534,11 @@ namespace PRIRONOR.SettingsUI
                                                     {
                                                         if (!(cresult is string))
                                                         {
-                                                            tag1.ValueError = "Bad expression";
+                                                            nodeTag.ValueError = "Bad expression";
                                                         }
                                                         else if (!"|buy|sell|none|".Contains("|" + (cresult as string).ToLowerInvariant() + "|"))
                                                         {
-                                                            tag1.ValueError = "Has to evaluate to Buy, Sell or None";
+                                                            nodeTag.ValueError = "Has to evaluate to Buy, Sell or None";
                                                         }
 
                                                         break;
@@ -553,7 +553,7 @@ namespace PRIRONOR.SettingsUI
                                                             // price offset.
                                                             object r = EvalExpression(eval, cresult as string, out error, out JSONPasteOffset mod, null, true, false);
                                                             if (!mod.IsOffset)
-                                                                tag1.ValueError = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
+                                                                nodeTag.ValueError = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
                                                         }
                                                         else
                                                         {
@@ -562,7 +562,7 @@ namespace PRIRONOR.SettingsUI
                                                             var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                             if (!string.IsNullOrEmpty(msg))
                                                             {
-                                                                tag1.ValueError = msg;
+                                                                nodeTag.ValueError = msg;
                                                             }
                                                         }
 
@@ -575,7 +575,7 @@ namespace PRIRONOR.SettingsUI
                                                         {
                                                             object r = EvalExpression(eval, cresult as string, out error, out JSONPasteOffset mod, null, true, false);
                                                             if (!mod.IsOffset)
-                                                                tag1.ValueError = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
+                                                                nodeTag.ValueError = "Bad expression: evaluates to a string, should be a decimal price offset or a value";
                                                         }
                                                         else
                                                         {
@@ -584,7 +584,7 @@ namespace PRIRONOR.SettingsUI
                                                             var msg = CheckForVarsThatMayNotWork(exp, "");
                                                             if (!string.IsNullOrEmpty(msg))
                                                             {
-                                                                tag1.ValueError = msg;
+                                                                nodeTag.ValueError = msg;
                                                             }
                                                         }
 
@@ -611,10 +611,10 @@ namespace PRIRONOR.SettingsUI
                                                                 // branch compares with lower-case "none", so the two
                                                                 // branches treat the ConditionalType casing
                                                                 // differently.
-                                                                if (lastCmd != "None" && lastCmd != "OCA" && nAction > 0)
+                                                                if (conditionalType != "None" && conditionalType != "OCA" && legIndex > 0)
                                                                     if (error == null && !mod.IsOffset)
                                                                     {
-                                                                        tag1.ValueError = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
+                                                                        nodeTag.ValueError = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
                                                                         // The break leaves the switch case here, so the
                                                                         // later type checks do not run for this field.
                                                                         break;
@@ -623,19 +623,19 @@ namespace PRIRONOR.SettingsUI
                                                                 // Absolute prices get a warning, except on tstop
                                                                 // order types, where an absolute value can be
                                                                 // intended.
-                                                                if (error == null && !mod.IsOffset && (!sSuggest.StartsWith("tstop")))
+                                                                if (error == null && !mod.IsOffset && (!orderType.StartsWith("tstop")))
                                                                 {
-                                                                    tag1.ValueError = "Price fields should not usually be absolute numbers. Try Bid or Ask or Price, with an offset if needed.";
+                                                                    nodeTag.ValueError = "Price fields should not usually be absolute numbers. Try Bid or Ask or Price, with an offset if needed.";
                                                                     break;
                                                                 }
                                                             }
                                                             else
                                                             {
                                                                 object r = EvalExpression(eval, exp, out error, out JSONPasteOffset mod, null, true, false);
-                                                                if (lastCmd != "none" && nAction > 0)
+                                                                if (conditionalType != "none" && legIndex > 0)
                                                                     if (error == null && !mod.IsOffset)
                                                                     {
-                                                                        tag1.ValueError = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
+                                                                        nodeTag.ValueError = "Price fields for secondary legs should be offsets. Make sure this field as entered makes sense. (W)";
                                                                         break;
                                                                     }
                                                             }
@@ -653,19 +653,19 @@ namespace PRIRONOR.SettingsUI
                                                                     var n = exp.Remove(exp.Length - 1);
                                                                     var d = n.TryParse(decimal.MinValue);
                                                                     if (d == decimal.MinValue)
-                                                                        tag1.ValueError = "Bad expression: " + exp;
+                                                                        nodeTag.ValueError = "Bad expression: " + exp;
                                                                     else
                                                                     {
                                                                         var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                                         if (!string.IsNullOrEmpty(msg))
                                                                         {
-                                                                            tag1.ValueError = msg;
+                                                                            nodeTag.ValueError = msg;
                                                                         }
                                                                     }
                                                                 }
                                                             }
                                                             else
-                                                                tag1.ValueError = "Can't evaluate " + exp;
+                                                                nodeTag.ValueError = "Can't evaluate " + exp;
                                                         }
                                                         else
                                                         {
@@ -678,7 +678,7 @@ namespace PRIRONOR.SettingsUI
                                                                                              || "stopprice".EqualsInvariantIgnoreCase(varname)))
                                                                 {
                                                                     if (!CheckForPeg(eval, ref exp))
-                                                                        tag1.ValueError = "Bad peg expression - it has to be a simple peg(Base, offset) or pegpct(Base, offset) call.";
+                                                                        nodeTag.ValueError = "Bad peg expression - it has to be a simple peg(Base, offset) or pegpct(Base, offset) call.";
                                                                 }
                                                             }
                                                             else if (cresult is string)
@@ -700,29 +700,29 @@ namespace PRIRONOR.SettingsUI
                                                                     // for bracketed-order fields.
                                                                     decimal d = (cresult as string).TryParse(decimal.MinValue);
                                                                     if (d == decimal.MinValue)
-                                                                        tag1.ValueError = "Bad expression: evaluates to a string, should be a decimal";
+                                                                        nodeTag.ValueError = "Bad expression: evaluates to a string, should be a decimal";
                                                                     else
                                                                     {
                                                                         var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                                         if (!string.IsNullOrEmpty(msg))
                                                                         {
-                                                                            tag1.ValueError = msg;
+                                                                            nodeTag.ValueError = msg;
                                                                         }
                                                                     }
                                                                 }
 
                                                             }
                                                             else
-                                                                tag1.ValueError = "Bad type: is " + cresult.GetType().ToString().Replace("System.", "") + ", should be a decimal";
+                                                                nodeTag.ValueError = "Bad type: is " + cresult.GetType().ToString().Replace("System.", "") + ", should be a decimal";
                                                             // The variable check runs only when no earlier check
                                                             // on this field has set an error, so it never
                                                             // replaces a more specific message.
-                                                            if (string.IsNullOrEmpty(tag1.ValueError))
+                                                            if (string.IsNullOrEmpty(nodeTag.ValueError))
                                                             {
                                                                 var msg = CheckForVarsThatMayNotWork(exp, Action);
                                                                 if (!string.IsNullOrEmpty(msg))
                                                                 {
-                                                                    tag1.ValueError = msg;
+                                                                    nodeTag.ValueError = msg;
                                                                 }
                                                             }
                                                         }
@@ -739,20 +739,20 @@ namespace PRIRONOR.SettingsUI
                                 // Exceptions from evaluation are shown as expression errors.
                                 // Divide-by-zero is ignored, as above.
                                 if (!exc.Message.Contains("divide by zero"))
-                                    tag1.ValueError = "Invalid expression: " + exc.Message;
+                                    nodeTag.ValueError = "Invalid expression: " + exc.Message;
                             }
 
                             // Only changes to ValueError are reported. NameError, the name problems, is
                             // not compared.
-                            if (oldstring != tag1.ValueError) ret = true;
+                            if (oldValueError != nodeTag.ValueError) ret = true;
                         }
                         break;
 
 
                     case "COND":
                         {
-                            tag1.NameError = null;
-                            tag1.ValueError = null;
+                            nodeTag.NameError = null;
+                            nodeTag.ValueError = null;
 
                             var text = vNode.Text;
                             string exp = GetExpression(text);
@@ -765,34 +765,34 @@ namespace PRIRONOR.SettingsUI
                                 if (!string.IsNullOrEmpty(error))
                                 {
                                     if (!error.Contains("divide by zero"))
-                                        tag1.ValueError = "Invalid expression: " + error;
+                                        nodeTag.ValueError = "Invalid expression: " + error;
                                 }
                                 else
                                 {
                                     if (!(v is bool))
                                     {
-                                        tag1.ValueError = "Condition has to be boolean instead of " + v.GetType().ToString().Replace("System.", "");
+                                        nodeTag.ValueError = "Condition has to be boolean instead of " + v.GetType().ToString().Replace("System.", "");
                                     }
                                 }
                             }
                             catch (Exception exc)
                             {
                                 if (!exc.Message.Contains("divide by zero"))
-                                    tag1.ValueError = "Invalid expression: " + exc.Message;
+                                    nodeTag.ValueError = "Invalid expression: " + exc.Message;
                             }
                         }
                         break;
 
                     default:
-                        // Any other tag is remembered as Symbol. This is how a FLATTEN node turns
+                        // Any other tag is remembered as lastOtherTag. This is how a FLATTEN node turns
                         // off the symbol check on the fields after it.
-                        Symbol = tag;
+                        lastOtherTag = tag;
                         break;
                 }
 
                 // Tooltips are cleared only for nodes without errors. Nodes with errors keep their
                 // tooltip, which is set elsewhere.
-                if (tag1 == null || (string.IsNullOrEmpty(tag1.NameError) && string.IsNullOrEmpty(tag1.ValueError)))
+                if (nodeTag == null || (string.IsNullOrEmpty(nodeTag.NameError) && string.IsNullOrEmpty(nodeTag.ValueError)))
                 {
                     vNode.ToolTipText = null;
                 }
@@ -893,7 +893,7 @@ namespace PRIRONOR.SettingsUI
                 return false;
 
             // The offset has to evaluate to a decimal. Integer and other results are rejected.
-            if (!(result is decimal i))
+            if (!(result is decimal offset))
                 return false;
 
             // The positions come from the untrimmed string, so the text between the first comma
@@ -902,7 +902,7 @@ namespace PRIRONOR.SettingsUI
             int start = original.IndexOf(",");
             int end = original.LastIndexOf(")");
             original = original.Remove(start + 1, end - start - 1);
-            original = original.Insert(start+1, i.ToString("0.####", CultureInfo.InvariantCulture));
+            original = original.Insert(start+1, offset.ToString("0.####", CultureInfo.InvariantCulture));
 
             sExp = original;
 
