@@ -49,7 +49,7 @@ namespace PRIRONOR.SettingsUI
 		{
 			var json = new JObject();
 			foreach (TreeNode node in Tree.Nodes)
-				HotkeyEditorTrees.MakeTree_Vars(node, json);
+				HotkeyEditorTrees.MakeJSON_Vars(node, json);
 			if (cbDisable.Checked) json["Disabled"] = true;
 			return json;
 		}

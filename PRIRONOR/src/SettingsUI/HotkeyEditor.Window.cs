@@ -275,7 +275,7 @@ namespace PRIRONOR.SettingsUI
         /// <summary>
         /// Starts a warning about the action; ApplyLabel names the field it is about.
         /// </summary>
-        private void GetWarningLabel(string action)
+        private void SetWarningLabel(string action)
         {
             _warningLabel = action + " in a global hotkey: ";
         }
@@ -285,7 +285,7 @@ namespace PRIRONOR.SettingsUI
             _warnings.Add(_warningLabel + field + " left at default is the active window's");
         }
 
-        private void GetActionWarningLabel(string action)
+        private void AddActionWarning(string action)
         {
             _warnings.Add(action + " in a global hotkey acts on the active window");
         }

@@ -808,7 +808,7 @@ namespace PRIRONOR.SettingsUI
                 {
                     if (!SymbolIsGiven)
                     {
-                        GetWarningLabel(Action);
+                        SetWarningLabel(Action);
                         ApplyLabel("Symbol");
                     }
 
@@ -820,19 +820,19 @@ namespace PRIRONOR.SettingsUI
 
                     if (!AccountIsGiven)
                     {
-                        GetWarningLabel(Action);
+                        SetWarningLabel(Action);
                         ApplyLabel("Account");
                     }
 
                     if (Action == "Order" && !QuantityIsGiven)
                     {
-                        GetWarningLabel(Action);
+                        SetWarningLabel(Action);
                         ApplyLabel("Order Quantity");
                     }
                 }
                 else if (Action == "ChangeOrder" || Action == "TradeQty" || Action == "Account" || Action == "ChartParameter")
                 {
-                    GetActionWarningLabel(Action);
+                    AddActionWarning(Action);
                 }
             }
 
@@ -1039,7 +1039,7 @@ namespace PRIRONOR.SettingsUI
 
             foreach (TreeNode node in Tree.Nodes)
             {
-                MakeTree_Vars(node, JSON);
+                MakeJSON_Vars(node, JSON);
             }
 
             return JSON;

@@ -58,7 +58,7 @@ namespace PRIRONOR.SettingsUI
 		/// <summary>
 		/// Adds what the node shows to the JSON: the reverse of FillFromJSON_Vars.
 		/// </summary>
-		public static void MakeTree_Vars(TreeNode node, JObject json)
+		public static void MakeJSON_Vars(TreeNode node, JObject json)
 		{
 			string tag = (node.Tag as HotkeyNodeTag)?.Tag;
 			if (tag == "VAR")
@@ -84,7 +84,7 @@ namespace PRIRONOR.SettingsUI
 		{
 			var json = new JObject();
 			foreach (TreeNode child in node.Nodes)
-				MakeTree_Vars(child, json);
+				MakeJSON_Vars(child, json);
 			return json;
 		}
 	}
