@@ -275,7 +275,7 @@ namespace PRIRONOR.SettingsUI
         /// <summary>
         /// Starts a warning about the action; ApplyLabel names the field it is about.
         /// </summary>
-        private void GetWarningLabel(string action)
+        private void SetWarningLabel(string action)
         {
             _warningLabel = action + " in a global hotkey: ";
         }
@@ -285,7 +285,7 @@ namespace PRIRONOR.SettingsUI
             _warnings.Add(_warningLabel + field + " left at default is the active window's");
         }
 
-        private void GetActionWarningLabel(string action)
+        private void AddActionWarning(string action)
         {
             _warnings.Add(action + " in a global hotkey acts on the active window");
         }
@@ -304,8 +304,8 @@ namespace PRIRONOR.SettingsUI
             foreach (TreeNode node in nodes)
             {
                 var tag = node.Tag as HotkeyNodeTag;
-                string error = string.Join("; ", new[] { tag?.sError1, tag?.sError2 }.Where(s => !string.IsNullOrEmpty(s)).Select(s => s.TrimStart('!')));
-                bool bad = !string.IsNullOrEmpty(tag?.sError2) || (!string.IsNullOrEmpty(tag?.sError1) && !tag.sError1.StartsWith("!"));
+                string error = string.Join("; ", new[] { tag?.NameError, tag?.ValueError }.Where(s => !string.IsNullOrEmpty(s)).Select(s => s.TrimStart('!')));
+                bool bad = !string.IsNullOrEmpty(tag?.ValueError) || (!string.IsNullOrEmpty(tag?.NameError) && !tag.NameError.StartsWith("!"));
                 node.ForeColor = bad ? Color.Red : error != "" ? Color.DarkOrange : Color.Empty;
                 if (error != "") node.ToolTipText = error;
                 if (bad && firstError == null) firstError = node.Text + ": " + error;
