@@ -228,10 +228,10 @@ namespace PRIRONOR.Tests
 			Assert.True(indicators[0].Indicator.Highlighted);
 
 			var legend = indicators[1].LegendRect;
-			Assert.NotEmpty(indicators[1].HasCompileErrors);
+			Assert.NotEmpty(indicators[1].CompileErrors);
 			Mouse(window, 0, "MouseMove", new Point(legend.Left + 5, legend.Top + 5));
 			Assert.False(indicators[0].Indicator.Highlighted);
-			Assert.True(AppFixture.Pump(() => Hint(window) == indicators[1].HasCompileErrors));
+			Assert.True(AppFixture.Pump(() => Hint(window) == indicators[1].CompileErrors));
 
 			// The mouse leaves the chart: nothing stays highlighted or hinted.
 			Cursor.Position = new Point(window.Right + 50, window.Bottom + 50);
@@ -329,7 +329,7 @@ namespace PRIRONOR.Tests
 				Assert.StartsWith("Mid-range: PALR CrossingDown", logged.Desc);
 				Assert.True(AppFixture.Pump(() => Data(window).ChartCandles.Count == 5));
 				Draw(Pane(window, 0));
-				var mark = Rectangle.Round(Charts(window)[0].DisplayedAlertLog.Single().DispList.Single().Detect1);
+				var mark = Rectangle.Round(Charts(window)[0].DisplayedAlertLog.Single().DispList.Single().BarMark);
 				Mouse(window, 0, "MouseMove", new Point(mark.Left + 5, mark.Top + 5));
 				var shown = TimeZoneInfo.ConvertTimeFromUtc(Monday.AddSeconds(190), TimeZoneInfo.Local);
 				Assert.True(AppFixture.Pump(() => Hint(window) == $"Alert {shown:MMM d, HH:mm:ss}<BR><BR>{logged.Desc}"));
@@ -386,7 +386,7 @@ namespace PRIRONOR.Tests
 			Trading("CAPH", window =>
 			{
 				Draw(Pane(window, 0));
-				var capsules = Get<ChartTradeCapsules>(window, "VTR");
+				var capsules = Get<ChartTradeCapsules>(window, "Capsules");
 				var order = capsules.TradeCapsuleList.Single();
 				var position = capsules.PosCapsuleList.Single();
 				Assert.Equal(new[] { 99, 100.0 }, new[] { order.PositionPrice, position.Price });
@@ -411,7 +411,7 @@ namespace PRIRONOR.Tests
 			Trading("CAPM", window =>
 			{
 				Draw(Pane(window, 0));
-				var capsules = Get<ChartTradeCapsules>(window, "VTR");
+				var capsules = Get<ChartTradeCapsules>(window, "Capsules");
 				var order = capsules.TradeCapsuleList.Single();
 				var position = capsules.PosCapsuleList.Single();
 				int orderX = order.XPixPos, positionX = position.XPixPos;
@@ -434,7 +434,7 @@ namespace PRIRONOR.Tests
 				Draw(Pane(window, 0));
 				var axis = Charts(window)[0].ValueAxis;
 				double min = axis.Minimum;
-				var order = Get<ChartTradeCapsules>(window, "VTR").TradeCapsuleList.Single();
+				var order = Get<ChartTradeCapsules>(window, "Capsules").TradeCapsuleList.Single();
 				// At the bottom edge the capsule would be cut off: the axis takes it in.
 				Drag(window, 0, Centre(order.REnter), new Point(Centre(order.REnter).X, Plot(window, 0).Bottom));
 				double price = order.PositionPrice;

@@ -9,7 +9,7 @@ namespace PRIRONOR.Charting
 	/// </summary>
 	public class AlertLogDisplayItem
 	{
-		public RectangleF Detect1, Detect2;
+		public RectangleF BarMark, AxisMark;
 		public AlertLogEntry Alert;
 	}
 }

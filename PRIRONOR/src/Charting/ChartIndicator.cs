@@ -18,7 +18,7 @@ namespace PRIRONOR.Charting
 		/// <summary>
 		/// The compile errors of a paintbar's script; null or empty for none.
 		/// </summary>
-		public string HasCompileErrors;
+		public string CompileErrors;
 		/// <summary>
 		/// The region the indicator drew on each layer.
 		/// </summary>

@@ -315,7 +315,7 @@ namespace PRIRONOR
                 float x = mainChart.Axes.Bottom.CalcXPosValue(ChartData.IndexToX(bar)) - 5;
                 var mark = new RectangleF(x, Charts[0].ValueAxis.CalcYPosValue(ChartData.ChartCandles[bar].High) - 24, 10, 10);
                 g.FillEllipse(Brushes.DarkOrange, mark);
-                display.DispList.Add(new AlertLogDisplayItem { Detect1 = mark, Alert = entry });
+                display.DispList.Add(new AlertLogDisplayItem { BarMark = mark, Alert = entry });
             }
             Charts[0].DisplayedAlertLog.Clear();
             Charts[0].DisplayedAlertLog.Add(display);
@@ -774,11 +774,11 @@ namespace PRIRONOR
         private void ClearHover()
         {
             CapUnderMouse = null;
-            lock (VTR.TradeCapsuleList)
+            lock (Capsules.TradeCapsuleList)
             {
-                foreach (var cap in VTR.TradeCapsuleList)
+                foreach (var cap in Capsules.TradeCapsuleList)
                     cap.ButtonShowing = cap.HoverInfo = cap.HoverPeg = cap.HoverCancel = cap.HoverEnter = cap.HoverMove = cap.HoverTransmit = false;
-                foreach (var cap in VTR.PosCapsuleList) cap.HoverClose = false;
+                foreach (var cap in Capsules.PosCapsuleList) cap.HoverClose = false;
             }
             if (MouseOverLegend >= 0 && MouseOverLegendChartNum >= 0 && Charts != null)
                 Charts[MouseOverLegendChartNum].Indicators[MouseOverLegend].Indicator.Highlighted = false;

@@ -345,18 +345,18 @@ namespace PRIRONOR
                         Changed.Add(0);
                         SetToCursor = Cursors.SizeNS;
                     }
-                    else if (IsDraggingBead != -1) {
+                    else if (DraggingBead != -1) {
                         var ax = tChart.Axes.Left.Visible ? tChart.Axes.Left : tChart.Axes.Right;
                         // Same scheme as the alert drag. The bead's own price gives the base
                         // pixel, and the tick-snapped result is kept apart in
-                        // CurrentTradeBeadDragY.
-                        var fromPixel = ax.CalcPosValue(TradeBeads[IsDraggingBead].Price);
+                        // CurrentTradeBeadDragPrice.
+                        var fromPixel = ax.CalcPosValue(TradeBeads[DraggingBead].Price);
                         var newPixel = fromPixel + e.Y - BeadStartDragY;
-                        CurrentTradeBeadDragY = ax.CalcPosPoint(newPixel);
+                        CurrentTradeBeadDragPrice = ax.CalcPosPoint(newPixel);
                         var tickSize = PlacingOrderTickSize;
                         if (IsCryptoCurrency)
                             tickSize = MTUtil.CryptoTradeIncrement(ax.Maximum);
-                        CurrentTradeBeadDragY = GetAdjustedPrice(CurrentTradeBeadDragY, 0, tickSize);
+                        CurrentTradeBeadDragPrice = GetAdjustedPrice(CurrentTradeBeadDragPrice, 0, tickSize);
                         Changed.Add(0);
                         SetToCursor = Cursors.Hand;
                     }
@@ -775,7 +775,7 @@ namespace PRIRONOR
                     }
 
                     #region Trade Beads Stuff
-                    if (which == 0 && ShowTradeBeads && IsDraggingBead == -1 && !IsDraggingCapsulePlacement) {
+                    if (which == 0 && ShowTradeBeads && DraggingBead == -1 && !IsDraggingCapsulePlacement) {
                         var tradeBeadLast = CurrentTradeBead;
 
                         var tradeBeadLast2 = BeadAreaUnderMouse;
@@ -812,14 +812,14 @@ namespace PRIRONOR
                     {
                         // One lock on TradeCapsuleList also guards position capsules, so both
                         // lists are edited under the same lock.
-                        lock (VTR.TradeCapsuleList)
+                        lock (Capsules.TradeCapsuleList)
                         {
                             // The cached index is used only while it is in range and still holds
                             // the same ID. Otherwise it is looked up again, and -1 (capsule gone)
                             // ends the drag.
-                            if (PlacingOrderDragIndex < 0 || PlacingOrderDragIndex >= VTR.PosCapsuleList.Count || VTR.PosCapsuleList[PlacingOrderDragIndex].ID != PlacingOrderDragID)
+                            if (PlacingOrderDragIndex < 0 || PlacingOrderDragIndex >= Capsules.PosCapsuleList.Count || Capsules.PosCapsuleList[PlacingOrderDragIndex].ID != PlacingOrderDragID)
                             {
-                                PlacingOrderDragIndex = VTR.PosCapsuleList.FindIndex(i => i.ID == PlacingOrderDragID);
+                                PlacingOrderDragIndex = Capsules.PosCapsuleList.FindIndex(i => i.ID == PlacingOrderDragID);
                             }
 
                             if (PlacingOrderDragIndex == -1)
@@ -839,9 +839,9 @@ namespace PRIRONOR
                                     // XPos is stored as an original data index and XPixPos as
                                     // pixels. If conversion throws, the previous values stay.
                                     _lastPosCapsuleXPos =
-                                        VTR.PosCapsuleList[PlacingOrderDragIndex].XPos =
+                                        Capsules.PosCapsuleList[PlacingOrderDragIndex].XPos =
                                             ChartData.ChartXToOrig(Charts[0].TheChart.Axes.Bottom.CalcPosPoint(pixelPosition));
-                                    PositionXPixPos = VTR.PosCapsuleList[PlacingOrderDragIndex].XPixPos = pixelPosition;
+                                    PositionXPixPos = Capsules.PosCapsuleList[PlacingOrderDragIndex].XPixPos = pixelPosition;
                                     PositionWasSet = true;
                                 }
                                 catch
@@ -861,7 +861,7 @@ namespace PRIRONOR
 
                     if (which == 0 && Dragging == ChartDragItemType.TradeCapsule)
                     {
-                        lock (VTR.TradeCapsuleList)
+                        lock (Capsules.TradeCapsuleList)
                         {
                             var cap = GetPlacingOrderCapsule();
                             if (cap == null)
@@ -915,7 +915,7 @@ namespace PRIRONOR
 
                         var tLast = ChartData.Symbol.Last;
 
-                        lock (VTR.TradeCapsuleList)
+                        lock (Capsules.TradeCapsuleList)
                         {
                             try
                             {
@@ -926,14 +926,14 @@ namespace PRIRONOR
                                     Dragging = ChartDragItemType.None;
                                     // Once the capsule is gone, any capsules left flagged as
                                     // snapped are removed with it.
-                                    VTR.TradeCapsuleList.RemoveAll(i => i.DragWasSnapped);
+                                    Capsules.TradeCapsuleList.RemoveAll(i => i.DragWasSnapped);
                                 }
                                 else
                                 {
                                     // tLast is swapped for the capsule's trailing reference price
                                     // when it has one. All the bounds below are measured from that
                                     // value.
-                                    tLast = draggedCapsule.GetReferencePriceForTSTOP(ChartData.Symbol.Last, VTR.TradeCapsuleList);
+                                    tLast = draggedCapsule.GetReferencePriceForTSTOP(ChartData.Symbol.Last, Capsules.TradeCapsuleList);
 
                                     // Changing from focus cap to TSTOP cap will not let us move the price without doing this
                                     if (TradeJustPlaced < 5)
@@ -1085,15 +1085,15 @@ namespace PRIRONOR
                                     // In spite of its name, staticPositionRatio holds the chosen
                                     // price. It is captured by the posted repaint.
                                     staticPositionRatio = newPrice;
-                                    draggedCapsule.ModifyToNewPositionPrice(VTR.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast),
+                                    draggedCapsule.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast),
                                             PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
                                     if (draggedCapsule.IsFakeTransaction)
                                     {
-                                        draggedCapsule.CalcPositionPrice(VTR.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
+                                        draggedCapsule.CalcPositionPrice(Capsules.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
                                             MinTickSize, CapIsBeingPlaced(draggedCapsule));
-                                        lock (VTR.TradeCapsuleList)
+                                        lock (Capsules.TradeCapsuleList)
                                         {
-                                            draggedCapsule.CalcPriceFromPosition(ChartData.Symbol.Last, MinTickSize, VTR.TradeCapsuleList);
+                                            draggedCapsule.CalcPriceFromPosition(ChartData.Symbol.Last, MinTickSize, Capsules.TradeCapsuleList);
                                         }
                                     }
 
@@ -1124,7 +1124,7 @@ namespace PRIRONOR
                                                     null, null, er, "CHART.MAIN_MOUSEMOVE Unexpected Exception");
                                 MTError.AddError(x);
                             }
-                        } // lock (VTR.trades)
+                        } // lock (Capsules.TradeCapsuleList)
 
                         var edgeStepped = false; // an edge step keeps its one-pixel nudge of OldMouseXY past this event
                         if (!thisIsInsideAdjustingDragLoop)
@@ -1203,7 +1203,7 @@ namespace PRIRONOR
                                 else if (e.Y < 10 && e.Y < OldMouseXY.Y) // mouse is moving up
                                 {
                                     OldMouseXY = new Point(e.X, e.Y); // this will make this block not get hit when paintrouting, which means we will not modify to the Positionprice again
-                                    lock (VTR.TradeCapsuleList)
+                                    lock (Capsules.TradeCapsuleList)
                                     {
                                         var cap = GetPlacingOrderCapsule();
                                         // A zero increment would never move the price, so the
@@ -1247,12 +1247,12 @@ namespace PRIRONOR
                                                 else
                                                     staticPositionRatio = tLast + ticksInCurrent * MinTickSize;
                                             }
-                                            cap.ModifyToNewPositionPrice(VTR.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
+                                            cap.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
                                             if (cap.IsFakeTransaction)
                                             {
-                                                cap.CalcPositionPrice(VTR.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
+                                                cap.CalcPositionPrice(Capsules.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
                                                     MinTickSize, CapIsBeingPlaced(cap));
-                                                cap.CalcPriceFromPosition(ChartData.Symbol.Last, MinTickSize, VTR.TradeCapsuleList);
+                                                cap.CalcPriceFromPosition(ChartData.Symbol.Last, MinTickSize, Capsules.TradeCapsuleList);
                                             }
                                         }
                                     }
@@ -1271,7 +1271,7 @@ namespace PRIRONOR
                                 else if (e.Y > rectangle.Height - 2 && e.Y > OldMouseXY.Y) // mouse is moving down
                                 {
                                     OldMouseXY = new Point(e.X, e.Y); // this will make this block not get hit when paintrouting, which means we will not modify to the Positionprice again
-                                    lock (VTR.TradeCapsuleList)
+                                    lock (Capsules.TradeCapsuleList)
                                     {
                                         var cap = GetPlacingOrderCapsule();
                                         if (customPriceIncrement == 0) customPriceIncrement = PlacingOrderTickSize;
@@ -1308,12 +1308,12 @@ namespace PRIRONOR
                                                 else
                                                     staticPositionRatio = tLast + ticksInCurrent * MinTickSize;
                                             }
-                                            cap.ModifyToNewPositionPrice(VTR.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
+                                            cap.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
                                             if (cap.IsFakeTransaction)
                                             {
-                                                cap.CalcPositionPrice(VTR.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
+                                                cap.CalcPositionPrice(Capsules.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
                                                     MinTickSize, CapIsBeingPlaced(cap));
-                                                cap.CalcPriceFromPosition(ChartData.Symbol.Last, MinTickSize, VTR.TradeCapsuleList);
+                                                cap.CalcPriceFromPosition(ChartData.Symbol.Last, MinTickSize, Capsules.TradeCapsuleList);
                                             }
                                         }
                                     }
@@ -1486,7 +1486,7 @@ namespace PRIRONOR
                     bool ShouldPlaceOrderHint = false;
                     if (which == 0)
                     {
-                        lock (VTR.TradeCapsuleList)
+                        lock (Capsules.TradeCapsuleList)
                         {
                             HintToShow = "";
                             bool ButtonShown = false;
@@ -1494,9 +1494,9 @@ namespace PRIRONOR
                             // Capsules are walked from last to first, so the last one in the list
                             // wins where capsules overlap. The loop stops at the first hovered
                             // button.
-                            for (int i = VTR.TradeCapsuleList.Count - 1; i >= 0; i--)
+                            for (int i = Capsules.TradeCapsuleList.Count - 1; i >= 0; i--)
                             {
-                                var cap = VTR.TradeCapsuleList[i];
+                                var cap = Capsules.TradeCapsuleList[i];
                                 // Only one capsule may show its buttons per event.
                                 var showButtons = !ButtonShown && cap.RPillInflated.Contains(e.X, e.Y);
                                 if (showButtons && !cap.IsOldCopy && e.Button == MouseButtons.None)
@@ -1708,9 +1708,9 @@ namespace PRIRONOR
                             {
                                 if (TradeShowPos)
                                 {
-                                    for (int i = VTR.PosCapsuleList.Count - 1; i >= 0; i--)
+                                    for (int i = Capsules.PosCapsuleList.Count - 1; i >= 0; i--)
                                     {
-                                        var cap = VTR.PosCapsuleList[i];
+                                        var cap = Capsules.PosCapsuleList[i];
                                         // A zero price leaves a position capsule out of hover.
                                         if (cap.Price == 0.0)
                                             continue;
@@ -1809,10 +1809,10 @@ namespace PRIRONOR
                                             lock (DAC.DispList) {
                                                 for (var f = 0; f < DAC.Count; f++) {
                                                     var rect = DAC.DispList[f];
-                                                    if (rect.Detect1.Contains(e.X, e.Y) || rect.Detect2.Contains(e.X, e.Y)) {
+                                                    if (rect.BarMark.Contains(e.X, e.Y) || rect.AxisMark.Contains(e.X, e.Y)) {
                                                         var DT = TimeConvert.UTCToLocal(rect.Alert.LogDT, ref DataUpdateConvertIndex);
                                                         HintToShow = $"Alert {DT.ToString("MMM d, HH:mm:ss")}<BR><BR>{rect.Alert.Desc}";
-                                                        HintRect = Rectangle.Round(rect.Detect1.Contains(e.X, e.Y) ? rect.Detect1 : rect.Detect2);
+                                                        HintRect = Rectangle.Round(rect.BarMark.Contains(e.X, e.Y) ? rect.BarMark : rect.AxisMark);
                                                         HintUpRight = true;
                                                         HintControl = mainChart;
                                                         HintDuration = 100000;
@@ -1858,8 +1858,8 @@ namespace PRIRONOR
 
                                 // this exists so the user can easily see why their e.g. Threshold don't show up on the chart.
                                 if (Charts[which].Indicators[i].Indicator is Ind_Paintbar) {
-                                    if (!string.IsNullOrEmpty(Charts[which].Indicators[i].HasCompileErrors)) {
-                                        HintToShow = Charts[which].Indicators[i].HasCompileErrors;
+                                    if (!string.IsNullOrEmpty(Charts[which].Indicators[i].CompileErrors)) {
+                                        HintToShow = Charts[which].Indicators[i].CompileErrors;
                                         HintImages = null;
                                         HintCandlePatterns = null;
                                         HintDelay = 0;

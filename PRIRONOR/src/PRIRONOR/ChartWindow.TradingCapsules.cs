@@ -52,7 +52,7 @@ namespace PRIRONOR
         /// </summary>
         public TradeCapsule GetPlacingOrderCapsule()
         {
-            var list = VTR.TradeCapsuleList;
+            var list = Capsules.TradeCapsuleList;
             return PlacingOrderDragIndex >= 0 && PlacingOrderDragIndex < list.Count ? list[PlacingOrderDragIndex] : null;
         }
 
@@ -68,13 +68,13 @@ namespace PRIRONOR
         public void TradeCapAdjustScaleMinMax(bool adjustTrans, bool adjustPos, Rectangle rect, Rectangle clipRect, ref double yMin, ref double yMax)
         {
             double room = rect.Height > 0 ? (yMax - yMin) / rect.Height * 8 : 0;
-            lock (VTR.TradeCapsuleList)
+            lock (Capsules.TradeCapsuleList)
             {
                 if (adjustTrans)
-                    foreach (var capsule in VTR.TradeCapsuleList)
+                    foreach (var capsule in Capsules.TradeCapsuleList)
                         Widen(capsule.PositionPrice, room, ref yMin, ref yMax);
                 if (adjustPos)
-                    foreach (var capsule in VTR.PosCapsuleList)
+                    foreach (var capsule in Capsules.PosCapsuleList)
                         Widen(capsule.Price, room, ref yMin, ref yMax);
             }
         }
@@ -120,11 +120,11 @@ namespace PRIRONOR
             if (IsClosed || Charts == null) return;
             var orders = MTTradeManager.Current.GetTransactions(_layout.AccountKey)?.Items.Where(t => t.Symbol == StrSymbol).ToList() ?? new List<TradeTransaction>();
             var positions = MTTradeManager.Current.GetPositions(_layout.AccountKey)?.Items.Where(p => p.Symbol == StrSymbol && p.Quantity != 0).ToList() ?? new List<TradePosition>();
-            lock (VTR.TradeCapsuleList)
+            lock (Capsules.TradeCapsuleList)
             {
                 var dragged = Dragging == ChartDragItemType.TradeCapsule || Dragging == ChartDragItemType.TradeCapsulePrice ? GetPlacingOrderCapsule() : null;
-                var old = VTR.TradeCapsuleList.ToList();
-                VTR.TradeCapsuleList.Clear();
+                var old = Capsules.TradeCapsuleList.ToList();
+                Capsules.TradeCapsuleList.Clear();
                 foreach (var order in orders.Where(o => o.Status == "Open"))
                 {
                     var cap = old.FirstOrDefault(c => c.TheTransaction.OrderID == order.OrderID) ?? new TradeCapsule();
@@ -136,17 +136,17 @@ namespace PRIRONOR
                         cap.Price = cap.PositionPrice = order.LimitPrice;
                         cap.IsModify = false;
                     }
-                    VTR.TradeCapsuleList.Add(cap);
+                    Capsules.TradeCapsuleList.Add(cap);
                 }
-                if (dragged != null) PlacingOrderDragIndex = VTR.TradeCapsuleList.IndexOf(dragged);
-                var oldPositions = VTR.PosCapsuleList.ToList();
-                VTR.PosCapsuleList.Clear();
+                if (dragged != null) PlacingOrderDragIndex = Capsules.TradeCapsuleList.IndexOf(dragged);
+                var oldPositions = Capsules.PosCapsuleList.ToList();
+                Capsules.PosCapsuleList.Clear();
                 foreach (var position in positions)
                 {
                     var cap = oldPositions.FirstOrDefault(c => c.ID == position.Symbol) ?? new PosCapsule { ID = position.Symbol };
                     cap.Price = position.AvgPrice;
                     cap.Qty = position.Quantity;
-                    VTR.PosCapsuleList.Add(cap);
+                    Capsules.PosCapsuleList.Add(cap);
                 }
             }
             lock (ShowFills)
@@ -177,11 +177,11 @@ namespace PRIRONOR
         /// </summary>
         private bool StartCapsuleDrag(Point p)
         {
-            lock (VTR.TradeCapsuleList)
+            lock (Capsules.TradeCapsuleList)
             {
-                for (int i = VTR.TradeCapsuleList.Count - 1; i >= 0; i--)
+                for (int i = Capsules.TradeCapsuleList.Count - 1; i >= 0; i--)
                 {
-                    var cap = VTR.TradeCapsuleList[i];
+                    var cap = Capsules.TradeCapsuleList[i];
                     if (cap.RMove.Contains(p)) Dragging = ChartDragItemType.TradeCapsule;
                     else if (cap.RLine.Contains(p) || (cap.RPillInflated.Contains(p) && !new[] { cap.RInfo, cap.RPeg, cap.RCancel, cap.RTransmit }.Any(r => r.Contains(p))))
                         Dragging = ChartDragItemType.TradeCapsulePrice;
@@ -192,9 +192,9 @@ namespace PRIRONOR
                     OldMouseXY = p;
                     return true;
                 }
-                for (int i = VTR.PosCapsuleList.Count - 1; i >= 0; i--)
+                for (int i = Capsules.PosCapsuleList.Count - 1; i >= 0; i--)
                 {
-                    var cap = VTR.PosCapsuleList[i];
+                    var cap = Capsules.PosCapsuleList[i];
                     if (cap.Price == 0 || !cap.RPill.Contains(p) || cap.RClose.Contains(p)) continue;
                     Dragging = ChartDragItemType.PosCapsule;
                     PlacingOrderDragIndex = i;
@@ -217,9 +217,9 @@ namespace PRIRONOR
         {
             var axis = Charts[0].ValueAxis;
             var culture = MTSettings.AppCulture;
-            lock (VTR.TradeCapsuleList)
+            lock (Capsules.TradeCapsuleList)
             {
-                foreach (var cap in VTR.TradeCapsuleList)
+                foreach (var cap in Capsules.TradeCapsuleList)
                 {
                     int y = axis.CalcYPosValue(cap.PositionPrice);
                     string text = $"{cap.Action} {cap.TheTransaction.RemainingQTY.ToString(MTSettings.QuantityFormat, culture)} @ {cap.PositionPrice.ToString(MTSettings.PriceFormat, culture)}";
@@ -252,7 +252,7 @@ namespace PRIRONOR
                                 }
                     }
                 }
-                foreach (var cap in VTR.PosCapsuleList)
+                foreach (var cap in Capsules.PosCapsuleList)
                 {
                     int y = axis.CalcYPosValue(cap.Price);
                     string text = TRADE_GetPosFilledString(cap).TrimEnd();

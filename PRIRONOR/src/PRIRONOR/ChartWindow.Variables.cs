@@ -211,9 +211,9 @@ namespace PRIRONOR
         /// <summary>
         /// The bead being dragged; -1 for none.
         /// </summary>
-        public int IsDraggingBead = -1;
+        public int DraggingBead = -1;
         public int BeadStartDragY;
-        public double CurrentTradeBeadDragY { get; set; }
+        public double CurrentTradeBeadDragPrice { get; set; }
         public int CurrentTradeBead = -1;
         public int BeadAreaUnderMouse = -1;
         public bool BeadArrowUnderMouse;
@@ -228,7 +228,7 @@ namespace PRIRONOR
         /// <summary>
         /// The chart's order and position capsules.
         /// </summary>
-        private ChartTradeCapsules VTR { get; } = new ChartTradeCapsules();
+        private ChartTradeCapsules Capsules { get; } = new ChartTradeCapsules();
         private ChartDragItemType Dragging { get; set; }
         public Rectangle DraggingRectangle { get; set; }
         public Point DraggingStart { get; set; }

@@ -63,7 +63,7 @@ namespace PRIRONOR
                 foreach (var script in _layout.Paintbars)
                 {
                     var paintbar = new Ind_Paintbar(script);
-                    Charts[0].Indicators.Add(new ChartIndicator(paintbar) { HasCompileErrors = paintbar.CompileErrors });
+                    Charts[0].Indicators.Add(new ChartIndicator(paintbar) { CompileErrors = paintbar.CompileErrors });
                 }
                 Charts[0].Indicators.Add(new ChartIndicator(new Ind_PriceAlerts(DisplayedAlerts)));
                 MTTradeManager.Current.TransactionsChanged += TradeManager_TransactionsChanged;

@@ -26,7 +26,7 @@ namespace PRIRONOR
             // Returns before any work while a non-horizontal line or a bead is dragged, so no box
             // is painted during those drags.
             if (DraggingNonHorizontalLine) return; // Bad juju if being dragged anyhow
-            if (IsDraggingBead != -1) return;
+            if (DraggingBead != -1) return;
             bool IsDrawingHorizontal = (Which == 0 && DraggingHorizontalLine);
             // A horizontal line has no second end to measure against, so free-style mode is forced
             // off for it.
