@@ -155,8 +155,8 @@ namespace PRIRONOR
             }
 
             var dItem = DrawingItem;
-            var Changed = new System.Collections.Generic.HashSet<int>(); // which Charts needed refreshes
-            var Changed2 = new System.Collections.Generic.HashSet<int>(); // which Charts need a full redraw
+            var ChartsToRefresh = new System.Collections.Generic.HashSet<int>(); // which Charts needed refreshes
+            var ChartsToRedraw = new System.Collections.Generic.HashSet<int>(); // which Charts need a full redraw
             bool TraceMouse = false; // what changed on the chart requires Trace refresh
             bool InFilled = false;
             bool HoverInfoNew = false;
@@ -180,7 +180,7 @@ namespace PRIRONOR
                 ChartAutoScroll(mainChart.PointToScreen(e.Location));
                 AnchorShowingX = e.X;
                 AnchorShowingY = e.Y;
-                Changed.Add(0);
+                ChartsToRefresh.Add(0);
                 SetToCursor = Cursors.SizeWE;
             }
 
@@ -193,7 +193,7 @@ namespace PRIRONOR
                     if (AltPressed != prevAltPressed)
                     {
                         prevAltPressed = AltPressed;
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                     }
 
                     if (IsDraggingCapsulePlacement)
@@ -234,11 +234,11 @@ namespace PRIRONOR
                     // restored around it.
                     if ((TraceShowAlways != ShiftPressed) && !Tracing && !PlacingOrderDraggingCapsule && !PlacingOrderDraggingStopLimitPrice)
                     {
-                        var test = DrawingItemSelectedChartNum;
+                        var selectedChartNum = DrawingItemSelectedChartNum;
                         //We want to pump in a ctrl mouse down to where it will cause the trace off instead of the draggable dividing line.
                         mainChart_MouseDown(sender, e);
                         // For some reason this resets to zero - so we put back the old value.
-                        DrawingItemSelectedChartNum = test;
+                        DrawingItemSelectedChartNum = selectedChartNum;
                         LastMouseDown[0] = 0;
                         LastMouseDown[1] = 0;
                     } else
@@ -289,7 +289,7 @@ namespace PRIRONOR
                     }
                     else AnchorShowingX = int.MinValue;
                     if ((lastShowingX != AnchorShowingX) || (lastShowingY != AnchorShowingY))
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
 
                     var oldMouseOverLegend = MouseOverLegend;
                     var oldMouseOverLegendChartNum = MouseOverLegendChartNum;
@@ -312,16 +312,16 @@ namespace PRIRONOR
                         if (BottomAxisRectangle.Contains(new Point(e.X, e.Y)))
                         {
                             MouseOverAxisRect = BottomAxisRectangle;
-                            if (!MouseOverAxis) Changed.Add(0); MouseOverAxis = true; SetToCursor = Cursors.Hand;
+                            if (!MouseOverAxis) ChartsToRefresh.Add(0); MouseOverAxis = true; SetToCursor = Cursors.Hand;
                         }
                         else if (VertAxisRectangle.Contains(new Point(e.X, e.Y)))
                         {
                             MouseOverAxisRect = VertAxisRectangle;
-                            if (!MouseOverAxis) Changed.Add(0); MouseOverAxis = true; SetToCursor = Cursors.Hand;
+                            if (!MouseOverAxis) ChartsToRefresh.Add(0); MouseOverAxis = true; SetToCursor = Cursors.Hand;
                         }
                         else
                         {
-                            if (MouseOverAxis) Changed.Add(0);
+                            if (MouseOverAxis) ChartsToRefresh.Add(0);
                             MouseOverAxis = false;
                         }
                     }
@@ -342,7 +342,7 @@ namespace PRIRONOR
                         newPrice = GetAdjustedPrice(newPrice, 0, tickSize);
                         DraggingAlert.Price = newPrice;
                         DraggingAlert.sPrice = newPrice.NiceFormat();
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                         SetToCursor = Cursors.SizeNS;
                     }
                     else if (DraggingBead != -1) {
@@ -357,7 +357,7 @@ namespace PRIRONOR
                         if (IsCryptoCurrency)
                             tickSize = MTUtil.CryptoTradeIncrement(ax.Maximum);
                         CurrentTradeBeadDragPrice = GetAdjustedPrice(CurrentTradeBeadDragPrice, 0, tickSize);
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                         SetToCursor = Cursors.Hand;
                     }
 
@@ -408,9 +408,9 @@ namespace PRIRONOR
                             // On line-histogram charts the X is clamped between the pixels of the
                             // first and last candle. Drawings cannot then start outside the
                             // plotted data.
-                            var xRight = tChart.Axes.Bottom.CalcXPosValue(0);
-                            var xMax = tChart.Axes.Bottom.CalcXPosValue(ChartData.ChartCandles.Count - 1);
-                            px = Math.Max(Math.Min(px, xMax), xRight);
+                            var xLeft = tChart.Axes.Bottom.CalcXPosValue(0);
+                            var xRight = tChart.Axes.Bottom.CalcXPosValue(ChartData.ChartCandles.Count - 1);
+                            px = Math.Max(Math.Min(px, xRight), xLeft);
                         }
                         if (DrawingItemPoint == 5)
                         {
@@ -429,21 +429,21 @@ namespace PRIRONOR
                                     // A shift of zero pixels leaves WasDragged unchanged.
                                     if (pcX != newX || pcY != newY)
                                         dItem.WasDragged = true;
-                                    dItem.PixelCoord[i].X = (float)newX;
-                                    dItem.PixelCoord[i].Y = (float)newY;
+                                    dItem.PixelCoord[i].X = newX;
+                                    dItem.PixelCoord[i].Y = newY;
                                 }
-                                catch (Exception x)
+                                catch (Exception ex)
                                 {
-                                    var strN = $"CHART.MAIN_MOUSEMOVE {DrawingItemSelectedChartNum} {DrawingItemNum} ";
-                                    if (Charts == null) strN += " Charts = null ";
-                                    else if (Charts[DrawingItemSelectedChartNum] == null) strN += " Charts[n] = null ";
-                                    else if (Charts[DrawingItemSelectedChartNum].ChartDrawItems == null) strN += " Charts[n].ChartDrawItems = null ";
-                                    else if (Charts[DrawingItemSelectedChartNum].ChartDrawItems == null) strN += " Charts[n].ChartDrawItems = null ";
-                                    else if (DrawingItemNum < 0 || DrawingItemNum >= Charts[DrawingItemSelectedChartNum].ChartDrawItems.Count) strN += " DrawingItemNum is out of range";
-                                    else if (Charts[DrawingItemSelectedChartNum].ChartDrawItems[DrawingItemNum] == null) strN += " Charts[n].ChartDrawItems[m] = null ";
+                                    var errorText = $"CHART.MAIN_MOUSEMOVE {DrawingItemSelectedChartNum} {DrawingItemNum} ";
+                                    if (Charts == null) errorText += " Charts = null ";
+                                    else if (Charts[DrawingItemSelectedChartNum] == null) errorText += " Charts[n] = null ";
+                                    else if (Charts[DrawingItemSelectedChartNum].ChartDrawItems == null) errorText += " Charts[n].ChartDrawItems = null ";
+                                    else if (Charts[DrawingItemSelectedChartNum].ChartDrawItems == null) errorText += " Charts[n].ChartDrawItems = null ";
+                                    else if (DrawingItemNum < 0 || DrawingItemNum >= Charts[DrawingItemSelectedChartNum].ChartDrawItems.Count) errorText += " DrawingItemNum is out of range";
+                                    else if (Charts[DrawingItemSelectedChartNum].ChartDrawItems[DrawingItemNum] == null) errorText += " Charts[n].ChartDrawItems[m] = null ";
 
                                     var er = new MTErrorObj(MTErrorObj.ErrorTypes.MT,
-                                                        MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log, null, null, x, strN);
+                                                        MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log, null, null, ex, errorText);
                                     MTError.AddError(er);
                                     return;
                                 }
@@ -521,8 +521,8 @@ namespace PRIRONOR
                                 // changes. Indices 0-2 and 7-8 map to rows 0-2 and the rest map to
                                 // row 0. Shift keeps the row's current Y.
                                 int[] AllStrikePositions = new int[] { 0, 1, 2, 0, 0, 0, 0, 1, 2 };
-                                int otherP = AllStrikePositions[DrawingItemPoint];
-                                py = Convert.ToInt32(dItem.PixelCoord[otherP].Y);
+                                int strikeRow = AllStrikePositions[DrawingItemPoint];
+                                py = Convert.ToInt32(dItem.PixelCoord[strikeRow].Y);
                             }
                             if (DrawingItemNum == -1)
                             {
@@ -554,39 +554,39 @@ namespace PRIRONOR
                             }
                             else
                             {
-                                float deltaX = 0;
-                                float deltaY = 0;
+                                float newX = 0;
+                                float newY = 0;
                                 if (dItem.DrawType == DrawType.Envelope) {
-                                    deltaX = px;
-                                    deltaY = py;
+                                    newX = px;
+                                    newY = py;
                                     int[] AllStrikePositions = new int[] { 0, 1, 2, 0, 0, 0, 0, 1, 2 };
-                                    int otherP = AllStrikePositions[DrawingItemPoint];
+                                    int strikeRow = AllStrikePositions[DrawingItemPoint];
                                     // Handles below 5 move the leftmost of the three X coordinates
                                     // and the others move the rightmost. The changed row's Y then
                                     // takes the pointer's Y.
-                                    var haveUpper = DrawingItemPoint < 5;
-                                    if (haveUpper) {
+                                    var isLeftEnd = DrawingItemPoint < 5;
+                                    if (isLeftEnd) {
                                         // pixel value is upper index y
-                                        int maxIndex = 0;
-                                        if (dItem.PixelCoord[1].X < dItem.PixelCoord[maxIndex].X)
-                                            maxIndex = 1;
-                                        if (dItem.PixelCoord[2].X < dItem.PixelCoord[maxIndex].X)
-                                            maxIndex = 2;
-                                        dItem.PixelCoord[maxIndex].X = deltaX;
+                                        int leftmostIndex = 0;
+                                        if (dItem.PixelCoord[1].X < dItem.PixelCoord[leftmostIndex].X)
+                                            leftmostIndex = 1;
+                                        if (dItem.PixelCoord[2].X < dItem.PixelCoord[leftmostIndex].X)
+                                            leftmostIndex = 2;
+                                        dItem.PixelCoord[leftmostIndex].X = newX;
                                     } else {
-                                        int minIndex = 0;
-                                        if (dItem.PixelCoord[1].X > dItem.PixelCoord[minIndex].X)
-                                            minIndex = 1;
-                                        if (dItem.PixelCoord[2].X > dItem.PixelCoord[minIndex].X)
-                                            minIndex = 2;
-                                        dItem.PixelCoord[minIndex].X = deltaX;
+                                        int rightmostIndex = 0;
+                                        if (dItem.PixelCoord[1].X > dItem.PixelCoord[rightmostIndex].X)
+                                            rightmostIndex = 1;
+                                        if (dItem.PixelCoord[2].X > dItem.PixelCoord[rightmostIndex].X)
+                                            rightmostIndex = 2;
+                                        dItem.PixelCoord[rightmostIndex].X = newX;
                                     }
-                                    dItem.PixelCoord[otherP].Y = deltaY;
+                                    dItem.PixelCoord[strikeRow].Y = newY;
                                     // The orientation is read from Coords before the loop, so the
                                     // corrections below push in a consistent direction.
                                     var isInverted = dItem.Coords[0].Y < dItem.Coords[1].Y;
 
-                                    dItem.ResetPixelCoords(otherP);
+                                    dItem.ResetPixelCoords(strikeRow);
 
                                     // This runs at most two passes. It stops once row 0 lies
                                     // between rows 1 and 2, and otherwise pushes row 1 or 2 so row
@@ -594,11 +594,11 @@ namespace PRIRONOR
                                     for (int a = 0; a < 2; a++) {
                                         try {
                                             Charts[DrawingItemSelectedChartNum].SetDrawingItem(dItem, true, false, true);
-                                        } catch (Exception er2) {
-                                            var strN = $"CHART.MAIN_MOUSEMOVE bad DrawingItemSelectedChartNum? {Charts == null} {DrawingItemSelectedChartNum}";
+                                        } catch (Exception ex) {
+                                            var errorText = $"CHART.MAIN_MOUSEMOVE bad DrawingItemSelectedChartNum? {Charts == null} {DrawingItemSelectedChartNum}";
 
                                             var er = new MTErrorObj(MTErrorObj.ErrorTypes.MT,
-                                                                MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log, null, null, er2, strN);
+                                                                MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log, null, null, ex, errorText);
                                             MTError.AddError(er);
                                         }
                                         dItem.CalcRotation();
@@ -614,7 +614,7 @@ namespace PRIRONOR
                                         if (done)
                                             break;
 
-                                        if (otherP == 0) {
+                                        if (strikeRow == 0) {
                                             // When row 0 itself moved, the nearer outer row is
                                             // shifted 10 px outward and the check is repeated.
                                             var movePointIndex = Math.Abs(pix2 - pix0) < Math.Abs(pix1 - pix0) ? 2 : 1;
@@ -636,14 +636,14 @@ namespace PRIRONOR
 
                                         // When an outer row moved, the opposite row is mirrored to
                                         // the same distance on the other side of row 0.
-                                        if (otherP == 1) {
+                                        if (strikeRow == 1) {
                                             if (isInverted)
                                                 dItem.PixelCoord[2].Y = pix0 - Math.Abs(pix2 - pix0);
                                             else
                                                 dItem.PixelCoord[2].Y = pix0 + Math.Abs(pix2 - pix0);
                                         }
 
-                                        if (otherP == 2) {
+                                        if (strikeRow == 2) {
                                             if (isInverted)
                                                 dItem.PixelCoord[1].Y = pix0 + Math.Abs(pix1 - pix0);
                                             else
@@ -657,22 +657,22 @@ namespace PRIRONOR
                                     if (FirstPointWasSnapped || ShiftPressed || ChartType == MTChartType.LINE_HISTOGRAM ||
                                         ChartType == MTChartType.LINE_POINT_HISTOGRAM)
                                     {
-                                        deltaX = px;
-                                        deltaY = py;
+                                        newX = px;
+                                        newY = py;
                                     }
                                     else
                                     {
-                                        deltaX = Charts[DrawingItemSelectedChartNum].ChartDrawItems[DrawingItemNum].RotatedPixelCoord[DrawingItemPoint].X -
+                                        newX = Charts[DrawingItemSelectedChartNum].ChartDrawItems[DrawingItemNum].RotatedPixelCoord[DrawingItemPoint].X -
                                                 DrawingItemStartPoint.X + e.X;
-                                        deltaY = Charts[DrawingItemSelectedChartNum].ChartDrawItems[DrawingItemNum].RotatedPixelCoord[DrawingItemPoint].Y -
+                                        newY = Charts[DrawingItemSelectedChartNum].ChartDrawItems[DrawingItemNum].RotatedPixelCoord[DrawingItemPoint].Y -
                                                 DrawingItemStartPoint.Y + e.Y;
                                     }
                                     // Moves of 2 px or less do not count as a drag.
-                                    if (Math.Abs(dItem.RotatedPixelCoord[DrawingItemPoint].X - deltaX) > 2 ||
-                                        Math.Abs(dItem.RotatedPixelCoord[DrawingItemPoint].Y - deltaY) > 2)
+                                    if (Math.Abs(dItem.RotatedPixelCoord[DrawingItemPoint].X - newX) > 2 ||
+                                        Math.Abs(dItem.RotatedPixelCoord[DrawingItemPoint].Y - newY) > 2)
                                         dItem.WasDragged = true;
-                                    dItem.RotatedPixelCoord[DrawingItemPoint].X = deltaX;
-                                    dItem.RotatedPixelCoord[DrawingItemPoint].Y = deltaY;
+                                    dItem.RotatedPixelCoord[DrawingItemPoint].X = newX;
+                                    dItem.RotatedPixelCoord[DrawingItemPoint].Y = newY;
                                     // The edit is made in rotated space and turned back into
                                     // PixelCoord, so the stored unrotated shape stays consistent.
                                     dItem.PixelCoord[DrawingItemPoint] = dItem.UnrotatePoint(dItem.RotatedPixelCoord[DrawingItemPoint]);
@@ -681,11 +681,11 @@ namespace PRIRONOR
 
                                     try {
                                         Charts[DrawingItemSelectedChartNum].SetDrawingItem(dItem, true, false, true);
-                                    } catch (Exception er2) {
-                                        var strN = $"CHART.MAIN_MOUSEMOVE bad DrawingItemSelectedChartNum? {Charts == null} {DrawingItemSelectedChartNum}";
+                                    } catch (Exception ex) {
+                                        var errorText = $"CHART.MAIN_MOUSEMOVE bad DrawingItemSelectedChartNum? {Charts == null} {DrawingItemSelectedChartNum}";
 
                                         var er = new MTErrorObj(MTErrorObj.ErrorTypes.MT,
-                                                            MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log, null, null, er2, strN);
+                                                            MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log, null, null, ex, errorText);
                                         MTError.AddError(er);
                                     }
                                     dItem.CalcRotation();
@@ -698,7 +698,7 @@ namespace PRIRONOR
                                 }
                             }
                         }
-                        Changed.Add(DrawingItemSelectedChartNum);
+                        ChartsToRefresh.Add(DrawingItemSelectedChartNum);
                         if (IsDrawingItem && DrawingItemPoint == 5)
                             OverrideCursor = CopyCursor;
                         SetToCursor = DrawCursor;
@@ -729,7 +729,7 @@ namespace PRIRONOR
                                 Indicator.GetSeriesMinMaxY(Charts.MainSeries, ref YMax, ref YMin, Math.Min(ZoomStart.X, ZoomEnd.X), Math.Max(ZoomStart.X, ZoomEnd.X), true, 0);
                                 ZoomStart.Y = YMin;
                                 ZoomEnd.Y = YMax;
-                                Changed.Add(0); // which Charts needed refreshes
+                                ChartsToRefresh.Add(0); // which Charts needed refreshes
                             }
 
                         }
@@ -778,23 +778,23 @@ namespace PRIRONOR
                     if (which == 0 && ShowTradeBeads && DraggingBead == -1 && !IsDraggingCapsulePlacement) {
                         var tradeBeadLast = CurrentTradeBead;
 
-                        var tradeBeadLast2 = BeadAreaUnderMouse;
+                        var beadAreaLast = BeadAreaUnderMouse;
                         var tradeBeadLineClick = CurrentTradeBeadLineClick != 0;
                         DetectTradeBead(e.X, e.Y);
-                        if (tradeBeadLast2 != BeadAreaUnderMouse || tradeBeadLineClick != (CurrentTradeBeadLineClick != 0))
-                            Changed.Add(0);
+                        if (beadAreaLast != BeadAreaUnderMouse || tradeBeadLineClick != (CurrentTradeBeadLineClick != 0))
+                            ChartsToRefresh.Add(0);
                         if (BeadArrowUnderMouse) {
                             SetToCursor = Cursors.Hand;
-                            Changed.Add(0);
+                            ChartsToRefresh.Add(0);
                         } else if (CurrentTradeBeadLineClick != 0) {
                             SetToCursor = Cursors.Hand;
-                            Changed.Add(0);
+                            ChartsToRefresh.Add(0);
                         } else {
                             if (CurrentTradeBead != tradeBeadLast)
-                                Changed.Add(0);
+                                ChartsToRefresh.Add(0);
                             if (CurrentTradeBead != -1) {
                                 SetToCursor = Cursors.Hand;
-                                Changed.Add(0);
+                                ChartsToRefresh.Add(0);
                             }
                         }
                     }
@@ -850,7 +850,7 @@ namespace PRIRONOR
                                 }
                             }
                         }
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                         SetToCursor = Cursors.SizeWE;
                         return;
                     }
@@ -886,7 +886,7 @@ namespace PRIRONOR
                                 }
                             }
                         }
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                         SetToCursor = Cursors.SizeWE;
                         return;
                     }
@@ -900,7 +900,7 @@ namespace PRIRONOR
                         double YMin = Charts[0].PreCapsuleMin;
                         double YMax = Charts[0].PreCapsuleMax;
                         double newPrice = 0;
-                        var staticPositionRatio = 0.0; // since when scaling, we want the priceMidpoint to correspond to the same y position on the screen as it did before.
+                        var draggedPrice = 0.0; // since when scaling, we want the priceMidpoint to correspond to the same y position on the screen as it did before.
 
                         TradeCapAdjustScaleMinMax(TradeAdjustScaleTrans, TradeAdjustScalePos, rectangle, rectangle, ref YMin, ref YMax);
                         // The lower bound is kept above zero. Later price clamps and scaling rely
@@ -1082,10 +1082,10 @@ namespace PRIRONOR
                                     // the dragged price instead of following bid, ask or last.
                                     draggedCapsule.Peg = PricePegMode.None;
 
-                                    // In spite of its name, staticPositionRatio holds the chosen
-                                    // price. It is captured by the posted repaint.
-                                    staticPositionRatio = newPrice;
-                                    draggedCapsule.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast),
+                                    // draggedPrice holds the chosen price. It is captured by the
+                                    // posted repaint.
+                                    draggedPrice = newPrice;
+                                    draggedCapsule.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, draggedPrice, GetAdjustedPrice(tLast),
                                             PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
                                     if (draggedCapsule.IsFakeTransaction)
                                     {
@@ -1097,7 +1097,7 @@ namespace PRIRONOR
                                         }
                                     }
 
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                     if (PlacingOrderDraggingCapsule)
                                     {
                                         rect = DraggingRectangle;
@@ -1117,12 +1117,12 @@ namespace PRIRONOR
                                     }
                                 }
                             }
-                            catch (Exception er)
+                            catch (Exception ex)
                             {
                                 // cap sometimes becomes null - causing the app to crash
-                                var x = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log,
-                                                    null, null, er, "CHART.MAIN_MOUSEMOVE Unexpected Exception");
-                                MTError.AddError(x);
+                                var error = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log,
+                                                    null, null, ex, "CHART.MAIN_MOUSEMOVE Unexpected Exception");
+                                MTError.AddError(error);
                             }
                         } // lock (Capsules.TradeCapsuleList)
 
@@ -1132,20 +1132,20 @@ namespace PRIRONOR
                             // The old code here would be in an infin loop and never give a chance for the UI thread to run
                             // causing the UI thread to lock up. This fixes that problem.
 
-                            Changed.Add(0); // do this so pp price matches the screen
+                            ChartsToRefresh.Add(0); // do this so pp price matches the screen
                         }
                         else if (OldMouseXY.Y != e.Y && thisIsInsideAdjustingDragLoop)
                         {
                             // The increment is read for the current price, so stepping grows with
                             // price level.
-                            var customPriceIncrement = Convert.ToDouble(GetCustomPriceIncrement(staticPositionRatio));
+                            var customPriceIncrement = Convert.ToDouble(GetCustomPriceIncrement(draggedPrice));
 
-                            if (customPriceIncrement > staticPositionRatio) // do better job if stock price is below 50
+                            if (customPriceIncrement > draggedPrice) // do better job if stock price is below 50
                             {
                                 // When the custom increment is larger than the price itself, a
                                 // thousandth of the price is used instead. Example: price 0.8 with
                                 // increment 1 becomes 0.0008.
-                                customPriceIncrement = staticPositionRatio/1000;
+                                customPriceIncrement = draggedPrice/1000;
                             }
 
                             double NewYMin = Charts[0].PreCapsuleMin;
@@ -1175,11 +1175,11 @@ namespace PRIRONOR
                                     {
                                         var maxChartY = tAxis.CalcPosValue(tAxis.Minimum);
                                         var maxCapY = tAxis.CalcPosValue(NewYMin);
-                                        var mincChartY = tAxis.CalcPosValue(tAxis.Maximum);
-                                        var mincCapY = tAxis.CalcPosValue(NewYMax);
+                                        var minChartY = tAxis.CalcPosValue(tAxis.Maximum);
+                                        var minCapY = tAxis.CalcPosValue(NewYMax);
 
                                         // due to rounding, adjust by a small amount
-                                        if (maxCapY > maxChartY + 6 || mincCapY < mincChartY - 6)
+                                        if (maxCapY > maxChartY + 6 || minCapY < minChartY - 6)
                                         {
                                             // Storing the mouse position here makes later events
                                             // at the same Y skip the rescale branch. Without it,
@@ -1191,11 +1191,11 @@ namespace PRIRONOR
                                             Thread.Sleep(10); // try to allow the UI thread to get caught up with the changes.
                                             this.ScrollBarCounter++;
                                             if (MTLogging.Level(10))
-                                                Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {staticPositionRatio} " +
+                                                Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {draggedPrice} " +
                                                                 $"Current Price = {ChartData.Symbol.Last} NewYMin = {NewYMin} " +
                                                                 $"AxV.Minimum = {tAxis.Minimum} NewYMax = {NewYMax} AxV.Maximum = {tAxis.Maximum}", "~INF~");
 
-                                            UIPost(i => RecalcAndPaintAllCharts(staticPositionRatio));
+                                            UIPost(i => RecalcAndPaintAllCharts(draggedPrice));
                                         }
                                     }
                                 }
@@ -1209,18 +1209,18 @@ namespace PRIRONOR
                                         // A zero increment would never move the price, so the
                                         // order tick size is used instead.
                                         if (customPriceIncrement == 0) customPriceIncrement = PlacingOrderTickSize;
-                                        staticPositionRatio += customPriceIncrement;
+                                        draggedPrice += customPriceIncrement;
 
                                         // this corrects for SnapToTick
-                                        staticPositionRatio = GetAdjustedPrice(staticPositionRatio);
+                                        draggedPrice = GetAdjustedPrice(draggedPrice);
 
-                                        if (staticPositionRatio < PlacingOrderDraggingMinPrice)
+                                        if (draggedPrice < PlacingOrderDraggingMinPrice)
                                         {
-                                            staticPositionRatio = GetAdjustedPrice(PlacingOrderDraggingMinPrice, 1);
+                                            draggedPrice = GetAdjustedPrice(PlacingOrderDraggingMinPrice, 1);
                                         }
-                                        else if (staticPositionRatio > PlacingOrderDraggingMaxPrice)
+                                        else if (draggedPrice > PlacingOrderDraggingMaxPrice)
                                         {
-                                            staticPositionRatio = GetAdjustedPrice(PlacingOrderDraggingMaxPrice, -1);
+                                            draggedPrice = GetAdjustedPrice(PlacingOrderDraggingMaxPrice, -1);
                                         }
                                         if (cap != null)
                                         {
@@ -1232,22 +1232,22 @@ namespace PRIRONOR
                                                 var diff = cap.Price;
                                                 diff += (double)CurrentTradeTicketSettings.TrailingParamPercentInc;
                                                 diff = GetAdjustedPrice(diff, 0, (double)CurrentTradeTicketSettings.TrailingParamPercentInc);
-                                                if (staticPositionRatio < tLast)
-                                                    staticPositionRatio = tLast * (100 - diff) / 100;
+                                                if (draggedPrice < tLast)
+                                                    draggedPrice = tLast * (100 - diff) / 100;
                                                 else
-                                                    staticPositionRatio = tLast * (100 + diff) / 100;
+                                                    draggedPrice = tLast * (100 + diff) / 100;
                                             }
                                             else if (cap.OrderType == OrderType.TStopLimit)
                                             {
                                                 // For TStopLimit, cap.Price is used as a tick count
                                                 // from tLast.
                                                 var ticksInCurrent = cap.Price;
-                                                if (staticPositionRatio < tLast)
-                                                    staticPositionRatio = tLast - ticksInCurrent * MinTickSize;
+                                                if (draggedPrice < tLast)
+                                                    draggedPrice = tLast - ticksInCurrent * MinTickSize;
                                                 else
-                                                    staticPositionRatio = tLast + ticksInCurrent * MinTickSize;
+                                                    draggedPrice = tLast + ticksInCurrent * MinTickSize;
                                             }
-                                            cap.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
+                                            cap.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, draggedPrice, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
                                             if (cap.IsFakeTransaction)
                                             {
                                                 cap.CalcPositionPrice(Capsules.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
@@ -1265,8 +1265,8 @@ namespace PRIRONOR
                                     edgeStepped = true;
                                     this.ScrollBarCounter++;
                                     if (MTLogging.Level(10))
-                                        Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {staticPositionRatio} Current Price = {ChartData.Symbol.Last} e.Y = {e.Y} OldMouseXY.Y = {OldMouseXY.Y}", "~INF~");
-                                    UIPost(i => RecalcAndPaintAllCharts(staticPositionRatio));
+                                        Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {draggedPrice} Current Price = {ChartData.Symbol.Last} e.Y = {e.Y} OldMouseXY.Y = {OldMouseXY.Y}", "~INF~");
+                                    UIPost(i => RecalcAndPaintAllCharts(draggedPrice));
                                 }
                                 else if (e.Y > rectangle.Height - 2 && e.Y > OldMouseXY.Y) // mouse is moving down
                                 {
@@ -1275,18 +1275,18 @@ namespace PRIRONOR
                                     {
                                         var cap = GetPlacingOrderCapsule();
                                         if (customPriceIncrement == 0) customPriceIncrement = PlacingOrderTickSize;
-                                        staticPositionRatio -= customPriceIncrement;
+                                        draggedPrice -= customPriceIncrement;
 
                                         // this corrects for SnapToTick
-                                        staticPositionRatio = GetAdjustedPrice(staticPositionRatio);
+                                        draggedPrice = GetAdjustedPrice(draggedPrice);
 
-                                        if (staticPositionRatio < PlacingOrderDraggingMinPrice)
+                                        if (draggedPrice < PlacingOrderDraggingMinPrice)
                                         {
-                                            staticPositionRatio = GetAdjustedPrice(PlacingOrderDraggingMinPrice, 1);
+                                            draggedPrice = GetAdjustedPrice(PlacingOrderDraggingMinPrice, 1);
                                         }
-                                        else if (staticPositionRatio > PlacingOrderDraggingMaxPrice)
+                                        else if (draggedPrice > PlacingOrderDraggingMaxPrice)
                                         {
-                                            staticPositionRatio = GetAdjustedPrice(PlacingOrderDraggingMaxPrice, -1);
+                                            draggedPrice = GetAdjustedPrice(PlacingOrderDraggingMaxPrice, -1);
                                         }
                                         if (cap != null)
                                         {
@@ -1295,20 +1295,20 @@ namespace PRIRONOR
                                                 var diff = cap.Price;
                                                 diff += (double)CurrentTradeTicketSettings.TrailingParamPercentInc;
                                                 diff = GetAdjustedPrice(diff, 0, (double)CurrentTradeTicketSettings.TrailingParamPercentInc);
-                                                if (staticPositionRatio < tLast)
-                                                    staticPositionRatio = tLast * (100 - diff) / 100;
+                                                if (draggedPrice < tLast)
+                                                    draggedPrice = tLast * (100 - diff) / 100;
                                                 else
-                                                    staticPositionRatio = tLast * (100 + diff) / 100;
+                                                    draggedPrice = tLast * (100 + diff) / 100;
                                             }
                                             else if (cap.OrderType == OrderType.TStopLimit)
                                             {
                                                 var ticksInCurrent = cap.Price;
-                                                if (staticPositionRatio < tLast)
-                                                    staticPositionRatio = tLast - ticksInCurrent * MinTickSize;
+                                                if (draggedPrice < tLast)
+                                                    draggedPrice = tLast - ticksInCurrent * MinTickSize;
                                                 else
-                                                    staticPositionRatio = tLast + ticksInCurrent * MinTickSize;
+                                                    draggedPrice = tLast + ticksInCurrent * MinTickSize;
                                             }
-                                            cap.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, staticPositionRatio, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
+                                            cap.ModifyToNewPositionPrice(Capsules.TradeCapsuleList, draggedPrice, GetAdjustedPrice(tLast), PlacingOrderDraggingStopLimitPrice, PlacingOrderDraggingCapsule, MinTickSize);
                                             if (cap.IsFakeTransaction)
                                             {
                                                 cap.CalcPositionPrice(Capsules.TradeCapsuleList, ChartData.Symbol.Last, GetAdjustedPrice(ChartData.Symbol.Last),
@@ -1324,17 +1324,17 @@ namespace PRIRONOR
 
                                     this.ScrollBarCounter++; // artificially change the ScrollBarCounter so next thread call to PaintRoutine will sure work
                                     if (MTLogging.Level(10))
-                                        Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {staticPositionRatio} Current Price = {ChartData.Symbol.Last} e.Y = {e.Y} OldMouseXY.Y = {OldMouseXY.Y} CRect.Height = {rectangle.Height}", "~INF~");
-                                    UIPost(i => RecalcAndPaintAllCharts(staticPositionRatio));
+                                        Trace.WriteLine($"Calling RecalcAndPaintAllCharts with PosPrice = {draggedPrice} Current Price = {ChartData.Symbol.Last} e.Y = {e.Y} OldMouseXY.Y = {OldMouseXY.Y} CRect.Height = {rectangle.Height}", "~INF~");
+                                    UIPost(i => RecalcAndPaintAllCharts(draggedPrice));
                                 }
                                 else
-                                    Changed.Add(0); // do this so pp price matches the screen
+                                    ChartsToRefresh.Add(0); // do this so pp price matches the screen
                             }
 
                             SetToCursor = Cursors.SizeNS;
                         }
                         else
-                            Changed.Add(0); // do this so pp price matches the screen
+                            ChartsToRefresh.Add(0); // do this so pp price matches the screen
 
                         if (!edgeStepped) OldMouseXY = new Point(e.X, e.Y);
                         return;
@@ -1424,10 +1424,10 @@ namespace PRIRONOR
                                             if (dist < 3 && item.Hint != null) {
                                                 HintControl = TheBaseChart;
                                                 Steema.TeeChart.Drawing.Color dummy;
-                                                string B2, B3;
+                                                string hatchName, hatchPattern;
                                                 // The text hint is shown only with the default
                                                 // hatch. Images and patterns are passed either way.
-                                                if (IsDefaultHatch(item.DrawingHatch, out dummy, out B2, out B3))
+                                                if (IsDefaultHatch(item.DrawingHatch, out dummy, out hatchName, out hatchPattern))
                                                     HintToShow = item.Hint;
                                                 else HintToShow = "";
                                                 HintImages = item.HintImages;
@@ -1448,8 +1448,8 @@ namespace PRIRONOR
                                             {
                                                 HintControl = TheBaseChart;
                                                 Steema.TeeChart.Drawing.Color dummy;
-                                                string B2, B3;
-                                                if (IsDefaultHatch(item.DrawingHatch, out dummy, out B2, out B3))
+                                                string hatchName, hatchPattern;
+                                                if (IsDefaultHatch(item.DrawingHatch, out dummy, out hatchName, out hatchPattern))
                                                     HintToShow = item.Hint;
                                                 else HintToShow = "";
                                                 HintImages = item.HintImages;
@@ -1472,11 +1472,11 @@ namespace PRIRONOR
                         // Detect may change PixelCoord, so the coordinates are saved and restored
                         // and the item's shape stays as it was.
                         Array.Copy(dItem.PixelCoord, ptsCopy, ptsCopy.Length);
-                        var aa = Charts[which].TheChart.Chart.AdjustedChartRect;
+                        var area = Charts[which].TheChart.Chart.AdjustedChartRect;
                         // The detection area is grown 100 px on each side, so handles just outside
                         // the plot can still be grabbed.
-                        aa.Inflate(100, 100);
-                        coordIndex = dItem.Detect(aa, e.X, e.Y, out SetToCursor);
+                        area.Inflate(100, 100);
+                        coordIndex = dItem.Detect(area, e.X, e.Y, out SetToCursor);
                         // With an existing item, the move cursor is shown as a hand.
                         if (SetToCursor == Cursors.Cross && DrawingItemNum != -1) SetToCursor = Cursors.Hand;
                         Array.Copy(ptsCopy, dItem.PixelCoord, ptsCopy.Length);
@@ -1508,7 +1508,7 @@ namespace PRIRONOR
                                 if (cap.ButtonShowing != showButtons)
                                 {
                                     cap.ButtonShowing = showButtons;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
                                 if (showButtons)
                                 {
@@ -1534,7 +1534,7 @@ namespace PRIRONOR
                                 if (cap.HoverInfo != HoverInfoNew)
                                 {
                                     cap.HoverInfo = HoverInfoNew;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
 
                                 bool HoverPegNew =
@@ -1599,7 +1599,7 @@ namespace PRIRONOR
                                 if (cap.HoverPeg != HoverPegNew)
                                 {
                                     cap.HoverPeg = HoverPegNew;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
 
 
@@ -1645,7 +1645,7 @@ namespace PRIRONOR
                                 if (cap.HoverCancel != HoverCancelNew)
                                 {
                                     cap.HoverCancel = HoverCancelNew;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
                                 bool HoverEnterNew = cap.REnter.Contains(e.X, e.Y);
                                 if (HoverEnterNew)
@@ -1659,7 +1659,7 @@ namespace PRIRONOR
                                 if (cap.HoverEnter != HoverEnterNew)
                                 {
                                     cap.HoverEnter = HoverEnterNew;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
                                 bool HoverMoveNew = cap.ButtonShowing && cap.RMove.Contains(e.X, e.Y);
                                 if (HoverMoveNew)
@@ -1673,7 +1673,7 @@ namespace PRIRONOR
                                 if (cap.HoverMove != HoverMoveNew)
                                 {
                                     cap.HoverMove = HoverMoveNew;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
                                 // Transmit hover depends on CanTransmit, not on whether the
                                 // buttons are showing.
@@ -1692,7 +1692,7 @@ namespace PRIRONOR
                                 if (cap.HoverTransmit != HoverTransmitNew)
                                 {
                                     cap.HoverTransmit = HoverTransmitNew;
-                                    Changed.Add(0);
+                                    ChartsToRefresh.Add(0);
                                 }
 
                                 if (showButtons) SetToCursor = Cursors.Hand;
@@ -1752,7 +1752,7 @@ namespace PRIRONOR
                                         if (cap.HoverClose != HoverCloseNew)
                                         {
                                             cap.HoverClose = HoverCloseNew;
-                                            Changed.Add(0);
+                                            ChartsToRefresh.Add(0);
                                         }
                                     }
                                 }
@@ -1769,9 +1769,9 @@ namespace PRIRONOR
                                         for (var f = 0; f < ShowFills.Count; f++)
                                         {
                                             var fill = ShowFills[f];
-                                            bool ht = fill.Top.Contains(e.X, e.Y);
-                                            bool hb = fill.Bot.Contains(e.X, e.Y);
-                                            if (ht || hb)
+                                            bool onTop = fill.Top.Contains(e.X, e.Y);
+                                            bool onBot = fill.Bot.Contains(e.X, e.Y);
+                                            if (onTop || onBot)
                                             {
                                                 string s = null;
                                                 // Stocks read only as bought or sold. Other types
@@ -1789,7 +1789,7 @@ namespace PRIRONOR
                                                         s = fill.OpenClose == 'O' ? "Sold Short" : "Sold";
                                                 }
                                                 HintToShow = $"{s} {fill.Qty.ToString(MTSettings.QuantityFormat, MTSettings.AppCulture)} @ {fill.Price.ToString(MTSettings.PriceFormat, MTSettings.AppCulture)}";
-                                                HintRect = ht ? Rectangle.Round(fill.Top) : Rectangle.Round(fill.Bot);
+                                                HintRect = onTop ? Rectangle.Round(fill.Top) : Rectangle.Round(fill.Bot);
                                                 HintUpRight = false;
                                                 HintControl = mainChart;
                                                 ShouldPlaceOrderHint = true;
@@ -1805,14 +1805,14 @@ namespace PRIRONOR
                                 {
                                     // Display hints from locally displayed log alerts (News Log)
                                     try {
-                                        foreach (var DAC in Charts[0].DisplayedAlertLog) {
-                                            lock (DAC.DispList) {
-                                                for (var f = 0; f < DAC.Count; f++) {
-                                                    var rect = DAC.DispList[f];
-                                                    if (rect.BarMark.Contains(e.X, e.Y) || rect.AxisMark.Contains(e.X, e.Y)) {
-                                                        var DT = TimeConvert.UTCToLocal(rect.Alert.LogDT, ref DataUpdateConvertIndex);
-                                                        HintToShow = $"Alert {DT.ToString("MMM d, HH:mm:ss")}<BR><BR>{rect.Alert.Desc}";
-                                                        HintRect = Rectangle.Round(rect.BarMark.Contains(e.X, e.Y) ? rect.BarMark : rect.AxisMark);
+                                        foreach (var alertLog in Charts[0].DisplayedAlertLog) {
+                                            lock (alertLog.DispList) {
+                                                for (var f = 0; f < alertLog.Count; f++) {
+                                                    var logItem = alertLog.DispList[f];
+                                                    if (logItem.BarMark.Contains(e.X, e.Y) || logItem.AxisMark.Contains(e.X, e.Y)) {
+                                                        var DT = TimeConvert.UTCToLocal(logItem.Alert.LogDT, ref DataUpdateConvertIndex);
+                                                        HintToShow = $"Alert {DT.ToString("MMM d, HH:mm:ss")}<BR><BR>{logItem.Alert.Desc}";
+                                                        HintRect = Rectangle.Round(logItem.BarMark.Contains(e.X, e.Y) ? logItem.BarMark : logItem.AxisMark);
                                                         HintUpRight = true;
                                                         HintControl = mainChart;
                                                         HintDuration = 100000;
@@ -1824,8 +1824,8 @@ namespace PRIRONOR
                                         }
                                     }
                                     catch (InvalidOperationException err) {
-                                        var tt = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err);
-                                        MTError.AddError(tt);
+                                        var error = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Error, MTErrorObj.Actions.Log, null, null, err);
+                                        MTError.AddError(error);
 
                                     }
                                 }
@@ -1849,8 +1849,8 @@ namespace PRIRONOR
                         for (int i = 0; i < Charts[which].Indicators.Count; i++)
                         {
                             var Ind = Charts[which].Indicators[i];
-                            var aa = Ind.LegendRect;
-                            if (aa.Contains(e.Location))
+                            var legendRect = Ind.LegendRect;
+                            if (legendRect.Contains(e.Location))
                             {
                                 MouseOverLegendChartNum = which;
                                 MouseOverLegend = i;
@@ -1863,7 +1863,7 @@ namespace PRIRONOR
                                         HintImages = null;
                                         HintCandlePatterns = null;
                                         HintDelay = 0;
-                                        HintDuration = 3600000; HintRect = aa;
+                                        HintDuration = 3600000; HintRect = legendRect;
                                         HintUpRight = false;
                                         HintControl = mainChart;
                                     }
@@ -1988,7 +1988,7 @@ namespace PRIRONOR
                         }
                         if (iTreeIndexFound >= 0) {
                             InterestTreeHighlighted = new System.Tuple<double, bool>(InterestTreeTouch[iTreeIndexFound].Price, InterestTreeTouch[iTreeIndexFound].IsCall);
-                            Changed.Add(0);
+                            ChartsToRefresh.Add(0);
                             SetToCursor = Cursors.Arrow;
                             // Hovering a tree entry ends handling, so legend highlight changes are
                             // not applied on this event.
@@ -1996,13 +1996,13 @@ namespace PRIRONOR
                         }
                     }
                     if (InterestTreeHighlighted.Item1 != oldInterestTreeHighlight) {
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                     }
                     // End Options interest tree
 
                     if (MouseOverAxisDragger != oldMouseOverAxisDragger)
                     {
-                        Changed.Add(0);
+                        ChartsToRefresh.Add(0);
                     }
 
 
@@ -2014,7 +2014,7 @@ namespace PRIRONOR
                             {
                                 if (oldMouseOverLegendChartNum > -100)
                                 {
-                                    Changed.Add(oldMouseOverLegendChartNum); // which Charts needed refreshes
+                                    ChartsToRefresh.Add(oldMouseOverLegendChartNum); // which Charts needed refreshes
                                 }
                             }
                             // The previously highlighted indicator is cleared on its own chart,
@@ -2025,7 +2025,7 @@ namespace PRIRONOR
                                     if (Charts[oldMouseOverLegendChartNum] != null && Charts[oldMouseOverLegendChartNum].Indicators != null)
                                     {
                                         if (MTSettings.CHART_IndSelectHighlight)
-                                            Changed2.Add(oldMouseOverLegendChartNum);
+                                            ChartsToRedraw.Add(oldMouseOverLegendChartNum);
                                         Charts[oldMouseOverLegendChartNum].Indicators[oldMouseOverLegend].Indicator.Highlighted = false;
                                     }
                             }
@@ -2034,27 +2034,27 @@ namespace PRIRONOR
                             // they are never highlighted.
                             if (MouseOverLegendChartNum > -100 && MouseOverLegend != -99 && MouseOverLegend != -98)
                             {
-                                Changed.Add(MouseOverLegendChartNum); // which Charts needed refreshes
+                                ChartsToRefresh.Add(MouseOverLegendChartNum); // which Charts needed refreshes
 
                                 if (MTSettings.CHART_IndSelectHighlight)
                                 {
-                                    Changed2.Add(MouseOverLegendChartNum);
+                                    ChartsToRedraw.Add(MouseOverLegendChartNum);
                                     Charts[MouseOverLegendChartNum].Indicators[MouseOverLegend].Indicator.Highlighted = true;
                                 }
                             }
                         }
                         else if (MTSettings.CHART_IndSelectHighlight && MTSettings.CHART_IndSelectValue && MouseOverLegend >= 0) {
-                            var t = MouseTraceIndex;
+                            var lastTraceIndex = MouseTraceIndex;
                             MouseTraceIndex = GetCandleFromX(MouseXY.X, true);
-                            if (t != MouseTraceIndex)
-                                Changed.Add(MouseOverLegendChartNum); // highlighting doesn't change
+                            if (lastTraceIndex != MouseTraceIndex)
+                                ChartsToRefresh.Add(MouseOverLegendChartNum); // highlighting doesn't change
                         }
                     }
                     catch (Exception err)
                     {
-                        var x = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log,
+                        var error = new MTErrorObj(MTErrorObj.ErrorTypes.MT, MTErrorObj.Severities.Notification, MTErrorObj.Actions.Log,
                                null, null, err, "CHART.MAIN_MOUSEMOVE REFRESH - index errors are harmless");
-                        MTError.AddError(x);
+                        MTError.AddError(error);
                     }
                 }
                 catch (Exception ex)
@@ -2073,7 +2073,7 @@ namespace PRIRONOR
                 {
                     // Full redraws come first. Then all overlays are refreshed when the trace
                     // changed, or otherwise only the overlays of charts marked as changed.
-                    foreach (int index in Changed2)
+                    foreach (int index in ChartsToRedraw)
                     {
                         if (Charts[index] != null)
                             Charts[index].RefreshChart(true);
@@ -2082,7 +2082,7 @@ namespace PRIRONOR
                         Charts.RefreshOverlays();
                     else
                     {
-                        foreach (int index in Changed)
+                        foreach (int index in ChartsToRefresh)
                         {
                             if (Charts[index] != null)
                             {
