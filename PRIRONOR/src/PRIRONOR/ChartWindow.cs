@@ -49,20 +49,20 @@ namespace PRIRONOR
                     var CRect = Charts[0].TheChart.Chart.AdjustedChartRect;
                     var C = new ChartCandle();
                     var T = new TickQuote();
-                    DateTime dt, dt2, dtThen, dtThen2;
-                    dtThen = new DateTime(0); dtThen2 = new DateTime(0);
+                    DateTime dt, shownDT, cursorDT, oppositeDT;
+                    cursorDT = new DateTime(0); oppositeDT = new DateTime(0);
                     var HBottom = mainChart.Axes.Bottom;
                     if (IsLineChart)
                     {
                         T = ChartData.ChartTicks[TracePointIndex];
-                        // Stored times are in milliseconds. The factor 10000 turns them into
+                        // Stored times are in milliseconds. TimeSpan.TicksPerMillisecond turns them into
                         // DateTime ticks of 100 ns, so 1 ms becomes 10000 ticks.
-                        dt = new DateTime(T.QuoteTimeTicks * 10000);
+                        dt = new DateTime(T.QuoteTimeTicks * TimeSpan.TicksPerMillisecond);
                     }
                     else
                     {
                         C = ChartData.ChartCandles[TraceIndex];
-                        dt = new DateTime(C.Timestamp * 10000);
+                        dt = new DateTime(C.Timestamp * TimeSpan.TicksPerMillisecond);
                     }
                     if (Intraday)
                     {
@@ -71,40 +71,40 @@ namespace PRIRONOR
                         dt = new DateTime(ChartData.ChartToOrig(dt.Ticks));
                         dt = TimeConvert.UTCToLocal(dt, ref OverlayTimeIndex);
                     }
-                    dt2 = dt;
-                    long ZX;
-                    int SsX;
+                    shownDT = dt;
+                    long axisTicks;
+                    int candleIndex;
                     if ((DrawFreeStyle || TraceFreestyle) && ChartData.ChartIsTimeBased)
                     {
                         if (DrawFreeStyle)
-                            ZX = Convert.ToInt64(HBottom.CalcPosPoint(OverlayVertLineX)) * 10000;
+                            axisTicks = Convert.ToInt64(HBottom.CalcPosPoint(OverlayVertLineX)) * TimeSpan.TicksPerMillisecond;
                         else
-                            ZX = Convert.ToInt64(HBottom.CalcPosPoint(TraceX)) * 10000;
-                        dtThen = new DateTime(ZX);
-                        // dtThen keeps the raw chart-axis time for the delta and the bar count.
-                        // dt2 is the converted local time used only for display.
-                        dt2 = new DateTime(ChartData.ChartToOrig(ZX));
-                        dt2 = TimeConvert.UTCToLocal(dt2, ref OverlayTimeIndex);
+                            axisTicks = Convert.ToInt64(HBottom.CalcPosPoint(TraceX)) * TimeSpan.TicksPerMillisecond;
+                        cursorDT = new DateTime(axisTicks);
+                        // cursorDT keeps the raw chart-axis time for the delta and the bar count.
+                        // shownDT is the converted local time used only for display.
+                        shownDT = new DateTime(ChartData.ChartToOrig(axisTicks));
+                        shownDT = TimeConvert.UTCToLocal(shownDT, ref OverlayTimeIndex);
 
                         if (DrawFreeStyle)
                         {
-                            ZX = Convert.ToInt64(HBottom.CalcPosPoint(Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X))) * 10000;
-                            dtThen2 = new DateTime(ZX);
+                            axisTicks = Convert.ToInt64(HBottom.CalcPosPoint(Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X))) * TimeSpan.TicksPerMillisecond;
+                            oppositeDT = new DateTime(axisTicks);
                         }
                     }
                     else if (DrawFreeStyle)
                     {
-                        SsX = Convert.ToInt32(Math.Round(HBottom.CalcPosPoint(Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X))));
+                        candleIndex = Convert.ToInt32(Math.Round(HBottom.CalcPosPoint(Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X))));
                         // The axis position is rounded and clamped into 0..Count-1, so an end
                         // dragged past either edge uses the first or last candle.
-                        SsX = Math.Min(Math.Max(SsX, 0), ChartData.ChartCandles.Count - 1);
-                        C = ChartData.ChartCandles[SsX];
-                        dtThen2 = new DateTime(C.Timestamp * 10000);
+                        candleIndex = Math.Min(Math.Max(candleIndex, 0), ChartData.ChartCandles.Count - 1);
+                        C = ChartData.ChartCandles[candleIndex];
+                        oppositeDT = new DateTime(C.Timestamp * TimeSpan.TicksPerMillisecond);
 
-                        SsX = Convert.ToInt32(Math.Round(HBottom.CalcPosPoint(Convert.ToInt32(DrawingItem.PixelCoord[DrawingItemPoint].X))));
-                        SsX = Math.Min(Math.Max(SsX, 0), ChartData.ChartCandles.Count - 1);
-                        C = ChartData.ChartCandles[SsX];
-                        dtThen = new DateTime(C.Timestamp * 10000);
+                        candleIndex = Convert.ToInt32(Math.Round(HBottom.CalcPosPoint(Convert.ToInt32(DrawingItem.PixelCoord[DrawingItemPoint].X))));
+                        candleIndex = Math.Min(Math.Max(candleIndex, 0), ChartData.ChartCandles.Count - 1);
+                        C = ChartData.ChartCandles[candleIndex];
+                        cursorDT = new DateTime(C.Timestamp * TimeSpan.TicksPerMillisecond);
                     }
 
                     if (!TraceFreestyle)
@@ -115,23 +115,23 @@ namespace PRIRONOR
                         if ((Charts.MainSeries is Candle || Historical) || !ChartData.ChartIsTimeBased)
                         {
                             if (Historical || !ChartData.ChartIsTimeBased)
-                                dt2 = new DateTime(ChartData.ChartXToOrig(TraceIndex)); // Recalculating from TraceIndex
+                                shownDT = new DateTime(ChartData.ChartXToOrig(TraceIndex)); // Recalculating from TraceIndex
                             else
-                                dt2 = new DateTime(ChartData.ChartXToOrig(ChartData.ChartCandles[TraceIndex].Timestamp));
+                                shownDT = new DateTime(ChartData.ChartXToOrig(ChartData.ChartCandles[TraceIndex].Timestamp));
                             if (!Historical)
-                                dt2 = GetShowTimeFromUTC(dt2);
+                                shownDT = GetShowTimeFromUTC(shownDT);
                         }
                         else if (IsLineChart)
                         {
                             if (TracePointIndex < 0 || TracePointIndex >= ChartData.ChartTicks.Count) return;
-                            dt2 = new DateTime(ChartData.ChartXToOrig(ChartData.ChartTicks[TracePointIndex].QuoteTimeTicks));
-                            dt2 = GetShowTimeFromUTC(dt2);
+                            shownDT = new DateTime(ChartData.ChartXToOrig(ChartData.ChartTicks[TracePointIndex].QuoteTimeTicks));
+                            shownDT = GetShowTimeFromUTC(shownDT);
                         }
                         else if (ChartType == MTChartType.Points)
                         {
                             if (TraceIndex < 0 || TraceIndex >= Charts.MainSeries.Count) return;
-                            dt2 = new DateTime(ChartData.ChartXToOrig(Charts.MainSeries.XValues[TraceIndex]));
-                            dt2 = GetShowTimeFromUTC(dt2);
+                            shownDT = new DateTime(ChartData.ChartXToOrig(Charts.MainSeries.XValues[TraceIndex]));
+                            shownDT = GetShowTimeFromUTC(shownDT);
                         }
                     }
 
@@ -151,8 +151,8 @@ namespace PRIRONOR
                             switch (i)
                             {
                                 case 1:
-                                    DateTxt = string.Format("{0} {1}", MTSettings.AppCulture.DateTimeFormat.GetShortestDayName(dt2.DayOfWeek), dt2.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern));
-                                    TimeTxt = dt2.ToString("HH:mm:ss");
+                                    DateTxt = string.Format("{0} {1}", MTSettings.AppCulture.DateTimeFormat.GetShortestDayName(shownDT.DayOfWeek), shownDT.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern));
+                                    TimeTxt = shownDT.ToString("HH:mm:ss");
                                     AdjustTxt = null;
                                     break;
                                 default:
@@ -171,7 +171,7 @@ namespace PRIRONOR
                                         }
                                         else
                                         {
-                                            var newDT = GetShowTimeFromUTC(new DateTime(ChartData.ChartToOrig(dtThen2.Ticks)));
+                                            var newDT = GetShowTimeFromUTC(new DateTime(ChartData.ChartToOrig(oppositeDT.Ticks)));
                                             DateTxt = string.Format("{0} {1}", MTSettings.AppCulture.DateTimeFormat.GetShortestDayName(newDT.DayOfWeek), newDT.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern));
                                             TimeTxt = newDT.ToString("HH:mm:ss");
                                             AdjustTxt = null;
@@ -189,17 +189,17 @@ namespace PRIRONOR
                             {
                                 // The delta is always positive here. Direction is shown separately
                                 // by the leading minus sign.
-                                TimeSpan ts = (dtThen < dtThen2) ? dtThen2 - dtThen : dtThen - dtThen2;
+                                TimeSpan ts = (cursorDT < oppositeDT) ? oppositeDT - cursorDT : cursorDT - oppositeDT;
                                 string bars;
                                 if (ChartData.ChartIsTimeBased)
                                     bars = ((double)ts.Ticks / ChartData.CandleSize).ToString("#0.#", MTSettings.AppCulture);
                                 else
                                 {
-                                    var x1 = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)]).X));
-                                    var x2 = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[DrawingItemPoint]).X));
+                                    var oppositeX = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)]).X));
+                                    var pointX = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[DrawingItemPoint]).X));
                                     // Charts that are not time based have an axis in bar units, so
                                     // the pixel-to-axis difference is already a bar count.
-                                    bars = Math.Abs(x2 - x1).ToString("#0.#", MTSettings.AppCulture);
+                                    bars = Math.Abs(pointX - oppositeX).ToString("#0.#", MTSettings.AppCulture);
                                 }
                                 // Whole days are folded into hours. 1 day 2:05:03 prints as
                                 // "26:05:03", and under an hour it prints as "5:03".
@@ -215,7 +215,7 @@ namespace PRIRONOR
                                 }
                                 // A minus sign marks the cursor end as earlier than the opposite
                                 // end.
-                                if (dtThen < dtThen2) AdjustTxt = String.Format("Δ -{0} (-{1}b)", AdjustTxt, bars);
+                                if (cursorDT < oppositeDT) AdjustTxt = String.Format("Δ -{0} (-{1}b)", AdjustTxt, bars);
                                 else AdjustTxt = String.Format("Δ {0} ({1}b)", AdjustTxt, bars);
                                 AdjustWidth = Convert.ToInt32(AdjustTxt.Measure(OverFontNormal).Width);
                             }
@@ -239,9 +239,9 @@ namespace PRIRONOR
                                     // The opposite-end box sits to the left of its point when that
                                     // end is earlier and to the right otherwise, so it extends
                                     // away from the drawing.
-                                    int dx = Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X);
-                                    if (dtThen2 < dtThen) X = Math.Min(Math.Max(0, (dx - Width)), CRect.Right - Width);
-                                    else X = Math.Min(Math.Max(0, (dx)), CRect.Right - Width);
+                                    int oppositeX = Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X);
+                                    if (oppositeDT < cursorDT) X = Math.Min(Math.Max(0, (oppositeX - Width)), CRect.Right - Width);
+                                    else X = Math.Min(Math.Max(0, (oppositeX)), CRect.Right - Width);
                                     Y = mainChart.Height - (LineHeight * 3);
                                 }
                                 var Pos = mainChart.PointToScreen(new Point(X, Y));
@@ -294,8 +294,8 @@ namespace PRIRONOR
                         {
                             if (!DrawFreeStyle && i == 0) continue;
                             string DateTxt;
-                            if (i == 1) DateTxt = dt2.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern);
-                            else DateTxt = dtThen2.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern);
+                            if (i == 1) DateTxt = shownDT.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern);
+                            else DateTxt = oppositeDT.ToString(MTSettings.AppCulture.DateTimeFormat.ShortDatePattern);
                             int DateWidth = Convert.ToInt32(DateTxt.Measure(OverFontNormal).Width);
                             int AdjustWidth = 0;
                             string AdjustTxt = null;
@@ -304,11 +304,11 @@ namespace PRIRONOR
                             {
                                 // Daily and longer charts show the delta as whole days only.
                                 // TimeSpan.Days truncates, so 1.9 days shows as "1d".
-                                AdjustTxt = ((dtThen < dtThen2) ? dtThen2 - dtThen : dtThen - dtThen2).Days.ToString();
-                                var x1 = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)]).X));
-                                var x2 = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[DrawingItemPoint]).X));
-                                var bars = Math.Abs(x2 - x1).ToString("#0.#", MTSettings.AppCulture);
-                                if (dtThen < dtThen2) AdjustTxt = String.Format("Δ -{0}d (-{1}b)", AdjustTxt, bars);
+                                AdjustTxt = ((cursorDT < oppositeDT) ? oppositeDT - cursorDT : cursorDT - oppositeDT).Days.ToString();
+                                var oppositeX = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)]).X));
+                                var pointX = HBottom.CalcPosPoint(Convert.ToInt32((DrawingItem.PixelCoord[DrawingItemPoint]).X));
+                                var bars = Math.Abs(pointX - oppositeX).ToString("#0.#", MTSettings.AppCulture);
+                                if (cursorDT < oppositeDT) AdjustTxt = String.Format("Δ -{0}d (-{1}b)", AdjustTxt, bars);
                                 else AdjustTxt = String.Format("Δ {0}d ({1}b)", AdjustTxt, bars);
                                 AdjustWidth = Convert.ToInt32(AdjustTxt.Measure(OverFontNormal).Width);
                             }
@@ -319,7 +319,7 @@ namespace PRIRONOR
                             else
                             {
                                 X = Convert.ToInt32(DrawingItem.PixelCoord[OppositePoint(DrawingItemPoint)].X);
-                                if (dtThen2 < dtThen) X = Math.Min(Math.Max(0, X - Width), CRect.Right - Width);
+                                if (oppositeDT < cursorDT) X = Math.Min(Math.Max(0, X - Width), CRect.Right - Width);
                                 else X = Math.Min(Math.Max(0, X), CRect.Right - Width);
                             }
                             if (MTSettings.CHART_TraceShowXYValues)
@@ -376,44 +376,44 @@ namespace PRIRONOR
         }
 
 		/// <summary>
-		/// Moves box off box2 to the nearest spot, among four candidates, that lies fully inside
+		/// Moves box off other to the nearest spot, among four candidates, that lies fully inside
 		/// CRect. The candidates sit 1 px clear to the left, below, right and above. If none fits,
 		/// box is left unchanged.
 		/// </summary>
-		private void UnOverlap(ref Rectangle box, Rectangle box2, Rectangle CRect)
+		private void UnOverlap(ref Rectangle box, Rectangle other, Rectangle CRect)
 		{
-            Rectangle Test = new Rectangle();
+            Rectangle candidate = new Rectangle();
 			int best = 9999;
 			var BestBox = box;
 
             for (int i = 0; i < 4; i++) {
                 // box is not changed inside the loop, so this exit only happens when the two boxes
                 // did not overlap from the start.
-                if (Rectangle.Intersect(box, box2).Width == 0) break;
+                if (Rectangle.Intersect(box, other).Width == 0) break;
                 int Rating = 9999;
                 // Candidates are tried in case order left, below, right, above. On a tie the
                 // earlier one wins because the test is a strict less-than.
                 switch (i) {
                     // Left
-                    case 0: Test = new Rectangle(box2.Left - box.Width - 1, box.Top, box.Width, box.Height); break;
+                    case 0: candidate = new Rectangle(other.Left - box.Width - 1, box.Top, box.Width, box.Height); break;
                     // Right
-                    case 2: Test = new Rectangle(box2.Right + 1, box.Top, box.Width, box.Height); break;
+                    case 2: candidate = new Rectangle(other.Right + 1, box.Top, box.Width, box.Height); break;
                     // Below
-                    case 1: Test = new Rectangle(box.Left, box2.Bottom + 1, box.Width, box.Height); break;
+                    case 1: candidate = new Rectangle(box.Left, other.Bottom + 1, box.Width, box.Height); break;
                     // Above
-                    case 3: Test = new Rectangle(box.Left, box2.Top - box.Height - 1, box.Width, box.Height); break;
+                    case 3: candidate = new Rectangle(box.Left, other.Top - box.Height - 1, box.Width, box.Height); break;
 				}
-				var intersection = Rectangle.Intersect(Test, CRect);
+				var intersection = Rectangle.Intersect(candidate, CRect);
 				// A candidate counts only if its intersection with CRect is the whole box, meaning
 				// no part is clipped.
 				if (intersection.Width == box.Width && intersection.Height == box.Height) {
 				    // Rating is the Manhattan distance moved. Example: box (100,50,40x20) over
-				    // box2 (110,45,50x30) rates left 31, below 26, right 61 and above 26, so below
+				    // other (110,45,50x30) rates left 31, below 26, right 61 and above 26, so below
 				    // wins.
-				    Rating = Math.Abs(Test.Left - box.Left) + Math.Abs(Test.Top - box.Top); // Proximity to original
+				    Rating = Math.Abs(candidate.Left - box.Left) + Math.Abs(candidate.Top - box.Top); // Proximity to original
 				    if (Rating < best) {
 					    best = Rating;
-					    BestBox = Test;
+					    BestBox = candidate;
 				    }
 				}
 			}
