@@ -110,7 +110,7 @@ namespace PRIRONOR.Tests
 			Show(window, "Rejected");
 			Show(window, "Rejected");
 			Assert.Equal("(2) Rejected", AppFixture.Toast(window));
-			Assert.Equal(2, AppFixture.Field<ExpiringList<(string, bool)>>(window, "ErrorToolTipQue").Items.Count);
+			Assert.Equal(2, AppFixture.Field<ExpiringList<(string, bool)>>(window, "ErrorToolTipQueue").Items.Count);
 
 			AppFixture.Call(window, "ErrorToolTip_LinkClicked", window.ErrorToolTip, new C1SuperLabelLinkClickedEventArgs("copy"));
 			Assert.Equal("(2) Rejected", Clipboard.GetText());

@@ -45,8 +45,8 @@ namespace PRIRONOR
         [Browsable(false), DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         protected C1.Win.C1Ribbon.RibbonSplitButton ribSplitBtMenu;
         
-        private CancellationTokenSource ErrorToolipCancelSource = new CancellationTokenSource();
-        private ExpiringList<(string txt, bool red)> ErrorToolTipQue = new ExpiringList<(string txt, bool red)>();
+        private CancellationTokenSource ErrorTooltipCancelSource = new CancellationTokenSource();
+        private ExpiringList<(string txt, bool red)> ErrorToolTipQueue = new ExpiringList<(string txt, bool red)>();
         protected string ErrorToolTipText { get; set; } = "";
         private string ErrorToolTipTextShown = "";
         private bool IsRedShown = false;
@@ -244,7 +244,7 @@ namespace PRIRONOR
                 ErrorToolTip.Hide();
                 // Clearing the queue means a dismissed message does not come back on the next
                 // show.
-                ErrorToolTipQue.Clear();
+                ErrorToolTipQueue.Clear();
                 ErrorToolTipText = "";
                 ErrorToolTipTextShown = "";
                 IsRedShown = false;
@@ -314,18 +314,18 @@ namespace PRIRONOR
                 int lines = value.Count("<BR>") + 1;
                 // This is the full width of our message
                 SizeF size = value.Measure(ErrorToolTip.Font);
-                // Into the que it goes. 
+                // Into the queue it goes. 
                 duration = Math.Min(duration, 3000);
                 // The queue keeps both colours, but only entries matching the current colour are
                 // shown, so a red message hides queued good ones until they expire and the
                 // reverse.
-                ErrorToolTipQue.Add((value, IsRedShown), duration);
+                ErrorToolTipQueue.Add((value, IsRedShown), duration);
 
-                var ErrorToolTipQueItems = ErrorToolTipQue.Items;
+                var ErrorToolTipQueueItems = ErrorToolTipQueue.Items;
 
-                var S = "";
+                var lineMarkup = "";
                 var list = new List<string>();
-                foreach (var a in ErrorToolTipQueItems)
+                foreach (var a in ErrorToolTipQueueItems)
                 {
                     if (a.red != IsRedShown) continue;
                     list.Add(a.txt);
@@ -341,18 +341,18 @@ namespace PRIRONOR
                 }
                 var tooltips = new List<string>();
 
-                // The first line is the current message, the others are the existing messages in the que.
+                // The first line is the current message, the others are the existing messages in the queue.
                 foreach (var str in list)
                 {
                     // Each line is a one-row table holding the text, a copy link and a close link;
                     // the hrefs "copy" and "exit" are the values ErrorToolTip_LinkClicked tests
                     // for.
-                    S = "<table border=0><tr><td>{0}</td><td width=6></td><td width=20>{1}</td><td width=6> </td><td width=20>{2}</td></tr></table>";
-                    S = string.Format(S, str, "<a href=\"copy\"><img src=\"copySmall\"></a>", "<a href=\"exit\"><img src=\"whiteX\"></a>");
+                    lineMarkup = "<table border=0><tr><td>{0}</td><td width=6></td><td width=20>{1}</td><td width=6> </td><td width=20>{2}</td></tr></table>";
+                    lineMarkup = string.Format(lineMarkup, str, "<a href=\"copy\"><img src=\"copySmall\"></a>", "<a href=\"exit\"><img src=\"whiteX\"></a>");
                     // Themed windows get the dark close icon so it stays visible on the themed
                     // background.
-                    if (MTRibbonForm.IsATheme) S = S.Replace("whiteX", "blackX");
-                    tooltips.Add(S);
+                    if (MTRibbonForm.IsATheme) lineMarkup = lineMarkup.Replace("whiteX", "blackX");
+                    tooltips.Add(lineMarkup);
                 }
                 ErrorToolTipTextShown = string.Join("<BR>", tooltips);
                 // The plain-text copy is kept separately with CRLF joins; it is what the copy link
@@ -361,8 +361,8 @@ namespace PRIRONOR
 
                 // Cancelling the previous token drops any still-pending delayed show, so only the
                 // latest call's delayed show runs, with the newest text.
-                ErrorToolipCancelSource.Cancel();
-                ErrorToolipCancelSource = new CancellationTokenSource();
+                ErrorTooltipCancelSource.Cancel();
+                ErrorTooltipCancelSource = new CancellationTokenSource();
 
                 ErrorToolTip.IsBalloon = IsBalloon;
                 // The tooltip is capped 20 px narrower than the window so it fits inside it.
@@ -384,9 +384,9 @@ namespace PRIRONOR
                         // Set the location only if we understand where it is to show.
                         if (!passedLocation.HasValue)
                         {
-                            // S holds only the last line's markup at this point, and its width
+                            // lineMarkup holds only the last line's markup at this point, and its width
                             // includes tags, so centring is approximate; 7 px is the top margin.
-                            int tW = Convert.ToInt32(Math.Min(S.Measure(ErrorToolTip.Font).Width,Width-20));
+                            int tW = Convert.ToInt32(Math.Min(lineMarkup.Measure(ErrorToolTip.Font).Width,Width-20));
                             location = new Point((Width - tW) / 2, 7);
                         }
                         else
@@ -409,7 +409,7 @@ namespace PRIRONOR
 
                         ErrorToolTip.UseFading = false; // This component has a bug that ignores this...
                     },
-                        "ChartWindow.code - ErrorTooltipShow", null, GetSyncContext, ErrorToolipCancelSource.Token);
+                        "ChartWindow.code - ErrorTooltipShow", null, GetSyncContext, ErrorTooltipCancelSource.Token);
                 }
                 else
                 { 
@@ -425,11 +425,11 @@ namespace PRIRONOR
 
                         // Tags are stripped before measuring so the centring width reflects the
                         // visible text rather than the markup.
-                        string hmm = Regex.Replace(S, "<.*?>", string.Empty); // some textbox won't show link.
+                        string plainText = Regex.Replace(lineMarkup, "<.*?>", string.Empty); // some textbox won't show link.
                         // Set the location only if we understand where it is to show.
                         if (!passedLocation.HasValue)
                         {
-                            int tW = Convert.ToInt32(Math.Min(hmm.Measure(ErrorToolTip.Font).Width, Width - 20));
+                            int tW = Convert.ToInt32(Math.Min(plainText.Measure(ErrorToolTip.Font).Width, Width - 20));
                             location = new Point((Width - tW) / 2, 7);
                         }
                         else
@@ -651,8 +651,8 @@ namespace PRIRONOR
                 var shortcuts = MTSettings.KeyboardShortcuts;
 
                 Keys key = shortcuts.GetActionKey(MTShortcuts.Action.Global_DashboardMenu);
-                string diaplay = MTShortcuts.GetKeyDisplay(key, false);
-                ribBtShowDashboard.ShortcutKeyDisplayString = diaplay;
+                string display = MTShortcuts.GetKeyDisplay(key, false);
+                ribBtShowDashboard.ShortcutKeyDisplayString = display;
                 // Assigning a key the ribbon rejects would throw; the inner try logs that and
                 // still sets the tooltip text.
                 try
@@ -664,12 +664,12 @@ namespace PRIRONOR
                     MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Logged, null, null, ex);
                 }
                 // The tooltip shows the key in brackets only when one is assigned.
-                if (key != Keys.None) ribBtShowDashboard.ToolTip = "Show Dashboard (" + diaplay + ")";
+                if (key != Keys.None) ribBtShowDashboard.ToolTip = "Show Dashboard (" + display + ")";
                 else ribBtShowDashboard.ToolTip = "Show Dashboard";
 
                 key = shortcuts.GetActionKey(MTShortcuts.Action.Global_ShowHideRibbon);
-                diaplay = MTShortcuts.GetKeyDisplay(key, false);
-                ribBtShowHideRibbon.ShortcutKeyDisplayString = diaplay;
+                display = MTShortcuts.GetKeyDisplay(key, false);
+                ribBtShowHideRibbon.ShortcutKeyDisplayString = display;
                 try
                 {
                     ribBtShowHideRibbon.ShortcutKeys = key;
@@ -678,7 +678,7 @@ namespace PRIRONOR
                 {
                     MTError.AddError(MTErrorObj.ErrorTypes.Program, MTErrorObj.Severities.Error, MTErrorObj.Actions.Logged, null, null, ex);
                 }
-                if (key != Keys.None) ribBtShowHideRibbon.ToolTip = "Show/Hide Ribbon (" + diaplay + ")";
+                if (key != Keys.None) ribBtShowHideRibbon.ToolTip = "Show/Hide Ribbon (" + display + ")";
                 else ribBtShowHideRibbon.ToolTip = "Show/Hide Ribbon";
             }
             catch (Exception ex)
