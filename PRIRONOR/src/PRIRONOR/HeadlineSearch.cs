@@ -372,9 +372,7 @@ namespace PRIRONOR
         /// </summary>
         private bool CustProcessCmdKey(ref Message msg, Keys keyData, bool existingResult)
         {
-            bool bResult = existingResult || ProcessShortcuts(keyData);
-
-            return (bResult);
+            return (existingResult || ProcessShortcuts(keyData));
         }
 
         /// <summary>

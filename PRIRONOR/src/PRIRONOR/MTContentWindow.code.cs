@@ -460,8 +460,7 @@ namespace PRIRONOR
         private static Dictionary<string, int> _getItemsWithCounts(List<string> inputList)
         {
             if (inputList == null) return new Dictionary<string, int>();
-            var dictionary = inputList.GroupBy(s => s).ToDictionary(g => g.Key, g => g.Count());
-            return dictionary;
+            return inputList.GroupBy(s => s).ToDictionary(g => g.Key, g => g.Count());
         }
         private string notifyBackfillText = null;
         private string notifyBackfillTooltip = null;
