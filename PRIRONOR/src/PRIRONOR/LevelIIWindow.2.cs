@@ -297,7 +297,7 @@ namespace PRIRONOR
 				if (IsClosed || this.IsDisposed)
 					return;
 
-				btx(NewStyle);
+				ApplyThemeColors(NewStyle);
 
 				UpdateTradeNotice();
 				balancesPanel.RecolorPanel();

@@ -212,17 +212,17 @@ namespace PRIRONOR.RegWin
 
 		/// <summary>
 		/// Called when the window has taken a new style: its controls take the style's colours
-		/// (btx). A window that colours some of its controls itself overrides it and calls btx.
+		/// (ApplyThemeColors). A window that colours some of its controls itself overrides it and calls ApplyThemeColors.
 		/// </summary>
 		protected virtual void OnVisualThemeChanged(VisualStyle NewStyle)
 		{
-			btx(NewStyle);
+			ApplyThemeColors(NewStyle);
 		}
 
 		/// <summary>
 		/// Gives the window's controls the colours of the style, but those in ExcludedFromTheme.
 		/// </summary>
-		protected void btx(VisualStyle NewStyle)
+		protected void ApplyThemeColors(VisualStyle NewStyle)
 		{
 			SetTheme(this, true);
 		}
