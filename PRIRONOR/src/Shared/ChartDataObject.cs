@@ -78,7 +78,7 @@ namespace PRIRONOR.Shared
 		/// <summary>
 		/// The bottom axis units one bar takes.
 		/// </summary>
-		public double XPerBar => ChartIsTimeBased ? CandleSize / 10000.0 : 1;
+		public double XPerBar => ChartIsTimeBased ? CandleSize / (double)TimeSpan.TicksPerMillisecond : 1;
 		/// <summary>
 		/// The number of bars the chart holds.
 		/// </summary>
@@ -148,10 +148,10 @@ namespace PRIRONOR.Shared
 		/// </summary>
 		public long ChartXToOrig(double x)
 		{
-			if (ChartIsTimeBased) return ChartToOrig((long)Math.Round(x) * 10000);
+			if (ChartIsTimeBased) return ChartToOrig((long)Math.Round(x) * TimeSpan.TicksPerMillisecond);
 			if (ChartCandles.Count == 0) return 0;
 			int index = Math.Max(0, Math.Min(ChartCandles.Count - 1, (int)Math.Round(x)));
-			return ChartToOrig(ChartCandles[index].Timestamp * 10000);
+			return ChartToOrig(ChartCandles[index].Timestamp * TimeSpan.TicksPerMillisecond);
 		}
 
 		/// <summary>
@@ -209,7 +209,7 @@ namespace PRIRONOR.Shared
 
 			var last = ChartCandles.Count > 0 ? ChartCandles[ChartCandles.Count - 1] : null;
 			long barStart = CandleTicks == 0 ? BarStart(utc, Offsets[d].OrigFrom) + Offsets[d].Offset : chartTicks;
-			bool sameBar = last != null && _lastCandleDay == d && (CandleTicks == 0 ? last.Timestamp == barStart / 10000 : last.NumTicks < CandleTicks);
+			bool sameBar = last != null && _lastCandleDay == d && (CandleTicks == 0 ? last.Timestamp == barStart / TimeSpan.TicksPerMillisecond : last.NumTicks < CandleTicks);
 			if (sameBar)
 			{
 				last.High = Math.Max(last.High, price);
@@ -219,7 +219,7 @@ namespace PRIRONOR.Shared
 				last.NumTicks++;
 				return;
 			}
-			ChartCandles.Add(new ChartCandle { Timestamp = barStart / 10000, Open = price, High = price, Low = price, Close = price, Volume = size, NumTicks = 1 });
+			ChartCandles.Add(new ChartCandle { Timestamp = barStart / TimeSpan.TicksPerMillisecond, Open = price, High = price, Low = price, Close = price, Volume = size, NumTicks = 1 });
 			_lastCandleDay = d;
 			if (Offsets[d].StartCandle < 0) Offsets[d].StartCandle = ChartCandles.Count - 1;
 			Offsets[d].EndCandle = ChartCandles.Count - 1;
@@ -248,7 +248,7 @@ namespace PRIRONOR.Shared
 			long firstBar = CandleTicks == 0 ? BarStart(utc, dayStart) : utc;
 			long offset = 0;
 			if (ChartIsTimeBased && !ForceIgnoreBreaks && ChartCandles.Count > 0)
-				offset = ChartCandles[ChartCandles.Count - 1].Timestamp * 10000 + CandleSize - firstBar;
+				offset = ChartCandles[ChartCandles.Count - 1].Timestamp * TimeSpan.TicksPerMillisecond + CandleSize - firstBar;
 			var offsets = Offsets;
 			Array.Resize(ref offsets, offsets.Length + 1);
 			offsets[offsets.Length - 1] = new TimeOffset(offsets.Length - 1, dayStart, dayEnd - 1, offset, true, true, sessionStart, sessionEnd, dayEnd);
