@@ -25,7 +25,7 @@ using Newtonsoft.Json;
 
 namespace PRIRONOR
 {
-    public partial class MTContentWindow : MTManagedWindow, PRIRONOR.Config.IContentWin, PRIRONOR.RegWin.IContentWin
+    public partial class MTContentWindow : MTManagedWindow, PRIRONOR.Config.IContentWin
     {
         private C1.Win.C1Ribbon.RibbonBottomToolBar ribbonBottomToolBar1;
         private C1.Win.C1Ribbon.RibbonTopToolBar ribbonTopToolBar1;

@@ -31,7 +31,7 @@ using Timer = System.Timers.Timer;
 
 namespace PRIRONOR.SettingsUI
 {
-    public partial class HotkeyEditor : MTManagedWindow, IContentWin
+    public partial class HotkeyEditor : MTManagedWindow, PRIRONOR.Config.IContentWin
     {
         #region Other Methods
 
