@@ -25,19 +25,17 @@ namespace PRIRONOR
 
         public override void ClearCache(string key)
         {
-            var skey = key;
-            PreviousPrice.Remove(skey);
+            PreviousPrice.Remove(key);
         }
 
         public override void ArmAlert(string key)
         {
-            var skey = key;
             base.ArmAlert(key);
-            if (!string.IsNullOrWhiteSpace(skey))
+            if (!string.IsNullOrWhiteSpace(key))
             {
-                var sdata = MTSettings.CurrentApp.SDATA.FindSymbolItem(skey);
+                var sdata = MTSettings.CurrentApp.SDATA.FindSymbolItem(key);
                 if (sdata != null)
-                    PreviousPrice.AddIfNotExistsElseUpdate(skey, ActionPrice(sdata));
+                    PreviousPrice.AddIfNotExistsElseUpdate(key, ActionPrice(sdata));
             }
         }
 
@@ -68,14 +66,14 @@ namespace PRIRONOR
 
             // Recomputed each tick from the live high and low, so the level moves as the range
             // widens. Example: L 90, H 110, 25% gives 95.
-            var prevPriceRangePercent =
+            var rangeLevel =
                 dataSource.Low + (dataSource.High - dataSource.Low)*DayRangePercent/100;
 
             if (prevPrice != 0 && curPrice != 0)
             {
                 // The previous price is the last quote's, so a level that moves past the price of
                 // an earlier cross, as the range widens, is not crossed again.
-                if (prevPrice < prevPriceRangePercent && curPrice >= prevPriceRangePercent)
+                if (prevPrice < rangeLevel && curPrice >= rangeLevel)
                 {
                     if ((AlertDef.AlertType & MTAlertType.CrossingUpRangePercent) != 0)
                         if (IsAlertableSymbol(dataSource) && IsRTH(dataSource.Symbol))
@@ -86,7 +84,7 @@ namespace PRIRONOR
                                         "ALERT HANDLER={0}, ID={1}, TRIGGERED RANGE CROSS UP: Alert={2}, Source.TYPE={3}, Symbol={4}, AlertPrice={5}, PrevPrice={6}, CurrentPrice={7}",
                                         GetType(), AlertID, AlertDef.Desc, dataSource.GetType(), dataSource.Symbol, DayRangePercent, prevPrice,
                                         curPrice));
-                            AlertManager.AlertTrigged(this, new AlertTriggerPayload
+                            AlertManager.AlertTriggered(this, new AlertTriggerPayload
                             {
                                 Key = dataSource.Symbol,
                                 AlertType = MTAlertType.CrossingUpRangePercent,
@@ -96,7 +94,7 @@ namespace PRIRONOR
                             });
                         }
                 }
-                else if (prevPrice > prevPriceRangePercent && curPrice <= prevPriceRangePercent)
+                else if (prevPrice > rangeLevel && curPrice <= rangeLevel)
                 {
                     if ((AlertDef.AlertType & MTAlertType.CrossingDownRangePercent) != 0)
                         if (IsAlertableSymbol(dataSource) && IsRTH(dataSource.Symbol))
@@ -107,7 +105,7 @@ namespace PRIRONOR
                                         "ALERT HANDLER={0}, ID={1}, TRIGGERED RANGE CROSS DOWN: Alert={2}, Source.TYPE={3}, Symbol={4}, AlertPrice={5}, PrevPrice={6}, CurrentPrice={7}",
                                         GetType(), AlertID, AlertDef.Desc, dataSource.GetType(), dataSource.Symbol, DayRangePercent, prevPrice,
                                         curPrice));
-                            AlertManager.AlertTrigged(this, new AlertTriggerPayload
+                            AlertManager.AlertTriggered(this, new AlertTriggerPayload
                             {
                                 Key = dataSource.Symbol,
                                 AlertType = MTAlertType.CrossingDownRangePercent,

@@ -57,8 +57,7 @@ namespace PRIRONOR
         public override void ClearCache(string key)
         {
             if (ignoreThisAlert) return;
-            var skey = key;
-            Cache.Remove(skey);
+            Cache.Remove(key);
         }
 
         /// <summary>
@@ -68,16 +67,14 @@ namespace PRIRONOR
         public override void ArmAlert(string key)
         {
             if (ignoreThisAlert) return;
-            var skey = key;
             base.ArmAlert(key);
-            if (!string.IsNullOrWhiteSpace(skey))
+            if (!string.IsNullOrWhiteSpace(key))
             {
-                DataStreamer.RequestBackfill(skey);
-                var sdata = MTSettings.CurrentApp.SDATA.FindSymbolItem(skey);
+                DataStreamer.RequestBackfill(key);
+                var sdata = MTSettings.CurrentApp.SDATA.FindSymbolItem(key);
                 if (sdata != null)
                 {
-                    var PrevPrice = ActionPrice(sdata);
-                    Cache.AddIfNotExistsElseUpdate(skey, new PerSymbol(PrevPrice));
+                    Cache.AddIfNotExistsElseUpdate(key, new PerSymbol(ActionPrice(sdata)));
                     return;
                 }
             }
@@ -279,58 +276,58 @@ namespace PRIRONOR
                     }
 
                     double rawPP = 0;
-                    var MyAlertClass = AlertDef as MTAlertPivotPoints;
+                    var pivotAlert = AlertDef as MTAlertPivotPoints;
                     var myPoints = new List<double>();
                     PointNames = new List<string>();
 
-                    if (MyAlertClass.PPType == MTAlertPivotPoints.PivotFlags.Type_PivotPoints)
+                    if (pivotAlert.PPType == MTAlertPivotPoints.PivotFlags.Type_PivotPoints)
                     {
                         // Classic pivot. Example: H 110, L 90, C 100 gives P 100, R1 110, S1 90,
                         // R2 120, S2 80.
                         rawPP = (dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow + dayOffsets[lastOffset].DayClose)/3;
-                        if (MyAlertClass.Point_Pivot) myPoints.Add(rawPP);
-                        if (MyAlertClass.Point_R1) myPoints.Add(2*rawPP - dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R2) myPoints.Add(rawPP + dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R3) myPoints.Add(2*rawPP + dayOffsets[lastOffset].DayHigh - 2*dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R4) myPoints.Add(3*rawPP + dayOffsets[lastOffset].DayHigh - 3*dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_TC) myPoints.Add(((dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow)/2));
-                        if (MyAlertClass.Point_BC) myPoints.Add(2 * rawPP - ((dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow)/ 2));
-                        if (MyAlertClass.Point_S1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_S2) myPoints.Add(rawPP + dayOffsets[lastOffset].DayLow - dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_S3) myPoints.Add(2 * rawPP + dayOffsets[lastOffset].DayLow - 2 * dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_S4) myPoints.Add(3 * rawPP + dayOffsets[lastOffset].DayLow - 3 * dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_Pivot) PointNames.Add("Pivot");
-                        if (MyAlertClass.Point_R1) PointNames.Add("Res 1");
-                        if (MyAlertClass.Point_R2) PointNames.Add("Res 2");
-                        if (MyAlertClass.Point_R3) PointNames.Add("Res 3");
-                        if (MyAlertClass.Point_R4) PointNames.Add("Res 4");
-                        if (MyAlertClass.Point_TC) PointNames.Add("TC");
-                        if (MyAlertClass.Point_BC) PointNames.Add("BC");
-                        if (MyAlertClass.Point_S1) PointNames.Add("Sub 1");
-                        if (MyAlertClass.Point_S2) PointNames.Add("Sub 2");
-                        if (MyAlertClass.Point_S3) PointNames.Add("Sub 3");
-                        if (MyAlertClass.Point_S4) PointNames.Add("Sub 4");
+                        if (pivotAlert.Point_Pivot) myPoints.Add(rawPP);
+                        if (pivotAlert.Point_R1) myPoints.Add(2*rawPP - dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R2) myPoints.Add(rawPP + dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R3) myPoints.Add(2*rawPP + dayOffsets[lastOffset].DayHigh - 2*dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R4) myPoints.Add(3*rawPP + dayOffsets[lastOffset].DayHigh - 3*dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_TC) myPoints.Add(((dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow)/2));
+                        if (pivotAlert.Point_BC) myPoints.Add(2 * rawPP - ((dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow)/ 2));
+                        if (pivotAlert.Point_S1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_S2) myPoints.Add(rawPP + dayOffsets[lastOffset].DayLow - dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_S3) myPoints.Add(2 * rawPP + dayOffsets[lastOffset].DayLow - 2 * dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_S4) myPoints.Add(3 * rawPP + dayOffsets[lastOffset].DayLow - 3 * dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_Pivot) PointNames.Add("Pivot");
+                        if (pivotAlert.Point_R1) PointNames.Add("Res 1");
+                        if (pivotAlert.Point_R2) PointNames.Add("Res 2");
+                        if (pivotAlert.Point_R3) PointNames.Add("Res 3");
+                        if (pivotAlert.Point_R4) PointNames.Add("Res 4");
+                        if (pivotAlert.Point_TC) PointNames.Add("TC");
+                        if (pivotAlert.Point_BC) PointNames.Add("BC");
+                        if (pivotAlert.Point_S1) PointNames.Add("Sub 1");
+                        if (pivotAlert.Point_S2) PointNames.Add("Sub 2");
+                        if (pivotAlert.Point_S3) PointNames.Add("Sub 3");
+                        if (pivotAlert.Point_S4) PointNames.Add("Sub 4");
                     }
 
-                    if (MyAlertClass.PPType == MTAlertPivotPoints.PivotFlags.Type_CamarillaPivots)
+                    if (pivotAlert.PPType == MTAlertPivotPoints.PivotFlags.Type_CamarillaPivots)
                     {
                         rawPP = (dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow + dayOffsets[lastOffset].DayClose) / 3;
                         //Pivot points taken from https://en.wikipedia.org/wiki/Camarilla_pivot_point
-                        if (MyAlertClass.Point_Pivot) myPoints.Add(rawPP);
+                        if (pivotAlert.Point_Pivot) myPoints.Add(rawPP);
                         // Camarilla uses the range times 1.1. Example: C 100, range 20 gives H3
                         // 105.5, H4 111, L3 94.5, L4 89.
-                        if (MyAlertClass.Point_H3) myPoints.Add(dayOffsets[lastOffset].DayClose + (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 4);
-                        if (MyAlertClass.Point_H4) myPoints.Add(dayOffsets[lastOffset].DayClose + (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 2);
-                        if (MyAlertClass.Point_L3) myPoints.Add(dayOffsets[lastOffset].DayClose - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 4);
-                        if (MyAlertClass.Point_L4) myPoints.Add(dayOffsets[lastOffset].DayClose - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 2);
-                        if (MyAlertClass.Point_Pivot) PointNames.Add("Pivot");
-                        if (MyAlertClass.Point_H3) PointNames.Add("H3");
-                        if (MyAlertClass.Point_H4) PointNames.Add("H4");
-                        if (MyAlertClass.Point_L3) PointNames.Add("L3");
-                        if (MyAlertClass.Point_L4) PointNames.Add("L4");
+                        if (pivotAlert.Point_H3) myPoints.Add(dayOffsets[lastOffset].DayClose + (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 4);
+                        if (pivotAlert.Point_H4) myPoints.Add(dayOffsets[lastOffset].DayClose + (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 2);
+                        if (pivotAlert.Point_L3) myPoints.Add(dayOffsets[lastOffset].DayClose - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 4);
+                        if (pivotAlert.Point_L4) myPoints.Add(dayOffsets[lastOffset].DayClose - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow) * 1.1d / 2);
+                        if (pivotAlert.Point_Pivot) PointNames.Add("Pivot");
+                        if (pivotAlert.Point_H3) PointNames.Add("H3");
+                        if (pivotAlert.Point_H4) PointNames.Add("H4");
+                        if (pivotAlert.Point_L3) PointNames.Add("L3");
+                        if (pivotAlert.Point_L4) PointNames.Add("L4");
                     }
 
-                    if (MyAlertClass.PPType == MTAlertPivotPoints.PivotFlags.Type_DeMarkPivots)
+                    if (pivotAlert.PPType == MTAlertPivotPoints.PivotFlags.Type_DeMarkPivots)
                     {
                         // A close within one millionth of the close counts as equal to the open.
                         // Example: H 110, L 90, C 100 with the open equal gives X 400, so the high
@@ -342,83 +339,83 @@ namespace PRIRONOR
                         else
                             rawPP = dayOffsets[lastOffset].DayHigh * 2 + dayOffsets[lastOffset].DayLow + dayOffsets[lastOffset].DayClose;
                         //Pivot points taken from https://en.wikipedia.org/wiki/DeMark_pivot_point
-                        if (MyAlertClass.Point_High) myPoints.Add(rawPP / 2 - dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_Low) myPoints.Add(rawPP / 2 - dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_High) PointNames.Add("High");
-                        if (MyAlertClass.Point_Low) PointNames.Add("Low");
+                        if (pivotAlert.Point_High) myPoints.Add(rawPP / 2 - dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_Low) myPoints.Add(rawPP / 2 - dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_High) PointNames.Add("High");
+                        if (pivotAlert.Point_Low) PointNames.Add("Low");
                     }
 
-                    if (MyAlertClass.PPType == MTAlertPivotPoints.PivotFlags.Type_FibonacciPivots)
+                    if (pivotAlert.PPType == MTAlertPivotPoints.PivotFlags.Type_FibonacciPivots)
                     {
                         rawPP = (dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow + dayOffsets[lastOffset].DayClose) / 3;
                         //Pivot points taken from https://en.wikipedia.org/wiki/Fibonacci_pivot_point
-                        if (MyAlertClass.Point_Pivot) myPoints.Add(rawPP);
+                        if (pivotAlert.Point_Pivot) myPoints.Add(rawPP);
                         // Example: P 100, range 20 gives R1 107.64, R2 112.36, R3 120.
-                        if (MyAlertClass.Point_R1) myPoints.Add(rawPP + 0.382d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_R2) myPoints.Add(rawPP + 0.618d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_R3) myPoints.Add(rawPP + (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_S1) myPoints.Add(rawPP - 0.382d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_S2) myPoints.Add(rawPP - 0.618d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_S3) myPoints.Add(rawPP - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_Pivot) PointNames.Add("Pivot");
-                        if (MyAlertClass.Point_R1) PointNames.Add("Res 1");
-                        if (MyAlertClass.Point_R2) PointNames.Add("Res 2");
-                        if (MyAlertClass.Point_R3) PointNames.Add("Res 3");
-                        if (MyAlertClass.Point_S1) PointNames.Add("Sub 1");
-                        if (MyAlertClass.Point_S2) PointNames.Add("Sub 2");
-                        if (MyAlertClass.Point_S3) PointNames.Add("Sub 3");
+                        if (pivotAlert.Point_R1) myPoints.Add(rawPP + 0.382d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_R2) myPoints.Add(rawPP + 0.618d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_R3) myPoints.Add(rawPP + (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_S1) myPoints.Add(rawPP - 0.382d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_S2) myPoints.Add(rawPP - 0.618d * (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_S3) myPoints.Add(rawPP - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_Pivot) PointNames.Add("Pivot");
+                        if (pivotAlert.Point_R1) PointNames.Add("Res 1");
+                        if (pivotAlert.Point_R2) PointNames.Add("Res 2");
+                        if (pivotAlert.Point_R3) PointNames.Add("Res 3");
+                        if (pivotAlert.Point_S1) PointNames.Add("Sub 1");
+                        if (pivotAlert.Point_S2) PointNames.Add("Sub 2");
+                        if (pivotAlert.Point_S3) PointNames.Add("Sub 3");
                     }
 
-                    if (MyAlertClass.PPType == MTAlertPivotPoints.PivotFlags.Type_WoodiesPivots)
+                    if (pivotAlert.PPType == MTAlertPivotPoints.PivotFlags.Type_WoodiesPivots)
                     {
                         // Uses the current day's open, offset lastOffset+1, in place of the prior
                         // close. Example: H 110, L 90, open 104 gives P (110+90+208)/4 = 102.
                         rawPP = (dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow + (2 * dayOffsets[lastOffset + 1].DayOpen)) / 4;
                         //Pivot points taken from https://en.wikipedia.org/wiki/Woodie's_pivot_point
-                        if (MyAlertClass.Point_Pivot) myPoints.Add(rawPP);
-                        if (MyAlertClass.Point_R1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R2) myPoints.Add(rawPP + dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R3) myPoints.Add(2 * rawPP + dayOffsets[lastOffset].DayHigh - 2 * dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R4) myPoints.Add((dayOffsets[lastOffset].DayHigh + 2 * (rawPP - dayOffsets[lastOffset].DayLow) + dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_S1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_S2) myPoints.Add(rawPP - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
-                        if (MyAlertClass.Point_S3) myPoints.Add(2 * rawPP + dayOffsets[lastOffset].DayLow - 2 * dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_S4) myPoints.Add((dayOffsets[lastOffset].DayLow - 2 * (dayOffsets[lastOffset].DayHigh - rawPP) - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow)));
-                        if (MyAlertClass.Point_Pivot) PointNames.Add("Pivot");
-                        if (MyAlertClass.Point_R1) PointNames.Add("Res 1");
-                        if (MyAlertClass.Point_R2) PointNames.Add("Res 2");
-                        if (MyAlertClass.Point_R3) PointNames.Add("Res 3");
-                        if (MyAlertClass.Point_R4) PointNames.Add("Res 4");
-                        if (MyAlertClass.Point_S1) PointNames.Add("Sub 1");
-                        if (MyAlertClass.Point_S2) PointNames.Add("Sub 2");
-                        if (MyAlertClass.Point_S3) PointNames.Add("Sub 3");
-                        if (MyAlertClass.Point_S4) PointNames.Add("Sub 4");
+                        if (pivotAlert.Point_Pivot) myPoints.Add(rawPP);
+                        if (pivotAlert.Point_R1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R2) myPoints.Add(rawPP + dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R3) myPoints.Add(2 * rawPP + dayOffsets[lastOffset].DayHigh - 2 * dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R4) myPoints.Add((dayOffsets[lastOffset].DayHigh + 2 * (rawPP - dayOffsets[lastOffset].DayLow) + dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_S1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_S2) myPoints.Add(rawPP - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow));
+                        if (pivotAlert.Point_S3) myPoints.Add(2 * rawPP + dayOffsets[lastOffset].DayLow - 2 * dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_S4) myPoints.Add((dayOffsets[lastOffset].DayLow - 2 * (dayOffsets[lastOffset].DayHigh - rawPP) - (dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow)));
+                        if (pivotAlert.Point_Pivot) PointNames.Add("Pivot");
+                        if (pivotAlert.Point_R1) PointNames.Add("Res 1");
+                        if (pivotAlert.Point_R2) PointNames.Add("Res 2");
+                        if (pivotAlert.Point_R3) PointNames.Add("Res 3");
+                        if (pivotAlert.Point_R4) PointNames.Add("Res 4");
+                        if (pivotAlert.Point_S1) PointNames.Add("Sub 1");
+                        if (pivotAlert.Point_S2) PointNames.Add("Sub 2");
+                        if (pivotAlert.Point_S3) PointNames.Add("Sub 3");
+                        if (pivotAlert.Point_S4) PointNames.Add("Sub 4");
                     }
 
-                    if (MyAlertClass.PPType == MTAlertPivotPoints.PivotFlags.Type_MyPivots)
+                    if (pivotAlert.PPType == MTAlertPivotPoints.PivotFlags.Type_MyPivots)
                     {
                         // Same pivot as Woodie, with levels spaced by whole multiples of the prior
                         // range. Example: P 102, HL 20 gives R2 122, R3 142, S2 82.
                         rawPP = (dayOffsets[lastOffset].DayHigh + dayOffsets[lastOffset].DayLow + (2 * dayOffsets[lastOffset + 1].DayOpen)) / 4;
                         double HL = dayOffsets[lastOffset].DayHigh - dayOffsets[lastOffset].DayLow;
-                        if (MyAlertClass.Point_Pivot) myPoints.Add(rawPP);
-                        if (MyAlertClass.Point_R1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayLow);
-                        if (MyAlertClass.Point_R2) myPoints.Add(rawPP + HL);
-                        if (MyAlertClass.Point_R3) myPoints.Add(rawPP + 2*HL);
-                        if (MyAlertClass.Point_R4) myPoints.Add(rawPP + 3*HL);
-                        if (MyAlertClass.Point_S1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayHigh);
-                        if (MyAlertClass.Point_S2) myPoints.Add(rawPP - HL);
-                        if (MyAlertClass.Point_S3) myPoints.Add(rawPP - 2*HL);
-                        if (MyAlertClass.Point_S4) myPoints.Add(rawPP - 3*HL);
-                        if (MyAlertClass.Point_Pivot) PointNames.Add("Pivot");
-                        if (MyAlertClass.Point_R1) PointNames.Add("Res 1");
-                        if (MyAlertClass.Point_R2) PointNames.Add("Res 2");
-                        if (MyAlertClass.Point_R3) PointNames.Add("Res 3");
-                        if (MyAlertClass.Point_R4) PointNames.Add("Res 4");
-                        if (MyAlertClass.Point_S1) PointNames.Add("Sub 1");
-                        if (MyAlertClass.Point_S2) PointNames.Add("Sub 2");
-                        if (MyAlertClass.Point_S3) PointNames.Add("Sub 3");
-                        if (MyAlertClass.Point_S4) PointNames.Add("Sub 4");
+                        if (pivotAlert.Point_Pivot) myPoints.Add(rawPP);
+                        if (pivotAlert.Point_R1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayLow);
+                        if (pivotAlert.Point_R2) myPoints.Add(rawPP + HL);
+                        if (pivotAlert.Point_R3) myPoints.Add(rawPP + 2*HL);
+                        if (pivotAlert.Point_R4) myPoints.Add(rawPP + 3*HL);
+                        if (pivotAlert.Point_S1) myPoints.Add(2 * rawPP - dayOffsets[lastOffset].DayHigh);
+                        if (pivotAlert.Point_S2) myPoints.Add(rawPP - HL);
+                        if (pivotAlert.Point_S3) myPoints.Add(rawPP - 2*HL);
+                        if (pivotAlert.Point_S4) myPoints.Add(rawPP - 3*HL);
+                        if (pivotAlert.Point_Pivot) PointNames.Add("Pivot");
+                        if (pivotAlert.Point_R1) PointNames.Add("Res 1");
+                        if (pivotAlert.Point_R2) PointNames.Add("Res 2");
+                        if (pivotAlert.Point_R3) PointNames.Add("Res 3");
+                        if (pivotAlert.Point_R4) PointNames.Add("Res 4");
+                        if (pivotAlert.Point_S1) PointNames.Add("Sub 1");
+                        if (pivotAlert.Point_S2) PointNames.Add("Sub 2");
+                        if (pivotAlert.Point_S3) PointNames.Add("Sub 3");
+                        if (pivotAlert.Point_S4) PointNames.Add("Sub 4");
                     }
 
                     cacheV.Points = myPoints.ToArray();
@@ -455,7 +452,7 @@ namespace PRIRONOR
                                                     "ALERT HANDLER={0}, ID={1}, TRIGGERED pivot point CROSS UP: Alert={2}, Source.TYPE={3}, Symbol={4}, AlertPrice={5}, PrevPrice={6}, CurrentPrice={7}",
                                                     GetType(), AlertID, AlertDef.Desc, dataSource.GetType(), dataSource.Symbol, point, cacheV.PrevPrice,
                                                     newPrice));
-                                            AlertManager.AlertTrigged(this, new AlertTriggerPayload
+                                            AlertManager.AlertTriggered(this, new AlertTriggerPayload
                                             {
                                                 Key = dataSource.Symbol,
                                                 AlertType = AlertDef.AlertType & MTAlertType.PivotPointUp,
@@ -475,7 +472,7 @@ namespace PRIRONOR
                                                     "ALERT HANDLER={0}, ID={1}, TRIGGERED pivot point CROSS DOWN: Alert={2}, Source.TYPE={3}, Symbol={4}, AlertPrice={5}, PrevPrice={6}, CurrentPrice={7}",
                                                     GetType(), AlertID, AlertDef.Desc, dataSource.GetType(), dataSource.Symbol, point, cacheV.PrevPrice,
                                                     newPrice));
-                                            AlertManager.AlertTrigged(this, new AlertTriggerPayload
+                                            AlertManager.AlertTriggered(this, new AlertTriggerPayload
                                             {
                                                 Key = dataSource.Symbol,
                                                 AlertType = AlertDef.AlertType & MTAlertType.PivotPointDown,

@@ -145,7 +145,7 @@ namespace PRIRONOR
 		/// Logs the trigger (in Log, at its quote's time) and shows it in a taskbar notification,
 		/// from the main thread.
 		/// </summary>
-		public void AlertTrigged(MTAlertHandler handler, AlertTriggerPayload payload)
+		public void AlertTriggered(MTAlertHandler handler, AlertTriggerPayload payload)
 		{
 			string text = string.Format("{0} {1}{2} at {3}", payload.Key, payload.AlertType, payload.Tag == null ? "" : " " + payload.Tag + " " + payload.RefValue, payload.TriggerValue);
 			DateTime time = payload.TriggerQuote.QuoteTimeTicks == 0 ? DateTime.UtcNow : new DateTime(payload.TriggerQuote.QuoteTimeTicks * TimeSpan.TicksPerMillisecond, DateTimeKind.Utc);
