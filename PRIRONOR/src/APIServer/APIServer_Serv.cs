@@ -31,78 +31,78 @@ namespace PRIRONOR.APIServer
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "Missing parameters: needs syms or items", reqID), false));
                 return;
             }
-            string Portfolio = JSONUtil.GetJPropertyString(JSON, "portID", null);
+            string portID = JSONUtil.GetJPropertyString(JSON, "portID", null);
             bool IsNew = JSONUtil.GetJPropertyBoolean(JSON, "new", false);
 
             // A new portfolio may come without a portID, and one is generated for it further down.
             // An update always needs a portID to find its target.
-            if (string.IsNullOrEmpty(Portfolio) && !IsNew)
+            if (string.IsNullOrEmpty(portID) && !IsNew)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "need portID if not new", reqID), false));
                 return;
             }
             // "current" names an existing portfolio, so it cannot be paired with "new". The
             // comparison is case-insensitive.
-            if (Portfolio.EqualsInvariantIgnoreCase("current") && IsNew)
+            if (portID.EqualsInvariantIgnoreCase("current") && IsNew)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "cannot use current portID when new",
                     reqID), false));
                 return;
             }
 
-            PortfolioBase P = null;
+            PortfolioBase portfolio = null;
             // "current" is resolved to a real ID here. Every later lookup and the response message
             // use the resolved ID.
-            if (Portfolio.EqualsInvariantIgnoreCase("current"))
-                Portfolio = GetCURRENTPortID();
+            if (portID.EqualsInvariantIgnoreCase("current"))
+                portID = GetCURRENTPortID();
             if (IsNew)
             {
                 // A caller-chosen ID must not collide with an existing portfolio, so the request
                 // is rejected rather than overwriting it.
-                if (!string.IsNullOrEmpty(Portfolio) && MTSettings.Portfolios.TryGetValue(Portfolio, out P))
+                if (!string.IsNullOrEmpty(portID) && MTSettings.Portfolios.TryGetValue(portID, out portfolio))
                 {
-                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "portfolio " + Portfolio + " already exists", reqID), false));
+                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "portfolio " + portID + " already exists", reqID), false));
                     return;
                 }
-                if (string.IsNullOrEmpty(Portfolio))
+                if (string.IsNullOrEmpty(portID))
                 {
                     // Generated IDs are retried until they miss the portfolio table, so a new
                     // portfolio never takes an existing key. The ID is trimmed and upper-cased
                     // before it is tested, so the test uses the exact key that is stored.
                     do
                     {
-                        Portfolio = MTUtil.GenerateShortID().Trim().ToUpperInvariant();
-                    } while (MTSettings.Portfolios.TryGetValue(Portfolio, out P));
+                        portID = MTUtil.GenerateShortID().Trim().ToUpperInvariant();
+                    } while (MTSettings.Portfolios.TryGetValue(portID, out portfolio));
                 }
                 var name = JSONUtil.GetJPropertyString(JSON, "name", null);
                 // A missing or empty name falls back to a fixed placeholder, so a new portfolio
                 // always has a name.
                 if (string.IsNullOrEmpty(name))
                     name = "***New Portfolio from API***";
-                P = new PortfolioSimple(name);
-                P.PortID = Portfolio;
+                portfolio = new PortfolioSimple(name);
+                portfolio.PortID = portID;
                 // The portfolio is registered before its items are parsed. If a later step fails
                 // validation, such as "items" not being an array, the empty portfolio stays
                 // registered.
-                MTSettings.Portfolios.Add(P);
+                MTSettings.Portfolios.Add(portfolio);
             }
             else
             {
-                if (string.IsNullOrEmpty(Portfolio))
+                if (string.IsNullOrEmpty(portID))
                 {
                     APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest,
                         "need portID of existing portfolio (or specify new parameter)", reqID), false));
                     return;
                 }
-                if (!MTSettings.Portfolios.TryGetValue(Portfolio, out P))
+                if (!MTSettings.Portfolios.TryGetValue(portID, out portfolio))
                 {
-                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "portfolio " + Portfolio + " does not exist", reqID), false));
+                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "portfolio " + portID + " does not exist", reqID), false));
                     return;
                 }
                 var name = JSONUtil.GetJPropertyString(JSON, "name", null);
                 // On update, an empty or absent name leaves the current name unchanged.
                 if (!string.IsNullOrEmpty(name))
-                    P.Name = name;
+                    portfolio.Name = name;
             }
             var items = JSON["items"];
             if (items != null)
@@ -125,14 +125,14 @@ namespace PRIRONOR.APIServer
                     // An entry whose itemID matches an existing holding replaces all of that
                     // holding's fields. Fields missing from the entry are overwritten with
                     // whatever the getters return for absent values; they are not kept.
-                    foreach (PortItem pi in ((PortfolioSimple)P).SymbolList)
+                    foreach (PortItem pi in ((PortfolioSimple)portfolio).SymbolList)
                     {
                         if (pi.ItemID == itemID)
                         {
-                            var s1 = MTUtil.ParseSymbolsToArray(JSONUtil.GetJPropertyString(jo, "sym", null));
+                            var symbols = MTUtil.ParseSymbolsToArray(JSONUtil.GetJPropertyString(jo, "sym", null));
                             // Only the first parsed symbol is used. When the symbol is empty or
                             // cannot be parsed, the placeholder "---" is stored in its place.
-                            pi.Symbol = (s1 != null && s1.Length > 0) ? s1[0] : "---";
+                            pi.Symbol = (symbols != null && symbols.Length > 0) ? symbols[0] : "---";
                             pi.QTY = JSONUtil.GetJPropertyDouble(jo, "qty");
                             pi.Paid = JSONUtil.GetJPropertyDouble(jo, "paid");
                             pi.Comm = JSONUtil.GetJPropertyDouble(jo, "comm");
@@ -146,8 +146,8 @@ namespace PRIRONOR.APIServer
                     // whatever ID the PortItem constructor assigned.
                     if (!found)
                     {
-                        var s1 = MTUtil.ParseSymbolsToArray(JSONUtil.GetJPropertyString(jo, "sym", null));
-                        var symbol = (s1 != null && s1.Length > 0) ? s1[0] : "---";
+                        var symbols = MTUtil.ParseSymbolsToArray(JSONUtil.GetJPropertyString(jo, "sym", null));
+                        var symbol = (symbols != null && symbols.Length > 0) ? symbols[0] : "---";
                         PortItem pi = new PortItem(symbol);
                         pi.QTY = JSONUtil.GetJPropertyDouble(jo, "qty");
                         pi.Paid = JSONUtil.GetJPropertyDouble(jo, "paid");
@@ -158,7 +158,7 @@ namespace PRIRONOR.APIServer
                         if (!string.IsNullOrEmpty(pitem))
                             pi.ItemID = pitem;
 
-                        P.AddSymbol(pi, false);
+                        portfolio.AddSymbol(pi, false);
                     }
                 }
             }
@@ -174,7 +174,7 @@ namespace PRIRONOR.APIServer
                     // added item is visible to the next check.
                     var symbol = s.ToUpperInvariant();
                     bool found = false;
-                    foreach (PortItem pi in ((PortfolioSimple)P).SymbolList)
+                    foreach (PortItem pi in ((PortfolioSimple)portfolio).SymbolList)
                     {
                         if (pi.Symbol == symbol)
                         {
@@ -184,8 +184,8 @@ namespace PRIRONOR.APIServer
                     }
                     if (!found)
                     {
-                        var s1 = MTUtil.ParseSymbolsToArray(JSONUtil.GetJPropertyString(symbol, null));
-                        var ss = (s1 != null && s1.Length > 0) ? s1[0] : "---";
+                        var symbols = MTUtil.ParseSymbolsToArray(JSONUtil.GetJPropertyString(symbol, null));
+                        var ss = (symbols != null && symbols.Length > 0) ? symbols[0] : "---";
                         PortItem pi = new PortItem(JSONUtil.GetJPropertyString(ss,null));
                         // Holdings added by symbol start with zero quantity, price and commission,
                         // an empty note and a default date.
@@ -195,17 +195,17 @@ namespace PRIRONOR.APIServer
                         pi.Note = "";
                         pi.PurchaseDate = default(DateTime);
 
-                        P.AddSymbol(pi, false);
+                        portfolio.AddSymbol(pi, false);
                     }
                 }
             }
             // This is raised once, after all changes, rather than once per item. Each AddSymbol
             // call above passes false.
-            P.OnItemsChanged();
+            portfolio.OnItemsChanged();
             if (IsNew)
-                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, "portfolio " + Portfolio + " added", reqID), false));
+                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, "portfolio " + portID + " added", reqID), false));
             else
-                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, "portfolio " + Portfolio + " updated", reqID), false));
+                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, "portfolio " + portID + " updated", reqID), false));
         }
         /// <summary>
         /// Removes holdings from a portfolio. Both itemID and portID are required, and "current"
@@ -220,14 +220,14 @@ namespace PRIRONOR.APIServer
                 return;
             }
             
-            string Portfolio = JSONUtil.GetJPropertyString(JSON, "portID", null);
-            PortfolioBase P = null;
-            if (Portfolio.EqualsInvariantIgnoreCase("current"))
-                Portfolio = GetCURRENTPortID();
+            string portID = JSONUtil.GetJPropertyString(JSON, "portID", null);
+            PortfolioBase portfolio = null;
+            if (portID.EqualsInvariantIgnoreCase("current"))
+                portID = GetCURRENTPortID();
 
-            if (!MTSettings.Portfolios.TryGetValue(Portfolio, out P))
+            if (!MTSettings.Portfolios.TryGetValue(portID, out portfolio))
             {
-                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "portfolio " + Portfolio + " does not exist", reqID), false));
+                APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "portfolio " + portID + " does not exist", reqID), false));
                 return;
             }
 
@@ -235,9 +235,9 @@ namespace PRIRONOR.APIServer
             // item IDs, then joined with commas and matched as symbols, so a value that matches
             // either one is removed.
             List<string> items = JSONUtil.GetJArrayOrCSV(JSON, "itemID");
-            P.RemoveSymbolIDs(items);
-            P.RemoveSymbols(string.Join(",", items), true);
-            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, "portfolio " + Portfolio + " updated", reqID), false));
+            portfolio.RemoveSymbolIDs(items);
+            portfolio.RemoveSymbols(string.Join(",", items), true);
+            APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, "portfolio " + portID + " updated", reqID), false));
         }
         /// <summary>
         /// Lists every data streamer the app offers. "isSet" is present, and true, only for
@@ -247,17 +247,16 @@ namespace PRIRONOR.APIServer
         private void ProcessEnumDataStreamers(string cmd, string reqID, CommQueueItem item, JObject JSON)
         {
             List<SiteSettingsGeneric> sitelist = MTSettings.CurrentApp.GetSiteList(StreamerSymbolSubType.DataStreamer);
-            List<SiteSettingsUser> userlist = MTSettings.Sites.Values.ToList();
 
             JArray ja = new JArray();
             foreach (var site in sitelist)
             {
-                JObject jo1 = new JObject();
-                jo1["streamerID"] = site.ID;
-                jo1["name"] = site.Name;
+                JObject jo = new JObject();
+                jo["streamerID"] = site.ID;
+                jo["name"] = site.Name;
                 if (MTSettings.Sites.ContainsKey(site.ID))
-                    jo1["isSet"] = true;
-                ja.Add(jo1);
+                    jo["isSet"] = true;
+                ja.Add(jo);
             }
             APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, ja, reqID), false));
         }
@@ -278,11 +277,10 @@ namespace PRIRONOR.APIServer
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, e, reqID), false));
                 return;
             }
-            JObject res = new JObject();
             var accountKey = JSONUtil.GetJPropertyString(JSON, "accountKey", null);
             // A null streamer means the account key is unknown, which is reported as 404. An
             // account that exists but was not started by this session gets 401 below.
-            PRIRONOR.Streamer.Streamer Ts = (PRIRONOR.Streamer.Streamer)MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
+            PRIRONOR.Streamer.Streamer Ts = MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
             if (Ts == null)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.NotFound, "invalid accountKey " + accountKey, reqID), false));
@@ -319,10 +317,9 @@ namespace PRIRONOR.APIServer
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, e, reqID), false));
                 return;
             }
-            JObject res = new JObject();
             var accountKey = JSONUtil.GetJPropertyString(JSON, "accountKey", null);
             var onlychanges = JSONUtil.GetJPropertyBoolean(JSON, "changesOnly", false);
-            PRIRONOR.Streamer.Streamer Ts = (PRIRONOR.Streamer.Streamer)MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
+            PRIRONOR.Streamer.Streamer Ts = MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
             if (Ts == null)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.NotFound, "invalid accountKey " + accountKey, reqID), false));
@@ -342,9 +339,9 @@ namespace PRIRONOR.APIServer
                     }
                     else
                     {
-                        MTTradeTransactions Ts2 = MTTradeManager.Current.GetTransactions(accountKey);
-                        if (Ts2 != null)
-                            S.TransactionsChanged(Ts2, new APIServerSession.EventArgsWithReqID(reqID, onlychanges ? "changes" : "all"));
+                        MTTradeTransactions transactions = MTTradeManager.Current.GetTransactions(accountKey);
+                        if (transactions != null)
+                            S.TransactionsChanged(transactions, new APIServerSession.EventArgsWithReqID(reqID, onlychanges ? "changes" : "all"));
                     }
 
                     return;
@@ -370,9 +367,8 @@ namespace PRIRONOR.APIServer
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, e, reqID), false));
                 return;
             }
-            JObject res = new JObject();
             var accountKey = JSONUtil.GetJPropertyString(JSON, "accountKey", null);
-            PRIRONOR.Streamer.Streamer Ts = (PRIRONOR.Streamer.Streamer)MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
+            PRIRONOR.Streamer.Streamer Ts = MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
             if (Ts == null)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.NotFound, "invalid accountKey " + accountKey, reqID), false));
@@ -389,9 +385,9 @@ namespace PRIRONOR.APIServer
                     }
                     else
                     {
-                        MTTradePositions bals = MTTradeManager.Current.GetPositions(accountKey);
-                        if (bals != null)
-                            S.PositionsChanged(bals, new APIServerSession.EventArgsWithReqID(reqID, null));
+                        MTTradePositions positions = MTTradeManager.Current.GetPositions(accountKey);
+                        if (positions != null)
+                            S.PositionsChanged(positions, new APIServerSession.EventArgsWithReqID(reqID, null));
                     }
 
                     return;
@@ -416,16 +412,15 @@ namespace PRIRONOR.APIServer
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, e, reqID), false));
                 return;
             }
-            JObject res = new JObject();
             var accountKey = JSONUtil.GetJPropertyString(JSON, "accountKey", null);
-            PRIRONOR.Streamer.Streamer Ts = (PRIRONOR.Streamer.Streamer)MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
+            PRIRONOR.Streamer.Streamer Ts = MTTradeManager.Current.GetTradeStreamer(accountKey, false, false);
             if (Ts == null)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.NotFound, "invalid accountKey " + accountKey, reqID), false));
                 return;
             }
             var accountid = MTTradeManager.GetAccountIDFromKey(accountKey);
-            Order o;
+            Order order;
             try
             {
                 // The account ID is derived from the key and written into the order before it is
@@ -473,73 +468,73 @@ namespace PRIRONOR.APIServer
                 {
                     // The order object is rebuilt from the payload. The first leg is then filled
                     // from the matching existing transaction, if one is found.
-                    o = JsonConvert.DeserializeObject<Order>(jo.ToString());
+                    order = JsonConvert.DeserializeObject<Order>(jo.ToString());
 
-                    var ts = MTTradeManager.Current.GetTransactions(accountKey)?.Items.ToList();
-                    if (ts != null)
+                    var transactions = MTTradeManager.Current.GetTransactions(accountKey)?.Items.ToList();
+                    if (transactions != null)
                     {
-                        foreach (var t1 in ts)
+                        foreach (var transaction in transactions)
                         {
                             // Only the first transaction with the same OrderID is used. The symbol
                             // and action always come from that transaction. Every other leg field
                             // is taken from it only when the first leg in the payload leaves that
                             // field out, so a modify can send just the fields that change.
-                            if (t1.OrderID == orderid)
+                            if (transaction.OrderID == orderid)
                             {
-                                o.SetSymbol(t1.Symbol);
-                                TradeLeg leg1 = o.GetLeg(0);
-                                JObject jo2 = legs.First as JObject;
-                                leg1.Symbol = t1.Symbol;
-                                leg1.Action = t1.Action;
-                                if (!jo2.ContainsKey(nameof(leg1.Quantity)))
-                                    leg1.Quantity = Convert.ToDecimal(t1.RemainingQTY);
-                                if (!jo2.ContainsKey(nameof(leg1.OrderType)))
-                                    leg1.OrderType = t1.OrderType;
-                                if (!jo2.ContainsKey(nameof(leg1.LimitPrice)))
-                                    leg1.LimitPrice = Convert.ToDecimal(t1.LimitPrice);
-                                if (!jo2.ContainsKey(nameof(leg1.LimitPriceType)))
-                                    leg1.LimitPriceType = t1.LimitPriceType;
-                                if (!jo2.ContainsKey(nameof(leg1.StopPrice)))
-                                    leg1.StopPrice = Convert.ToDecimal(t1.StopPrice);
-                                if (!jo2.ContainsKey(nameof(leg1.StopPriceType)))
-                                    leg1.StopPriceType = t1.StopBasis;
-                                if (!jo2.ContainsKey(nameof(leg1.Routing)))
-                                    leg1.Routing = t1.Routing;
-                                if (!jo2.ContainsKey(nameof(leg1.DisplaySize)))
-                                    leg1.DisplaySize = Convert.ToDecimal(t1.DisplaySize);
-                                if (!jo2.ContainsKey(nameof(leg1.TIF)))
-                                    leg1.TIF = t1.TIF;
-                                if (!jo2.ContainsKey(nameof(leg1.TIFDate)))
-                                    leg1.TIFDate = t1.TIFDT;
-                                if (!jo2.ContainsKey(nameof(leg1.SpInstructions)))
-                                    leg1.SpInstructions = t1.SpInstructions;
+                                order.SetSymbol(transaction.Symbol);
+                                TradeLeg leg1 = order.GetLeg(0);
+                                JObject legJSON = legs.First as JObject;
+                                leg1.Symbol = transaction.Symbol;
+                                leg1.Action = transaction.Action;
+                                if (!legJSON.ContainsKey(nameof(leg1.Quantity)))
+                                    leg1.Quantity = Convert.ToDecimal(transaction.RemainingQTY);
+                                if (!legJSON.ContainsKey(nameof(leg1.OrderType)))
+                                    leg1.OrderType = transaction.OrderType;
+                                if (!legJSON.ContainsKey(nameof(leg1.LimitPrice)))
+                                    leg1.LimitPrice = Convert.ToDecimal(transaction.LimitPrice);
+                                if (!legJSON.ContainsKey(nameof(leg1.LimitPriceType)))
+                                    leg1.LimitPriceType = transaction.LimitPriceType;
+                                if (!legJSON.ContainsKey(nameof(leg1.StopPrice)))
+                                    leg1.StopPrice = Convert.ToDecimal(transaction.StopPrice);
+                                if (!legJSON.ContainsKey(nameof(leg1.StopPriceType)))
+                                    leg1.StopPriceType = transaction.StopBasis;
+                                if (!legJSON.ContainsKey(nameof(leg1.Routing)))
+                                    leg1.Routing = transaction.Routing;
+                                if (!legJSON.ContainsKey(nameof(leg1.DisplaySize)))
+                                    leg1.DisplaySize = Convert.ToDecimal(transaction.DisplaySize);
+                                if (!legJSON.ContainsKey(nameof(leg1.TIF)))
+                                    leg1.TIF = transaction.TIF;
+                                if (!legJSON.ContainsKey(nameof(leg1.TIFDate)))
+                                    leg1.TIFDate = transaction.TIFDT;
+                                if (!legJSON.ContainsKey(nameof(leg1.SpInstructions)))
+                                    leg1.SpInstructions = transaction.SpInstructions;
                                 break;
                             }
                         }
                     }
                 }
-                catch (JsonSerializationException e1)
+                catch (JsonSerializationException ex)
                 {
                     // The quoted property name is pulled out of the serializer's message, so the
                     // reply names the bad value and where it is.
-                    var errorproperty = e1.Message.SubstringAfter("\"", StringComparison.InvariantCulture).SubstringBefore("\"", StringComparison.InvariantCulture);
-                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "order invalid value \"" + errorproperty + "\" in " + e1.Path, reqID), false));
+                    var errorproperty = ex.Message.SubstringAfter("\"", StringComparison.InvariantCulture).SubstringBefore("\"", StringComparison.InvariantCulture);
+                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "order invalid value \"" + errorproperty + "\" in " + ex.Path, reqID), false));
                     return;
                 }
-                catch (Exception e2)
+                catch (Exception ex)
                 {
-                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "order invalid format " + e2.Message, reqID), false));
+                    APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "fail", HttpStatusCode.BadRequest, "order invalid format " + ex.Message, reqID), false));
                     return;
                 }
                 // The command type is set after deserialization, so a value in the payload cannot
                 // override it.
-                o.CommandType = IsNew ? TradeCommandType.New : TradeCommandType.Modify;
-                o.APIReqID = reqID;
+                order.CommandType = IsNew ? TradeCommandType.New : TradeCommandType.Modify;
+                order.APIReqID = reqID;
             }
             // The command is sent outside the session lock, so a slow send does not hold up other
             // work on the session. The OK reply only confirms that the order was sent, not that it
             // was accepted.
-            Ts.TradeSendCommand(o);
+            Ts.TradeSendCommand(order);
             lock (S)
             {
                 APICommQueue.OutMessage.Add(new CommQueueItem(item.IsXML, item.SessionID, JSONResponse(item.IsXML, cmd, "OK", HttpStatusCode.OK, (IsNew ? "new" : "modify") + " order sent", reqID), false));
@@ -550,11 +545,10 @@ namespace PRIRONOR.APIServer
         /// effect it stamps reqID into each command and its Order or Cancel object, and it removes
         /// "Disabled".
         /// </summary>
-        private string CheckKeyJSON(JObject JSON, string PassID)
+        private string CheckKeyJSON(JObject JSON, string reqID)
         {
             if (!JSON.ContainsKey("Command"))
                 return "no Command parameter";
-            var reqID = PassID;
 
             List<JObject> cmds = new List<JObject>();
             // "Command" may be one object or an array of objects. Any non-object entry in the
@@ -573,7 +567,6 @@ namespace PRIRONOR.APIServer
             }
             else if (JSON["Command"] is JObject)
                 cmds.Add(JSON["Command"] as JObject);
-            string err = "";
             // The first failing command ends the check. Commands already checked keep their
             // changes.
             foreach (JObject cmdo in cmds)
@@ -583,51 +576,50 @@ namespace PRIRONOR.APIServer
 
                 if (cmdo.ContainsKey("Disabled"))
                     cmdo.Remove("Disabled");
-                string s = "";
 
                 if (cmdo.ContainsKey("Order") && cmdo["Order"] is JObject)
                 {
-                    JObject o1 = cmdo["Order"] as JObject;
+                    JObject body = cmdo["Order"] as JObject;
                     if (!string.IsNullOrEmpty(reqID))
-                        o1["reqID"] = reqID;
+                        body["reqID"] = reqID;
                     // Account and Symbol must be present and not be objects. The literal
                     // placeholder values "Default" and "Symbol" are rejected, so a template that
                     // was never filled in cannot be sent.
-                    if (!o1.ContainsKey("Account") || o1["Account"] is JObject)
+                    if (!body.ContainsKey("Account") || body["Account"] is JObject)
                         return "Order must have Account";
-                    if (!o1.ContainsKey("Symbol") || o1["Symbol"] is JObject)
+                    if (!body.ContainsKey("Symbol") || body["Symbol"] is JObject)
                         return "Order must have Symbol";
-                    if (JSONUtil.GetJPropertyString(o1,"Account") == "Default")
+                    if (JSONUtil.GetJPropertyString(body,"Account") == "Default")
                         return "Order must have non-Default Account";
-                    if (JSONUtil.GetJPropertyString(o1, "Symbol") == "Symbol")
+                    if (JSONUtil.GetJPropertyString(body, "Symbol") == "Symbol")
                         return "Order must have non-Default Symbol";
                 }
                 else if (cmdo.ContainsKey("Cancel") && cmdo["Cancel"] is JObject)
                 {
-                    JObject o1 = cmdo["Cancel"] as JObject;
+                    JObject body = cmdo["Cancel"] as JObject;
                     if (!string.IsNullOrEmpty(reqID))
-                        o1["reqID"] = reqID;
-                    if (!o1.ContainsKey("Account") || o1["Account"] is JObject)
+                        body["reqID"] = reqID;
+                    if (!body.ContainsKey("Account") || body["Account"] is JObject)
                         return "Cancel must have Account";
-                    if (!o1.ContainsKey("Symbol") || o1["Symbol"] is JObject)
+                    if (!body.ContainsKey("Symbol") || body["Symbol"] is JObject)
                         return "Cancel must have Symbol";
-                    if (JSONUtil.GetJPropertyString(o1, "Account") == "Default")
+                    if (JSONUtil.GetJPropertyString(body, "Account") == "Default")
                         return "Cancel must have non-Default Account";
-                    if (JSONUtil.GetJPropertyString(o1, "Symbol") == "Symbol")
+                    if (JSONUtil.GetJPropertyString(body, "Symbol") == "Symbol")
                         return "Cancel must have non-Default Symbol";
                 }
                 else if (cmdo.ContainsKey("Flatten") && cmdo["Flatten"] is JObject)
                 {
                     // Unlike Order and Cancel, Flatten does not get reqID stamped into its inner
                     // object.
-                    JObject o1 = cmdo["Flatten"] as JObject;
-                    if (!o1.ContainsKey("Account") || o1["Account"] is JObject)
+                    JObject body = cmdo["Flatten"] as JObject;
+                    if (!body.ContainsKey("Account") || body["Account"] is JObject)
                         return "Flatten must have Account";
-                    if (!o1.ContainsKey("Symbol") || o1["Symbol"] is JObject)
+                    if (!body.ContainsKey("Symbol") || body["Symbol"] is JObject)
                         return "Flatten must have Symbol";
-                    if (JSONUtil.GetJPropertyString(o1, "Account") == "Default")
+                    if (JSONUtil.GetJPropertyString(body, "Account") == "Default")
                         return "Flatten must have non-Default Account";
-                    if (JSONUtil.GetJPropertyString(o1, "Symbol") == "Symbol")
+                    if (JSONUtil.GetJPropertyString(body, "Symbol") == "Symbol")
                         return "Flatten must have non-Default Symbol";
                 }
                 else
