@@ -110,7 +110,7 @@ namespace PRIRONOR.Streamer
         private void Main()
         {
             long cycleCount = 0;
-            bool snapSkippedBNT = false;
+            bool subChangesSkipped = false;
             if (MTLogging.Level(10)) Trace.WriteLine($"STREAMER.MAIN started - StreamerID={StreamerID}, InstanceID={InstanceID}", "~INF~");
             try
             {
@@ -144,7 +144,7 @@ namespace PRIRONOR.Streamer
                                 if (!(_state == StreamerStates.Suspended)) continue;
                             }
                         }
-                        _boolpauseit = false;
+                        _pauseRequested = false;
 
                         #region Inner loop logic
                         StreamerStates oldState = _state;
@@ -293,7 +293,7 @@ namespace PRIRONOR.Streamer
 
                             #region Running
                             case StreamerStates.Running:
-                                var mainLoopWatch = Stopwatch.StartNew(); var besBackfills = 0L;
+                                var mainLoopWatch = Stopwatch.StartNew(); var actionFlags = 0L;
                                 try
                                 {
                                     if (ForTrading && TradeStreamRequired()) DoTradeCommands();
@@ -303,28 +303,28 @@ namespace PRIRONOR.Streamer
                                     // state is still Running.
                                     if (_state != StreamerStates.Running) break;
 
-                                    bool besFullQuotes = false;
+                                    bool fullQuotes = false;
                                     // 1000000 ticks is 100 ms. Subscription changes and snapshot
                                     // rounds run at most every 100 ms, unless the symbol list has
                                     // changed and the previous attempt was not skipped for a full
                                     // control-request queue.
-                                    if (Math.Abs(DateTime.UtcNow.Ticks - _lastSubChanges) > 1000000 || (!snapSkippedBNT && SubChanged))
+                                    if (Math.Abs(DateTime.UtcNow.Ticks - _lastSubChanges) > 1000000 || (!subChangesSkipped && SubChanged))
                                     {
                                         // No new control requests are issued while the script
-                                        // already has its maximum number in flight. snapSkippedBNT
+                                        // already has its maximum number in flight. subChangesSkipped
                                         // records the skip so the log line is written once per
                                         // stretch, and so a pending SubChanged cannot bypass the
                                         // 100 ms spacing until the queue drains.
                                         if (StreamerScript.NumActiveControlRequests < StreamerScript.MaxConcurrentControlRequests)
                                         {
-                                            if (snapSkippedBNT && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIP RESET: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", "~INF~");
-                                            snapSkippedBNT = false;
+                                            if (subChangesSkipped && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIP RESET: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", "~INF~");
+                                            subChangesSkipped = false;
                                             _lastSubChanges = DateTime.UtcNow.Ticks;
-                                            // Bit 1 of besBackfills marks that subscription
+                                            // Bit 1 of actionFlags marks that subscription
                                             // changes asked for full quotes and bit 2 that
                                             // backfills ran. The value is only reported in the
                                             // slow-cycle log.
-                                            if (besFullQuotes = DoStreamingSubChanges()) besBackfills |= 1;
+                                            if (fullQuotes = DoStreamingSubChanges()) actionFlags |= 1;
                                             int snapSent = -1;
                                             const int numSnaps = 8;
                                             for (int snap = 0; snap < numSnaps; snap++)
@@ -341,7 +341,7 @@ namespace PRIRONOR.Streamer
                                                 switch ((snap + _lastSnapSent) % numSnaps)
                                                 {
                                                     case 4:
-                                                        if (DoBackfills()) besBackfills |= 2;
+                                                        if (DoBackfills()) actionFlags |= 2;
                                                         hasSent = true;
                                                         snapSent = snap + 1;
                                                         break;
@@ -366,7 +366,7 @@ namespace PRIRONOR.Streamer
                                                 if (hasSent) continue;
                                                 if (StreamerScript is ISnapshotStreamerScript)
                                                 {
-                                                    ISnapshotStreamerScript sss = StreamerScript as ISnapshotStreamerScript;
+                                                    ISnapshotStreamerScript snapshotScript = StreamerScript as ISnapshotStreamerScript;
                                                     StreamerSymbolSubType subType = StreamerSymbolSubType.Unknown;
                                                     StreamerSymbolSubTypeFlags subTypeFlags = StreamerSymbolSubTypeFlags.None;
                                                     switch ((snap + _lastSnapSent) % numSnaps)
@@ -378,7 +378,7 @@ namespace PRIRONOR.Streamer
                                                     }
                                                     // Snapshot kinds the script does not support are
                                                     // skipped without counting as sent.
-                                                    if ((sss.SupportedSnapTypes & subTypeFlags) <= 0) continue;
+                                                    if ((snapshotScript.SupportedSnapTypes & subTypeFlags) <= 0) continue;
                                                     if (StreamerScript.Throttle(subType)) continue;
                                                     // A snapshot slot counts as sent once it passes the
                                                     // support and throttle checks, even when no symbols
@@ -405,13 +405,13 @@ namespace PRIRONOR.Streamer
                                                         // entries that have not been visited yet.
                                                         if (subType == StreamerSymbolSubType.SFrame && !UseSeparateL1SubWithL2)
                                                         {
-                                                            for (int stj = toSend.Count - 1; stj >= 0; stj--)
+                                                            for (int i = toSend.Count - 1; i >= 0; i--)
                                                             {
-                                                                if (toSend[stj].Sub == StreamerSymbolSubType.L2_L1only)
+                                                                if (toSend[i].Sub == StreamerSymbolSubType.L2_L1only)
                                                                 {
-                                                                    if (_symlist.HasSubSymbol(((MTSymbol)toSend[stj]).Symbol, StreamerSymbolSubTypeFlags.SnapshotL1Change, toSend[stj].SubID) == true)
+                                                                    if (_symlist.HasSubSymbol(toSend[i].Symbol, StreamerSymbolSubTypeFlags.SnapshotL1Change, toSend[i].SubID) == true)
                                                                     {
-                                                                        toSend.RemoveAt(stj);
+                                                                        toSend.RemoveAt(i);
                                                                     }
                                                                 }
                                                             }
@@ -419,7 +419,7 @@ namespace PRIRONOR.Streamer
                                                             // sent at all.
                                                             if (toSend.Count == 0) continue;
                                                         }
-                                                        sss.RequestSnapshot(subType, toSend);
+                                                        snapshotScript.RequestSnapshot(subType, toSend);
                                                     }
                                                 }
                                             }
@@ -432,22 +432,22 @@ namespace PRIRONOR.Streamer
                                         }
                                         else
                                         {
-                                            if (!snapSkippedBNT && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIPPED: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", "~INF~");
-                                            snapSkippedBNT = true;
+                                            if (!subChangesSkipped && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIPPED: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", "~INF~");
+                                            subChangesSkipped = true;
                                         }
                                     }
-                                    // msBegBothStreamIn is the time spent before StreamIn this
-                                    // cycle, and msDupBothStreamIn is the time StreamIn itself
+                                    // msBeforeStreamIn is the time spent before StreamIn this
+                                    // cycle, and msStreamIn is the time StreamIn itself
                                     // took. Their sum is the whole Running cycle, logged when it
                                     // exceeds 300 ms.
-                                    var msBegBothStreamIn = mainLoopWatch.ElapsedMilliseconds;
+                                    var msBeforeStreamIn = mainLoopWatch.ElapsedMilliseconds;
                                     StreamerScript.StreamIn();
-                                    var msDupBothStreamIn = mainLoopWatch.ElapsedMilliseconds - msBegBothStreamIn;
-                                    if (msBegBothStreamIn + msDupBothStreamIn > 300)
+                                    var msStreamIn = mainLoopWatch.ElapsedMilliseconds - msBeforeStreamIn;
+                                    if (msBeforeStreamIn + msStreamIn > 300)
                                     {
-                                        if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - MAIN SLOW: {msBegBothStreamIn}ms + StreamIn {msDupBothStreamIn}ms to complete, SubChanged={SubChanged} actionFlags={besBackfills}, _lastSnapSent={_lastSnapSent} : LAST StreamIn Stats: {StreamerScript.StreamInLastStats()}", rName: StreamerID);
+                                        if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - MAIN SLOW: {msBeforeStreamIn}ms + StreamIn {msStreamIn}ms to complete, SubChanged={SubChanged} actionFlags={actionFlags}, _lastSnapSent={_lastSnapSent} : LAST StreamIn Stats: {StreamerScript.StreamInLastStats()}", rName: StreamerID);
                                     }
-                                    if (SubChanged && besFullQuotes && ForQuotes && MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - SubChanged", rName: StreamerID);
+                                    if (SubChanged && fullQuotes && ForQuotes && MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - SubChanged", rName: StreamerID);
                                 }
                                 catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report, exc: E, rName: StreamerID); }
                                 catch (Exception E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report | MTErrorObj.Actions.Ignore, exc: E, rName: StreamerID); }
@@ -466,7 +466,7 @@ namespace PRIRONOR.Streamer
                         #endregion Inner loop logic
 
                         // Pausing or killing skips the short sleep so the loop reacts sooner.
-                        if (_killit || _boolpauseit) continue;   // dont sleep if its time to end, this should speed up the end significantly
+                        if (_killit || _pauseRequested) continue;   // dont sleep if its time to end, this should speed up the end significantly
                         // The loop sleeps 1 ms only on every fifth cycle. Message pumping through
                         // DoEvents runs on every tenth cycle.
                         if (cycleCount % 5 == 0) Thread.Sleep(1);   // don't sleep every time.  This speeds thing up.

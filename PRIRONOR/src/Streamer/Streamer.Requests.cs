@@ -22,7 +22,7 @@ namespace PRIRONOR.Streamer
         /// </summary>
         private static readonly List<string> restrictedPromptedSites = new List<string>();
         private readonly ManualResetEventSlim _pauseit = new ManualResetEventSlim(false);
-        private volatile bool _boolpauseit;
+        private volatile bool _pauseRequested;
         private volatile bool _killit;
         private Thread _thread;
         private volatile StreamerStatus _status;
@@ -85,7 +85,7 @@ namespace PRIRONOR.Streamer
 
         public void Pause()
         {
-            _boolpauseit = true;
+            _pauseRequested = true;
             _pauseit.Reset();
         }
 
