@@ -58,12 +58,12 @@ namespace PRIRONOR
 
 						// The pattern match turns away both a null result and a value that is not
 						// a LOGSEND_Type, so unknown log types fall through to the error reply.
-						if (value is LOGSEND_Type logsentType)
+						if (value is LOGSEND_Type logSendType)
 						{
 							// Tags the log send with where it came from, for example
 							// "WS:SENDLOGS~42" for request 42.
 							var source = "WS:" + appCommand + "~" + reqID;
-							LOGGING_SendLogs(logsentType, null, source);
+							LOGGING_SendLogs(logSendType, null, source);
 
 							return "OK";
 						}

@@ -81,7 +81,7 @@ namespace PRIRONOR
 			SDATA.BeforeOpenMMF += SDATA_BeforeOpenMMF;
 			SNEWS.BeforeOpenSql += SNEWS_BeforeOpenSql;
 			MTSettings.ChartSettingsChanged += MTSettings_ChartSettingsChanged;
-			ScriptPrompt.NotifyEvent += _scriptPrompt_NotifyEventHandler;
+			ScriptPrompt.NotifyEvent += ScriptPrompt_NotifyEventHandler;
 			_setDEVSettings();
 			Directory.CreateDirectory(MTSettings.UserLocalDataPath);
 			SDATA.Open();

@@ -454,19 +454,19 @@ namespace PRIRONOR
 						"Auto-logging: " + tag, tag,
 						StreamerID, exportType,
 						CancellationToken.None, true)
-					.ContinueWith(ant2 =>
+					.ContinueWith(ant =>
 					{
-						if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: Sending BACKUP file FINISHED Status={0}", ant2.Status), "~INF~");
+						if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: Sending BACKUP file FINISHED Status={0}", ant.Status), "~INF~");
 						// This runs on any completion status, including faulted or cancelled, so a
 						// failed upload never blocks later sends.
 						sendLogsTask = null;
 					}).LogExceptions("SEND LOGS: TASK");
 				}
 			}
-			catch (Exception e1)
+			catch (Exception ex)
 			{
-				errorMessage = "ERROR: " + e1.Message;
-				MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, e1, "SEND LOGS");
+				errorMessage = "ERROR: " + ex.Message;
+				MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, ex, "SEND LOGS");
 			}
 			finally
 			{
@@ -580,14 +580,14 @@ namespace PRIRONOR
 					return LaunchLink(linkData);
 				}
 			}
-			catch (Exception e1)
+			catch (Exception ex)
 			{
-				Trace.WriteLine(MiscUtil.CleanStackTrace(e1));
+				Trace.WriteLine(MiscUtil.CleanStackTrace(ex));
 			}
 			return false;
 		}
 
-		public void _scriptPrompt_NotifyEventHandler(PRIRONOR.Shared.ScriptPrompt.NotificationEventRec notificationRec)
+		public void ScriptPrompt_NotifyEventHandler(PRIRONOR.Shared.ScriptPrompt.NotificationEventRec notificationRec)
 		{
 			// The work is queued on the app action queue rather than run on the caller's thread.
 			AddAction(() =>
@@ -653,9 +653,9 @@ namespace PRIRONOR
 				Indicator.Chart_IndSelectColor = MTSettings.CHART_IndSelectColor;
 				Indicator.Chart_IndSelectThickness = MTSettings.CHART_IndSelectThickness;
 			}
-			catch (InvalidOperationException e1)
+			catch (InvalidOperationException ex)
 			{
-				MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, e1);
+				MTError.AddError(MTErrorObj.ErrorTypes.GENERAL, MTErrorObj.Severities.WARNING, MTErrorObj.Actions.LOG, null, null, ex);
 			}
 		}
 
