@@ -87,8 +87,8 @@ namespace PRIRONOR
 					AddFile(zip, PortfolioList.FileName, "Portfolios/" + Path.GetFileName(PortfolioList.FileName));
 				if (content.HasFlag(ExportContent.Alerts) && File.Exists(MTAlertManager.FileName))
 					AddFile(zip, MTAlertManager.FileName, "Alerts/" + Path.GetFileName(MTAlertManager.FileName));
-				// The other kinds (saved layouts, templates, ...) have no data in
-				// this build yet, so they add nothing.
+				// The other kinds (saved layouts, templates, ...) are not kept
+				// by the program, so they add nothing.
 			}
 		}
 

@@ -46,7 +46,7 @@ namespace PRIRONOR
 		#region Servers
 		public static string AppURL = "https://www.vendor-site.example/";
 		/// <summary>
-		/// The vendor's sign-in service. Runs and tests point it at the local stand-in with the
+		/// The vendor's sign-in service. Runs and tests point it at another server with the
 		/// command-line switch /AUTHAPI=url.
 		/// </summary>
 		public static string AuthAPIURL = "https://www.vendor-site.example/Trader/AuthAPI/";
@@ -233,7 +233,7 @@ namespace PRIRONOR
 		#region Streamer
 		/// <summary>
 		/// The market-data server the streamers connect to; /FEEDURL=tcp://host:port/ points runs
-		/// and tests at the local stand-in.
+		/// and tests at another server.
 		/// </summary>
 		public static string FeedURL = "tcp://feed.vendor-site.example:9100/";
 
