@@ -271,7 +271,7 @@ namespace PRIRONOR
 			}
 			catch (Exception ex) when (ex is DllNotFoundException || ex is EntryPointNotFoundException) { }
 			LastBandwidth = $"CommonHTTPHost: {streamerBase.CommonHTTPHost.Bandwidth.DeQueue()} bytes";
-			if (log && MTLogging.Level(10)) Trace.WriteLine($"RESOURCES: GDIObjects={GDIObjects}, UserObjects={UserObjects}, ThreadCount={ProcessThreadCount}, HandleCount={ProcessHandleCount}, {LastBandwidth}", LOGTags.INFO);
+			if (log && MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"RESOURCES: GDIObjects={GDIObjects}, UserObjects={UserObjects}, ThreadCount={ProcessThreadCount}, HandleCount={ProcessHandleCount}, {LastBandwidth}", LOGTags.INFO);
 		}
 		#endregion
 
@@ -307,7 +307,7 @@ namespace PRIRONOR
 		{
 			if (InShutdown) return;
 			InShutdown = true;
-			if (MTLogging.Level(10)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
+			if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine("APP SHUTDOWN: " + reason, LOGTags.INFO);
 			if (save) MTSettings.AppAccount?.Save();
 			StreamSys.KillAll();
 			if (save) SaveLayout();

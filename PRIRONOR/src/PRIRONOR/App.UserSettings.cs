@@ -339,13 +339,13 @@ namespace PRIRONOR
 
 		public void LOGGING_SendLogs(String streamerID)
 		{
-			if (MTLogging.Level(10)) Trace.WriteLine("LOGGING SEND LOGS request received from " + streamerID, "~INF~");   //LOG//
+			if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine("LOGGING SEND LOGS request received from " + streamerID, LOGTags.INFO);   //LOG//
 			LOGGING_SendLogs(ServerShared.LOGSEND_Type.AL, streamerID);
 		}
 
 		public void LOGGING_SendLogsAfterLogin()
 		{
-			if (MTLogging.Level(10)) Trace.WriteLine("LOGGING SEND LOGS AFTER LOGIN request received", "~INF~");   //LOG//
+			if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine("LOGGING SEND LOGS AFTER LOGIN request received", LOGTags.INFO);   //LOG//
 			LOGGING_SendLogs(ServerShared.LOGSEND_Type.AL, null);
 		}
 
@@ -392,7 +392,7 @@ namespace PRIRONOR
 						if (!byServer)
 						{
 							errorMessage = "IGNORING SEND LOGS - Currently in process";
-							if (MTLogging.Level(10)) Trace.WriteLine("SEND LOGS: " + errorMessage, "~INF~");
+							if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine("SEND LOGS: " + errorMessage, LOGTags.INFO);
 						}
 						return;
 					}
@@ -401,21 +401,21 @@ namespace PRIRONOR
 					// start.
 					if (byServer && sendLogsLastDT > DateTime.UtcNow.AddSeconds(-30))
 					{
-						if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: IGNORING BACKUP - last one at {0}", sendLogsLastDT), "~INF~");
+						if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine(string.Format("SEND LOGS: IGNORING BACKUP - last one at {0}", sendLogsLastDT), LOGTags.INFO);
 						return;
 					}
 
 					if (MTLogging.MaxFileSize > 60000000)	//> 60 MEG
 					{
 						errorMessage = string.Format("IGNORING BACKUP - MaxFileSize is > 60M ({0})", MTLogging.MaxFileSize);
-						if (MTLogging.Level(10)) Trace.WriteLine("SEND LOGS: " + errorMessage, "~INF~");
+						if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine("SEND LOGS: " + errorMessage, LOGTags.INFO);
 						return;
 					}
 
 					// The time is stamped at start, not finish, so the 30-second throttle counts
 					// from when a send began.
 					sendLogsLastDT = DateTime.UtcNow;
-					if (MTLogging.Level(10)) Trace.WriteLine("SEND LOGS: Sending BACKUP file STARTED", "~INF~");
+					if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine("SEND LOGS: Sending BACKUP file STARTED", LOGTags.INFO);
 
 					ExportContent exportType = ExportContent.UserSettings | ExportContent.Portfolios | ExportContent.CurrentLayout | ExportContent.ChartColorSets | ExportContent.TimeframesHolidays | ExportContent.Logs | ExportContent.Alerts | ExportContent.Paintbars | ExportContent.KeyboardShortcuts | ExportContent.Hotkeys | ExportContent.UserLogs | ExportContent.Errors;
 					string tag = null;
@@ -456,7 +456,7 @@ namespace PRIRONOR
 						CancellationToken.None, true)
 					.ContinueWith(ant =>
 					{
-						if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: Sending BACKUP file FINISHED Status={0}", ant.Status), "~INF~");
+						if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine(string.Format("SEND LOGS: Sending BACKUP file FINISHED Status={0}", ant.Status), LOGTags.INFO);
 						// This runs on any completion status, including faulted or cancelled, so a
 						// failed upload never blocks later sends.
 						sendLogsTask = null;

@@ -128,11 +128,11 @@ namespace PRIRONOR
                     // Passing the offset end alone does not recalc until the scheduled recalc
                     // time, less one tick, is reached.
                     if (newKey < cacheV.NextRecalcTime.Ticks - 1) PivotRecalcReason = 0;
-                    else if (MTLogging.Level(10))
+                    else if (MTLogging.Level(LogLevelFilter.INFORMATION))
                         Trace.WriteLine(
                             string.Format(
                                 "MTAlertHandlerPivotPoint recalc reason 1 for ID:{0} symbol {1}. LastDT={2} LastOffset={3}",
-                                AlertID, dataSource.Symbol, new DateTime(newKey), cacheV.LastOffset.ForShow), "~INF~");
+                                AlertID, dataSource.Symbol, new DateTime(newKey), cacheV.LastOffset.ForShow), LOGTags.INFO);
                 }
                 else if (cacheV.PrevDT < cacheV.LastOffset.OrigFrom && !(newKey < cacheV.LastOffset.OrigFrom))
                     PivotRecalcReason = 2;
@@ -244,12 +244,12 @@ namespace PRIRONOR
 
                     newKeyDT = DateTime.UtcNow;
                     var lastProcessedTimeDiff = newKeyDT.Ticks - calcTimeStart;
-                    if (MTLogging.Level(10))
+                    if (MTLogging.Level(LogLevelFilter.INFORMATION))
                         Trace.WriteLine(
                             string.Format(
                                 "MTAlertHandlerPivotPoint recalc FINISHED in {4} ms. Reason {0} for ID:{1} symbol {2}. LastDT={3}",
                                 PivotRecalcReason, AlertID, dataSource.Symbol, new DateTime(newKey),
-                                lastProcessedTimeDiff/10000L), "~INF~");
+                                lastProcessedTimeDiff/TimeSpan.TicksPerMillisecond), LOGTags.INFO);
 
                     // The prior day sits second from last. With fewer than two offsets there is no
                     // prior day.
@@ -447,7 +447,7 @@ namespace PRIRONOR
                                     if ((AlertDef.AlertType & MTAlertType.PivotPointUp) != 0)
                                         if (IsAlertableSymbol(dataSource) && IsRTH(dataSource.Symbol))
                                         {
-                                            if (MTLogging.Level(10))
+                                            if (MTLogging.Level(LogLevelFilter.INFORMATION))
                                                 Debug.WriteLine(string.Format(
                                                     "ALERT HANDLER={0}, ID={1}, TRIGGERED pivot point CROSS UP: Alert={2}, Source.TYPE={3}, Symbol={4}, AlertPrice={5}, PrevPrice={6}, CurrentPrice={7}",
                                                     GetType(), AlertID, AlertDef.Desc, dataSource.GetType(), dataSource.Symbol, point, cacheV.PrevPrice,
@@ -467,7 +467,7 @@ namespace PRIRONOR
                                     if ((AlertDef.AlertType & MTAlertType.PivotPointDown) != 0)
                                         if (IsAlertableSymbol(dataSource) && IsRTH(dataSource.Symbol))
                                         {
-                                            if (MTLogging.Level(10))
+                                            if (MTLogging.Level(LogLevelFilter.INFORMATION))
                                                 Debug.WriteLine(string.Format(
                                                     "ALERT HANDLER={0}, ID={1}, TRIGGERED pivot point CROSS DOWN: Alert={2}, Source.TYPE={3}, Symbol={4}, AlertPrice={5}, PrevPrice={6}, CurrentPrice={7}",
                                                     GetType(), AlertID, AlertDef.Desc, dataSource.GetType(), dataSource.Symbol, point, cacheV.PrevPrice,

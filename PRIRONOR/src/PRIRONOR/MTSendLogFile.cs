@@ -40,7 +40,7 @@ namespace PRIRONOR
 					if (response == null || !response.Contains("<ResponseStatus>OK</ResponseStatus>"))
 						throw new HttpRequestException("The log upload was refused: " + (response ?? "no response"));
 
-					if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: sent {0} ({1})", Path.GetFileName(zipFile), content), "~INF~");
+					if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine(string.Format("SEND LOGS: sent {0} ({1})", Path.GetFileName(zipFile), content), LOGTags.INFO);
 				}
 				finally
 				{

@@ -62,7 +62,7 @@ namespace PRIRONOR
 		public static event Action<string, string, string> WS_AppCommandResponse;
 		public static void WS_AppCommandRespond(string window, string messageId, string message)
 		{
-			if (MTLogging.Level(10)) Trace.WriteLine($"WS RESPOND: {window}~{messageId}: {message}", LOGTags.INFO);
+			if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"WS RESPOND: {window}~{messageId}: {message}", LOGTags.INFO);
 			WS_AppCommandResponse?.Invoke(window, messageId, message);
 		}
 		#endregion

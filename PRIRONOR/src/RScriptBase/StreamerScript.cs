@@ -174,7 +174,7 @@ namespace PRIRONOR.RScriptBase
 			}
 			catch (EndOfStreamException) { /*a reply without the tag*/ }
 			if (string.IsNullOrWhiteSpace(_streamer.LastErrorMessage)) _streamer.LastErrorMessage = "Login refused";
-			if (MTLogging.Level(10)) Trace.WriteLine($"STREAMER LOGIN REFUSED: StreamerID={_streamer.StreamerID}, {_streamer.LastErrorMessage}", LOGTags.INFO);
+			if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"STREAMER LOGIN REFUSED: StreamerID={_streamer.StreamerID}, {_streamer.LastErrorMessage}", LOGTags.INFO);
 			if (!_streamer.InAppLogin) _streamer.ScriptNotify(StreamerNotify.LoginFailed);
 			_streamer.Pause();
 			_streamer.State = StreamerStates.INITIALIZED;
@@ -211,7 +211,7 @@ namespace PRIRONOR.RScriptBase
 			catch (Exception ex) when (ex is SocketException || ex is AggregateException)
 			{
 				client.Close();
-				if (MTLogging.Level(10)) Trace.WriteLine($"StreamerID={_streamer.StreamerID}: market-data server {feed} not reachable: {ex.GetBaseException().Message}", LOGTags.INFO);
+				if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"StreamerID={_streamer.StreamerID}: market-data server {feed} not reachable: {ex.GetBaseException().Message}", LOGTags.INFO);
 				return false;
 			}
 			_client = client;

@@ -111,7 +111,7 @@ namespace PRIRONOR.Streamer
         {
             long cycleCount = 0;
             bool subChangesSkipped = false;
-            if (MTLogging.Level(10)) Trace.WriteLine($"STREAMER.MAIN started - StreamerID={StreamerID}, InstanceID={InstanceID}", "~INF~");
+            if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"STREAMER.MAIN started - StreamerID={StreamerID}, InstanceID={InstanceID}", LOGTags.INFO);
             try
             {
                 while (!_killit && !StreamerSystem.KillAllDone)
@@ -208,14 +208,14 @@ namespace PRIRONOR.Streamer
                                         // the trace.
                                         string crypted = MTSettings.CryptUserInfo(UserSiteInfo);
 
-                                        if (MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID}, Starting Login ForQuotes={ForQuotes} {crypted}", "~INF~");
+                                        if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID}, Starting Login ForQuotes={ForQuotes} {crypted}", LOGTags.INFO);
                                         (StreamerScript as IOAuthStreamerScript).StartLogin(UserSiteInfo.CK, UserSiteInfo.CS, UserSiteInfo.AT, UserSiteInfo.AS);
                                     }
                                 }
                                 else
                                 {
                                     string crypted = MTSettings.CryptUserInfo(UserSiteInfo);
-                                    if (MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID}, Starting Login ForQuotes={ForQuotes} {crypted}", "~INF~");
+                                    if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID}, Starting Login ForQuotes={ForQuotes} {crypted}", LOGTags.INFO);
                                     CheckCUSTStreamer(StreamerID);
                                     if (MTSettings.CurrentApp.InLayoutReloadDelayed && DelayLoginDuringLayout)
                                     {
@@ -317,7 +317,7 @@ namespace PRIRONOR.Streamer
                                         // 100 ms spacing until the queue drains.
                                         if (StreamerScript.NumActiveControlRequests < StreamerScript.MaxConcurrentControlRequests)
                                         {
-                                            if (subChangesSkipped && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIP RESET: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", "~INF~");
+                                            if (subChangesSkipped && MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIP RESET: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", LOGTags.INFO);
                                             subChangesSkipped = false;
                                             _lastSubChanges = DateTime.UtcNow.Ticks;
                                             // Bit 1 of actionFlags marks that subscription
@@ -392,7 +392,7 @@ namespace PRIRONOR.Streamer
                                                         // further slots are served this cycle.
                                                         if (InactivityLoginNeeded)
                                                         {
-                                                            if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main(): InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", rName: StreamerID);
+                                                            if (MTLogging.Level(LogLevelFilter.INFORMATION)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main(): InactivityLoginNeeded!! LastActivityTimeTicks={StreamerScript.LastActivityTimeTicks}  InactivityLoginTime={StreamerScript.InactivityLoginTime}", rName: StreamerID);
                                                             ScriptNotify(StreamerNotify.LoginNeeded);
                                                             break;
                                                         }
@@ -432,7 +432,7 @@ namespace PRIRONOR.Streamer
                                         }
                                         else
                                         {
-                                            if (!subChangesSkipped && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIPPED: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", "~INF~");
+                                            if (!subChangesSkipped && MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} MAIN SUB CHANGES SKIPPED: NumActiveControlRequests={StreamerScript.NumActiveControlRequests} < MaxConcurrentControlRequests={StreamerScript.MaxConcurrentControlRequests}", LOGTags.INFO);
                                             subChangesSkipped = true;
                                         }
                                     }
@@ -445,9 +445,9 @@ namespace PRIRONOR.Streamer
                                     var msStreamIn = mainLoopWatch.ElapsedMilliseconds - msBeforeStreamIn;
                                     if (msBeforeStreamIn + msStreamIn > 300)
                                     {
-                                        if (MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - MAIN SLOW: {msBeforeStreamIn}ms + StreamIn {msStreamIn}ms to complete, SubChanged={SubChanged} actionFlags={actionFlags}, _lastSnapSent={_lastSnapSent} : LAST StreamIn Stats: {StreamerScript.StreamInLastStats()}", rName: StreamerID);
+                                        if (MTLogging.Level(LogLevelFilter.INFORMATION)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - MAIN SLOW: {msBeforeStreamIn}ms + StreamIn {msStreamIn}ms to complete, SubChanged={SubChanged} actionFlags={actionFlags}, _lastSnapSent={_lastSnapSent} : LAST StreamIn Stats: {StreamerScript.StreamInLastStats()}", rName: StreamerID);
                                     }
-                                    if (SubChanged && fullQuotes && ForQuotes && MTLogging.Level(10)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - SubChanged", rName: StreamerID);
+                                    if (SubChanged && fullQuotes && ForQuotes && MTLogging.Level(LogLevelFilter.INFORMATION)) MTError.WriteLine(MTErrorObj.ErrorTypes.Status, $"STREAMER.Main: InstanceID={InstanceID}, ForTrading={ForTrading} - SubChanged", rName: StreamerID);
                                 }
                                 catch (ThreadAbortException E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report, exc: E, rName: StreamerID); }
                                 catch (Exception E) { MTError.AddError(MTErrorObj.ErrorTypes.DataError, MTErrorObj.Severities.Prompt, MTErrorObj.Actions.Report | MTErrorObj.Actions.Ignore, exc: E, rName: StreamerID); }
@@ -487,7 +487,7 @@ namespace PRIRONOR.Streamer
             finally
             {
                 Status = StreamerStatus.Killed;
-                if (MTLogging.Level(1)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} killed", "~INF~");
+                if (MTLogging.Level(1)) Trace.WriteLine($"StreamerID={StreamerID}, InstanceID={InstanceID} killed", LOGTags.INFO);
             }
         }
         #endregion Main Loop

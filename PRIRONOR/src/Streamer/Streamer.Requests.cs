@@ -262,7 +262,7 @@ namespace PRIRONOR.Streamer
 
         private void CheckCUSTStreamer(string streamerID)
         {
-            if (MTSettings.CurrentApp.GetSite(streamerID) == null && MTLogging.Level(10)) Trace.WriteLine($"StreamerID={streamerID}, InstanceID={InstanceID} is a custom site", "~INF~");
+            if (MTSettings.CurrentApp.GetSite(streamerID) == null && MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"StreamerID={streamerID}, InstanceID={InstanceID} is a custom site", LOGTags.INFO);
         }
 
         /// <summary>
