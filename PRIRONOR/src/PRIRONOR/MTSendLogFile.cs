@@ -40,7 +40,7 @@ namespace PRIRONOR
 					if (response == null || !response.Contains("<ResponseStatus>OK</ResponseStatus>"))
 						throw new HttpRequestException("The log upload was refused: " + (response ?? "no response"));
 
-					if (MTLogging.Level(10)) Trace.WriteLine(string.Format("SEND LOGS: sent {0} ({1})", Path.GetFileName(zipFile), content), "~INF~");
+					if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine(string.Format("SEND LOGS: sent {0} ({1})", Path.GetFileName(zipFile), content), LOGTags.INFO);
 				}
 				finally
 				{
@@ -87,8 +87,8 @@ namespace PRIRONOR
 					AddFile(zip, PortfolioList.FileName, "Portfolios/" + Path.GetFileName(PortfolioList.FileName));
 				if (content.HasFlag(ExportContent.Alerts) && File.Exists(MTAlertManager.FileName))
 					AddFile(zip, MTAlertManager.FileName, "Alerts/" + Path.GetFileName(MTAlertManager.FileName));
-				// The other kinds (saved layouts, templates, ...) have no data in
-				// this build yet, so they add nothing.
+				// The other kinds (saved layouts, templates, ...) are not kept
+				// by the program, so they add nothing.
 			}
 		}
 

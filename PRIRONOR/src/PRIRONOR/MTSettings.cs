@@ -62,7 +62,7 @@ namespace PRIRONOR
 		public static event Action<string, string, string> WS_AppCommandResponse;
 		public static void WS_AppCommandRespond(string window, string messageId, string message)
 		{
-			if (MTLogging.Level(10)) Trace.WriteLine($"WS RESPOND: {window}~{messageId}: {message}", LOGTags.INFO);
+			if (MTLogging.Level(LogLevelFilter.INFORMATION)) Trace.WriteLine($"WS RESPOND: {window}~{messageId}: {message}", LOGTags.INFO);
 			WS_AppCommandResponse?.Invoke(window, messageId, message);
 		}
 		#endregion
@@ -233,7 +233,7 @@ namespace PRIRONOR
 		#region Streamer
 		/// <summary>
 		/// The market-data server the streamers connect to; /FEEDURL=tcp://host:port/ points runs
-		/// and tests at the local stand-in.
+		/// and tests at another server.
 		/// </summary>
 		public static string FeedURL = "tcp://feed.vendor-site.example:9100/";
 
